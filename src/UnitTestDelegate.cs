@@ -1,0 +1,4 @@
+using Zalrotor.LogicAnalyzer.TpiNet;
+
+// ReSharper disable once CheckNamespace
+internal delegate void UnitTest(TpiTestObject pTestSpec);

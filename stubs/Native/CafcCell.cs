@@ -1,0 +1,131 @@
+// Stands in for the native host application: the AFC cell, the unit of state in its object model, with change notification.
+using System;
+using System.Collections.Generic;
+using System.Runtime.InteropServices;
+
+/// <summary>
+/// Every stand-in cell type starts with this header, so a pointer to any of them may be cast to
+/// CafcCell*: +0 the kind, +4 the flags, +8 the value, +16 the string slot.
+/// </summary>
+[StructLayout(LayoutKind.Explicit, Size = 24)]
+public unsafe struct CafcCell
+{
+    [FieldOffset(0)] internal int m_kind;
+    [FieldOffset(4)] internal int m_flags;
+    [FieldOffset(8)] internal long m_value;
+    [FieldOffset(16)] internal int m_stringSlot;
+
+    internal const int FlagReadOnly = 1;
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    public bool IsReadOnly()
+    {
+        return (m_flags & FlagReadOnly) != 0;
+    }
+}
+
+public enum AfcChangeReason
+{
+    AFC_AFTER_FIELD_EDIT = 1,
+    AFC_AFTER_LIST_ADD_ITEM = 2,
+    AFC_AFTER_LIST_DELETE_ITEM = 3,
+}
+
+internal unsafe partial class Module1
+{
+    // The bridge cells watching each cell, in the order they were added.
+    static readonly Dictionary<IntPtr, List<IntPtr>> s_cellWatchers = new Dictionary<IntPtr, List<IntPtr>>();
+    static readonly List<string> s_cellStrings = new List<string> { null };
+
+    internal static CafcCell* NewCell(long value)
+    {
+        CafcCell* cell = NativeNew<CafcCell>();
+        cell->m_value = value;
+        return cell;
+    }
+
+    internal static long CafcCell_GetValue(CafcCell* cell)
+    {
+        return cell->m_value;
+    }
+
+    /// <summary>Stores the value and notifies the watchers when it changed.</summary>
+    internal static void CafcCell_SetValue(CafcCell* cell, long value)
+    {
+        if (cell->m_value == value)
+            return;
+        cell->m_value = value;
+        CafcCell_NotifyWatchers(cell, AfcChangeReason.AFC_AFTER_FIELD_EDIT);
+    }
+
+    internal static string CafcCell_GetString(CafcCell* cell)
+    {
+        lock (s_cellStrings)
+            return s_cellStrings[cell->m_stringSlot];
+    }
+
+    internal static void CafcCell_SetString(CafcCell* cell, string value)
+    {
+        lock (s_cellStrings)
+        {
+            if (cell->m_stringSlot != 0 && s_cellStrings[cell->m_stringSlot] == value)
+                return;
+            if (cell->m_stringSlot == 0)
+            {
+                s_cellStrings.Add(value);
+                cell->m_stringSlot = s_cellStrings.Count - 1;
+            }
+            else
+                s_cellStrings[cell->m_stringSlot] = value;
+        }
+        CafcCell_NotifyWatchers(cell, AfcChangeReason.AFC_AFTER_FIELD_EDIT);
+    }
+
+    internal static void CafcCell_SetReadOnly(CafcCell* cell, bool readOnly)
+    {
+        int flags = readOnly ? cell->m_flags | CafcCell.FlagReadOnly : cell->m_flags & ~CafcCell.FlagReadOnly;
+        if (flags == cell->m_flags)
+            return;
+        cell->m_flags = flags;
+        CafcCell_NotifyWatchers(cell, AfcChangeReason.AFC_AFTER_FIELD_EDIT);
+    }
+
+    internal static void CafcCell_AddWatcher(CafcCell* cell, CnetmAfcBridgeCell* bridge)
+    {
+        lock (s_cellWatchers)
+        {
+            if (!s_cellWatchers.TryGetValue((IntPtr)cell, out List<IntPtr> list))
+                s_cellWatchers[(IntPtr)cell] = list = new List<IntPtr>();
+            // Higher priorities are told first; equal priorities in the order they were added.
+            int at = list.FindIndex(b => ((CnetmAfcBridgeCell*)b)->m_priority < bridge->m_priority);
+            list.Insert(at < 0 ? list.Count : at, (IntPtr)bridge);
+        }
+    }
+
+    internal static void CafcCell_RemoveWatcher(CafcCell* cell, CnetmAfcBridgeCell* bridge)
+    {
+        lock (s_cellWatchers)
+        {
+            if (s_cellWatchers.TryGetValue((IntPtr)cell, out List<IntPtr> list))
+            {
+                list.Remove((IntPtr)bridge);
+                if (list.Count == 0)
+                    s_cellWatchers.Remove((IntPtr)cell);
+            }
+        }
+    }
+
+    /// <summary>Tells each bridge cell watching the cell, with the reason at bridge+92.</summary>
+    internal static void CafcCell_NotifyWatchers(CafcCell* cell, AfcChangeReason reason)
+    {
+        IntPtr[] bridges;
+        lock (s_cellWatchers)
+        {
+            if (!s_cellWatchers.TryGetValue((IntPtr)cell, out List<IntPtr> list))
+                return;
+            bridges = list.ToArray();
+        }
+        foreach (IntPtr b in bridges)
+            CnetmAfcBridgeCell_Notify((CnetmAfcBridgeCell*)b, reason);
+    }
+}

@@ -1,0 +1,10 @@
+// Stands in for the SDK assembly: the Zalrotor.LogicAnalyzer.TpiNet namespace.
+using System;
+
+namespace Zalrotor.LogicAnalyzer.TpiNet
+{
+    public interface IBackgroundTask
+    {
+        void Abort();
+    }
+}

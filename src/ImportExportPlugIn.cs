@@ -5,7 +5,7 @@ using System.Windows.Forms;
  [
     System.Runtime.Remoting.Contexts.SynchronizationAttribute
  ]
-class ImportExportPlugIn : PlugIn {
+partial class ImportExportPlugIn : PlugIn {
 
     /// <summary>
     /// Left empty; callers may call it whether or not a dialog is open.
@@ -16,7 +16,7 @@ class ImportExportPlugIn : PlugIn {
     public void CloseExportDialog() {
     }
 
-    public override void Dispose() {
+    public new void Dispose() {
         base.Dispose();
     }
 

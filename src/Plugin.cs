@@ -380,7 +380,7 @@ partial class PlugIn : PlugInProxy, IPlugIn
                 // The native cell is allocated only when the instance implements the plug-in
                 // interface; if allocation yields null, MapPlugInProxyCell stores null and no
                 // association is made.
-                CnetmPlugIn* pCell = (CnetmPlugIn*)Marshal.AllocHGlobal(sizeof(CnetmPlugIn));
+                CnetmPlugIn* pCell = Module1.NativeNew<CnetmPlugIn>();
                 CnetmPlugInProxyCell* proxyCell = null;
                 if (null != pCell)
                 {

@@ -42,7 +42,7 @@ internal partial class DataSourcePlugIn : PlugIn, Zalrotor.LogicAnalyzer.Common.
 	/// <summary>
 	/// Constructs the dataSourcePlugIn wrapper.
 	/// </summary>
-	public DataSourcePlugIn(Object pPlugInInstance) : base(pPlugInInstance)
+	public unsafe DataSourcePlugIn(Object pPlugInInstance) : base(pPlugInInstance)
 	{
 		// If the instance does not implement IDataSourcePlugIn, nothing is subscribed or mapped,
 		// and the wrapper is marked as garbage rather than throwing.
@@ -64,17 +64,17 @@ internal partial class DataSourcePlugIn : PlugIn, Zalrotor.LogicAnalyzer.Common.
 				pIDataSourcePlugIn.UserNameChanged += m_pUserNameChangedEventDelegate;	
 				
 				// Get existing proxy cell and mark it as unmapped
-				CnetmPlugInProxyCell pPlugInCell = this.GetAfcPlugIn();
+				CnetmPlugInProxyCell* pPlugInCell = (CnetmPlugInProxyCell*)this.GetAfcPlugIn();
 				// Any cell already mapped for this instance is unmapped first, so the data-source
 				// cell created below takes its place.
 				if ( null != pPlugInCell )
 					UnmapPlugInProxyCell(pPlugInCell);
 
 				// Create a proxy cell, for AFC to use as a return value,
-				CnetmDataSourcePlugIn pAfcDataSourcePlugInCell = new CnetmDataSourcePlugIn();
+				CnetmDataSourcePlugIn* pAfcDataSourcePlugInCell = Module1.NativeNew<CnetmDataSourcePlugIn>();
 
 				// Map the proxy cell.
-				MapPlugInProxyCell(pAfcDataSourcePlugInCell);
+				MapPlugInProxyCell((CnetmPlugInProxyCell*)pAfcDataSourcePlugInCell);
 			}
 
 			// Null here means no data-source cell was mapped, which happens when the plug-in lacks
@@ -372,7 +372,7 @@ internal partial class AcquisitionPlugIn : DataSourcePlugIn, Zalrotor.LogicAnaly
 	/// <summary>
 	/// Constructs the acquisitionPlugIn wrapper.
 	/// </summary>
-	public AcquisitionPlugIn(Object pPlugInInstance) : base(pPlugInInstance)
+	public unsafe AcquisitionPlugIn(Object pPlugInInstance) : base(pPlugInInstance)
 	{
 		// The base constructor has already run at this point. UserNameChanged may be subscribed,
 		// and any cell it mapped is unmapped below and replaced by an acquisition cell.
@@ -389,15 +389,15 @@ internal partial class AcquisitionPlugIn : DataSourcePlugIn, Zalrotor.LogicAnaly
 				pIAcquisitionPlugIn.RunStateChanged += m_pRunStateChangedEventDelegate;	
 				
 				// Get existing proxy cell and mark it as unmapped
-				CnetmPlugInProxyCell pPlugInCell = this.GetAfcPlugIn();
+				CnetmPlugInProxyCell* pPlugInCell = (CnetmPlugInProxyCell*)this.GetAfcPlugIn();
 				if ( null != pPlugInCell )
 					UnmapPlugInProxyCell(pPlugInCell);
 
 				// Create a proxy cell, for AFC to use as a return value,
-				CnetmAcquisitionPlugIn pAfcAcquisitionPlugInCell = new CnetmAcquisitionPlugIn();
+				CnetmAcquisitionPlugIn* pAfcAcquisitionPlugInCell = Module1.NativeNew<CnetmAcquisitionPlugIn>();
 
 				// Map the proxy cell.
-				MapPlugInProxyCell(pAfcAcquisitionPlugInCell);
+				MapPlugInProxyCell((CnetmPlugInProxyCell*)pAfcAcquisitionPlugInCell);
 			}
 
 			// The wrapper is marked as garbage when the plug-in lacks IAcquisitionPlugIn, even if
@@ -847,7 +847,7 @@ internal partial class PlugInDetailedStatus : PlugInProxy, Zalrotor.LogicAnalyze
 	/// <summary>
 	/// Constructs the plugInDetailedStatus wrapper.
 	/// </summary>
-	public PlugInDetailedStatus(Zalrotor.LogicAnalyzer.Common.IDetailedStatus pIDetailedStatus) : base(null)
+	public unsafe PlugInDetailedStatus(Zalrotor.LogicAnalyzer.Common.IDetailedStatus pIDetailedStatus) : base(null)
 	{
 		// The status is stored before the check below. The base receives null because this wrapper
 		// holds no plug-in instance of its own.
@@ -864,10 +864,10 @@ internal partial class PlugInDetailedStatus : PlugInProxy, Zalrotor.LogicAnalyze
 				this.CreateIValidityConnections();
 
 				// Create a proxy cell, for AFC to use as a return value,
-				CnetmPlugInDetailedStatus pAfcPlugInDetailedStatusCell = new CnetmPlugInDetailedStatus();
+				CnetmPlugInDetailedStatus* pAfcPlugInDetailedStatusCell = Module1.NativeNew<CnetmPlugInDetailedStatus>();
 
 				// Map the proxy cell.
-				MapPlugInProxyCell(pAfcPlugInDetailedStatusCell);
+				MapPlugInProxyCell((CnetmPlugInProxyCell*)pAfcPlugInDetailedStatusCell);
 			}
 
 			if ( null == this.GetAfcPlugInDetailedStatus() )

@@ -7,4 +7,19 @@ namespace Zalrotor.LogicAnalyzer.TpiNet
     {
         void Abort();
     }
+
+    public interface ITlaPlugInSupport
+    {
+    }
+
+    public interface ILAMeasurement
+    {
+    }
+
+    public interface ILDM
+    {
+        bool AddMeasurement(ILAMeasurement measurement);
+        Type[] GetSupportedMeasurements();
+        bool RemoveMeasurement(ILAMeasurement measurement);
+    }
 }

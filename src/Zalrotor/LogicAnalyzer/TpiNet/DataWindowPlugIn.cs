@@ -7,13 +7,12 @@ using Zalrotor.LogicAnalyzer;
 namespace Zalrotor.LogicAnalyzer.TpiNet
 {
 	using IDataWindowPS = Zalrotor.LogicAnalyzer.Common.IDataWindow;
-	using IPlugInPS = Zalrotor.LogicAnalyzer.Common.IPlugIn;
 	using IDataWindowTPI = Zalrotor.LogicAnalyzer.PlugIn.IDataWindowPlugIn;
 	using IPlugInTPI = Zalrotor.LogicAnalyzer.PlugIn.IPlugIn;
     using IDataSourcePS = Zalrotor.LogicAnalyzer.Common.IDataSource;
 
     [Synchronization]
-    unsafe internal partial class DataWindowPlugIn : PlugIn, IDataWindowPS
+    unsafe internal partial class DataWindowPlugIn : global::PlugIn, IDataWindowPS
 	{
 		/// <summary>
 		/// Kept so the same delegate instance can be unsubscribed in CleanUp.

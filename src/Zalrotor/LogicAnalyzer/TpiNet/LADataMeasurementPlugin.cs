@@ -10,7 +10,7 @@ namespace Zalrotor.LogicAnalyzer.TpiNet
     using IMeasurementPlugInTPI = Zalrotor.LogicAnalyzer.TpiNet.ILDM;
 
     [Synchronization]
-    unsafe internal partial class LADataMeasurementPlugin : PlugIn, ILDM
+    unsafe internal partial class LADataMeasurementPlugin : global::PlugIn, ILDM
 	{
 		/// <summary>
 		/// The generic proxy cell is swapped for a measurement cell. Valid is set only when that

@@ -1,0 +1,78 @@
+// Stands in for the SDK assembly: the Zalrotor.LogicAnalyzer.Common types the plug-in wrappers use.
+using System;
+
+namespace Zalrotor.LogicAnalyzer.Common
+{
+    public enum RunStateValue
+    {
+        Stopped,
+        PreTriggerState,
+        PostTriggerState,
+    }
+
+    public enum DataSetValue
+    {
+        Acquired,
+        Live,
+        Pod1,
+        PseudoLive,
+        Sample,
+        State,
+        TimeBase,
+        Timing,
+    }
+
+    public class RunStateEventArgs : EventArgs
+    {
+        private RunStateValue m_newState;
+
+        public RunStateEventArgs(RunStateValue newState)
+        {
+            m_newState = newState;
+        }
+
+        public RunStateValue NewState
+        {
+            get { return m_newState; }
+        }
+    }
+
+    public delegate void RunStateChangedHandler(object sender, RunStateEventArgs e);
+
+    public class SystemCollectionEventArgs : EventArgs
+    {
+    }
+
+    public interface IDataSource
+    {
+        string UserName { get; }
+        event EventHandler UserNameChanged;
+    }
+
+    public interface IDataWindow
+    {
+        string UserName { get; }
+        event EventHandler UserNameChanged;
+    }
+
+    public interface IModuleRunStatus
+    {
+        RunStateValue RunState { get; }
+        event RunStateChangedHandler RunStateChanged;
+    }
+
+    public interface IDetailedStatus
+    {
+        bool TimebaseStatusSupported(DataSetValue dset);
+        RunStateValue TimebaseRunState(DataSetValue dset);
+        long TimebaseSampleDepth(DataSetValue dset);
+        int TimebaseTriggerPercent(DataSetValue dset);
+        long TimebaseTriggerPrefill(DataSetValue dset);
+        long TimebaseTriggerPostfill(DataSetValue dset);
+    }
+
+    public interface IDataSourceChangeNotifier
+    {
+        event EventHandler DataSourceSetChanged;
+    }
+}

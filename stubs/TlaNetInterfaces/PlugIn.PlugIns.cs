@@ -23,7 +23,7 @@ namespace Zalrotor.LogicAnalyzer.PlugIn
         }
     }
 
-    public interface IPlugIn : IValidity
+    public interface IPlugIn
     {
         Form PrimaryForm { get; }
         bool Initialize(ITlaPlugInSupport support, bool userInit);

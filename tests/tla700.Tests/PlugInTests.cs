@@ -48,6 +48,17 @@ public unsafe class PlugInTests
         public bool RemoveMeasurement(ILAMeasurement m) => true;
     }
 
+    class FakeWindow : IDataWindowPlugIn
+    {
+        public Form PrimaryForm => null;
+        public bool Initialize(ITlaPlugInSupport support, bool userInit) => true;
+        public UserControl SystemWindowControl => null;
+        public string UserName { get; set; } = "win";
+        public IDataSource[] GetDataSources() => new IDataSource[0];
+        public event EventHandler UserNameChanged;
+        public void Rename() => UserNameChanged?.Invoke(this, EventArgs.Empty);
+    }
+
     class FakeStatus : IDetailedStatus
     {
         public Exception Failure;
@@ -124,6 +135,22 @@ public unsafe class PlugInTests
         plugIn.UserName = "again";
         Assert.Null(nameSender);
         Assert.True(proxy.IsGarbage);
+    }
+
+    [Fact]
+    public void DataWindowGetsItsOwnCellAndPassesRenamesOn()
+    {
+        var plugIn = new FakeWindow();
+        var proxy = new DataWindowPlugIn(plugIn);
+        var watcher = new Watcher(proxy.GetPlugInProxyCell());
+        object sender = null;
+        proxy.UserNameChanged += (s, e) => sender = s;
+
+        Assert.False(proxy.IsGarbage);
+        Assert.Equal(CnetmDataWindowPlugIn.Kind, ((CafcCell*)proxy.GetAfcDataWindowPlugIn())->m_kind);
+        plugIn.Rename();
+        Assert.Same(proxy, sender);
+        Assert.Equal(1, watcher.Updates);
     }
 
     [Fact]

@@ -49,3 +49,74 @@ namespace Zalrotor.LogicAnalyzer.TpiNet
 
     #endregion
 }
+
+namespace Zalrotor.LogicAnalyzer.TpiNet
+{
+    #region Status messages
+
+    /// <summary>Kinds of status message; a higher value is shown above a lower one.</summary>
+    public enum MessageTypeValue
+    {
+        Info,
+        Warning,
+        Error,
+    }
+
+    /// <summary>Called when the user presses a button of a status message.</summary>
+    public delegate void StatusMsgActionCallbackDelegate();
+
+    /// <summary>Asked for the progress, in percent, that a message's progress bar shows.</summary>
+    public delegate int ProgressBarCallbackDelegate();
+
+    public class StatusMessageAction
+    {
+        public string Text { get; set; }
+        public StatusMsgActionCallbackDelegate ActionCallback { get; set; }
+    }
+
+    /// <summary>One status message with its buttons and progress bar; each gets a new ID.</summary>
+    public class StatusMessage
+    {
+        private readonly Guid m_messageID = Guid.NewGuid();
+        private readonly List<StatusMessageAction> m_actions = new List<StatusMessageAction>();
+
+        public StatusMessage()
+            : this(MessageTypeValue.Info, String.Empty)
+        {
+        }
+
+        public StatusMessage(MessageTypeValue type, string text)
+        {
+            MessageType = type;
+            Message = text;
+        }
+
+        public Guid MessageID { get { return m_messageID; } }
+        public MessageTypeValue MessageType { get; set; }
+        public string Message { get; set; }
+        public List<StatusMessageAction> Actions { get { return m_actions; } }
+        public bool ShowProgressBar { get; set; }
+        public ProgressBarCallbackDelegate ProgressBarCallback { get; set; }
+    }
+
+    public interface IStatusMessages
+    {
+        Guid PostInformationMessage(string text);
+        Guid CreateMessage(MessageTypeValue type, string text);
+        Guid CreateMessage();
+        void MessageType(Guid msgID, MessageTypeValue type);
+        MessageTypeValue MessageType(Guid msgID);
+        void MessageText(Guid msgID, string text);
+        string MessageText(Guid msgID);
+        void AddAckButton(Guid msgID);
+        void AddButton(Guid msgID, string text, StatusMsgActionCallbackDelegate callback);
+        void AddProgressBar(Guid msgID, ProgressBarCallbackDelegate callback);
+        void ShowMessage(Guid msgID);
+        void RemoveMessage(Guid msgID);
+        bool IsMessageShown(Guid msgID);
+        StatusMessage TopShownMessage { get; }
+        event EventHandler ShownMessagesChanged;
+    }
+
+    #endregion
+}

@@ -9,7 +9,7 @@ namespace Zalrotor.LogicAnalyzer.TpiNet
 	/// This bridge provides event notification about setup changed in the unmanaged object.
 	/// </summary>
 	[ComVisible(false)]
-	class LAStatusCallback : IDisposable
+	partial class LAStatusCallback : IDisposable
 	{
 		#region Member Data
 
@@ -27,7 +27,7 @@ namespace Zalrotor.LogicAnalyzer.TpiNet
 		/// </summary>
 		public unsafe LAStatusCallback(CnetmStatusCallback* pCallback)
 		{
-			// The pointer is only stored. Nothing in this class frees or calls through it.
+			// The pointer is only stored. Nothing in this class frees it.
 			m_pCallback = pCallback;
 		}
 

@@ -120,3 +120,28 @@ namespace Zalrotor.LogicAnalyzer.TpiNet
 
     #endregion
 }
+
+namespace Zalrotor.LogicAnalyzer.TpiNet
+{
+    #region Modules, filters, search and mainframes
+
+    public interface IModule
+    {
+    }
+
+    public interface IFilter
+    {
+    }
+
+    /// <summary>The data a search runs over; its values are named by the search engine's callers.</summary>
+    public enum SearchDataSet
+    {
+    }
+
+    public interface ITlaMainframe
+    {
+        int MainframeNumber { get; }
+    }
+
+    #endregion
+}

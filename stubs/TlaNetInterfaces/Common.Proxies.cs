@@ -1,0 +1,8 @@
+// Stands in for the SDK assembly: the Zalrotor.LogicAnalyzer.Common types that the proxies and search settings use.
+
+namespace Zalrotor.LogicAnalyzer.Common
+{
+    public interface IChannelGroup
+    {
+    }
+}

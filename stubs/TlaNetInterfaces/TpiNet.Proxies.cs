@@ -145,3 +145,20 @@ namespace Zalrotor.LogicAnalyzer.TpiNet
 
     #endregion
 }
+
+namespace Zalrotor.LogicAnalyzer.TpiNet
+{
+    #region LA setup: channel cells and group cards
+
+    public interface IChannelCell
+    {
+    }
+
+    public interface IGroupCardItem
+    {
+        IChannelCell ChannelCell { get; }
+        bool Selected { get; }
+    }
+
+    #endregion
+}

@@ -10,7 +10,7 @@ namespace Zalrotor.LogicAnalyzer
     /// This class provides the managed interface for the grouop card list.
     /// </summary>
     //////////////////////////////////////////////////////////////////////////////
-    internal class LAGroupCardItem : TpiProxyCell, IGroupCardItem
+    internal partial class LAGroupCardItem : TpiProxyCell, IGroupCardItem
     {
         #region Member Data
 

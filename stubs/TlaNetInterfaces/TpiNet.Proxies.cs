@@ -162,3 +162,70 @@ namespace Zalrotor.LogicAnalyzer.TpiNet
 
     #endregion
 }
+
+namespace Zalrotor.LogicAnalyzer.TpiNet
+{
+    #region Observable collections and channel tree nodes
+
+    /// <summary>
+    /// A list that tells its observers of each change. Changes made between BeginReset and the
+    /// matching EndReset are told as one Reset when the outermost bracket closes.
+    /// </summary>
+    public class ObservableCollection<T> : System.Collections.ObjectModel.Collection<T>, System.Collections.Specialized.INotifyCollectionChanged
+    {
+        private int m_resetDepth;
+
+        public event System.Collections.Specialized.NotifyCollectionChangedEventHandler CollectionChanged;
+
+        public void BeginReset()
+        {
+            m_resetDepth++;
+        }
+
+        public void EndReset()
+        {
+            if (--m_resetDepth == 0)
+                OnCollectionChanged(new System.Collections.Specialized.NotifyCollectionChangedEventArgs(System.Collections.Specialized.NotifyCollectionChangedAction.Reset));
+        }
+
+        protected override void InsertItem(int index, T item)
+        {
+            base.InsertItem(index, item);
+            OnCollectionChanged(new System.Collections.Specialized.NotifyCollectionChangedEventArgs(System.Collections.Specialized.NotifyCollectionChangedAction.Add, item, index));
+        }
+
+        protected override void RemoveItem(int index)
+        {
+            T item = this[index];
+            base.RemoveItem(index);
+            OnCollectionChanged(new System.Collections.Specialized.NotifyCollectionChangedEventArgs(System.Collections.Specialized.NotifyCollectionChangedAction.Remove, item, index));
+        }
+
+        protected override void SetItem(int index, T item)
+        {
+            T old = this[index];
+            base.SetItem(index, item);
+            OnCollectionChanged(new System.Collections.Specialized.NotifyCollectionChangedEventArgs(System.Collections.Specialized.NotifyCollectionChangedAction.Replace, item, old, index));
+        }
+
+        protected override void ClearItems()
+        {
+            base.ClearItems();
+            OnCollectionChanged(new System.Collections.Specialized.NotifyCollectionChangedEventArgs(System.Collections.Specialized.NotifyCollectionChangedAction.Reset));
+        }
+
+        /// <summary>Inside a reset bracket single changes are not told.</summary>
+        protected virtual void OnCollectionChanged(System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
+        {
+            if (m_resetDepth > 0)
+                return;
+            CollectionChanged?.Invoke(this, e);
+        }
+    }
+
+    public interface IChannelTreeNode
+    {
+    }
+
+    #endregion
+}

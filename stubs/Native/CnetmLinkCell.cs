@@ -1,0 +1,5 @@
+// Stands in for the native host application: the link cell that ties a tracked native collection to its managed mirror (opaque here).
+
+public unsafe struct CnetmLinkCell
+{
+}

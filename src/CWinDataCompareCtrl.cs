@@ -49,7 +49,7 @@ internal struct CWinDataCompareCtrl
 			}
 
 			// The control site pointer is read directly at a fixed offset into the native object.
-			CWinFormsControlSite* site = *(CWinFormsControlSite**)((byte*)target + ControlSiteOffset);
+			CWinFormsControlSite* site = (CWinFormsControlSite*)*(int*)((byte*)target + ControlSiteOffset);
 			Control control = null;
 			if (site != null)
 			{
@@ -81,7 +81,7 @@ internal struct CWinDataCompareCtrl
 			}
 
 			int unchecked_ = 0;
-			CWinFormsControlSite* site = *(CWinFormsControlSite**)((byte*)target + ControlSiteOffset);
+			CWinFormsControlSite* site = (CWinFormsControlSite*)*(int*)((byte*)target + ControlSiteOffset);
 			Control control = null;
 			if (site != null)
 			{

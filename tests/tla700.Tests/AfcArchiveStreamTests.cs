@@ -1,0 +1,47 @@
+using System.IO;
+using Xunit;
+
+public unsafe class AfcArchiveStreamTests
+{
+    [Fact]
+    public void SavedDataReadsBackAsItsOwnBlockOfTheArchive()
+    {
+        string file = Path.GetTempFileName();
+        CafcArchive* store = Module1.ConstructCafcArchive(Module1.NativeNew<CafcArchive>(), file, true);
+        AfcArchiveStream saved = new AfcArchiveStream(store);
+        saved.Write(new byte[] { 1, 2, 3, 4, 5 }, 1, 3);
+        saved.Close();
+        new AfcArchiveStream(store).WriteByte(9);
+        Module1.DestructCafcArchive(store);
+
+        CafcArchive* load = Module1.ConstructCafcArchive(Module1.NativeNew<CafcArchive>(), file, false);
+        AfcArchiveStream restored = new AfcArchiveStream(load, saved.Length);
+        byte[] buffer = new byte[8];
+        Assert.Equal(3, restored.Read(buffer, 0, buffer.Length));
+        Assert.Equal(new byte[] { 2, 3, 4 }, new[] { buffer[0], buffer[1], buffer[2] });
+        Assert.Equal(-1, restored.ReadByte());
+        restored.Seek(-2, SeekOrigin.End);
+        Assert.Equal(3, restored.ReadByte());
+
+        // The archive has moved on past the block to the data saved after it.
+        Assert.Equal(9, new AfcArchiveStream(load, 1).ReadByte());
+        restored.Close();
+        Module1.DestructCafcArchive(load);
+        File.Delete(file);
+    }
+
+    [Fact]
+    public void AWriteStreamNeitherReadsNorSeeks()
+    {
+        string file = Path.GetTempFileName();
+        CafcArchive* store = Module1.ConstructCafcArchive(Module1.NativeNew<CafcArchive>(), file, true);
+        AfcArchiveStream stream = new AfcArchiveStream(store);
+        stream.WriteByte(7);
+
+        Assert.False(stream.CanSeek);
+        Assert.Equal(-1, stream.ReadByte());
+        Assert.Equal(0, stream.Read(new byte[4], 0, 4));
+        Module1.DestructCafcArchive(store);
+        File.Delete(file);
+    }
+}

@@ -1,0 +1,49 @@
+using System;
+using System.Linq;
+using System.Windows.Forms;
+using Microsoft.VisualC.MFC;
+using Xunit;
+using Zalrotor.LogicAnalyzer.NetComponents;
+
+public unsafe class CompareControlTests
+{
+    static CWinFormsControlSite* Host(Control control)
+    {
+        return Module1.ConstructCWinFormsControlSite(Module1.NativeNew<CWinFormsControlSite>(), control);
+    }
+
+    [Fact]
+    public void DataCompareControlEventsReachTheNativeOwner()
+    {
+        DataCompareCtrl control = new DataCompareCtrl();
+        CnetvDataCompareCtrl* owner = Module1.NativeNew<CnetvDataCompareCtrl>();
+        byte* native = (byte*)Module1.@new(100);
+        *(int*)(native + 84) = (int)Host(control);
+        *(int*)(native + 88) = (int)owner;
+        var proxy = new CWinDataCompareCtrl.delegate_proxy_type((CWinDataCompareCtrl*)native);
+        control.Controls.OfType<CheckBox>().First(c => c.Appearance == Appearance.Button).Checked = true;
+
+        proxy.OnButtonClick(control, EventArgs.Empty);
+        proxy.OnCheckBoxClick(control, EventArgs.Empty);
+        proxy.OnRightButtonClick(control, EventArgs.Empty);
+
+        Assert.Equal(1, owner->m_buttonState);
+        Assert.Equal(1, owner->m_checkBoxUnchecked);
+        Assert.Equal(1, owner->m_menuRequests);
+    }
+
+    [Fact]
+    public void CompareSetupCheckBoxClickReachesTheDialogUntilItDetaches()
+    {
+        CheckBox compare = new CheckBox { Checked = true };
+        byte* dialog = (byte*)Module1.@new(880);
+        *(int*)(dialog + 844) = (int)Host(compare);
+        var proxy = new CnetvLACompareSetup.delegate_proxy_type((CnetvLACompareSetup*)dialog);
+
+        proxy.OnCompareCheckBoxClick(compare, EventArgs.Empty);
+        Assert.True(Module1.CnetvLACompareSetup_ControlsEnabled((CnetvLACompareSetup*)dialog));
+
+        proxy.detach();
+        Assert.Throws<ArgumentNullException>(() => proxy.OnCompareCheckBoxClick(compare, EventArgs.Empty));
+    }
+}

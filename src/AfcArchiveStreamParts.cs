@@ -119,11 +119,6 @@ internal partial class AfcArchiveStream
 
     public override unsafe void Write(byte[] buffer, int offset, int count)
     {
-        if (m_isReadStream == true)
-        {
-            throw new NotSupportedException();
-        }
-
         if (count > 0)
         {
             fixed (byte* bytes = &buffer[offset])

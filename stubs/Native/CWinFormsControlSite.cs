@@ -6,7 +6,7 @@ namespace Microsoft.VisualC.MFC
 {
     /// <summary>+0 the GCHandle of the hosted control.</summary>
     [StructLayout(LayoutKind.Explicit, Size = 4)]
-    public struct CWinFormsControlSite
+    public unsafe struct CWinFormsControlSite
     {
         [FieldOffset(0)] internal int m_control;
     }

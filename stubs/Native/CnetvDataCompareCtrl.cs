@@ -6,7 +6,7 @@ using System.Runtime.InteropServices;
 /// box flag as handed over (1 when unchecked), +8 how many times the drop-down menu was asked for.
 /// </summary>
 [StructLayout(LayoutKind.Explicit, Size = 12)]
-public struct CnetvDataCompareCtrl
+public unsafe struct CnetvDataCompareCtrl
 {
     [FieldOffset(0)] internal int m_buttonState;
     [FieldOffset(4)] internal int m_checkBoxUnchecked;

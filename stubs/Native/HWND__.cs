@@ -1,4 +1,4 @@
 // Stands in for the native host application: the window handle type; opaque, handed around by pointer.
-public struct HWND__
+public unsafe struct HWND__
 {
 }

@@ -1,4 +1,4 @@
 // Stands in for the native host application: the native sink interface that receives hosted WinForms events; opaque.
-public struct IHandleEvents
+public unsafe struct IHandleEvents
 {
 }

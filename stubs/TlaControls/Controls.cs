@@ -1,1 +1,0 @@
-namespace Zalrotor.LogicAnalyzer.Controls { }

@@ -1,10 +1,10 @@
 using System;
 using Zalrotor.LogicAnalyzer.TpiNet;
 
-class AcquireMode : IAcquireMode{
+class LAAcquireMode : IAcquireMode{
     private LAModule m_pLAMod;
 
-    public AcquireMode(LAModule pLAMod){
+    public LAAcquireMode(LAModule pLAMod){
         m_pLAMod = pLAMod;
     }
 
@@ -15,11 +15,11 @@ class AcquireMode : IAcquireMode{
         get {
             try
             {
-                modImport.GblBeginTransaction();
-                return modImport.QQtoNet(modImport.STATE(modImport.CURR(m_pLAMod.GetLAInstrument())));
+                Module1.GblBeginTransaction(0, 0);
+                return Module1.QQtoNet(Module1.STATE(Module1.CURR(m_pLAMod.GetLAInstrument())));
             }
             finally {
-                modImport.PopAfxModuleState( *(int*)((byte*)modImport.AfxGetModuleState() + 4) );
+                Module1.GblEndTransaction();
             }
         }
 
@@ -36,13 +36,13 @@ class AcquireMode : IAcquireMode{
     public unsafe void OnAcquireMode(AcquireModeValue mode){
         try
         {
-            modImport.GblBeginTransaction();
+            Module1.GblBeginTransaction(0, 0);
             CjmInstrument* pInst = m_pLAMod.GetLAInstrument();
-            int acqMode = modImport.NetToQQ(mode);
-            modImport.SetSTATE( modImport.CURR(pInst), acqMode);
+            int acqMode = Module1.NetToQQ(mode);
+            Module1.SetSTATE( Module1.CURR(pInst), acqMode);
         }
         finally {
-            modImport.PopAfxModuleState( *(int*)((byte*)modImport.AfxGetModuleState() + 4) );
+            Module1.GblEndTransaction();
         }
     }
 

@@ -97,6 +97,7 @@ abstract partial class AcquisitionData : TpiProxyCell, IAcquisitionData
 
     public virtual decimal TimeOffset
     {
+        get { return GetTimeOffset(); }
         set
         {
             // The setter does not store the value itself; the call is handed to NetRoot.Dispatch,

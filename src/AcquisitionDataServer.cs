@@ -20,6 +20,7 @@ partial class AcquisitionDataServer : IDisposable
 
     Thread m_socketThread = null;
     TcpClient m_client = null;
+    TcpListener m_server = null;
     bool m_isServerInitialised = false;
 
     public AcquisitionDataServer()
@@ -37,10 +38,11 @@ partial class AcquisitionDataServer : IDisposable
         // Server socket constructor binds server to local IP address and specifies port. 
         try  
         {  
-            server=new TcpListener(IPAddress.Any, PORT);
-            // The Any IPAddress indicates to server that it accepts connections on 
-            // any of its addresses. 
+            server=new TcpListener(ListenAddress(), ListenPort());
+            // The address and port come from the settings (all addresses and PORT unless set), so the
+            // server accepts connections only on the address it is told.
             server.Start();   // Activates server 
+            m_server = server;
         }   
         catch (SocketException)  
         {  
@@ -48,7 +50,15 @@ partial class AcquisitionDataServer : IDisposable
         }
         while (true)  
         {  
-            m_client = server.AcceptTcpClient();  
+            try
+            {
+                m_client = server.AcceptTcpClient();  
+            }
+            catch (Exception)
+            {
+                // CleanUp stopped the listener.
+                return;
+            }
             ReadClientParameters();
             if (m_isServerInitialised)
             {
@@ -83,6 +93,11 @@ partial class AcquisitionDataServer : IDisposable
 
     public void CleanUp()
     {
+        if (m_server != null)
+        {
+            m_server.Stop();
+            m_server = null;
+        }
         if (m_client != null)
         {
             m_client.Close();

@@ -45,7 +45,7 @@ class BackgroundTaskManager :IDisposable
         }
     }
 
-    private static List<IBackgroundTask> m_aBackgroundTasks = null;
+    private List<IBackgroundTask> m_aBackgroundTasks = null;
 
     #region IDisposable Members
 

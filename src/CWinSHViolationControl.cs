@@ -12,6 +12,8 @@ using Zalrotor.LA.SetupWindow.Model;
 using Zalrotor.LA.TriggerSHViolationControl;
 using Zalrotor.LogicAnalyzer.Controls;
 using Zalrotor.LogicAnalyzer.TpiNet;
+using Zalrotor.WinMEF;
+using Zalrotor.Gpib.Interop.Tla.Core.ISignalSampler_Interface;
 using Button = Zalrotor.LogicAnalyzer.Controls.Button;
 using CheckBox = Zalrotor.LogicAnalyzer.Controls.CheckBox;
 
@@ -54,7 +56,7 @@ internal partial class CWinSHViolationControl : TpiProxyCell
 			m_pUndoRedoObject = new UndoRedo("Setup Hold Violation Dialog");
 			// Registers a bridge cell on the cell found at offset 128 of the fyd result; Update
 			// compares against this pointer to tell its notifications from others.
-			m_pStorageModeBridge = AddBridgeCell(*(CafcCell**)((IntPtr)Module1.fyd(m_pInstrument) + 128));
+			m_pStorageModeBridge = AddBridgeCell((CafcCell*)(*(int*)((IntPtr)Module1.fyd(m_pInstrument) + 128)));
 			flag = true;
 		}
 		finally

@@ -1,10 +1,10 @@
 using System;
 using Zalrotor.LogicAnalyzer.TpiNet;
 
-class ClockMode : IClockMode{
+class LAClockMode : IClockMode{
     private LAModule m_pLAMod;
 
-    public ClockMode(LAModule pLAMod){
+    public LAClockMode(LAModule pLAMod){
         m_pLAMod = pLAMod;
     }
 
@@ -15,11 +15,11 @@ class ClockMode : IClockMode{
         get {
             try
             {
-                modImport.GblBeginTransaction();
-                return modImport.QQtoNet(modImport.SMPL(*(int*)((byte*)m_pLAMod.GetLAInstrument() + 352)));
+                Module1.GblBeginTransaction(0, 0);
+                return Module1.QQtoNet(Module1.SMPL(*(int*)((byte*)m_pLAMod.GetLAInstrument() + 352)));
             }
             finally {
-                modImport.PopAfxModuleState( *(int*)((byte*)modImport.AfxGetModuleState() + 4) );
+                Module1.GblEndTransaction();
             }
         }
         // Queued to OnClockMode through NetRoot.Dispatch, so the new mode is not visible to a get
@@ -37,13 +37,13 @@ class ClockMode : IClockMode{
     public unsafe void OnClockMode(ClockModeValue mode){
         try
         {
-            modImport.GblBeginTransaction();
+            Module1.GblBeginTransaction(0, 0);
             CjmInstrument* pInst = m_pLAMod.GetLAInstrument();
-            int clockMode = modImport.NetToQQ(mode);
-            modImport.SetSMPL(*(int*)((byte*)pInst + 352), clockMode);
+            int clockMode = Module1.NetToQQ(mode);
+            Module1.SetSMPL(*(int*)((byte*)pInst + 352), clockMode);
         }
         finally {
-            modImport.PopAfxModuleState( *(int*)((byte*)modImport.AfxGetModuleState() + 4) );
+            Module1.GblEndTransaction();
         }
     }
 

@@ -1,14 +1,16 @@
 using System.Runtime.InteropServices;
 using System;
 using System.Collections.Generic;
+using Zalrotor.LogicAnalyzer;
 using Zalrotor.LogicAnalyzer.TpiNet;
+using Zalrotor.WinMEF;
 
 /// <summary>
 /// Wraps the native clock of one instrument and forwards changes from two of its cells as .NET
 /// events. The caller keeps ownership of the native pointers, which must stay valid until this
 /// object is disposed.
 /// </summary>
-internal class Clocking : TpiProxyCell, IClocking
+internal partial class Clocking : TpiProxyCell, IClocking
 {
     protected unsafe CjmInstrument* m_pInstrument = null;
     protected unsafe CjmClock* m_pClock = null;
@@ -22,7 +24,7 @@ internal class Clocking : TpiProxyCell, IClocking
 
     // -----------------------------------------------------------------------
     // Constructor
-    public unsafe Clocking(CtpiProxyNub* pNub, CjmInstrument* pInstrument, CjmClock* pClock, LASetup a_pLASetup) : base(pNub)
+    public unsafe Clocking(CtpiProxyNub* pNub, CjmInstrument* pInstrument, CjmClock* pClock, LASetup a_pLASetup) : base()
     {
         m_pInstrument = pInstrument;
         m_pClock = pClock;

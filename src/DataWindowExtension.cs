@@ -11,7 +11,7 @@ using Zalrotor.LogicAnalyzer.Common;
 
 /// <threadsafety static="false" instance="false"/>
 
-internal class DataWindowExtension: MeasurableWindow, IDataWindowExtension
+internal partial class DataWindowExtension: MeasurableWindow, IDataWindowExtension
 {
 #region DataSourceReferenceChanged_Event
 

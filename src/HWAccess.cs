@@ -1,3 +1,5 @@
+using Zalrotor.LogicAnalyzer;
+
 internal partial class HWAccess : TpiProxyCell, Zalrotor.LogicAnalyzer.Serial.IHWAccess, Zalrotor.LogicAnalyzer.Common.IValidity, System.IDisposable
 {
     protected unsafe ei* m_modules;
@@ -169,7 +171,7 @@ internal partial class HWAccess : TpiProxyCell, Zalrotor.LogicAnalyzer.Serial.IH
             else {
                 destInstrument = null;
             }
-            SystemSignal systemSignal = Module1.dkx(sig);
+            SystemSignal systemSignal = Module1.AfxInternalSignalsToTA(sig);
             int result;
             if (Module1.fix(system, systemSignal, sourceInstrument, destInstrument) == 0) {
                 result = 0;
@@ -203,7 +205,7 @@ internal partial class HWAccess : TpiProxyCell, Zalrotor.LogicAnalyzer.Serial.IH
                 destInstrument = null;
             }
             bool reserved;
-            SystemSignal systemSignal = Module1.dkx(sig);
+            SystemSignal systemSignal = Module1.AfxInternalSignalsToTA(sig);
             // The reservation runs inside a global transaction, and the result is captured before
             // the transaction ends so that End is reached on the normal path.
             Module1.GblBeginTransaction(0, 0);

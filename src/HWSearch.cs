@@ -5,7 +5,7 @@ using Zalrotor.LogicAnalyzer.Common;
 using Zalrotor.LogicAnalyzer.Serial;
 using Zalrotor.LogicAnalyzer.TpiNet;
 
-unsafe internal class HWSearch : IDisposable
+unsafe internal partial class HWSearch : IDisposable
 {
     public enum ResultType : int
     {

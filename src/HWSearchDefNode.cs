@@ -226,8 +226,8 @@ unsafe internal partial class HWSearchDefNode : IDisposable
         // if there are no children
         if (m_childNodes.Count == 0)
         {
-            // An And or Or left with no children is treated as always matching.
-            m_nodeType = NodeType.True;
+            // Only neutral children were dropped: an And of them always matches, an Or never.
+            m_nodeType = removeNodeType;
             m_pEvent = null;
         }
 

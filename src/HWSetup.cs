@@ -260,7 +260,7 @@ partial class HWSetup : IDisposable
 			for (int i = timebaseProxies.Count - 1; i >= 0; i--)
 			{
 				HWTimebase tbProxy = timebaseProxies[i] as HWTimebase;
-				int indexOfObj = ihwTimebases.IndexOf(tbProxy.GetIHWTimebase());
+				int indexOfObj = (tbProxy != null) ? ihwTimebases.IndexOf(tbProxy.GetIHWTimebase()) : -1;
 				if (indexOfObj >= 0)
 				{
 					ihwTimebases.RemoveAt(indexOfObj);

@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.Remoting.Contexts;
+using Zalrotor.LogicAnalyzer;
 using Zalrotor.LogicAnalyzer.TpiNet;
 using Zalrotor.LogicAnalyzer.Common;
 

@@ -68,6 +68,7 @@ internal partial class LATriggerClause : TpiProxyCell, ILATriggerClause
 	{	
 		// Unlike LATriggerState.Label, no error from the dispatched handler comes back to the
 		// caller.
+		get { return GetLabel(); }
 		set
 		{
 			// Invoke on set on proper thread.

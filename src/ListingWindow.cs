@@ -1,4 +1,4 @@
-internal class ListingWindow : DataWindowExtension, Zalrotor.LogicAnalyzer.TpiNet.IListingWindow
+internal partial class ListingWindow : DataWindowExtension, Zalrotor.LogicAnalyzer.TpiNet.IListingWindow
 {
     protected System.Delegate m_ExportDelegate;
     

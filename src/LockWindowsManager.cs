@@ -200,7 +200,7 @@ internal partial class LockWindowsManager
         // Set before the helper runs, so both the initial synchronization and the center event
         // subscription use the new setting.
         m_lockCenters = lockWindowCenters;
-        SetLockedWindowsHelper(GetLockingWindows(), referenceWindow);
+        SetLockedWindowsHelper(GetLockingWindows(), referenceWindow as IDataWindow);
 
         if (IsLockedSetChanged(backup))
         {

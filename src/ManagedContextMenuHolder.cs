@@ -233,8 +233,7 @@ internal partial class ManagedContextMenuHolder : IDisposable
     {
         if (disposing)
         {
-            // Only m_contextMenu is released here; the strip built in InitializeTreeContextMenu is
-            // kept in m_contextMenuStrip.
+            // m_contextMenu is the strip built in InitializeTreeContextMenu.
             m_contextMenu.Dispose();
         }
     }

@@ -55,7 +55,7 @@ internal partial class Module1
 
     internal static unsafe void dwg(CnetmPlugInManager* manager)
     {
-        Zalrotor.LogicAnalyzer.TpiNet.PlugInManager mgr = NetRoot.PlugInManagerObject;
+        global::PlugInManager mgr = NetRoot.PlugInManagerObject;
         if (mgr != null)
         {
              mgr.DiscoverPlugIns();
@@ -64,7 +64,7 @@ internal partial class Module1
 
     internal static unsafe void dwh(CnetmPlugInManager* manager)
     {
-        Zalrotor.LogicAnalyzer.TpiNet.PlugInManager mgr = NetRoot.PlugInManagerObject;
+        global::PlugInManager mgr = NetRoot.PlugInManagerObject;
         if (mgr != null)
         {
              mgr.CreateAutomaticPlugIns();
@@ -73,7 +73,7 @@ internal partial class Module1
 
     internal static unsafe void dwi(CnetmPlugInManager* manager, CRuntimeClassList* typeList)
     {
-        Zalrotor.LogicAnalyzer.TpiNet.PlugInManager mgr = NetRoot.PlugInManagerObject;
+        global::PlugInManager mgr = NetRoot.PlugInManagerObject;
         if (mgr != null)
         {
             // Convert is called only for a non-empty type list, so the list is left untouched when
@@ -89,7 +89,7 @@ internal partial class Module1
     
     internal static unsafe void dwj(CnetmPlugInManager* manager, CRuntimeClassList* typeList)
     {
-        Zalrotor.LogicAnalyzer.TpiNet.PlugInManager mgr = NetRoot.PlugInManagerObject;
+        global::PlugInManager mgr = NetRoot.PlugInManagerObject;
         if (mgr != null)
         {
             Type[] genericTypes = mgr.GetGenericTypes();
@@ -108,7 +108,7 @@ internal partial class Module1
     internal static unsafe int dwk(CnetmPlugInManager* manager)
     {
         int count = 0;
-        Zalrotor.LogicAnalyzer.TpiNet.PlugInManager mgr = NetRoot.PlugInManagerObject;
+        global::PlugInManager mgr = NetRoot.PlugInManagerObject;
         if (mgr != null)
         {
             Type[] genericTypes = mgr.GetGenericTypes();
@@ -119,7 +119,7 @@ internal partial class Module1
    
     internal static unsafe void dwl(CnetmPlugInManager* manager, CRuntimeClassList* typeList)
     {
-        Zalrotor.LogicAnalyzer.TpiNet.PlugInManager mgr = NetRoot.PlugInManagerObject;
+        global::PlugInManager mgr = NetRoot.PlugInManagerObject;
         if (mgr != null)
         {
             Type[] dwTypes = mgr.GetDataWindowTypes();
@@ -133,7 +133,7 @@ internal partial class Module1
     
     internal static unsafe void dwm(CnetmPlugInManager* manager, CRuntimeClassList* typeList)
     {
-        Zalrotor.LogicAnalyzer.TpiNet.PlugInManager mgr = NetRoot.PlugInManagerObject;
+        global::PlugInManager mgr = NetRoot.PlugInManagerObject;
         if (mgr != null)
         {
             Type[] dsTypes = mgr.GetDataSourceTypes();
@@ -152,7 +152,7 @@ internal partial class Module1
     internal static unsafe int dwn(CnetmPlugInManager* manager)
     {
         int count = 0;
-        Zalrotor.LogicAnalyzer.TpiNet.PlugInManager mgr = NetRoot.PlugInManagerObject;
+        global::PlugInManager mgr = NetRoot.PlugInManagerObject;
         if (mgr != null)
         {
             Type[] dwTypes = mgr.GetDataSourceTypes();
@@ -164,7 +164,7 @@ internal partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static unsafe bool dwo(CnetmPlugInManager* manager, sbyte* assemblyQualifiedPlugInName, [MarshalAs(UnmanagedType.U1)] bool initFromUI)
     {
-        Zalrotor.LogicAnalyzer.TpiNet.PlugInManager mgr = NetRoot.PlugInManagerObject;
+        global::PlugInManager mgr = NetRoot.PlugInManagerObject;
         bool b = false;
         if (mgr != null && assemblyQualifiedPlugInName != null)
         {
@@ -192,7 +192,7 @@ internal partial class Module1
     internal static unsafe void dwt(CnetmPlugInManager* manager)
     {
 
-        Zalrotor.LogicAnalyzer.TpiNet.PlugInManager mgr = NetRoot.PlugInManagerObject;
+        global::PlugInManager mgr = NetRoot.PlugInManagerObject;
         if (mgr != null)
         {
             mgr.DeleteAllPlugIns();
@@ -202,7 +202,7 @@ internal partial class Module1
     internal static unsafe void dxb(CnetmPlugInManager* manager)
     {
 
-        Zalrotor.LogicAnalyzer.TpiNet.PlugInManager mgr = NetRoot.PlugInManagerObject;
+        global::PlugInManager mgr = NetRoot.PlugInManagerObject;
         if (mgr != null)
         {
             mgr.LoadPlugInIcons();
@@ -230,11 +230,11 @@ internal partial class Module1
             CnetmPlugInSaveInfo* saveInfo = (CnetmPlugInSaveInfo*)fcf(*(CafcArrayCell**)((byte*)manager + 120), n);
             if (saveInfo != null)
             {
-                CnetmPlugInProxyCell* cell = *(CnetmPlugInProxyCell**)((byte*)saveInfo + 120);
-                TpiNet.PlugInProxy proxy = null;
+                CnetmPlugInProxyCell* cell = (CnetmPlugInProxyCell*)*(int*)((byte*)saveInfo + 120);
+                global::PlugInProxy proxy = null;
                 if (cell != null)
                 {
-                    proxy = CellMapper.GetAssociatedObject((CafcCell*)cell) as TpiNet.PlugInProxy;
+                    proxy = CellMapper.GetAssociatedObject((CafcCell*)cell) as global::PlugInProxy;
                 }
 
                 if (proxy != null)
@@ -306,8 +306,8 @@ internal partial class Module1
      {
         if (window != null && source != null)
          {
-            TpiNet.DataWindowPlugIn dataWindowPlugIn = CellMapper.GetAssociatedObject((CafcCell*)window) as TpiNet.PlugInProxy as TpiNet.DataWindowPlugIn;
-            TpiNet.DataSourcePlugIn dataSourcePlugIn = CellMapper.GetAssociatedObject((CafcCell*)source) as TpiNet.PlugInProxy as TpiNet.DataSourcePlugIn;
+            TpiNet.DataWindowPlugIn dataWindowPlugIn = CellMapper.GetAssociatedObject((CafcCell*)window) as global::PlugInProxy as TpiNet.DataWindowPlugIn;
+            global::DataSourcePlugIn dataSourcePlugIn = CellMapper.GetAssociatedObject((CafcCell*)source) as global::PlugInProxy as global::DataSourcePlugIn;
             if (null != dataSourcePlugIn && null != dataWindowPlugIn)
             {
                 Zalrotor.LogicAnalyzer.Common.IDataSource[] sources = dataWindowPlugIn.GetDataSources();
@@ -330,7 +330,7 @@ internal partial class Module1
      {
         if (window != null && source != null)
          {
-             TpiNet.DataWindowPlugIn wnd = CellMapper.GetAssociatedObject((CafcCell*)window) as TpiNet.PlugInProxy as TpiNet.DataWindowPlugIn;
+             TpiNet.DataWindowPlugIn wnd = CellMapper.GetAssociatedObject((CafcCell*)window) as global::PlugInProxy as TpiNet.DataWindowPlugIn;
              if (wnd != null)
              {
                  Zalrotor.LogicAnalyzer.Common.IDataSource[] sources = wnd.GetDataSources();
@@ -357,8 +357,8 @@ internal partial class Module1
      /// </summary>
      internal static unsafe CnetmPlugInRunControl* dxi(CnetmPlugInManager* manager)
      {
-        TpiNet.PlugInManager plugIn = NetRoot.PlugInManagerObject;
-        TpiNet.PlugInRunControl runCtrl =  null;
+        global::PlugInManager plugIn = NetRoot.PlugInManagerObject;
+        global::PlugInRunControl runCtrl =  null;
         CnetmPlugInRunControl* run = null;
         if (plugIn != null)
             runCtrl = plugIn.PlugInRunController;
@@ -369,7 +369,7 @@ internal partial class Module1
      [return: MarshalAs(UnmanagedType.U1)]
      internal static unsafe bool dxj(CnetmPlugInManager* manager)
     {
-        TpiNet.PlugInManager mgr = NetRoot.PlugInManagerObject;
+        global::PlugInManager mgr = NetRoot.PlugInManagerObject;
         if (mgr != null)
         {
             return mgr.IsUsingSystemFile();
@@ -380,7 +380,7 @@ internal partial class Module1
      internal static unsafe void dxk(CnetmPlugInManager* manager)
      {
 
-         Zalrotor.LogicAnalyzer.TpiNet.PlugInManager mgr = NetRoot.PlugInManagerObject;
+         global::PlugInManager mgr = NetRoot.PlugInManagerObject;
          if (mgr != null)
          {
              mgr.CloseSavedDataStreams();
@@ -389,7 +389,7 @@ internal partial class Module1
 
      internal static unsafe void dxl(CnetmPlugInManager* manager, CafcArchive* archive)
      {
-        TpiNet.PlugInManager mgr = NetRoot.PlugInManagerObject;
+        global::PlugInManager mgr = NetRoot.PlugInManagerObject;
         if (mgr != null)
         {
             mgr.ReconnectSavedDataStreams(archive);
@@ -418,7 +418,7 @@ internal partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static unsafe bool dyr(CnetmPlugInRunControl* runControl)
      {
-         TpiNet.PlugInRunControl runCtrl = CellMapper.GetAssociatedObject((CafcCell*)runControl) as TpiNet.PlugInRunControl;
+         global::PlugInRunControl runCtrl = CellMapper.GetAssociatedObject((CafcCell*)runControl) as global::PlugInRunControl;
          if (runCtrl != null)
          {
              return runCtrl.PlugInRunEnabled();
@@ -434,7 +434,7 @@ internal partial class Module1
      /// </summary>
      internal static unsafe void dys(CnetmPlugInRunControl* runControl, int date)
      {
-         TpiNet.PlugInRunControl runCtrl = CellMapper.GetAssociatedObject((CafcCell*)runControl) as TpiNet.PlugInRunControl;
+         global::PlugInRunControl runCtrl = CellMapper.GetAssociatedObject((CafcCell*)runControl) as global::PlugInRunControl;
          DateTime xa = new DateTime(1970,1,1);
          // One second is 10,000,000 ticks, so this adds date seconds to the epoch's ticks. The
          // epoch's Kind is Unspecified, but only its tick count is used here.
@@ -449,7 +449,7 @@ internal partial class Module1
 
      internal static unsafe void dyt(CnetmPlugInRunControl* runControl)
       {
-          TpiNet.PlugInRunControl runCtrl = CellMapper.GetAssociatedObject((CafcCell*)runControl) as TpiNet.PlugInRunControl;
+          global::PlugInRunControl runCtrl = CellMapper.GetAssociatedObject((CafcCell*)runControl) as global::PlugInRunControl;
           if (runCtrl != null)
           {
               runCtrl.ReadyPlugIns();
@@ -459,7 +459,7 @@ internal partial class Module1
      [return: MarshalAs(UnmanagedType.U1)]
      internal static unsafe bool dyu(CnetmPlugInRunControl* runControl)
     {
-        TpiNet.PlugInRunControl runCtrl = CellMapper.GetAssociatedObject((CafcCell*)runControl) as TpiNet.PlugInRunControl;
+        global::PlugInRunControl runCtrl = CellMapper.GetAssociatedObject((CafcCell*)runControl) as global::PlugInRunControl;
         if (runCtrl != null)
         {
             return runCtrl.ArePlugInsReady();
@@ -469,7 +469,7 @@ internal partial class Module1
 
      internal static unsafe void dyv(CnetmPlugInRunControl* runControl)
      {
-         TpiNet.PlugInRunControl runCtrl = CellMapper.GetAssociatedObject((CafcCell*)runControl) as TpiNet.PlugInRunControl;
+         global::PlugInRunControl runCtrl = CellMapper.GetAssociatedObject((CafcCell*)runControl) as global::PlugInRunControl;
          if (runCtrl != null)
          {
              runCtrl.PostRunCleanUp();
@@ -478,7 +478,7 @@ internal partial class Module1
 
      internal static unsafe void dyw(CnetmPlugInRunControl* runControl)
      {
-         TpiNet.PlugInRunControl runCtrl = CellMapper.GetAssociatedObject((CafcCell*)runControl) as TpiNet.PlugInRunControl;
+         global::PlugInRunControl runCtrl = CellMapper.GetAssociatedObject((CafcCell*)runControl) as global::PlugInRunControl;
          if (runCtrl != null)
          {
              runCtrl.StartPlugInsBefore();
@@ -487,7 +487,7 @@ internal partial class Module1
 
      internal static unsafe void dyx(CnetmPlugInRunControl* runControl)
      {
-         TpiNet.PlugInRunControl runCtrl = CellMapper.GetAssociatedObject((CafcCell*)runControl) as TpiNet.PlugInRunControl;
+         global::PlugInRunControl runCtrl = CellMapper.GetAssociatedObject((CafcCell*)runControl) as global::PlugInRunControl;
          if (runCtrl != null)
          {
              runCtrl.StartPlugInsAfter();
@@ -497,7 +497,7 @@ internal partial class Module1
      [return: MarshalAs(UnmanagedType.U1)]
      internal static unsafe bool dyy(CnetmPlugInRunControl* runControl)
     {
-        TpiNet.PlugInRunControl runCtrl = CellMapper.GetAssociatedObject((CafcCell*)runControl) as TpiNet.PlugInRunControl;
+        global::PlugInRunControl runCtrl = CellMapper.GetAssociatedObject((CafcCell*)runControl) as global::PlugInRunControl;
         if (runCtrl != null)
         {
             return runCtrl.ArePlugInsComplete();
@@ -507,7 +507,7 @@ internal partial class Module1
 
      internal static unsafe void dyz(CnetmPlugInRunControl* runControl)
      {
-         TpiNet.PlugInRunControl runCtrl = CellMapper.GetAssociatedObject((CafcCell*)runControl) as TpiNet.PlugInRunControl;
+         global::PlugInRunControl runCtrl = CellMapper.GetAssociatedObject((CafcCell*)runControl) as global::PlugInRunControl;
          if (runCtrl != null)
          {
              runCtrl.StopPlugIns();
@@ -521,9 +521,9 @@ internal partial class Module1
     internal static unsafe void dzj(CnetmPlugInSaveInfo* saveInfo, int isData) { flp((CafcCompositeCell*)saveInfo, bff, isData); }
     /// <summary>
     /// The window-params pointer is stored at byte offset 124 of the save info, next to the proxy
-    /// cell at 120 that dxd reads.
+    /// cell at 120 that dxd reads; both are 32-bit pointers.
     /// </summary>
-    internal static unsafe CcmWindowParams* dzl(CnetmPlugInSaveInfo* saveInfo) { return *(CcmWindowParams**)((byte*)saveInfo + 124); }
+    internal static unsafe CcmWindowParams* dzl(CnetmPlugInSaveInfo* saveInfo) { return (CcmWindowParams*)*(int*)((byte*)saveInfo + 124); }
     internal static unsafe void dzp(CnetmPlugInInstrumentArray* instruments) { ffo((CafcByteCell*)instruments); }
     internal static unsafe CRuntimeClass* dzq() { return frt(); }
     internal static unsafe void dzw(CnetmSavePlugInData* saveData, CafcArchive* archive) { }

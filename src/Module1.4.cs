@@ -699,7 +699,7 @@ unsafe partial class Module1
     {
         // Returns 1 only when a trigger source exists; drag and drop is reported as unavailable
         // otherwise.
-        if (dkr() is null)
+        if (AfxGetDragDropTriggerProgramMT() is null)
         {
             return 0;
         }
@@ -770,7 +770,7 @@ unsafe partial class Module1
 
     internal static int enw(CcmMeasurementSetup* self)
     {
-        if (dkp() is null)
+        if (AfxGetMeasurementMT() is null)
         {
             return 0;
         }

@@ -740,9 +740,9 @@ internal partial class Module1
     /// </summary>
     internal static void dhx()
     {
-        TekVRAPI.CRemoteAPI cRemoteAPI = new TekVRAPI.CRemoteAPI();
-        cRemoteAPI.TekVSetPreferences("SearchGPIB", "1");
-        cRemoteAPI.TekVStartRmUpdate("gpib");
+        BeltaraVRAPI.CRemoteAPI cRemoteAPI = new BeltaraVRAPI.CRemoteAPI();
+        cRemoteAPI.BeltaraVSetPreferences("SearchGPIB", "1");
+        cRemoteAPI.BeltaraVStartRmUpdate("gpib");
     }
 
     internal static unsafe CRuntimeClass* dhy()

@@ -22,7 +22,7 @@ class NativeInstRef : TpiProxyCell
             }
 
             // Find array instrument
-            CsmSystemModel* pSysModel = AfxGetModuleState()->m_pCurrentSystemModel;
+            CsmSystemModel* pSysModel = Module1.AfxGetModuleState()->m_pCurrentSystemModel;
             if (null == pSysModel)
             {
                 b = true;
@@ -93,7 +93,7 @@ class NativeInstRef : TpiProxyCell
             return;
         }
 
-        CsmSystemModel* pSysModel = AfxGetModuleState()->m_pCurrentSystemModel;
+        CsmSystemModel* pSysModel = Module1.AfxGetModuleState()->m_pCurrentSystemModel;
         if (null == pSysModel)
         {
             CleanUp();
@@ -141,6 +141,7 @@ class NativeInstRef : TpiProxyCell
             RemoveBridgeCell(pBridgeCell);
             m_instrumentArrayBridge = (CnetmAfcBridgeCell*)0;
         }
+        SetIsGarbage(true);
     }
 
     protected override void Dispose([System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool disposing)

@@ -4,8 +4,10 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows.Forms;
 using Zalrotor.LogicAnalyzer.NetComponents;
+using Zalrotor.LogicAnalyzer.TlaPlugInInfra;
+using Zalrotor.LogicAnalyzer.TpiNet;
 
-internal class NetRoot
+internal partial class NetRoot
 {
 	private static PlugInManager m_plugInManager;
 

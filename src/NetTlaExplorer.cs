@@ -6,7 +6,7 @@ using Zalrotor.LogicAnalyzer.Common;
 using Zalrotor.LogicAnalyzer.PlugIn;
 using Zalrotor.LogicAnalyzer.TpiNet;
 
-internal class NetTlaExplorer
+internal partial class NetTlaExplorer
 {
     public unsafe void OnDataSourcePlugInsChanged(object sender, SystemCollectionEventArgs e)
 

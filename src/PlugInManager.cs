@@ -9,7 +9,6 @@ using System.Runtime.InteropServices;
 
 using Zalrotor.LogicAnalyzer;
 using Zalrotor.LogicAnalyzer.Common;
-using Zalrotor.LogicAnalyzer.Triggering;
 
 using Zalrotor.LogicAnalyzer.TpiNet;
 using Zalrotor.LogicAnalyzer.PlugIn;

@@ -1,4 +1,5 @@
 using Zalrotor.LogicAnalyzer.TpiNet;
+using Zalrotor.LogicAnalyzer;
 using Tpi = Zalrotor.LogicAnalyzer.Serial;
 using Zalrotor.LogicAnalyzer.Common;
 using System;
@@ -32,7 +33,7 @@ internal partial class SAModule : Module, ISAModule
     /// PhysicalModule array
     /// </summary>
     /// <returns>IChannelGrouping interface object</returns>
-    public override IChannelGrouping GetChannelGroupingObject()
+    public override unsafe IChannelGrouping GetChannelGroupingObject()
     {
         // A module without a common instrument never builds its channel groupings, so callers get
         // null rather than an empty object.

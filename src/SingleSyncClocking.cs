@@ -2,7 +2,9 @@ using System.Runtime.InteropServices;
 using System;
 using System.Collections.Generic;
 using ATL;
+using Zalrotor.LogicAnalyzer;
 using Zalrotor.LogicAnalyzer.TpiNet;
+using Zalrotor.WinMEF;
 
 /// <summary>
 /// Wraps one single synchronous clock. It relays changes from four native cells as events and keeps

@@ -1,6 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 using Zalrotor.LogicAnalyzer.TpiNet;
+using Zalrotor.WinMEF;
 
 /// <summary>
 /// Groups the single and complex synchronous clock wrappers. Unlike Clocking, both are created

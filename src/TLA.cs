@@ -8,6 +8,7 @@ using System.Runtime.Serialization;
 using System.Runtime.Remoting.Contexts;
 using Zalrotor.LogicAnalyzer.TpiNet;
 using Zalrotor.LogicAnalyzer.Common;
+using static Module1;
 
 /// <summary>
 /// Class used for the TLA run control
@@ -813,7 +814,7 @@ internal partial class AutoDeskewService : TpiProxyCell, IBusDeskewService
 /// <summary>
 /// Creates handles for instances of BusDeskewService
 /// </summary>
-public class BusDeskewServiceHandleFactory
+public partial class BusDeskewServiceHandleFactory
 {
 
 }
@@ -862,7 +863,7 @@ internal class BusDeskewServiceItem
     #endregion // Class Methods
 }
 
-internal class AutoDeskewServiceService : TpiProxyCell, IBusDeskewServiceService
+internal partial class AutoDeskewServiceService : TpiProxyCell, IBusDeskewServiceService
 {
     #region Constructor / Destructor
 

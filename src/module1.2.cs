@@ -1,6 +1,8 @@
 using System;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
+using Zalrotor.LogicAnalyzer.TlaPlugInInfra;
+using Zalrotor.LogicAnalyzer.TpiNet;
 
 internal partial class Module1 {
 // Static Functions
@@ -178,7 +180,7 @@ internal partial class Module1 {
     controlSite = (Microsoft.VisualC.MFC.CWinFormsControlSite*)*(int*)((byte*)pNativeTarget + siteOffset);
     control = null;
     if (controlSite != null) {
-      control = GetWindowsControl(controlSite);
+      control = dky(controlSite);
     }
     ((Zalrotor.LogicAnalyzer.Controls.PolarityButton)control).State = (Zalrotor.LogicAnalyzer.Controls.PolarityButton.PolarityState)nActivity;
 
@@ -188,7 +190,7 @@ internal partial class Module1 {
     controlSite = (Microsoft.VisualC.MFC.CWinFormsControlSite*)*(int*)((byte*)pNativeTarget + siteOffset);
     control = null;
     if (controlSite != null) {
-      control = GetWindowsControl(controlSite);
+      control = dky(controlSite);
     }
     ((Zalrotor.LogicAnalyzer.Controls.PolarityButton)control).Inverse = inverse;
   }
@@ -231,7 +233,7 @@ internal partial class Module1 {
     Microsoft.VisualC.MFC.CWinFormsControlSite* controlSite = (Microsoft.VisualC.MFC.CWinFormsControlSite*)*(int*)((byte*)pNativeTarget + 84);
     System.Windows.Forms.Control control = null;
     if (controlSite != null) {
-      control = GetWindowsControl(controlSite);
+      control = dky(controlSite);
     }
     return (Zalrotor.LogicAnalyzer.NetComponents.DataCompareCtrl)control;
   }
@@ -318,7 +320,7 @@ internal partial class Module1 {
     }
     // If the associated object is not a PlugInProxy, or not a DataSourcePlugIn, the dialog is left
     // without a hosted control.
-    plugIn = (object)(CellMapper.GetAssociatedObject(systemId) as PlugInProxy) as DataSourcePlugIn;
+    plugIn = (object)(CellMapper.GetAssociatedObject((CafcCell*)systemId) as PlugInProxy) as DataSourcePlugIn;
     if (plugIn != null) {
       userControl = plugIn.SystemWindowControl;
       if (userControl != null) {
@@ -357,7 +359,7 @@ internal partial class Module1 {
     if (systemId == 0u) {
       return 1;
     }
-    plugIn = (object)(CellMapper.GetAssociatedObject(systemId) as PlugInProxy) as DataWindowPlugIn;
+    plugIn = (object)(CellMapper.GetAssociatedObject((CafcCell*)systemId) as PlugInProxy) as DataWindowPlugIn;
     if (plugIn != null) {
       userControl = plugIn.SystemWindowControl;
       if (userControl != null) {

@@ -10,7 +10,6 @@ using Zalrotor.LogicAnalyzer.PlugIn;
 using Zalrotor.LogicAnalyzer.NetSystem;
 using Zalrotor.LogicAnalyzer.TpiNet;
 using Zalrotor.LA.SetupWindow;
-using Zalrotor.LA.SetupWindow.TriggerControl;
 
 [Synchronization]
 internal partial class ModuleConfigPlugIn : PlugIn, IModuleConfigPlugIn
@@ -224,12 +223,12 @@ internal partial class ModuleConfigPlugIn : PlugIn, IModuleConfigPlugIn
             finally
             {
                 // The base is always disposed, even if releasing the helpers throws.
-                base.Dispose(e: true);
+                base.Dispose(true);
             }
         }
         else
         {
-            base.Dispose(e: false);
+            base.Dispose(false);
         }
     }
 }
@@ -481,12 +480,12 @@ internal class PhysicalInternalModule : PhysicalModule, IPhysicalInternalModule
             }
             finally
             {
-                base.Dispose(e: true);
+                base.Dispose(true);
             }
         }
         else
         {
-            base.Dispose(e: false);
+            base.Dispose(false);
         }
     }
 }
@@ -805,12 +804,12 @@ internal abstract partial class RecordAccess : TpiProxyCell, IRecordAccess
             }
             finally
             {
-                base.Dispose(e: true);
+                base.Dispose(true);
             }
         }
         else
         {
-            base.Dispose(e: false);
+            base.Dispose(false);
         }
     }
 }
@@ -883,16 +882,16 @@ internal class SampleBit : TpiProxyCell, ISampleBit
             }
             finally
             {
-                base.Dispose(e: true);
+                base.Dispose(true);
             }
         }
         else
         {
-            base.Dispose(e: false);
+            base.Dispose(false);
         }
     }
 }
-internal class ScopeAcquisitionData : AcquisitionData, IScopeAcquisitionData
+internal partial class ScopeAcquisitionData : AcquisitionData, IScopeAcquisitionData
 {
     public ScopeAcquisitionData()
     {
@@ -907,12 +906,12 @@ internal class ScopeAcquisitionData : AcquisitionData, IScopeAcquisitionData
             }
             finally
             {
-                base.Dispose(e: true);
+                base.Dispose(true);
             }
         }
         else
         {
-            base.Dispose(e: false);
+            base.Dispose(false);
         }
     }
 }
@@ -1086,12 +1085,12 @@ internal partial class ScopeRecordAccess : RecordAccess
             }
             finally
             {
-                base.Dispose(e: true);
+                base.Dispose(true);
             }
         }
         else
         {
-            base.Dispose(e: false);
+            base.Dispose(false);
         }
     }
 }
@@ -1205,16 +1204,16 @@ internal partial class TriggerPlugIn : PlugIn, ITriggerPlugIn
             }
             finally
             {
-                base.Dispose(e: true);
+                base.Dispose(true);
             }
         }
         else
         {
-            base.Dispose(e: false);
+            base.Dispose(false);
         }
     }
 }
-internal class PlugInRecord
+internal partial class PlugInRecord
 {
     public IPlugIn Instance;
 

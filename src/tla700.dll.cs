@@ -1,6 +1,9 @@
 using System;
 using System.Diagnostics;
 using System.Runtime.InteropServices;
+using Zalrotor.LogicAnalyzer;
+using Zalrotor.LogicAnalyzer.TpiNet;
+using Zalrotor.WinMEF;
 
 internal partial class Module1
 {
@@ -11,7 +14,7 @@ internal partial class Module1
         // entries from an earlier call.
         CPtrArray* array = (CPtrArray*)((nint)pThisHW + 176);
         CPtrArray_SetSize(array, 0, -1);
-        HWSetup hardwareSetup = GetHardwareSetup(pThisHW);
+        HWSetup hardwareSetup = epp(pThisHW);
         if (hardwareSetup != null)
         {
             HWTimebase[] timebaseProxies = hardwareSetup.TimebaseProxies;
@@ -49,7 +52,7 @@ internal partial class Module1
 
     internal unsafe static void EnableExternalReset(CnetmHWSetup* pThisHW)
     {
-        Zalrotor.LogicAnalyzer.Serial.IHWSetup hardwareSetup = GetIHWSetup(pThisHW);
+        Zalrotor.LogicAnalyzer.Serial.IHWSetup hardwareSetup = epq(pThisHW);
         if ((object)hardwareSetup != null)
         {
             // Only the first timebase's trigger is reset to its defaults. This assumes Timebases
@@ -73,7 +76,7 @@ internal partial class Module1
 
     internal unsafe static CcmInstrument* GetInstrument(CnetmHWSetup* pThisHW)
     {
-        Zalrotor.LogicAnalyzer.Serial.IHWSetup hardwareSetup = GetIHWSetup(pThisHW);
+        Zalrotor.LogicAnalyzer.Serial.IHWSetup hardwareSetup = epq(pThisHW);
         if ((object)hardwareSetup != null)
         {
             Module module = hardwareSetup.ArmTarget as Module;
@@ -89,7 +92,7 @@ internal partial class Module1
     {
         // Polling and programming state only exist on setups that also implement IAppComm. For
         // other setups, or when there is no setup, the set is ignored and the query returns false.
-        Zalrotor.LogicAnalyzer.Serial.IAppComm iAppComm = GetIHWSetup(pThisHW) as Zalrotor.LogicAnalyzer.Serial.IAppComm;
+        Zalrotor.LogicAnalyzer.Serial.IAppComm iAppComm = epq(pThisHW) as Zalrotor.LogicAnalyzer.Serial.IAppComm;
         if (iAppComm != null)
         {
             iAppComm.Poll = enable;
@@ -99,12 +102,12 @@ internal partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal unsafe static bool IsPollEnabled(CnetmHWSetup* pThisHW)
     {
-        return (GetIHWSetup(pThisHW) as Zalrotor.LogicAnalyzer.Serial.IAppComm)?.Poll ?? false;
+        return (epq(pThisHW) as Zalrotor.LogicAnalyzer.Serial.IAppComm)?.Poll ?? false;
     }
 
     internal unsafe static void ClearSignalIn(CnetmHWSetup* pThisHW, int signalNum)
     {
-        Zalrotor.LogicAnalyzer.Serial.IHWSetup hardwareSetup = GetIHWSetup(pThisHW);
+        Zalrotor.LogicAnalyzer.Serial.IHWSetup hardwareSetup = epq(pThisHW);
         if ((object)hardwareSetup != null)
         {
             // signalNum is cut to its low byte before the cast to InternalSignals, so values above
@@ -115,7 +118,7 @@ internal partial class Module1
 
     internal unsafe static void ClearSignalOut(CnetmHWSetup* pThisHW, int signalNum)
     {
-        Zalrotor.LogicAnalyzer.Serial.IHWSetup hardwareSetup = GetIHWSetup(pThisHW);
+        Zalrotor.LogicAnalyzer.Serial.IHWSetup hardwareSetup = epq(pThisHW);
         if ((object)hardwareSetup != null)
         {
             hardwareSetup.ClearSignalOut((Zalrotor.LogicAnalyzer.Serial.InternalSignals)((byte)signalNum));
@@ -125,7 +128,7 @@ internal partial class Module1
     internal unsafe static int IsProgrammed(CnetmHWSetup* pThisHW)
     {
         int result = 0;
-        Zalrotor.LogicAnalyzer.Serial.IAppComm iAppComm = GetIHWSetup(pThisHW) as Zalrotor.LogicAnalyzer.Serial.IAppComm;
+        Zalrotor.LogicAnalyzer.Serial.IAppComm iAppComm = epq(pThisHW) as Zalrotor.LogicAnalyzer.Serial.IAppComm;
         // A setup counts as programmed only when it is an IAppComm and its hardware setup is not
         // dirty. A missing setup reads as not programmed (0).
         if (iAppComm != null && !((Zalrotor.LogicAnalyzer.TpiNet.IHWSetupDirty)iAppComm).HardwareSetupDirty)
@@ -137,7 +140,7 @@ internal partial class Module1
 
     internal unsafe static void SetProgrammed(CnetmHWSetup* pThisHW, int programmed)
     {
-        Zalrotor.LogicAnalyzer.Serial.IAppComm iAppComm = GetIHWSetup(pThisHW) as Zalrotor.LogicAnalyzer.Serial.IAppComm;
+        Zalrotor.LogicAnalyzer.Serial.IAppComm iAppComm = epq(pThisHW) as Zalrotor.LogicAnalyzer.Serial.IAppComm;
         if (iAppComm != null)
         {
             // This is the reverse of IsProgrammed: any non-zero value clears the dirty flag, and 0
@@ -149,22 +152,22 @@ internal partial class Module1
 
     internal unsafe static void PreSendSetupToHW(CnetmHWSetup* pThisHW)
     {
-        (GetIHWSetup(pThisHW) as Zalrotor.LogicAnalyzer.Serial.IAppComm)?.PreSendSetupToHW();
+        (epq(pThisHW) as Zalrotor.LogicAnalyzer.Serial.IAppComm)?.PreSendSetupToHW();
     }
 
     internal unsafe static void SendSetupToHW(CnetmHWSetup* pThisHW)
     {
-        (GetIHWSetup(pThisHW) as Zalrotor.LogicAnalyzer.Serial.IAppComm)?.SendSetupToHW();
+        (epq(pThisHW) as Zalrotor.LogicAnalyzer.Serial.IAppComm)?.SendSetupToHW();
     }
 
     internal unsafe static void PreAcq(CnetmHWSetup* pThisHW)
     {
-        (GetIHWSetup(pThisHW) as Zalrotor.LogicAnalyzer.Serial.IAppComm)?.SetupForAcq();
+        (epq(pThisHW) as Zalrotor.LogicAnalyzer.Serial.IAppComm)?.SetupForAcq();
     }
 
     internal unsafe static void GetStatusSigArm(CnetmHWSetup* pThisHW, int* nSigArm)
     {
-        Zalrotor.LogicAnalyzer.Serial.IAppComm iAppComm = GetIHWSetup(pThisHW) as Zalrotor.LogicAnalyzer.Serial.IAppComm;
+        Zalrotor.LogicAnalyzer.Serial.IAppComm iAppComm = epq(pThisHW) as Zalrotor.LogicAnalyzer.Serial.IAppComm;
         if (iAppComm != null)
         {
             *nSigArm = iAppComm.GetStatusSigArm();
@@ -173,7 +176,7 @@ internal partial class Module1
 
     internal unsafe static void Default(CnetmHWSetup* pThisHW)
     {
-        Zalrotor.LogicAnalyzer.Serial.IHWSetup hardwareSetup = GetIHWSetup(pThisHW);
+        Zalrotor.LogicAnalyzer.Serial.IHWSetup hardwareSetup = epq(pThisHW);
         if ((object)hardwareSetup != null)
         {
             ((Zalrotor.LogicAnalyzer.Common.IDefault)hardwareSetup).Default();
@@ -184,30 +187,30 @@ internal partial class Module1
     internal unsafe static bool UsesExternalReset(CnetmHWSetup* pThisHW)
     {
         // Returns true whenever a managed IHWSetup is linked, whatever its setup holds.
-        return (object)GetIHWSetup(pThisHW) != null;
+        return (object)epq(pThisHW) != null;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
     internal unsafe static bool UsesSignalIn(CnetmHWSetup* pThisHW, int signalNum)
     {
-        return GetIHWSetup(pThisHW)?.UsesSignalIn((Zalrotor.LogicAnalyzer.Serial.InternalSignals)((byte)signalNum)) ?? false;
+        return epq(pThisHW)?.UsesSignalIn((Zalrotor.LogicAnalyzer.Serial.InternalSignals)((byte)signalNum)) ?? false;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
     internal unsafe static bool UsesSignalOut(CnetmHWSetup* pThisHW, int signalNum)
     {
-        return GetIHWSetup(pThisHW)?.UsesSignalOut((Zalrotor.LogicAnalyzer.Serial.InternalSignals)((byte)signalNum)) ?? false;
+        return epq(pThisHW)?.UsesSignalOut((Zalrotor.LogicAnalyzer.Serial.InternalSignals)((byte)signalNum)) ?? false;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
     internal unsafe static bool IsArmTarget(CnetmHWSetup* pThisHW)
     {
-        return (GetIHWSetup(pThisHW) as Zalrotor.LogicAnalyzer.Serial.IAppComm)?.IsArmTarget ?? false;
+        return (epq(pThisHW) as Zalrotor.LogicAnalyzer.Serial.IAppComm)?.IsArmTarget ?? false;
     }
 
     internal unsafe static int Search(CnetmHWSetup* pThisHW, CcmModuleSearch* pSearchDef, int searchForward, long blockSize)
     {
-        HWSetup hardwareSetup = GetHardwareSetup(pThisHW);
+        HWSetup hardwareSetup = epp(pThisHW);
         if (hardwareSetup != null)
         {
             // Native code passes the direction as an int; any non-zero value means forward.
@@ -222,7 +225,7 @@ internal partial class Module1
 
     internal unsafe static SearchStatus SearchWait(CnetmHWSetup* pThisHW, long* sample)
     {
-        HWSetup hardwareSetup = GetHardwareSetup(pThisHW);
+        HWSetup hardwareSetup = epp(pThisHW);
         if (hardwareSetup == null)
         {
             return SearchStatus.SearchFail;
@@ -244,7 +247,7 @@ internal partial class Module1
     internal unsafe static bool IsBusy(CnetmHWSetup* pThisHW)
     {
         bool isBusy = false;
-        HWSetup hardwareSetup = GetHardwareSetup(pThisHW);
+        HWSetup hardwareSetup = epp(pThisHW);
         if (hardwareSetup != null)
         {
             isBusy = hardwareSetup.IsBusy;
@@ -256,7 +259,7 @@ internal partial class Module1
     {
         // The object takes 372 bytes. If the constructor throws, the finally block frees that
         // memory through the unwind helper, so a failed construction does not leak it.
-        CnetmHWTimebase* ptr = (CnetmHWTimebase*)operator_new(372u);
+        CnetmHWTimebase* ptr = (CnetmHWTimebase*)@new(372u);
         bool flag = false;
         CnetmHWTimebase* result;
         try
@@ -268,7 +271,7 @@ internal partial class Module1
         {
             if (!flag)
             {
-                ___CxxCallUnwindDelDtor((delegate*<void*, void>)(&operator_delete), ptr);
+                ___CxxCallUnwindDelDtor((delegate*<void*, void>)(&dbf), ptr);
             }
         }
         return (CObject*)result;
@@ -858,7 +861,7 @@ internal partial class Module1
     {
         // Same pattern as the timebase factory: 616 bytes are allocated, and they are freed if the
         // constructor throws.
-        CnetvLASetupFrame* ptr = (CnetvLASetupFrame*)operator_new(616u);
+        CnetvLASetupFrame* ptr = (CnetvLASetupFrame*)@new(616u);
         bool flag = false;
         CnetvLASetupFrame* result;
         try
@@ -870,7 +873,7 @@ internal partial class Module1
         {
             if (!flag)
             {
-                ___CxxCallUnwindDelDtor((delegate*<void*, void>)(&operator_delete), ptr);
+                ___CxxCallUnwindDelDtor((delegate*<void*, void>)(&dbf), ptr);
             }
         }
         return (CObject*)result;

@@ -1,4 +1,5 @@
 using System;
+using Zalrotor.LogicAnalyzer;
 using System.Diagnostics;
 
 
@@ -11,8 +12,9 @@ namespace ZalrotorLogicAnalyzer
         /// swallowed, so the object can exist with some cells still null.
         /// </summary>
         public unsafe TlaRunControl( CsmSystemModel* system )
-            :base(system->RunControl() )
+            :base( AFC_STATE_PRIORITY )
         {
+            m_pRunControl = system->RunControl();
             try
             {
                 unsafe

@@ -8,7 +8,7 @@ namespace ZalrotorLogicAnalyzer
     /// <summary>
     /// This module provides an interface for access to a TLA window via the cnetm System model
     /// </summary>
-    internal class WaveformWindow : DataWindowExtension, Zalrotor.LogicAnalyzer.TpiNet.IWaveformWindow
+    internal partial class WaveformWindow : DataWindowExtension, Zalrotor.LogicAnalyzer.TpiNet.IWaveformWindow
     {
         #region Construction
 

@@ -62,4 +62,18 @@ internal unsafe partial class Module1
         Marshal.Copy(bytes, 0, (IntPtr)p, bytes.Length);
         return p;
     }
+    // The blocks given back with operator delete; the bump arena does not reuse them.
+    static readonly System.Collections.Generic.HashSet<long> s_deletedBlocks = new System.Collections.Generic.HashSet<long>();
+
+    /// <summary>operator delete: the block is given back; deleting it twice is an error, as on the host's heap.</summary>
+    internal static void delete(void* p)
+    {
+        if (p == null)
+            return;
+        lock (s_arenaLock)
+        {
+            if (!s_deletedBlocks.Add((long)p))
+                throw new InvalidOperationException("block deleted twice");
+        }
+    }
 }

@@ -81,6 +81,23 @@ internal unsafe partial class Module1
         CafcArchive_File(archive).Write(bytes, 0, (int)count);
     }
 
+    /// <summary>CArchive &gt;&gt; LONGLONG: the 8-byte length the host stores before a block of saved data.</summary>
+    internal static long CafcArchive_ReadLength(CafcArchive* archive)
+    {
+        byte[] bytes = new byte[8];
+        int read = CafcArchive_File(archive).Read(bytes, 0, 8);
+        if (read < 8)
+            throw new EndOfStreamException();
+        return BitConverter.ToInt64(bytes, 0);
+    }
+
+    /// <summary>CArchive &lt;&lt; LONGLONG.</summary>
+    internal static void CafcArchive_WriteLength(CafcArchive* archive, long length)
+    {
+        byte[] bytes = BitConverter.GetBytes(length);
+        CafcArchive_File(archive).Write(bytes, 0, 8);
+    }
+
     /// <summary>CArchive::Flush: writes the buffered bytes to the file.</summary>
     internal static void CafcArchive_Flush(CafcArchive* archive)
     {

@@ -128,4 +128,31 @@ internal unsafe partial class Module1
         foreach (IntPtr b in bridges)
             CnetmAfcBridgeCell_Notify((CnetmAfcBridgeCell*)b, reason);
     }
+    /// <summary>A deleted cell: its watchers are no longer told of it.</summary>
+    internal static void CafcCell_DropWatchers(CafcCell* cell)
+    {
+        lock (s_cellWatchers)
+            s_cellWatchers.Remove((System.IntPtr)cell);
+    }
+}
+
+internal unsafe partial class Module1
+{
+    // The CString each cell hands out for its name, by cell.
+    static readonly Dictionary<IntPtr, IntPtr> s_cellNames = new Dictionary<IntPtr, IntPtr>();
+
+    /// <summary>CafcCell::GetName: the cell's string as a CString slot kept for the cell.</summary>
+    internal static ATL.i* fdn(CafcCell* cell)
+    {
+        string value = CafcCell_GetString(cell) ?? "";
+        lock (s_cellNames)
+        {
+            if (!s_cellNames.TryGetValue((IntPtr)cell, out IntPtr slot))
+                s_cellNames[(IntPtr)cell] = slot = (IntPtr)@new(4);
+            sbyte* current = (sbyte*)*(int*)slot;
+            if (current == null || new string(current) != value)
+                CString_Set((void*)slot, value);
+            return (ATL.i*)slot;
+        }
+    }
 }

@@ -17,6 +17,19 @@ public unsafe struct CcmSymbolTable
     [FieldOffset(28)] public int default_radix;
     [FieldOffset(32)] internal int m_nUnloadLocks;
     [FieldOffset(120)] internal int m_pszFileName;
+
+    /// <summary>How a symbol name is matched in a lookup by name.</summary>
+    public enum MatchType
+    {
+        exact,
+        startWith,
+        contains,
+    }
+
+    /// <summary>Which symbol a value-to-symbol lookup returns.</summary>
+    public enum ValToSymLookupType
+    {
+    }
 }
 
 internal unsafe partial class Module1

@@ -5,16 +5,33 @@ using System.Runtime.InteropServices;
 /// <summary>
 /// The layout Module1.cs reads: +40 the list of cells the bridge is listed on (a CObList), +88 the
 /// bridged cell, +92 the reason of the change being delivered. The stand-in adds +84 the priority
-/// and +96 the GCHandle of the managed proxy.
+/// and +96 the GCHandle of the managed proxy, +104 the aux-interface change bits (camValueBits) of
+/// the change being delivered.
 /// </summary>
-[StructLayout(LayoutKind.Explicit, Size = 104)]
+[StructLayout(LayoutKind.Explicit, Size = 112)]
 public unsafe struct CnetmAfcBridgeCell
 {
     [FieldOffset(40)] internal CObList m_listedCells;
     [FieldOffset(84)] internal int m_priority;
     [FieldOffset(88)] internal int m_pCell;
     [FieldOffset(92)] internal int m_reasons;
+    /// <summary>The same word seen as the event mask of a system-model notification.</summary>
+    [FieldOffset(92)] internal TlaObjects.EventType m_eventMask;
     [FieldOffset(96)] internal IntPtr m_proxy;
+    [FieldOffset(104)] internal int m_auxMask;
+
+    /// <summary>The aux-interface bits (camValueBits) of the change being delivered.</summary>
+    public camValueBits auxIFMask()
+    {
+        return (camValueBits)m_auxMask;
+    }
+
+    /// <summary>The hint of a change to a bridged tree node: 1 text, 4 selection, 8 focus, 16 checked.</summary>
+    public uint GetTreeNodeUpdate()
+    {
+        fixed (CnetmAfcBridgeCell* self = &this)
+            return Module1.ddu(self);
+    }
 }
 
 /// <summary>MFC's CObList: +4 head node, +8 tail node, +12 count; a node is next, prev, data.</summary>
@@ -28,6 +45,9 @@ public unsafe struct CObList
 
 internal unsafe partial class Module1
 {
+    /// <summary>The priority the managed proxies watch their cells with (the bridge's AFC_STATE_PRIORITY).</summary>
+    internal const int AFC_STATE_PRIORITY = TpiProxyCell.AFC_STATE_PRIORITY;
+
     /// <summary>Lists the bridge on the cell; the proxy's Update is called on each change.</summary>
     internal static CnetmAfcBridgeCell* ConstructCnetmAfcBridgeCell(CnetmAfcBridgeCell* _this, CafcCell* cell, int priority, TpiProxyCell proxy)
     {
@@ -102,11 +122,86 @@ internal unsafe partial class Module1
 
 }
 
+internal unsafe partial class Module1
+{
+    /// <summary>
+    /// Tells each bridge cell watching the cell of a change on an aux interface (an element set,
+    /// an element, a data source); the bits are at bridge+104 while the proxy's Update runs.
+    /// </summary>
+    internal static void CafcCell_NotifyAuxWatchers(CafcCell* cell, camValueBits changed)
+    {
+        IntPtr[] bridges;
+        lock (s_cellWatchers)
+        {
+            if (!s_cellWatchers.TryGetValue((IntPtr)cell, out System.Collections.Generic.List<IntPtr> list))
+                return;
+            bridges = list.ToArray();
+        }
+        foreach (IntPtr b in bridges)
+        {
+            CnetmAfcBridgeCell* bridge = (CnetmAfcBridgeCell*)b;
+            bridge->m_auxMask = (int)changed;
+            try
+            {
+                CnetmAfcBridgeCell_Notify(bridge, AfcChangeReason.AFC_AFTER_FIELD_EDIT);
+            }
+            finally
+            {
+                bridge->m_auxMask = 0;
+            }
+        }
+    }
+}
+
 /// <summary>The reason of the change on the bridged cell being delivered.</summary>
 internal static unsafe class CAfcUpdating
 {
     internal static AfcChangeReason GetReason(CnetmAfcBridgeCell* bridgeCell)
     {
         return (AfcChangeReason)bridgeCell->m_reasons;
+    }
+}
+
+internal static unsafe partial class AFCAPICLR
+{
+    /// <summary>The state bits of the change the bridge cell is delivering.</summary>
+    internal static uint GetBridgeCellState(CnetmAfcBridgeCell* pBridge)
+    {
+        return Module1.ddu(pBridge);
+    }
+}
+
+internal unsafe partial class Module1
+{
+    // The hint given with the change being delivered, by cell.
+    static readonly System.Collections.Generic.Dictionary<int, uint> s_changeHints = new System.Collections.Generic.Dictionary<int, uint>();
+
+    /// <summary>Tells the watchers of a change that carries a hint (what part of the cell changed).</summary>
+    internal static void CafcCell_NotifyWatchers(CafcCell* cell, AfcChangeReason reason, uint hint)
+    {
+        lock (s_changeHints)
+            s_changeHints[(int)cell] = hint;
+        try
+        {
+            CafcCell_NotifyWatchers(cell, reason);
+        }
+        finally
+        {
+            lock (s_changeHints)
+                s_changeHints.Remove((int)cell);
+        }
+    }
+
+    /// <summary>CAfcUpdating::GetHint: the hint of the change being delivered on the cell (0 for none).</summary>
+    internal static uint fev(uint reasons, int pCell)
+    {
+        lock (s_changeHints)
+            return s_changeHints.TryGetValue(pCell, out uint hint) ? hint : 0u;
+    }
+
+    /// <summary>CAfcUpdating::GetReason: the reason of the change being delivered.</summary>
+    internal static AfcChangeReason feu(uint reasons, int pCell)
+    {
+        return (AfcChangeReason)reasons;
     }
 }

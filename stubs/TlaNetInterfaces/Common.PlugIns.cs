@@ -14,12 +14,13 @@ namespace Zalrotor.LogicAnalyzer.Common
     {
         Acquired,
         Live,
-        Pod1,
         PseudoLive,
         Sample,
         State,
         TimeBase,
         Timing,
+        // The first pod's data is the module's main time base: one value under two names.
+        Pod1 = TimeBase,
     }
 
     public class RunStateEventArgs : EventArgs
@@ -41,17 +42,37 @@ namespace Zalrotor.LogicAnalyzer.Common
 
     public class SystemCollectionEventArgs : EventArgs
     {
+        private object m_element;
+        private bool m_isElementAdded;
+
+        public SystemCollectionEventArgs(object element, bool isElementAdded)
+        {
+            m_element = element;
+            m_isElementAdded = isElementAdded;
+        }
+
+        public object Element
+        {
+            get { return m_element; }
+        }
+
+        public bool IsElementAdded
+        {
+            get { return m_isElementAdded; }
+        }
     }
 
     public interface IDataSource
     {
         string UserName { get; }
+        bool IsReadOnlySetup { get; }
         event EventHandler UserNameChanged;
     }
 
     public interface IDataWindow
     {
         string UserName { get; }
+        IDataSource[] GetDataSources();
         event EventHandler UserNameChanged;
     }
 

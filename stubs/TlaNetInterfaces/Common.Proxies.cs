@@ -4,5 +4,9 @@ namespace Zalrotor.LogicAnalyzer.Common
 {
     public interface IChannelGroup
     {
+        string Name { get; set; }
+        string BitsAssigned { get; set; }
+        decimal TimeOffset { get; set; }
+        event ObjectEventHandler TimeOffsetChanged;
     }
 }

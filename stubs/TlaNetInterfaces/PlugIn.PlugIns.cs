@@ -62,6 +62,8 @@ namespace Zalrotor.LogicAnalyzer.PlugIn
         string UserName { get; set; }
         IDataSource[] GetDataSources();
         event EventHandler UserNameChanged;
+        bool IsValid { get; }
+        event EventHandler ValidityChanged;
     }
 
     public interface IImportExportPlugIn : IPlugIn

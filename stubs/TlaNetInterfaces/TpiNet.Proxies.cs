@@ -28,6 +28,13 @@ namespace Zalrotor.LogicAnalyzer.TpiNet
         Decimal,
         Ascii,
         SRecord,
+        Symbol,
+        GROUPRADIX_BINARY = Binary,
+        GROUPRADIX_OCTAL = Octal,
+        GROUPRADIX_HEX = Hex,
+        GROUPRADIX_DECIMAL = Decimal,
+        GROUPRADIX_ASCII = Ascii,
+        GROUPRADIX_SYMBOL = Symbol,
     }
 
     public interface ISymbolFile
@@ -127,6 +134,7 @@ namespace Zalrotor.LogicAnalyzer.TpiNet
 
     public interface IModule
     {
+        Zalrotor.LogicAnalyzer.Common.IPhysicalModule[] PhysicalModuleArray { get; }
     }
 
     public interface IFilter
@@ -136,6 +144,8 @@ namespace Zalrotor.LogicAnalyzer.TpiNet
     /// <summary>The data a search runs over; its values are named by the search engine's callers.</summary>
     public enum SearchDataSet
     {
+        Live,
+        PseudoLive,
     }
 
     public interface ITlaMainframe
@@ -152,6 +162,8 @@ namespace Zalrotor.LogicAnalyzer.TpiNet
 
     public interface IChannelCell
     {
+        string Name { get; set; }
+        string HwName { get; }
     }
 
     public interface IGroupCardItem
@@ -175,7 +187,16 @@ namespace Zalrotor.LogicAnalyzer.TpiNet
     {
         private int m_resetDepth;
 
-        public event System.Collections.Specialized.NotifyCollectionChangedEventHandler CollectionChanged;
+        private System.Collections.Specialized.NotifyCollectionChangedEventHandler m_untypedCollectionChanged;
+
+        /// <summary>Each change is told with arguments typed by the element type.</summary>
+        public event NotifyCollectionChangedEventHandler<T> CollectionChanged;
+
+        event System.Collections.Specialized.NotifyCollectionChangedEventHandler System.Collections.Specialized.INotifyCollectionChanged.CollectionChanged
+        {
+            add { m_untypedCollectionChanged += value; }
+            remove { m_untypedCollectionChanged -= value; }
+        }
 
         public void BeginReset()
         {
@@ -185,46 +206,57 @@ namespace Zalrotor.LogicAnalyzer.TpiNet
         public void EndReset()
         {
             if (--m_resetDepth == 0)
-                OnCollectionChanged(new System.Collections.Specialized.NotifyCollectionChangedEventArgs(System.Collections.Specialized.NotifyCollectionChangedAction.Reset));
+                OnCollectionChanged(new NotifyCollectionChangedEventArgs<T>(System.Collections.Specialized.NotifyCollectionChangedAction.Reset));
         }
 
         protected override void InsertItem(int index, T item)
         {
             base.InsertItem(index, item);
-            OnCollectionChanged(new System.Collections.Specialized.NotifyCollectionChangedEventArgs(System.Collections.Specialized.NotifyCollectionChangedAction.Add, item, index));
+            OnCollectionChanged(new NotifyCollectionChangedEventArgs<T>(System.Collections.Specialized.NotifyCollectionChangedAction.Add, item, index));
         }
 
         protected override void RemoveItem(int index)
         {
             T item = this[index];
             base.RemoveItem(index);
-            OnCollectionChanged(new System.Collections.Specialized.NotifyCollectionChangedEventArgs(System.Collections.Specialized.NotifyCollectionChangedAction.Remove, item, index));
+            OnCollectionChanged(new NotifyCollectionChangedEventArgs<T>(System.Collections.Specialized.NotifyCollectionChangedAction.Remove, item, index));
         }
 
         protected override void SetItem(int index, T item)
         {
             T old = this[index];
             base.SetItem(index, item);
-            OnCollectionChanged(new System.Collections.Specialized.NotifyCollectionChangedEventArgs(System.Collections.Specialized.NotifyCollectionChangedAction.Replace, item, old, index));
+            OnCollectionChanged(new NotifyCollectionChangedEventArgs<T>(System.Collections.Specialized.NotifyCollectionChangedAction.Replace, item, old, index));
         }
 
         protected override void ClearItems()
         {
             base.ClearItems();
-            OnCollectionChanged(new System.Collections.Specialized.NotifyCollectionChangedEventArgs(System.Collections.Specialized.NotifyCollectionChangedAction.Reset));
+            OnCollectionChanged(new NotifyCollectionChangedEventArgs<T>(System.Collections.Specialized.NotifyCollectionChangedAction.Reset));
         }
 
         /// <summary>Inside a reset bracket single changes are not told.</summary>
-        protected virtual void OnCollectionChanged(System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
+        protected virtual void OnCollectionChanged(NotifyCollectionChangedEventArgs<T> e)
         {
             if (m_resetDepth > 0)
                 return;
             CollectionChanged?.Invoke(this, e);
+            m_untypedCollectionChanged?.Invoke(this, e);
         }
     }
 
     public interface IChannelTreeNode
     {
+        string Text { get; }
+        bool IsSelected { get; }
+        bool HasFocus { get; }
+        bool IsChecked { get; }
+        bool IsChannelCell { get; }
+        object NodeObject { get; }
+        ObservableCollection<IChannelTreeNode> SubNodes { get; }
+        event EventHandler SelectedChanged;
+        event EventHandler FocusChanged;
+        event EventHandler CheckedChanged;
     }
 
     #endregion

@@ -57,6 +57,8 @@ public unsafe class PlugInTests
         public IDataSource[] GetDataSources() => new IDataSource[0];
         public event EventHandler UserNameChanged;
         public void Rename() => UserNameChanged?.Invoke(this, EventArgs.Empty);
+        public bool IsValid => true;
+        public event EventHandler ValidityChanged { add { } remove { } }
     }
 
     class FakeStatus : IDetailedStatus

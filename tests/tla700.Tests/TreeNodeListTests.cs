@@ -5,40 +5,34 @@ using System.Linq;
 using Xunit;
 using Zalrotor.LogicAnalyzer.TpiNet;
 
+// The sampler's channel tree as the program builds it: an LATreeNode on the native root node,
+// kept in line with the native children through its link cell when the host notifies a change.
 public unsafe class TreeNodeListTests
 {
-    // The smallest concrete list: each node owns the managed mirrors of its native children.
-    class Node : TreeNodeList, IChannelTreeNode
-    {
-        Guid m_id;
-        public Node(CjmSignalSamplerTreeNode* pNode)
-        {
-            m_pUnmanagedCollection = (TpiTrackVectorCell*)pNode;
-            m_id = *(Guid*)pNode->GetID_ptr();
-            m_ownsChildren = true;
-            Initialize();
-        }
-        public ObservableCollection<IChannelTreeNode> SubNodes { get { return m_pManagedCollection; } }
-        public Guid ID { get { return m_id; } }
-        protected override IChannelTreeNode CreateManagedItem(CjmSignalSamplerTreeNode* pNode) { return new Node(pNode); }
-        protected override CjmSignalSamplerTreeNode* GetUnmanagedItem(IChannelTreeNode item) { return (CjmSignalSamplerTreeNode*)((Node)item).m_pUnmanagedCollection; }
-        protected override ref Guid GetManagedID(IChannelTreeNode item) { return ref ((Node)item).m_id; }
-        protected override _GUID* GetUnmanagedID(CjmSignalSamplerTreeNode* pNode) { return pNode->GetID_ptr(); }
-    }
-
     static CjmSignalSamplerTreeNode* NewNode(CjmSignalSamplerTreeNode* parent)
     {
         CjmSignalSamplerTreeNode* pNode = Module1.NativeNew<CjmSignalSamplerTreeNode>();
         *(Guid*)pNode->GetID_ptr() = Guid.NewGuid();
         if (parent != null)
-            Module1.TpiTrackVectorCell_Add((TpiTrackVectorCell*)parent, pNode);
+            Module1.TpiTrackVectorCell_Add(&parent->m_children, pNode);
         return pNode;
+    }
+
+    // The host tells the watchers of the child vector that it changed.
+    static void Notify(CjmSignalSamplerTreeNode* parent)
+    {
+        Module1.CafcCell_NotifyWatchers((CafcCell*)&parent->m_children, AfcChangeReason.AFC_AFTER_FIELD_EDIT);
     }
 
     static Guid[] NativeIDs(CjmSignalSamplerTreeNode* parent)
     {
-        TpiTrackVectorCell* vector = (TpiTrackVectorCell*)parent;
+        TpiTrackVectorCell* vector = &parent->m_children;
         return Enumerable.Range(0, vector->Count()).Select(i => *(Guid*)((CjmSignalSamplerTreeNode*)vector->GetAt(i))->GetID_ptr()).ToArray();
+    }
+
+    static Guid[] ManagedIDs(LATreeNode node)
+    {
+        return node.SubNodes.Select(n => ((LATreeNode)n).GetID()).ToArray();
     }
 
     [Fact]
@@ -46,15 +40,18 @@ public unsafe class TreeNodeListTests
     {
         CjmSignalSamplerTreeNode* root = NewNode(null);
         NewNode(root);
-        Node node = new Node(root);
-        var changes = new List<NotifyCollectionChangedAction>();
-        node.SubNodes.CollectionChanged += (s, e) => changes.Add(e.Action);
+        using (LATreeNode node = new LATreeNode(root, null))
+        {
+            var changes = new List<NotifyCollectionChangedAction>();
+            node.SubNodes.CollectionChanged += (s, e) => changes.Add(e.Action);
 
-        NewNode(root);
-        node.UpdateManaged();
+            NewNode(root);
+            Notify(root);
 
-        Assert.Equal(NotifyCollectionChangedAction.Add, Assert.Single(changes));
-        Assert.Equal(NativeIDs(root), node.SubNodes.Select(n => ((Node)n).ID));
+            Assert.Equal(NotifyCollectionChangedAction.Add, Assert.Single(changes));
+            Assert.Equal(NativeIDs(root), ManagedIDs(node));
+            Assert.True(node.HasChildren);
+        }
     }
 
     [Fact]
@@ -63,34 +60,48 @@ public unsafe class TreeNodeListTests
         CjmSignalSamplerTreeNode* root = NewNode(null);
         NewNode(root);
         NewNode(root);
-        Node node = new Node(root);
-        Node removed = (Node)node.SubNodes[0];
-        var changes = new List<NotifyCollectionChangedAction>();
-        node.SubNodes.CollectionChanged += (s, e) => changes.Add(e.Action);
+        using (LATreeNode node = new LATreeNode(root, null))
+        {
+            LATreeNode removed = (LATreeNode)node.SubNodes[0];
+            var changes = new List<NotifyCollectionChangedAction>();
+            node.SubNodes.CollectionChanged += (s, e) => changes.Add(e.Action);
 
-        Module1.TpiTrackVectorCell_RemoveAt((TpiTrackVectorCell*)root, 0);
-        NewNode(root);
-        NewNode(root);
-        node.UpdateManaged();
+            Module1.TpiTrackVectorCell_RemoveAt(&root->m_children, 0);
+            NewNode(root);
+            NewNode(root);
+            Notify(root);
 
-        Assert.Equal(NotifyCollectionChangedAction.Reset, Assert.Single(changes));
-        Assert.Equal(NativeIDs(root), node.SubNodes.Select(n => ((Node)n).ID));
-        Assert.True(removed.IsGarbage);
+            Assert.Equal(NotifyCollectionChangedAction.Reset, Assert.Single(changes));
+            Assert.Equal(NativeIDs(root), ManagedIDs(node));
+            Assert.True(removed.IsGarbage);
+        }
     }
 
     [Fact]
-    public void ResetFlagRebuildsEveryOwnedNode()
+    public void ResetFlagRebuildsEveryOwnedNodeAndItsSubtree()
     {
         CjmSignalSamplerTreeNode* root = NewNode(null);
-        NewNode(root);
-        Node node = new Node(root);
-        Node before = (Node)node.SubNodes[0];
+        CjmSignalSamplerTreeNode* child = NewNode(root);
+        NewNode(child);
+        using (LATreeNode node = new LATreeNode(root, null))
+        {
+            LATreeNode before = (LATreeNode)node.SubNodes[0];
+            Assert.Equal(NativeIDs(child), ManagedIDs(before));
 
-        Module1.TpiTrackVectorCell_SetUpdateFlags((TpiTrackVectorCell*)root, TpiTrackVectorCell.UpdateReset);
-        node.UpdateManaged();
+            Module1.TpiTrackVectorCell_SetUpdateFlags(&root->m_children, TpiTrackVectorCell.UpdateReset);
+            Notify(root);
 
-        Assert.True(before.IsGarbage);
-        Assert.NotSame(before, node.SubNodes[0]);
-        Assert.Equal(NativeIDs(root), node.SubNodes.Select(n => ((Node)n).ID));
+            Assert.True(before.IsGarbage);
+            LATreeNode after = (LATreeNode)node.SubNodes[0];
+            Assert.NotSame(before, after);
+            Assert.Equal(NativeIDs(root), ManagedIDs(node));
+            // The rebuilt child mirrors its own children, and a disposed node no longer follows the host.
+            Assert.Equal(NativeIDs(child), ManagedIDs(after));
+            int count = before.SubNodes.Count;
+            NewNode(child);
+            Notify(child);
+            Assert.Equal(NativeIDs(child), ManagedIDs(after));
+            Assert.Equal(count, before.SubNodes.Count);
+        }
     }
 }

@@ -1,9 +1,7 @@
 using Zalrotor.LogicAnalyzer.TpiNet;
 using Zalrotor.LogicAnalyzer.Common;
 
-using Beltara.Diagnostics;
 
-using TlaSdkDataModel;
 
 namespace Zalrotor.LA
 {

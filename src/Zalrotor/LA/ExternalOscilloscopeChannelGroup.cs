@@ -2,14 +2,9 @@ using System;
 using System.Collections;
 using Zalrotor.LogicAnalyzer.Common;
 using Zalrotor.LogicAnalyzer.TpiNet;
-using Zalrotor.LogicAnalyzer.TpiControl.SharedServices;
 using System.Runtime.Remoting;
-using Zalrotor.LogicAnalyzer.TpiControl.BinaryFormat;
-using Zalrotor.LogicAnalyzer.TpiControl; 
 
-using Beltara.Diagnostics; 
 
-using TlaSdkDataModel; 
 
 namespace Zalrotor.LA
 {

@@ -1,11 +1,8 @@
 using System;
-using Zalrotor.Diagnostics; 
-using Beltara.Diagnostics;
 
 using Zalrotor.LogicAnalyzer.Common; 
 using Zalrotor.LogicAnalyzer.TpiNet;
 
-using TlaSdkDataModel;
 
 namespace Zalrotor.LA 
 {

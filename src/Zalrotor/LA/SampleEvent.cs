@@ -1,14 +1,12 @@
 using Zalrotor.LogicAnalyzer.TpiNet;
 using Zalrotor.LogicAnalyzer.Common;
 
-using Beltara.Diagnostics;
 
-using TlaSdkDataModel;
 
 namespace Zalrotor.LA
 {
     [System.Runtime.Remoting.Contexts.Synchronization]
-    unsafe internal class SampleEvent : SearchEvent, ISampleEvent
+    unsafe internal partial class SampleEvent : SearchEvent, ISampleEvent
     {
         #region Public Methods
 

@@ -2,8 +2,7 @@ using System.Collections;
 using System.Windows.Forms; 
 using Zalrotor.LogicAnalyzer.TpiNet; 
 using Zalrotor.LogicAnalyzer.Common; 
-using Beltara.Diagnostics;
-using TlaSdkDataModel;
+using Zalrotor.LogicAnalyzer;
 
 namespace Zalrotor.LA 
 { 

@@ -1,10 +1,7 @@
 using Zalrotor.LogicAnalyzer.TpiNet;
 using Zalrotor.LogicAnalyzer.Common;
-using Zalrotor.LogicAnalyzer.TpiControl.SharedServices;
 
-using Beltara.Diagnostics;
 
-using TlaSdkDataModel;
 
 namespace Zalrotor.LA
 {

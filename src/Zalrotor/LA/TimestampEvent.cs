@@ -1,14 +1,12 @@
 using Zalrotor.LogicAnalyzer.TpiNet;
 using Zalrotor.LogicAnalyzer.Common;
 
-using Beltara.Diagnostics;
 
-using TlaSdkDataModel;
 
 namespace Zalrotor.LA
 {
     [System.Runtime.Remoting.Contexts.Synchronization]
-    unsafe internal class TimestampEvent : SearchEvent, ITimestampEvent
+    unsafe internal partial class TimestampEvent : SearchEvent, ITimestampEvent
     {
         #region Public Methods
 

@@ -1,6 +1,7 @@
 using System;
 using System.Runtime.Remoting.Contexts;
 using Zalrotor.LogicAnalyzer.TpiNet;
+using Zalrotor.LogicAnalyzer.Common;
 
 namespace Zalrotor.LogicAnalyzer
 {
@@ -15,7 +16,7 @@ namespace Zalrotor.LogicAnalyzer
 		/// The bridge cell is added before the null check, so even a record with no channel holds
 		/// one and must be disposed.
 		/// </summary>
-		public unsafe BusScopeChannelRecord(BusScopeAcquisitionData acqData, CsmBusScopeLAChannel* pChannel) : base(*AFC_STATE_PRIORITY)
+		public unsafe BusScopeChannelRecord(BusScopeAcquisitionData acqData, CsmBusScopeLAChannel* pChannel) : base(AFC_STATE_PRIORITY)
 		{
 			Boolean parameterValidity = false;
 
@@ -26,7 +27,7 @@ namespace Zalrotor.LogicAnalyzer
 				// Dereferences the run control without a null check, so the constructor needs a
 				// live run control.
 				CsmBusScopeSetupParams* pSetupParams = (BusScopeService.GetBusScopeRunControl())->pAFCBusScopeSetupParams;
-				m_RunControlBridgeCell = AddBridgeCell((CafcCell*)pSetupParams, *AFC_STATE_PRIORITY);
+				m_RunControlBridgeCell = AddBridgeCell((CafcCell*)pSetupParams, AFC_STATE_PRIORITY);
 				if (pChannel == null)
 				{
 					parameterValidity = true;
@@ -113,8 +114,8 @@ namespace Zalrotor.LogicAnalyzer
                         if ((count >= 0) && ((start + count) <= samplesPerRow))
                         {
                             // Cells within a row lie rowsPerChannel values apart; the walk starts
-                            // at the row's first cell and steps by that stride each time.
-                            Int32 *pData = (Int32*)pPatternData->GetPointerXY(row,0);
+                            // at the row's cell for sample start and steps by that stride each time.
+                            Int32 *pData = (Int32*)pPatternData->GetPointerXY(row + rowsPerChannel * start,0);
                             Int32[] data = new Int32[count];
                             for (Int32 i = 0; i < count; i++)
                             {
@@ -171,9 +172,9 @@ namespace Zalrotor.LogicAnalyzer
                         if ((count >= 0) && ((start + count) <= rowsPerChannel))
                         {
                             // A column is stored contiguously: column col begins at offset
-                            // rowsPerChannel * col, and values are read with stride 1. Example:
-                            // 200 rows, col 3 starts at cell 600.
-                            Int32 *pData = (Int32*)pPatternData->GetPointerXY(rowsPerChannel * col,0);
+                            // rowsPerChannel * col, and values are read with stride 1 from row
+                            // start. Example: 200 rows, col 3, start 5 begins at cell 605.
+                            Int32 *pData = (Int32*)pPatternData->GetPointerXY(rowsPerChannel * col + start,0);
                             Int32[] data = new Int32[count];
                             for (Int32 i = 0; i < count; i++)
                             {

@@ -1,8 +1,8 @@
 using System;
 using System.Runtime.InteropServices;
 
-using Zalrotor.LogicAnalyzer.Clocking;
 using Zalrotor.LogicAnalyzer.TpiNet;
+using Zalrotor.WinMEF;
 
 namespace Zalrotor.LogicAnalyzer
 {

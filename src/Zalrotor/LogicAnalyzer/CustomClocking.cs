@@ -1,16 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
-using CafcIF;
-using Beltara.SystemSoftware.CoreServices.NetUnmanagedInterface.Unsafe;
 
 using Zalrotor.LogicAnalyzer;
-using Zalrotor.LogicAnalyzer.Clocking;
 using Zalrotor.LogicAnalyzer.TpiNet;
+using Zalrotor.WinMEF;
 
 namespace Zalrotor.LogicAnalyzer
 {
-    internal class CustomClocking:
+    internal partial class CustomClocking:
         TpiProxyCell,
         Zalrotor.LogicAnalyzer.TpiNet.ICustomClocking
     {

@@ -3,6 +3,9 @@ using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using Zalrotor.LogicAnalyzer.TpiNet;
+using Zalrotor.Gpib.Interop.Tla.Core.ISignalSampler_Interface;
+using Zalrotor.Gpib.Interop.Tla.Core.ITriggerGroupCard_Interface;
+using Zalrotor.WinMEF;
 
 namespace Zalrotor.LogicAnalyzer
 {

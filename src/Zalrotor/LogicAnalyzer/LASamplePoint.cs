@@ -4,6 +4,7 @@ using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Diagnostics.CodeAnalysis;
 using Zalrotor.LogicAnalyzer.TpiNet;
+using Zalrotor.WinMEF;
 
 namespace Zalrotor.LogicAnalyzer
 {
@@ -13,7 +14,7 @@ namespace Zalrotor.LogicAnalyzer
     /// in the Logic Analyzer application.
     /// </summary>
     ///////////////////////////////////////////////////////////////////////////
-    internal class LASamplePoint : TpiProxyCell, ISamplePoint
+    internal partial class LASamplePoint : TpiProxyCell, ISamplePoint
     {
         #region Member Data
 

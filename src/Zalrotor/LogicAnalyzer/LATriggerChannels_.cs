@@ -1,4 +1,5 @@
 using Zalrotor.LogicAnalyzer.TpiNet;
+using Zalrotor.WinMEF;
 using System;
 using System.Linq;
 using System.Runtime.InteropServices;

@@ -4,8 +4,6 @@ using System.Windows.Forms;
 
 using Zalrotor.LogicAnalyzer;
 using Zalrotor.LogicAnalyzer.Common;
-using Zalrotor.LogicAnalyzer.Controls;
-using Zalrotor.LogicAnalyzer.SetupWindow;
 
 namespace Zalrotor.LogicAnalyzer
 {

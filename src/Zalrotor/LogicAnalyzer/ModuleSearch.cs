@@ -3,6 +3,7 @@ using System.Collections;
 using System.Runtime.Remoting.Contexts;
 using Zalrotor.LogicAnalyzer.Common;
 using Zalrotor.LogicAnalyzer.TpiNet;
+using Zalrotor.LA;
 
 namespace Zalrotor.LogicAnalyzer
 {

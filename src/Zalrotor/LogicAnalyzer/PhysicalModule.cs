@@ -10,7 +10,7 @@ namespace Zalrotor.LogicAnalyzer
     /// <summary>
     /// Base class of all application modules.
     /// </summary>
-    internal class PhysicalModule : 
+    internal partial class PhysicalModule : 
         TpiProxyCell,
         IPhysicalModule
     {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using Zalrotor.LogicAnalyzer.TpiNet;
+using Zalrotor.WinMEF;
 
 namespace Zalrotor.LogicAnalyzer
 {

@@ -14,7 +14,7 @@ namespace Zalrotor.LogicAnalyzer
     /// </summary>
     ///
     //////////////////////////////////////////////////////////////////////////////////
-    internal class SamplerThumbnailCell : GridCell, ISamplerThumbnailCell
+    internal partial class SamplerThumbnailCell : GridCell, ISamplerThumbnailCell
     {
         #region Member Data
 

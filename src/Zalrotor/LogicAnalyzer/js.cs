@@ -294,6 +294,7 @@ namespace Zalrotor.LogicAnalyzer
     using System.Runtime.InteropServices;
     using System.Text;
     using Zalrotor.LogicAnalyzer.TpiNet;
+    using Zalrotor.WinMEF;
 
     internal partial class LAGroupCard : GroupCardItemCollection, IGroupCard
     {

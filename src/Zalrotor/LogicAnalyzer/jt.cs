@@ -306,6 +306,7 @@ namespace Zalrotor.LogicAnalyzer
     using System;
     using System.Diagnostics.CodeAnalysis;
     using Zalrotor.LogicAnalyzer.TpiNet;
+    using Zalrotor.WinMEF;
 
     internal partial class LAChannelGrid : GridRowCollection, IChannelGrid
     {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Zalrotor.LogicAnalyzer;
 using Zalrotor.LogicAnalyzer.TpiNet;
 
 namespace Zalrotor.WinMEF

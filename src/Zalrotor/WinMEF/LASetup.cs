@@ -4,7 +4,9 @@ using System.Collections.Generic;
 using System.Security.Permissions;
 using System.Windows.Forms;
 using Zalrotor.Win32;
+using Zalrotor.LogicAnalyzer;
 using Zalrotor.LogicAnalyzer.TpiNet;
+using Zalrotor.Gpib.Interop.Tla.Core.ISignalSampler_Interface;
 using Zalrotor.WinMEF;
 
 namespace Zalrotor.WinMEF

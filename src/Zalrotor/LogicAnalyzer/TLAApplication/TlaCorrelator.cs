@@ -1,6 +1,5 @@
 using System;
 using Zalrotor.LogicAnalyzer.TpiNet;
-using Cnetm = Zalrotor.LogicAnalyzer.Components;
 using Zalrotor.LogicAnalyzer.Common;
 using System.Collections;
 using System.Runtime.InteropServices;

@@ -5,8 +5,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.Runtime.InteropServices;
 
 using Zalrotor.LogicAnalyzer.TpiNet;
-using TLAFrameDlg;
-using Tek.LogicAnalyzer.TplpNative;
 
 using Zalrotor.LogicAnalyzer.Common;
 

@@ -1,6 +1,5 @@
 using System;
 
-using TLA;
 using Zalrotor.LogicAnalyzer;
 using Zalrotor.LogicAnalyzer.Common;
 

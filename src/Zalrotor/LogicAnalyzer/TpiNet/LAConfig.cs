@@ -4,6 +4,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.Reflection;
 
 using Zalrotor.LogicAnalyzer.TpiNet;
+using Zalrotor.WinMEF;
 
 //======================================================================================================================	
 //	CLASS: LAConfig : TpiProxyCell
@@ -16,7 +17,7 @@ namespace Zalrotor.LogicAnalyzer.TpiNet
 	/// interface information (such as LA statuses or LA activation).
 	/// </summary>
 	[ComVisible(false), SuppressMessage("Microsoft.Design", "CA1001:TypesThatOwnDisposableFieldsShouldBeDisposable", Justification="Collections are not designed to be disposable")]
-	internal class LAConfig : TpiProxyCell, ILAConfig
+	internal partial class LAConfig : TpiProxyCell, ILAConfig
 	{
 		//==============================================================
 		// Member Data

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 
 using Zalrotor.LogicAnalyzer.TpiNet;
+using Zalrotor.WinMEF;
 
 namespace Zalrotor.LogicAnalyzer.TpiNet
 {	

@@ -4,8 +4,8 @@ using System.Runtime.Remoting.Contexts ;
 using System.Runtime.InteropServices ;
 
 using Zalrotor.LogicAnalyzer.Common ;
-using Zalrotor.LogicAnalyzer.Debug ;
 using Zalrotor.LogicAnalyzer.TpiNet ;
+using ZalrotorLogicAnalyzer ;
 
 namespace Zalrotor.LogicAnalyzer.TpiNet
 {

@@ -1,7 +1,7 @@
 using System ;
 
-using Zalrotor.LogicAnalyzer.Debug ;
 using Zalrotor.LogicAnalyzer.PlugIn ;
+using static Module1 ;
 
 namespace Zalrotor.LogicAnalyzer.TpiNet
 {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using Zalrotor.WinMEF;
 using ManagedCollection = System.Collections.Generic.List<Zalrotor.LogicAnalyzer.TpiNet.IChannelCell>;
 
 namespace Zalrotor.LogicAnalyzer.TpiNet

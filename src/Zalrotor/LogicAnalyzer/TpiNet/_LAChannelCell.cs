@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Zalrotor.WinMEF;
 
 
 using ManagedRowInfo = Zalrotor.LogicAnalyzer.TpiNet.IRowInfo;

@@ -3,8 +3,6 @@ using Zalrotor.Gpib.Interop;
 using Zalrotor.Gpib.Interop.Tla.Core;
 using Zalrotor.Gpib.Interop.Tla.Core.IHeaderCell_Interface;
 using Zalrotor.Gpib.Interop.Tla.Core.ILabelGridCell_Interface;
-using Zalrotor.Gpib.Interop.Tla.Core.IGridCell_Interface;
-using Zalrotor.Gpib.Interop.Tla.Core.ILabelCell_Interface;
 using Zalrotor.LogicAnalyzer.TpiNet;
 
 
@@ -14,7 +12,7 @@ namespace Zalrotor.Gpib.Interop.Tla
 	{
 		namespace IHeaderCell_Interface
 		{
-			internal class HeaderCell : GridCell, IHeaderCell
+			internal partial class HeaderCell : GridCell, IHeaderCell
 			{
 				/// <summary>
 				/// The native label grid cell this header wraps.

@@ -6,6 +6,8 @@ using Zalrotor.Gpib.Interop;
 using Zalrotor.Gpib.Interop.Tla.Core;
 using Zalrotor.Gpib.Interop.Tla.Core.ISignalSampler_Interface;
 using Zalrotor.LogicAnalyzer.TpiNet;
+using Zalrotor.LogicAnalyzer;
+using Zalrotor.WinMEF;
 
 
 namespace Zalrotor.Gpib.Interop.Tla

@@ -4,6 +4,8 @@ using System.Windows.Forms;
 using Zalrotor.Gpib;
 using Zalrotor.Gpib.Interop.Tla.Core.ITriggerGroupCard_Interface;
 using Zalrotor.LogicAnalyzer.TpiNet;
+using Zalrotor.LogicAnalyzer;
+using Zalrotor.WinMEF;
 
 
 namespace Zalrotor.Gpib.Interop.Tla

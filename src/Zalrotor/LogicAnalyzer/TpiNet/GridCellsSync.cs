@@ -1,0 +1,81 @@
+using System;
+
+namespace Zalrotor.LogicAnalyzer.TpiNet
+{
+	internal abstract partial class GridCells
+	{
+		#region Filling
+
+		/// <summary>
+		/// Create a managed item for each unmanaged item, in the unmanaged order.
+		/// </summary>
+		protected unsafe void Initialize()
+		{
+			// The first call makes the managed collection; later calls (from Reset) refill it.
+			if (m_pManagedCollection == null)
+			{
+				m_pManagedCollection = new ObservableCollection<IGridCell>();
+			}
+			int max = CafcArrayCell.get_NumActualItems((CafcArrayCell*)m_pUnmanagedCollection);
+			for (int i = 0; i < max; ++i)
+			{
+				CjmGridCell* pItem = (CjmGridCell*)CafcArrayCell.get_ItemAt((CafcArrayCell*)m_pUnmanagedCollection, i);
+				IGridCell item = CreateManagedItem(pItem);
+				// An unmanaged item without a managed counterpart is left out.
+				if (item != null)
+				{
+					m_pManagedCollection.Add(item);
+				}
+			}
+		}
+
+		/// <summary>
+		/// Create managed items for unmanaged items that don't exist yet in the managed collection.
+		/// </summary>
+		protected unsafe void UpdateAddedItems()
+		{
+			// Each new item goes right after the managed item of its unmanaged predecessor, so the
+			// managed collection keeps the unmanaged order.
+			int position = 0;
+			int max = CafcArrayCell.get_NumActualItems((CafcArrayCell*)m_pUnmanagedCollection);
+			for (int i = 0; i < max; ++i)
+			{
+				CjmGridCell* pItem = (CjmGridCell*)CafcArrayCell.get_ItemAt((CafcArrayCell*)m_pUnmanagedCollection, i);
+				Guid itemID = *(Guid*)GetUnmanagedID(pItem);
+				int index = GetManagedItemIndex(ref itemID);
+				if (index != -1)
+				{
+					position = index + 1;
+				}
+				else
+				{
+					IGridCell item = CreateManagedItem(pItem);
+					if (item != null)
+					{
+						m_pManagedCollection.Insert(position, item);
+						++position;
+					}
+				}
+			}
+		}
+
+		/// <summary>
+		/// Find the index of the unmanaged item with the given ID; -1 if not found.
+		/// </summary>
+		protected unsafe int GetUnmanagedItemIndex(ref Guid itemID)
+		{
+			int max = CafcArrayCell.get_NumActualItems((CafcArrayCell*)m_pUnmanagedCollection);
+			for (int i = 0; i < max; ++i)
+			{
+				CjmGridCell* pItem = (CjmGridCell*)CafcArrayCell.get_ItemAt((CafcArrayCell*)m_pUnmanagedCollection, i);
+				if ((*(Guid*)GetUnmanagedID(pItem)).Equals(itemID))
+				{
+					return i;
+				}
+			}
+			return -1;
+		}
+
+		#endregion
+	}
+}

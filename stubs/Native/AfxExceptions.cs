@@ -1,0 +1,31 @@
+// Stands in for the native host application: MFC's exception throwers.
+using System;
+
+/// <summary>MFC's CArchiveException: the cause code the thrower was given.</summary>
+internal sealed class CArchiveException : Exception
+{
+    internal readonly int Cause;
+
+    internal CArchiveException(int cause, int fileName)
+        : base("archive exception, cause " + cause)
+    {
+        Cause = cause;
+    }
+}
+
+internal unsafe partial class Module1
+{
+    internal static void AfxThrowInvalidArgException()
+    {
+        throw new ArgumentException("invalid argument");
+    }
+
+    internal static void AfxThrowArchiveException(int cause, int lpszArchiveName)
+    {
+        throw new CArchiveException(cause, lpszArchiveName);
+    }
+    internal static void AfxThrowMemoryException()
+    {
+        throw new OutOfMemoryException();
+    }
+}

@@ -1,0 +1,41 @@
+// Stands in for the native host application: a two-dimensional buffer of acquired values.
+using System;
+using System.Runtime.InteropServices;
+
+/// <summary>
+/// +20 the width (values per line), +24 the height (lines), +36 the bytes per value, +40 the number
+/// of values held, +44 the values (laid out line after line).
+/// </summary>
+[StructLayout(LayoutKind.Explicit, Size = 48)]
+public unsafe struct CcmDataBuffer
+{
+    [FieldOffset(20)] internal int m_nSizeX;
+    [FieldOffset(24)] internal int m_nSizeY;
+    [FieldOffset(36)] internal int m_nBytesPerValue;
+    [FieldOffset(40)] public int m_nSizeInvalues;
+    [FieldOffset(44)] internal int m_pData;
+
+    /// <summary>The address of the value at column x of line y.</summary>
+    public void* GetPointerXY(int x, int y)
+    {
+        return (byte*)m_pData + ((long)y * m_nSizeX + x) * m_nBytesPerValue;
+    }
+}
+
+internal unsafe partial class Module1
+{
+    /// <summary>A buffer holding the 32-bit values given, as one line.</summary>
+    internal static CcmDataBuffer* NewDataBuffer(int[] values)
+    {
+        CcmDataBuffer* buffer = NativeNew<CcmDataBuffer>();
+        buffer->m_nBytesPerValue = sizeof(int);
+        buffer->m_nSizeX = values.Length;
+        buffer->m_nSizeY = 1;
+        buffer->m_nSizeInvalues = values.Length;
+        int* data = (int*)@new((uint)(values.Length * sizeof(int)));
+        for (int i = 0; i < values.Length; i++)
+            data[i] = values[i];
+        buffer->m_pData = (int)data;
+        return buffer;
+    }
+}

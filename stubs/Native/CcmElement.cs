@@ -1,0 +1,168 @@
+// Stands in for the native host application: the display elements of a data window (channels, groups) and the set that holds them.
+using System;
+using System.Runtime.InteropServices;
+
+/// <summary>
+/// A cell: +0 the CafcCell header, whose string is the element's name (watched for name changes,
+/// aux bit kName); +24 visible, +28 child (a channel shown under its group), +32 expanded (a group
+/// shown with its channels), +36 the data source (CcmDataSource*), +40 the channel (CjmChannel*)
+/// of a channel element, +44 the group (CjmChannelGroup*) of a group element, +48 the radix cell of
+/// a group element (CafcCell*).
+/// </summary>
+[StructLayout(LayoutKind.Explicit, Size = 52)]
+public unsafe struct CcmElement
+{
+    [FieldOffset(0)] internal CafcCell m_cell;
+    [FieldOffset(24)] internal int m_visible;
+    [FieldOffset(28)] internal int m_child;
+    [FieldOffset(32)] internal int m_expanded;
+    [FieldOffset(36)] internal int m_pDataSource;
+    [FieldOffset(40)] internal int m_pChannel;
+    [FieldOffset(44)] internal int m_pGroup;
+    [FieldOffset(48)] internal int m_pRadixCell;
+
+    public int isVisible()
+    {
+        return m_visible;
+    }
+
+    public int isChild()
+    {
+        return m_child;
+    }
+
+    public int isExpanded()
+    {
+        return m_expanded;
+    }
+}
+
+/// <summary>
+/// A cell: +0 the CafcCell header (watched for element changes, aux bits kElement*), +24 the
+/// element array (CcmElement**), +28 the count, +32 the capacity.
+/// </summary>
+[StructLayout(LayoutKind.Explicit, Size = 36)]
+public unsafe struct CcmElementSet
+{
+    [FieldOffset(0)] internal CafcCell m_cell;
+    [FieldOffset(24)] internal int m_pElements;
+    [FieldOffset(28)] internal int m_nCount;
+    [FieldOffset(32)] internal int m_nCapacity;
+}
+
+internal unsafe partial class Module1
+{
+    internal static CcmElement* NewChannelElement(CcmDataSource* source, CjmChannel* channel, string name)
+    {
+        CcmElement* element = NativeNew<CcmElement>();
+        element->m_visible = 1;
+        element->m_pDataSource = (int)source;
+        element->m_pChannel = (int)channel;
+        CafcCell_SetString(&element->m_cell, name);
+        return element;
+    }
+
+    internal static CcmElement* NewGroupElement(CcmDataSource* source, CjmChannelGroup* group, string name)
+    {
+        CcmElement* element = NativeNew<CcmElement>();
+        element->m_visible = 1;
+        element->m_pDataSource = (int)source;
+        element->m_pGroup = (int)group;
+        element->m_pRadixCell = (int)NewCell(0);
+        CafcCell_SetString(&element->m_cell, name);
+        return element;
+    }
+
+    internal static string CcmElement_GetName(CcmElement* element)
+    {
+        return CafcCell_GetString(&element->m_cell);
+    }
+
+    internal static void CcmElement_SetName(CcmElement* element, string name)
+    {
+        CafcCell_SetString(&element->m_cell, name);
+        CafcCell_NotifyAuxWatchers(&element->m_cell, camValueBits.kName);
+    }
+
+    internal static CcmDataSource* CcmElement_GetDataSource(CcmElement* element)
+    {
+        return (CcmDataSource*)element->m_pDataSource;
+    }
+
+    internal static CjmChannel* CcmElement_GetChannel(CcmElement* element)
+    {
+        return (CjmChannel*)element->m_pChannel;
+    }
+
+    internal static CjmChannelGroup* CcmElement_GetGroup(CcmElement* element)
+    {
+        return (CjmChannelGroup*)element->m_pGroup;
+    }
+
+    internal static CafcCell* CcmElement_GetRadixCell(CcmElement* element)
+    {
+        return (CafcCell*)element->m_pRadixCell;
+    }
+
+    internal static CcmElementSet* NewElementSet()
+    {
+        return NativeNew<CcmElementSet>();
+    }
+
+    internal static int CcmElementSet_GetCount(CcmElementSet* set)
+    {
+        return set->m_nCount;
+    }
+
+    internal static CcmElement* CcmElementSet_GetAt(CcmElementSet* set, int index)
+    {
+        if (index < 0 || index >= set->m_nCount)
+            throw new ArgumentOutOfRangeException("index");
+        return (CcmElement*)((int*)set->m_pElements)[index];
+    }
+
+    /// <summary>Appends an element and tells the set's watchers (aux bit kElementAdded).</summary>
+    internal static void CcmElementSet_Add(CcmElementSet* set, CcmElement* element)
+    {
+        if (set->m_nCount == set->m_nCapacity)
+        {
+            int capacity = set->m_nCapacity == 0 ? 8 : set->m_nCapacity * 2;
+            CcmElement** grown = (CcmElement**)@new((uint)(capacity * sizeof(int)));
+            for (int i = 0; i < set->m_nCount; i++)
+                ((int*)grown)[i] = ((int*)set->m_pElements)[i];
+            set->m_pElements = (int)grown;
+            set->m_nCapacity = capacity;
+        }
+        ((int*)set->m_pElements)[set->m_nCount++] = (int)element;
+        CafcCell_NotifyAuxWatchers(&set->m_cell, camValueBits.kElementAdded);
+    }
+
+    /// <summary>Removes an element and tells the set's watchers (aux bit kElementRemoved).</summary>
+    internal static void CcmElementSet_Remove(CcmElementSet* set, CcmElement* element)
+    {
+        int* items = (int*)set->m_pElements;
+        for (int i = 0; i < set->m_nCount; i++)
+        {
+            if (items[i] == (int)element)
+            {
+                for (int j = i + 1; j < set->m_nCount; j++)
+                    items[j - 1] = items[j];
+                set->m_nCount--;
+                CafcCell_NotifyAuxWatchers(&set->m_cell, camValueBits.kElementRemoved);
+                return;
+            }
+        }
+    }
+
+    /// <summary>Empties the set and tells its watchers (aux bit kElementSetReset).</summary>
+    internal static void CcmElementSet_Reset(CcmElementSet* set)
+    {
+        set->m_nCount = 0;
+        CafcCell_NotifyAuxWatchers(&set->m_cell, camValueBits.kElementSetReset);
+    }
+    /// <summary>CcmElement::GetDataSource.</summary>
+    internal static CcmDataSource* fcn(CcmElement* element)
+    {
+        return (CcmDataSource*)element->m_pDataSource;
+    }
+}

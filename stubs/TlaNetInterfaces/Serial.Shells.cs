@@ -1,0 +1,114 @@
+// Stands in for the SDK assembly: types of Zalrotor.LogicAnalyzer.Serial that the bridge names.
+using System;
+using Zalrotor.LogicAnalyzer.Common;
+
+namespace Zalrotor.LogicAnalyzer.Serial
+{
+    public interface IAppComm
+    {
+        bool Poll { get; set; }
+        bool IsArmTarget { get; }
+        void PreSendSetupToHW();
+        void SendSetupToHW();
+        void SetupForAcq();
+        int GetStatusSigArm();
+        void Invalidate();
+        IHWAccess HWAccess { get; set; }
+        event EventHandler InstrumentTriggerChanged;
+    }
+
+    public interface IHWAccess
+    {
+    }
+
+    public interface IHWLane
+    {
+        IHWChannel PhysicalChannel { get; }
+    }
+
+    public interface IHWChannel
+    {
+        ChannelStatus Status { get; }
+    }
+
+    public enum ChannelStatus
+    {
+        Good,
+        Marginal,
+        Failed,
+        Unknown,
+        NotConnected,
+    }
+
+    public interface IHWLink
+    {
+        IHWTimebase[] Timebases { get; }
+    }
+
+    public interface IHWSetup : IValidity, IDefault
+    {
+        event EventHandler TimebasesChanged;
+        event SignalSetupHandler SignalChanged;
+        event EventHandler ArmTargetChanged;
+        IHWLink[] Links { get; }
+        string BaseDirectory { get; }
+        IHWTimebase[] Timebases { get; }
+        Zalrotor.LogicAnalyzer.Common.IDataSource ArmTarget { get; }
+        void ClearSignalIn(InternalSignals signal);
+        void ClearSignalOut(InternalSignals signal);
+        bool UsesSignalIn(InternalSignals signal);
+        bool UsesSignalOut(InternalSignals signal);
+    }
+
+    public interface IHWTimebase
+    {
+        bool IsValid { get; }
+        Zalrotor.LogicAnalyzer.Common.RunStateValue RunState { get; }
+        long SampleDepth { get; }
+        int TriggerPercent { get; }
+        long TriggerPrefill { get; }
+        long TriggerPostfill { get; }
+        int SampleWidth { get; }
+        Zalrotor.LogicAnalyzer.Common.IDataSourceTrigger Trigger { get; }
+        IHWLane[] Lanes { get; }
+    }
+
+    /// <summary>Which internal signal of a hardware setup changed its use.</summary>
+    public class SignalSetupEventArgs : EventArgs
+    {
+        public SignalSetupEventArgs(InternalSignals signal)
+        {
+            Signal = signal;
+        }
+
+        public InternalSignals Signal { get; }
+    }
+
+    public delegate void SignalSetupHandler(object sender, SignalSetupEventArgs e);
+
+    public interface ISystemOptionAccess
+    {
+    }
+
+    public enum InstrumentTriggerValue
+    {
+        triggerDisabled,
+        triggerEnabled,
+        triggerOff,
+    }
+
+    public enum InternalSignals
+    {
+        NucleusBusData,
+        clockA,
+        clockB,
+        clockC,
+        clockD,
+    }
+
+    public enum SearchCondition
+    {
+        Fails,
+        Passes,
+    }
+}

@@ -1,0 +1,10 @@
+// Stands in for the SDK assembly: types of Zalrotor.Gpib.Interop.Tla.Core.ILabelGridCell_Interface that the bridge names.
+using System;
+using Zalrotor.LogicAnalyzer.Common;
+
+namespace Zalrotor.Gpib.Interop.Tla.Core.ILabelGridCell_Interface
+{
+    public interface IHeaderCell
+    {
+    }
+}

@@ -1,0 +1,134 @@
+using System;
+using System.Collections.Generic;
+using Xunit;
+using Zalrotor.LogicAnalyzer;
+using Zalrotor.LogicAnalyzer.Common;
+using Zalrotor.LogicAnalyzer.TpiNet;
+using Zalrotor.WinMEF;
+
+// Auto-deskew: the bus deskew services a plug-in finds through its support object, the deskew
+// model of an LA setup, and the host's deskew manager wrappers.
+[Collection("NetRoot")]
+public unsafe class AutoDeskewTests
+{
+    [Fact]
+    public void PlugInRunsTheDataValidWindowAnalysisThroughACreatedService()
+    {
+        using (new InProcessHost())
+        {
+            // The host has the plug-ins discovered, which registers the system's services.
+            Module1.dwg(Module1.GblPlugInManager());
+            ITlaPlugInSupport support = NetRoot.TlaPlugInSupportObject;
+            IBusDeskewServiceService services = (IBusDeskewServiceService)support.GetService(typeof(IBusDeskewServiceService));
+            IBusDeskewService defaultService = (IBusDeskewService)support.GetService(typeof(IBusDeskewService));
+            IBusDeskewService service = services.CreateService();
+            try
+            {
+                Assert.Equal(2L, services.NumberOfServices);
+                Assert.NotEqual(defaultService.BDSHandle, service.BDSHandle);
+                Assert.Equal(defaultService.BDSHandle, defaultService.BDSHandle);
+
+                var reasons = new List<AnalysisStopReason>();
+                service.DVWStopped += (s, e) => reasons.Add(e.Reason);
+                service.SHVStopped += (s, e) => reasons.Add(e.Reason);
+                CnetmAfcAnalysisManagerCell* mgr = Module1.GblAnalysisManager();
+
+                service.StartDVWA(true);
+                Assert.Equal(1, mgr->m_isInfiniteRun);
+                service.StopSHVA();
+                Assert.Empty(reasons);
+                service.StopDVWA();
+
+                service.StartDVWA(false);
+                Module1.CnetmAfcAnalysisManagerCell_Finish(mgr, false);
+
+                // A start while an analysis runs fails with the hardware reason.
+                service.StartDVWA(false);
+                BusServiceException ex = Assert.Throws<BusServiceException>(() => service.StartDVWA(false));
+                Assert.Equal(BusServiceExceptionReason.Internal, ex.Reason);
+                Module1.CnetmAfcAnalysisManagerCell_Finish(mgr, true);
+
+                Assert.Equal(new[] { AnalysisStopReason.UserStopped, AnalysisStopReason.Completed, AnalysisStopReason.Error }, reasons.ToArray());
+
+                service.IsDebugMode = true;
+                Assert.Equal(1, mgr->m_isTestModeThresholdEnabled);
+                service.IsDebugMode = false;
+                Assert.False(service.IsDebugMode);
+            }
+            finally
+            {
+                ((IDisposable)service).Dispose();
+            }
+        }
+    }
+
+    [Fact]
+    public void SetupDeskewTellsOfTheInstrumentsAnalysisAndUndoNotifiers()
+    {
+        CjmInstrument* inst = LASetupWindowTests.NewInstrument("LA D", false, "A0");
+        CnetmLAConfig* native = Module1.NativeNew<CnetmLAConfig>();
+        LAConfig config = LAConfig.Create(native, inst);
+        try
+        {
+            LAAutoDeskew deskew = (LAAutoDeskew)((LASetup)config.LASetupObject).AutoDeskewObject;
+            var events = new List<string>();
+            deskew.AnalysisCompleted += (s, e) => events.Add("completed");
+            deskew.AnalysisStopped += (s, e) => events.Add("stopped");
+            deskew.AnalysisError += (s, e) => events.Add("error");
+            deskew.DVWAQualityUndoNotify += (s, e) => events.Add("quality");
+            CjmAutoDeskew* native2 = Module1.ges(inst->pJmAutoDeskew);
+            CjmAutoDeskewAnalysis* analysis = Module1.gft(native2);
+
+            Module1.gew(native2);
+            Module1.CjmAutoDeskew_EndAnalysis(native2, analysis->pAutoDeskewAnalysisStopped);
+            Module1.gew(native2);
+            Module1.CjmAutoDeskew_EndAnalysis(native2, analysis->pAutoDeskewAnalysisCompleted);
+            Module1.gew(native2);
+            Module1.CjmAutoDeskew_EndAnalysis(native2, analysis->pAutoDeskewAnalysisError);
+            Module1.CafcCell_SetValue(native2->pDVWAQualityNotifier, 3);
+
+            Assert.Equal(new[] { "stopped", "completed", "error", "quality" }, events);
+        }
+        finally
+        {
+            LAConfig.Destroy(native);
+        }
+    }
+
+    [Fact]
+    public void ManagerWrappersForwardToTheEngineAndSetupOrReportNoneAttached()
+    {
+        CjmAutoDeskewManager* manager = Module1.NativeNew<CjmAutoDeskewManager>();
+        sbyte* a0 = Module1.NativeString("A0");
+        JmTimeRange range = new JmTimeRange { m_start = 100, m_end = 900 };
+        JmTimeRange window = new JmTimeRange { m_start = 7, m_end = 7 };
+        long num = -5, den = -5;
+
+        Assert.Equal((JmAutoDeskewStatus)22, Module1.egz(manager, &range));
+        Assert.Equal((JmAutoDeskewStatus)22, Module1.eha(manager, a0));
+        Assert.Equal((JmAutoDeskewStatus)22, Module1.ehl(manager, a0, &window));
+        Assert.Equal(-1, Module1.ehn(manager, a0));
+        Assert.Equal(0L, Module1.ehs(manager, 4));
+        Module1.ehq(manager, &num, &den);
+        Assert.Equal(-5L, num);
+        Assert.Equal(7L, window.m_start);
+
+        Module1.CjmAutoDeskewManager_Attach(manager, 125, 2);
+        Assert.Equal(JmAutoDeskewStatus.AutoDeskewOK, Module1.eha(manager, a0));
+        Assert.Equal(0, Module1.ehn(manager, a0));
+        Assert.Equal(JmAutoDeskewStatus.AutoDeskewOK, Module1.ehk(manager, a0, new JmTimeRange { m_start = -30, m_end = 40 }));
+        Assert.Equal(JmAutoDeskewStatus.AutoDeskewOK, Module1.ehl(manager, a0, &window));
+        Assert.Equal(-30L, window.m_start);
+        Assert.Equal(250L, Module1.ehs(manager, 4));
+        Assert.Equal(4L, Module1.eht(manager, 250));
+        Assert.Equal(1250L, Module1.ehp(manager, 1000, 4));
+        Module1.ehq(manager, &num, &den);
+        Assert.Equal(125L, num);
+        Assert.Equal(2L, den);
+        Assert.Equal(JmAutoDeskewStatus.AutoDeskewOK, Module1.ehb(manager, a0));
+        Assert.Equal(-1, Module1.ehn(manager, a0));
+        Module1.eha(manager, a0);
+        Module1.ehc(manager);
+        Assert.Equal(-1, Module1.ehn(manager, a0));
+    }
+}

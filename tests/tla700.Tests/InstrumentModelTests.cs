@@ -1,0 +1,262 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using Xunit;
+using Zalrotor.LogicAnalyzer.Common;
+using Zalrotor.LogicAnalyzer.TpiNet;
+
+// J14: a plug-in reaches the LA module's channels, memory depth and trigger, and loads symbol
+// files through the system, on a running bridge.
+[Collection("NetRoot")]
+public unsafe class InstrumentModelTests : IDisposable
+{
+    readonly List<IDisposable> m_owned = new List<IDisposable>();
+    readonly CsmSystemModel* m_previousSystem;
+    readonly CsmSystemModel* m_system;
+
+    public InstrumentModelTests()
+    {
+        AFX_MODULE_STATE* state = Module1.AfxGetModuleState();
+        m_previousSystem = state->m_pCurrentSystemModel;
+        m_system = Module1.NewSystemModel();
+        state->m_pCurrentSystemModel = m_system;
+        Module1.dvo();
+    }
+
+    public void Dispose()
+    {
+        foreach (IDisposable d in m_owned)
+            d.Dispose();
+        Module1.dvp();
+        Module1.AfxGetModuleState()->m_pCurrentSystemModel = m_previousSystem;
+    }
+
+    static CjmInstrument* NewInstrument(bool readOnly)
+    {
+        CjmInstrument* inst = Module1.NativeNew<CjmInstrument>();
+        Module1.CjmInstrument_InitModuleCells(inst);
+        Module1.CjmInstrument_SetStorage(inst, Module1.NewCjmStorage(JmStorageAcqMode.JmStorageAcqModeNormal));
+        Module1.LAInstrument_SetReadOnly(inst, readOnly);
+        CjmChannelGroup* group = Module1.NewCjmChannelGroup("Addr");
+        foreach (string name in new[] { "A0", "A1" })
+        {
+            CjmChannel* channel = Module1.NewCjmChannel(name, "Addr(" + name + ")");
+            Module1.LAInstrument_AddChannel(inst, channel);
+            Module1.CjmChannelGroup_AddChannel(group, channel);
+        }
+        Module1.LAInstrument_AddGroup(inst, group);
+        return inst;
+    }
+
+    LAModule NewModule(CjmInstrument* inst)
+    {
+        var module = new LAModule(TlaSystem.GetGCSystem());
+        module.AfcSystemModule(Module1.NewCsmInstrument((CcmInstrument*)inst));
+        m_owned.Add(module);
+        return module;
+    }
+
+    [Fact]
+    public void PlugInRenamesAGroupAndInvertsOneOfItsBits()
+    {
+        CjmInstrument* inst = NewInstrument(false);
+        IChannelGrouping grouping = ((IStandardDataSource)NewModule(inst)).GetChannelGroupingObject();
+        Assert.Equal(2, grouping.Bits.Count);
+        var group = (ChannelGroup)grouping.Groups[0];
+        Assert.Equal("Addr", ((IChannelGroup)group).Name);
+        Assert.Equal(2, group.NumberOfBits);
+
+        var named = new ManualResetEventSlim();
+        var inverted = new ManualResetEventSlim();
+        group.NameChanged += (s, e) => named.Set();
+        group.PolarityChanged += (s, e) => inverted.Set();
+
+        ((IChannelGroup)group).Name = "Data";
+        Assert.True(named.Wait(10000));
+        Assert.Equal("Data", Module1.CjmChannelGroup_GetName(Module1.LAInstrument_GetGroup(inst, 0)));
+        Assert.Equal("Data", ((IChannelGroup)group).Name);
+
+        var bit = (LAChannelBit)group.BitOfGroup(1);
+        Assert.Equal("A1", bit.HardwareName);
+        bit.Polarity = PolarityValue.Inverted;
+        Assert.True(inverted.Wait(10000));
+        CjmChannel* channel = Module1.LAInstrument_GetChannel(inst, 1);
+        Assert.Equal(1, Module1.ReadFlag(channel->m_pPolarityFlag));
+        Assert.Equal(PolarityValue.Inverted, bit.Polarity);
+        Assert.Throws<ArgumentOutOfRangeException>(() => group.BitOfGroup(2));
+    }
+
+    [Fact]
+    public void ReadOnlySetupRefusesChannelChanges()
+    {
+        CjmInstrument* inst = NewInstrument(true);
+        IChannelGrouping grouping = ((IStandardDataSource)NewModule(inst)).GetChannelGroupingObject();
+        var group = (IChannelGroup)grouping.Groups[0];
+        var bit = (LAChannelBit)grouping.Bits[0];
+
+        Assert.Throws<InvalidOperationException>(() => group.Name = "Data");
+        Assert.Throws<InvalidOperationException>(() => group.BitsAssigned = "A0");
+        Assert.Throws<InvalidOperationException>(() => bit.Polarity = PolarityValue.Inverted);
+        Assert.Equal("Addr", Module1.CjmChannelGroup_GetName(Module1.LAInstrument_GetGroup(inst, 0)));
+        Assert.Equal(0, Module1.ReadFlag(Module1.LAInstrument_GetChannel(inst, 0)->m_pPolarityFlag));
+    }
+
+    [Fact]
+    public void MemoryDepthStaysWithinWhatTheStorageOffers()
+    {
+        CjmInstrument* inst = NewInstrument(false);
+        Module1.CjmStorage_SetSamplesPerChannelList(Module1.fyd(inst), new long[] { 1024, 4096 });
+        IMemoryDepth depth = ((ILAModule)NewModule(inst)).GetMemoryDepthObject();
+        Assert.Equal(4096, depth.MaximumMemoryDepth);
+
+        depth.MemoryDepth = 2048;
+        Assert.Equal(2048, Module1.LAInstrument_GetMemoryDepth(inst));
+        Assert.Throws<ArgumentOutOfRangeException>(() => depth.MemoryDepth = 8192);
+        Assert.Throws<ArgumentOutOfRangeException>(() => depth.MemoryDepth = 0);
+        Assert.Equal(2048, depth.MemoryDepth);
+    }
+
+    [Fact]
+    public void NewInstrumentGivesTheModuleANewTrigger()
+    {
+        CjmInstrument* first = NewInstrument(false);
+        CjmTrigger* trigger = Module1.NewCjmTrigger();
+        Module1.CjmTrigger_AddState(trigger, Module1.NewCjmTriggerState(trigger, "S1"));
+        Module1.LAInstrument_SetTrigger(first, trigger);
+        LAModule module = NewModule(first);
+        var old = (LATrigger)((ILAModule)module).GetTriggerObject();
+        Assert.Equal(1, old.NumberOfStates);
+
+        CjmInstrument* second = NewInstrument(false);
+        CjmTrigger* other = Module1.NewCjmTrigger();
+        Module1.CjmTrigger_AddState(other, Module1.NewCjmTriggerState(other, "T1"));
+        Module1.CjmTrigger_AddState(other, Module1.NewCjmTriggerState(other, "T2"));
+        Module1.LAInstrument_SetTrigger(second, other);
+        Module1.CsmInstrument_SetInstrument(module.GetSystemInstrument(), (CcmInstrument*)second);
+
+        Assert.True(old.IsGarbage);
+        var current = (LATrigger)((ILAModule)module).GetTriggerObject();
+        Assert.Equal(2, current.NumberOfStates);
+        Assert.Equal("T2", ((LATriggerState)current.GetState(1)).GetLabel());
+    }
+
+    [Fact]
+    public void SymbolFilesLoadOnceThroughTheSystemAndUnloadWithIt()
+    {
+        CcmSymbolTable* table = Module1.CcmSymbolTable_Add(@"C:\Symbols\model.tsf", 1, 0);
+        TlaSystem system = TlaSystem.GetGCSystem();
+
+        ISymbolFile file = system.LoadSymbolFile(@"C:\Symbols\model.tsf", true);
+        Assert.NotNull(file);
+        Assert.Same(file, system.LoadSymbolFile(@"c:\symbols\MODEL.TSF", true));
+        Assert.Same(file, system.FindSymbolFile(@"C:\SYMBOLS\model.tsf"));
+        Assert.False(Module1.CcmSymbolTable_CanUnload(table));
+        Assert.Null(system.LoadSymbolFile(@"C:\Symbols\absent.tsf", true));
+
+        Module1.dvp();
+        Assert.True(Module1.CcmSymbolTable_CanUnload(table));
+        Module1.dvo();
+    }
+
+    [Fact]
+    public void RunControlReportsRunsAndRepetitiveStopsButNotDefaulting()
+    {
+        var run = (ZalrotorLogicAnalyzer.TlaRunControl)TlaSystem.GetGCSystem().RunControl;
+        var started = new SemaphoreSlim(0);
+        var completed = new SemaphoreSlim(0);
+        var iteration = new SemaphoreSlim(0);
+        int stoppedAfter = -1;
+        var stopped = new ManualResetEventSlim();
+        run.RunStarted += (s, e) => started.Release();
+        run.RunCompleted += (s, e) => completed.Release();
+        run.RepetitiveIterationStopped += (s, e) => iteration.Release();
+        run.RepetitiveRunStopped += (s, e) => { stoppedAfter = e.Iterations; stopped.Set(); };
+
+        run.Run();
+        Assert.True(started.Wait(10000));
+        Assert.True(run.IsRunning);
+        run.Stop();
+        Assert.True(completed.Wait(10000));
+        Assert.False(run.IsRunning);
+        Assert.False(stopped.IsSet);
+
+        run.IsRepetitive = true;
+        run.Run();
+        Assert.True(started.Wait(10000));
+        Module1.CsmRunControl_EndIteration(m_system->RunControl());
+        Assert.True(iteration.Wait(10000));
+        run.Stop();
+        Assert.True(stopped.Wait(10000));
+        Assert.True(completed.Wait(10000));
+        Assert.Equal(1, stoppedAfter);
+
+        // While the host defaults the system, its run-state changes are not the plug-in's news.
+        Module1.flp((CafcCompositeCell*)m_system->RunControl(), Module1.SM_SYSTEM_START_DEFAULT, 1);
+        Module1.CsmRunControl_Run(m_system->RunControl());
+        Module1.CsmRunControl_Stop(m_system->RunControl());
+        Module1.flp((CafcCompositeCell*)m_system->RunControl(), Module1.SM_SYSTEM_DEFAULT, 1);
+        run.Run();
+        Assert.True(started.Wait(10000));
+        Assert.Equal(0, started.CurrentCount);
+        Assert.Equal(0, completed.CurrentCount);
+    }
+
+    [Fact]
+    public void InstrumentReferenceLastsWhileTheSystemHoldsTheInstrument()
+    {
+        CcmInstrument* kept = (CcmInstrument*)NewInstrument(false);
+        CsmInstrument* systemInstrument = Module1.NewCsmInstrument(kept);
+        Module1.CsmSystemModel_AddInstrument(m_system, systemInstrument);
+        var reference = new NativeInstRef();
+        m_owned.Add(reference);
+        var removed = new ManualResetEventSlim();
+        reference.Removed += (s, e) => removed.Set();
+        reference.SetInstrument(kept);
+
+        Module1.CsmSystemModel_AddInstrument(m_system, Module1.NewCsmInstrument((CcmInstrument*)NewInstrument(false)));
+        Assert.False(reference.IsGarbage);
+        Assert.True(reference.GetInstrument() == kept);
+
+        Module1.CsmSystemModel_RemoveInstrument(m_system, systemInstrument);
+        Assert.True(removed.Wait(10000));
+        Assert.True(reference.IsGarbage);
+        Assert.True(reference.GetInstrument() == null);
+
+        var stranger = new NativeInstRef();
+        m_owned.Add(stranger);
+        stranger.SetInstrument(kept);
+        Assert.True(stranger.IsGarbage);
+    }
+
+    [Fact]
+    public void FiltersFollowTheInstrumentsListAndRenameThroughTheHost()
+    {
+        CjmInstrument* inst = NewInstrument(false);
+        CcmFilters* afcFilters = Module1.LAInstrument_GetFilters(inst);
+        CcmFilter* first = Module1.NewCcmFilter("Reads", "read cycles", new[] { FilterClauseType.FCC_SHOW });
+        Module1.CcmFilters_AddFilter(afcFilters, first);
+        LAFilters filters = NewModule(inst).GetLAFiltersObject();
+        Assert.Single(filters.List);
+        var listed = new SemaphoreSlim(0);
+        filters.ListChanged += (s, e) => listed.Release();
+
+        Module1.CcmFilters_AddFilter(afcFilters, Module1.NewCcmFilter("Writes", "", new FilterClauseType[0]));
+        Assert.True(listed.Wait(10000));
+        Assert.Equal(2, filters.List.Count);
+        var added = (LAFilter)filters.List[1];
+        Module1.CcmFilters_RemoveLast(afcFilters);
+        Assert.True(listed.Wait(10000));
+        Assert.Single(filters.List);
+        Assert.True(added.IsGarbage);
+
+        var filter = (LAFilter)filters.List[0];
+        var renamed = new ManualResetEventSlim();
+        filter.NameChanged += (s, e) => renamed.Set();
+        filter.Name = "Fetches";
+        Assert.True(renamed.Wait(10000));
+        Assert.Equal("Fetches", Module1.CcmFilter_GetName(first));
+        Module1.LAInstrument_SetReadOnly(inst, true);
+        Assert.Throws<InvalidOperationException>(() => filter.Description = "none");
+        Assert.Equal("read cycles", Module1.CcmFilter_GetDescription(first));
+    }
+}

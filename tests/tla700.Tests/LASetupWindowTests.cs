@@ -1,0 +1,237 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Xunit;
+using Zalrotor.LogicAnalyzer;
+using Zalrotor.LogicAnalyzer.TpiNet;
+using Zalrotor.WinMEF;
+using Zalrotor.Gpib.Interop.Tla.Core.ISignalSampler_Interface;
+
+// The LA setup window's model: the host makes the LAConfig of an LA instrument and the setup
+// window works on its LASetup (clocking, channel grid, undo context).
+public unsafe class LASetupWindowTests
+{
+    // An LA instrument as the host holds it: storage, clock, cells, probe set, deskew object, an
+    // empty group card manager and a channel grid with one row of channel cells.
+    internal static CjmInstrument* NewInstrument(string name, bool customOffered, params string[] hwNames)
+    {
+        CjmInstrument* inst = Module1.NativeNew<CjmInstrument>();
+        inst->m_pStorage = (int)Module1.NewCjmStorage(JmStorageAcqMode.JmStorageAcqModeNormal);
+        inst->m_pClockPtr = (int)Module1.NewCjmClock(0, customOffered, null, new[] { "CK0", "CK1" });
+        CafcCell* user = Module1.NewCell(0);
+        Module1.CafcCell_SetString(user, name);
+        inst->m_pUserNameCell = (int)user;
+        inst->m_pTriggerModelCell = (int)Module1.NewCell(0);
+        inst->m_pProbeActivityCell = (int)Module1.NewCell(0);
+        inst->m_pProbeSet = (int)Module1.NewProbeSet(1500, -2000, 5000, 10);
+        inst->m_pAutoDeskew = (int)Module1.NewCjmAutoDeskew(null, null);
+        CjmGroupCardManager* cards = Module1.NativeNew<CjmGroupCardManager>();
+        cards->m_pGroupCards = (int)Module1.NativeNew<CjmGroupCardCollection>();
+        inst->m_pGroupCardManager = (int)cards;
+        CjmChannelGrid* grid = Module1.NativeNew<CjmChannelGrid>();
+        grid->m_pRows = (int)Module1.NativeNew<CjmGridRowCollection>();
+        inst->m_pChannelGrid = (int)grid;
+        AddRow(inst, hwNames);
+        return inst;
+    }
+
+    static CjmGridRow* AddRow(CjmInstrument* inst, params string[] hwNames)
+    {
+        CjmGridRow* row = Module1.NativeNew<CjmGridRow>();
+        *(Guid*)&row->m_TrigGuid = Guid.NewGuid();
+        CjmGridCellArray* cells = Module1.NativeNew<CjmGridCellArray>();
+        row->m_pCells = (int)cells;
+        foreach (string hw in hwNames)
+        {
+            CjmChannelGridCell* cell = Module1.NativeNew<CjmChannelGridCell>();
+            cell->m_gridCell.m_cell.m_kind = CjmGridCell.KindChannel;
+            *(Guid*)&cell->__id = Guid.NewGuid();
+            cell->m_pHwName = (int)Module1.NativeString(hw);
+            Module1.CafcCell_SetString((CafcCell*)cell, hw.ToLowerInvariant());
+            Module1.CafcArrayCell_Add(&cells->m_array, cell);
+        }
+        CafcArrayCell* rows = &((CjmGridRowCollection*)((CjmChannelGrid*)inst->m_pChannelGrid)->m_pRows)->m_array;
+        Module1.CafcArrayCell_Add(rows, row);
+        return row;
+    }
+
+    static void Changed(void* cell)
+    {
+        Module1.CafcCell_NotifyWatchers((CafcCell*)cell, AfcChangeReason.AFC_AFTER_FIELD_EDIT);
+    }
+
+    [Fact]
+    public void HostMadeConfigGivesTheSetupItsUndoContextAndClockingFollowsTheNativeClock()
+    {
+        CjmInstrument* inst = NewInstrument("LA 1", true, "A0");
+        CnetmLAConfig* native = Module1.NativeNew<CnetmLAConfig>();
+        LAConfig config = LAConfig.Create(native, inst);
+        try
+        {
+            LASetup setup = (LASetup)config.LASetupObject;
+            Assert.Equal("LA 1", setup.UserName);
+            CafcUndoContext* context = Module1.GetManagedUndoContext(native);
+            Assert.True(context != null);
+            Assert.True(context == ((UndoRedo)setup.UndoRedoObject).UndoContext);
+
+            Clocking clocking = (Clocking)setup.ClockingObject;
+            Assert.Equal(new[] { ClockingTypeValue.ltAsynchronous, ClockingTypeValue.ltSynchronous, ClockingTypeValue.ltCustom },
+                clocking.SupportedClockingTypes.ToArray());
+            int supportedChanges = 0, typeChanges = 0;
+            clocking.SupportedClockingTypesChanged += (s, e) => supportedChanges++;
+            clocking.ClockingTypeChanged += (s, e) => typeChanges++;
+            CjmClock* clock = inst->m_pClock;
+            Module1.CafcCell_SetValue((CafcCell*)clock->RAfxGet_m_pClockingStyleInfo(), 0);
+            Module1.CafcCell_SetValue(clock->RAfxGet_m_pClockingStyle(), 1);
+            Assert.Equal(1, supportedChanges);
+            Assert.Equal(1, typeChanges);
+            Assert.DoesNotContain(ClockingTypeValue.ltCustom, clocking.SupportedClockingTypes);
+
+            // The synchronous clock's single clock reads the native clock and tells of DDR changes.
+            Assert.Same(clocking.SyncClockingObject, clocking.SyncClockingObject);
+            SingleSyncClocking single = (SingleSyncClocking)((SyncClocking)clocking.SyncClockingObject).SingleSyncClockingObject;
+            Assert.Equal(new[] { "CK0", "CK1" }, single.AvailableClocks);
+            int ddrChanges = 0;
+            single.DDRChanged += (s, e) => ddrChanges++;
+            CjmSingleSyncClock* pSingle = clock->RAfxGet_m_pSyncClock()->RAfxGet_m_pSingleSyncClock();
+            Module1.CafcCell_SetValue((CafcCell*)pSingle->RAfxGet_m_pDDRStatus(), 1);
+            Assert.True(single.DDR);
+            Assert.Equal(1, ddrChanges);
+        }
+        finally
+        {
+            LAConfig.Destroy(native);
+        }
+        Assert.True(Module1.GetManagedUndoContext(native) == null);
+        Assert.Null(config.LASetupObject);
+    }
+
+    [Fact]
+    public void ChannelGridReadsAndRenamesNativeChannelsAndFollowsAddedRows()
+    {
+        CjmInstrument* inst = NewInstrument("LA 2", false, "A0", "A1");
+        CnetmLAConfig* native = Module1.NativeNew<CnetmLAConfig>();
+        LAConfig.Create(native, inst);
+        try
+        {
+            LASetup setup = (LASetup)LAConfig.FromInstrument(inst).LASetupObject;
+            LAChannelGrid grid = (LAChannelGrid)setup.ChannelGridObject;
+            LAChannelCell a1 = (LAChannelCell)grid.FindChannelByHwName("A1");
+            Assert.Equal("a1", a1.Name);
+            Assert.Same(a1, grid.FindChannelByName("a1"));
+            Assert.Null(grid.FindChannelByHwName("B0"));
+
+            int renames = 0;
+            a1.NameChanged += (s, e) => renames++;
+            a1.Name = "DATA1";
+            Assert.Equal("DATA1", Module1.CafcCell_GetString((CafcCell*)a1.GetAfcChannelCell()));
+            Assert.Equal(1, renames);
+
+            // A row the host adds arrives in the grid, its channels found by name.
+            AddRow(inst, "B0");
+            Changed((void*)((CjmChannelGrid*)inst->m_pChannelGrid)->m_pRows);
+            Assert.Equal(2, grid.Rows.Count);
+            Assert.Equal("b0", ((LAChannelCell)grid.FindChannelByHwName("B0")).Name);
+        }
+        finally
+        {
+            LAConfig.Destroy(native);
+        }
+    }
+    [Fact]
+    public void SwappedStorageIsFollowedAndCtrlZYStepThroughTheSetupsUndoContext()
+    {
+        CjmInstrument* inst = NewInstrument("LA 3", false, "A0");
+        CnetmLAConfig* native = Module1.NativeNew<CnetmLAConfig>();
+        LAConfig config = LAConfig.Create(native, inst);
+        try
+        {
+            LASetup setup = (LASetup)config.LASetupObject;
+            int modeChanges = 0;
+            setup.AcquireModeChanged += (s, e) => modeChanges++;
+            CjmStorage* old = Module1.fyd(inst);
+            CjmStorage* fresh = Module1.NewCjmStorage(JmStorageAcqMode.JmStorageAcqModeViolation);
+
+            // A data file brings its own storage; the host tells the trigger model with hint bit 0.
+            Module1.CjmInstrument_SetStorage(inst, fresh);
+            Module1.CafcCell_NotifyWatchers(Module1.CjmInstrument_GetTriggerModelCell(inst), AfcChangeReason.AFC_AFTER_FIELD_EDIT, 1u);
+            Module1.CafcCell_SetValue((CafcCell*)old->pJmAcqMode, (long)JmStorageAcqMode.JmStorageAcqModeViolation);
+            Assert.Equal(0, modeChanges);
+            Module1.CafcCell_SetValue((CafcCell*)fresh->pJmAcqMode, (long)JmStorageAcqMode.JmStorageAcqModeNormal);
+            Assert.Equal(1, modeChanges);
+
+            // Ctrl+Z and Ctrl+Y step the setup's own undo context; with nothing to step, the key is left.
+            CafcCell* threshold = Module1.NewCell(100);
+            Module1.CafcUndoContext_SetValue(Module1.GetManagedUndoContext(native), "Threshold", threshold, 250);
+            var ctrlZ = new System.Windows.Forms.KeyEventArgs(System.Windows.Forms.Keys.Control | System.Windows.Forms.Keys.Z);
+            var ctrlY = new System.Windows.Forms.KeyEventArgs(System.Windows.Forms.Keys.Control | System.Windows.Forms.Keys.Y);
+            Assert.True(setup.HandleAcceleratorKeyEvent(ctrlZ));
+            Assert.Equal(100L, Module1.CafcCell_GetValue(threshold));
+            Assert.False(setup.HandleAcceleratorKeyEvent(ctrlZ));
+            Assert.True(setup.HandleAcceleratorKeyEvent(ctrlY));
+            Assert.Equal(250L, Module1.CafcCell_GetValue(threshold));
+            Assert.False(setup.HandleAcceleratorKeyEvent(new System.Windows.Forms.KeyEventArgs(System.Windows.Forms.Keys.Z)));
+        }
+        finally
+        {
+            LAConfig.Destroy(native);
+        }
+    }
+    static CjmSignalSamplerTreeNode* NewNode(CjmSignalSamplerTreeNode* parent, int kind, void* obj)
+    {
+        CjmSignalSamplerTreeNode* node = Module1.NativeNew<CjmSignalSamplerTreeNode>();
+        *(Guid*)node->GetID_ptr() = Guid.NewGuid();
+        node->m_nObjectKind = kind;
+        node->m_pObject = (int)obj;
+        if (parent != null)
+            Module1.TpiTrackVectorCell_Add(&parent->m_children, node);
+        return node;
+    }
+
+    [Fact]
+    public void SamplerTreeResolvesChannelNodesToGridCellsAndWritesNodeStates()
+    {
+        CjmInstrument* inst = NewInstrument("LA 4", false, "A0", "A1");
+        CnetmLAConfig* native = Module1.NativeNew<CnetmLAConfig>();
+        LAConfig config = LAConfig.Create(native, inst);
+        try
+        {
+            LASetup setup = (LASetup)config.LASetupObject;
+            LAChannelGrid grid = (LAChannelGrid)setup.ChannelGridObject;
+            LAChannelCell a0 = (LAChannelCell)grid.FindChannelByHwName("A0");
+            LAChannelCell a1 = (LAChannelCell)grid.FindChannelByHwName("A1");
+            CjmSignalSamplerDefinition* def = Module1.NativeNew<CjmSignalSamplerDefinition>();
+            CjmSignalSamplerTreeNode* root = NewNode(null, 0, null);
+            CjmSignalSamplerTreeNode* pod = NewNode(root, 0, null);
+            NewNode(pod, CjmSignalSamplerTreeNode.KindChannelCell, a0.GetAfcChannelCell());
+            CjmSignalSamplerTreeNode* n1 = NewNode(pod, CjmSignalSamplerTreeNode.KindChannelCell, a1.GetAfcChannelCell());
+            def->m_pRootNode = (int)root;
+            inst->m_pSignalSampler = (int)def;
+
+            LASignalSampler sampler = (LASignalSampler)setup.SignalSampler;
+            Assert.Equal(new object[] { a0, a1 }, sampler.GetChannels().ToArray());
+
+            LATreeNode podNode = (LATreeNode)sampler.ChannelTreeNodes[0];
+            LATreeNode node1 = (LATreeNode)podNode.SubNodes[1];
+            var events = new List<string>();
+            node1.SelectedChanged += (s, e) => events.Add("selected");
+            node1.FocusChanged += (s, e) => events.Add("focus");
+            node1.CheckedChanged += (s, e) => events.Add("checked");
+
+            sampler.SetNodeStates(new List<IChannelTreeNode> { node1 }, node1);
+            sampler.SetNodeChecked(node1, true);
+            Assert.Equal(new[] { "selected", "focus", "checked" }, events);
+            Assert.Equal((long)(CjmSignalSamplerTreeNode.StateSelected | CjmSignalSamplerTreeNode.StateFocused | CjmSignalSamplerTreeNode.StateChecked),
+                Module1.CafcCell_GetValue((CafcCell*)n1));
+            Assert.Equal(new object[] { a1 }, sampler.GetSelectedChannels().ToArray());
+
+            sampler.SetNodeStates(new List<IChannelTreeNode>(), null);
+            Assert.Empty(sampler.GetSelectedChannels());
+            Assert.True(node1.IsChecked);
+        }
+        finally
+        {
+            LAConfig.Destroy(native);
+        }
+    }
+}

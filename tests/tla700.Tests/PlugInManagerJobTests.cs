@@ -1,0 +1,385 @@
+using System;
+using System.CodeDom.Compiler;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Microsoft.CSharp;
+using Xunit;
+using Zalrotor.LogicAnalyzer.Common;
+using Zalrotor.LogicAnalyzer.PlugIn;
+using Zalrotor.LogicAnalyzer.TpiNet;
+
+// The host's plug-in manager exports (discovery, creation, save/restore, run control), driven on a
+// started bridge with plug-in assemblies built into a scratch folder, as the host finds them.
+[Collection("NetRoot")]
+public unsafe class PlugInManagerJobTests : IDisposable
+{
+    const string Usings = "using System; using System.IO; using System.Collections.Generic; using System.Windows.Forms;\n" +
+        "using Zalrotor.LogicAnalyzer.Common; using Zalrotor.LogicAnalyzer.PlugIn; using Zalrotor.LogicAnalyzer.TpiNet;\n";
+
+    const string SourceBase = @"
+public abstract class SourceBase : IDataSourcePlugIn, IDataSource
+{
+    public static List<string> Calls = new List<string>();
+    string name = ""src"";
+    public Form PrimaryForm { get { return null; } }
+    public virtual bool Initialize(ITlaPlugInSupport support, bool userInit) { return support != null; }
+    public UserControl SystemWindowControl { get { return null; } }
+    public string UserName { get { return name; } set { name = value; } }
+    public string FilePath { get { return """"; } }
+    public string FileName { get { return """"; } }
+    public bool IsReference { get { return false; } }
+    public bool IsReadOnlySetup { get { return false; } }
+    public bool IsDataAvailable { get { return false; } }
+    public event EventHandler UserNameChanged { add { } remove { } }
+}
+public class Src : SourceBase { }";
+
+    const string DiscoverySource = SourceBase + @"
+public class Gen : IPlugIn
+{
+    public Form PrimaryForm { get { return null; } }
+    public bool Initialize(ITlaPlugInSupport support, bool userInit) { return support != null && support.System != null; }
+}
+[PlugInInstantiation(true)]
+public class Single : Gen { }
+public class Refuses : IPlugIn
+{
+    public Form PrimaryForm { get { return null; } }
+    public bool Initialize(ITlaPlugInSupport support, bool userInit) { return false; }
+}
+public class NoDefaultConstructor : Gen { public NoDefaultConstructor(int n) { } }
+public class Win : IDataWindowPlugIn
+{
+    public static IDataSource[] Sources = new IDataSource[0];
+    public static Form Form;
+    public Form PrimaryForm { get { return Form; } }
+    public bool Initialize(ITlaPlugInSupport support, bool userInit) { return true; }
+    public UserControl SystemWindowControl { get { return null; } }
+    public string UserName { get { return ""win""; } set { } }
+    public IDataSource[] GetDataSources() { return Sources; }
+    public event EventHandler UserNameChanged { add { } remove { } }
+    public bool IsValid { get { return true; } }
+    public event EventHandler ValidityChanged { add { } remove { } }
+}";
+
+    const string SaverSource = SourceBase + @"
+public class Saver : SourceBase, ISaveData, IPlugInSizeEstimate
+{
+    public long DataSize = 100;
+    public Stream SavedDataStream { get; set; }
+    public long GetDataSize() { if (DataSize < 0) throw new IOException(); return DataSize; }
+    public long GetSerializedSize() { return 10; }
+}";
+
+    const string AcquisitionSource = SourceBase + @"
+public class Acq : SourceBase, IAcquisitionPlugIn, IValidity
+{
+    bool valid = true;
+    public bool StartBeforeMainframe { get; set; }
+    public bool CanTriggerSystem { get { return false; } }
+    public bool CanBeTriggered { get { return false; } }
+    public PlugInTriggerMode TriggerMode { get; set; }
+    public bool IsEnabled { get; set; }
+    public RunStateValue RunState { get; private set; }
+    public void SetupForStart() { Calls.Add(UserName + "" setup""); }
+    public void Start(DateTime startTime) { Calls.Add(UserName + "" start "" + startTime.ToUniversalTime().ToString(""yyyy-MM-dd HH:mm"")); }
+    public void Stop() { Calls.Add(UserName + "" stop""); }
+    public IDetailedStatus GetDetailedStatus() { return null; }
+    public event RunStateChangedHandler RunStateChanged;
+    public void Report(RunStateValue state) { RunState = state; if (RunStateChanged != null) RunStateChanged(this, new RunStateEventArgs(state)); }
+    public bool IsValid { get { return valid; } }
+    public bool IsGarbage { get { return !valid; } }
+    public event EventHandler ValidityChanged;
+    public void Invalidate() { valid = false; if (ValidityChanged != null) ValidityChanged(this, EventArgs.Empty); }
+}";
+
+    readonly string folder = Path.Combine(Path.GetTempPath(), "tla700-plugins-" + Guid.NewGuid().ToString("N"));
+    readonly CsmSystemModel* previousSystem;
+    readonly CsmSystemModel* system = Module1.NewSystemModel();
+    readonly CnetmPlugInManager* manager;
+    readonly PlugInManager managed;
+
+    public PlugInManagerJobTests()
+    {
+        // The host's objects exist before it starts the bridge: the system model whose run the
+        // plug-in run control drives, and the application.
+        AFX_MODULE_STATE* state = Module1.AfxGetModuleState();
+        previousSystem = state->m_pCurrentSystemModel;
+        state->m_pCurrentSystemModel = system;
+        Module1.fdu(0);
+        Directory.CreateDirectory(folder);
+        Module1.dvo();
+        manager = Module1.dvt();
+        managed = NetRoot.PlugInManagerObject;
+        managed.PlugInDirectory = folder;
+    }
+
+    public void Dispose()
+    {
+        Module1.dvp();
+        Module1.AfxGetModuleState()->m_pCurrentSystemModel = previousSystem;
+        Directory.Delete(folder, true);
+    }
+
+    // Builds a plug-in assembly (named uniquely, so each test has its own types) into the folder.
+    string Build(string source, params string[] resources)
+    {
+        string name = "P" + Guid.NewGuid().ToString("N");
+        var options = new CompilerParameters(new[] { "System.dll", "System.Windows.Forms.dll", typeof(IPlugIn).Assembly.Location },
+            Path.Combine(folder, name + ".dll"));
+        options.EmbeddedResources.AddRange(resources);
+        CompilerResults built = new CSharpCodeProvider().CompileAssemblyFromSource(options, Usings + source);
+        Assert.False(built.Errors.HasErrors, string.Join("\n", built.Output.Cast<string>()));
+        return name;
+    }
+
+    static List<string> Names(CRuntimeClassList* list)
+    {
+        var names = new List<string>();
+        for (int node = ((CPtrList*)list)->m_pNodeHead; node != 0; node = *(int*)node)
+            names.Add(Module1.CRuntimeClass_GetName((CRuntimeClass*)((int*)node)[2]));
+        return names;
+    }
+
+    string[] TypeNames(delegate*<CnetmPlugInManager*, CRuntimeClassList*, void> export)
+    {
+        CPtrList* list = Module1.NativeNew<CPtrList>();
+        export(manager, (CRuntimeClassList*)list);
+        return Names((CRuntimeClassList*)list).Select(n => n.Substring(0, n.IndexOf(','))).OrderBy(n => n).ToArray();
+    }
+
+    bool CreateByName(string type)
+    {
+        string name = managed.GetTypes().First(t => t.Name == type).AssemblyQualifiedName;
+        return Module1.dwo(manager, Module1.NativeString(name), false);
+    }
+
+    IPlugIn[] Instances(string type) => managed.GetAllPlugIns().Where(p => p.GetType().Name == type).ToArray();
+
+    [Fact]
+    public void HostDiscoversClassifiesCreatesAndDeletesPlugIns()
+    {
+        File.WriteAllText(Path.Combine(folder, "notes.dll"), "not an assembly");
+        // The toolbox image of a type is the bitmap resource named after it.
+        string icon = Path.Combine(folder, "Win.bmp");
+        using (var bitmap = new System.Drawing.Bitmap(4, 4))
+            bitmap.Save(icon, System.Drawing.Imaging.ImageFormat.Bmp);
+        Build(DiscoverySource, icon);
+
+        Module1.dwg(manager);
+
+        Assert.Equal(new[] { "Gen", "Refuses", "Single", "Src", "Win" }, TypeNames(&Module1.dwi));
+        Assert.Equal(new[] { "Gen", "Refuses", "Single" }, TypeNames(&Module1.dwj));
+        Assert.Equal(3, Module1.dwk(manager));
+        Assert.Equal(new[] { "Win" }, TypeNames(&Module1.dwl));
+        Assert.Equal(new[] { "Src" }, TypeNames(&Module1.dwm));
+        Assert.Equal(1, Module1.dwn(manager));
+        Module1.dxb(manager);
+        Assert.Equal(new[] { "Win" }, managed.GetTypes().Where(t => managed.GetPlugInIcon(t) != null).Select(t => t.Name));
+
+        // Automatic creation makes each generic plug-in once; one that refuses to initialize is dropped.
+        Module1.dwh(manager);
+        Module1.dwh(manager);
+        Assert.Equal(new[] { "Gen", "Single" }, managed.GetAllPlugIns().Select(p => p.GetType().Name).OrderBy(n => n).ToArray());
+        Assert.NotNull(managed.GetService(Instances("Gen")[0].GetType()));
+
+        Assert.False(CreateByName("Single"));
+        Assert.False(CreateByName("Refuses"));
+        Assert.False(Module1.dwo(manager, Module1.NativeString("Src, NoSuchAssembly"), false));
+        Assert.True(CreateByName("Src"));
+        Assert.True(CreateByName("Win"));
+        Assert.Single(managed.GetDataSourcePlugIns());
+        Assert.Single(managed.GetDataWindowPlugIns());
+
+        // A window uses a source when the source's instance is among the window's data sources.
+        CnetmDataWindowPlugIn* window = (CnetmDataWindowPlugIn*)managed.GetProxyCell(Instances("Win")[0]);
+        CnetmDataSourcePlugIn* source = (CnetmDataSourcePlugIn*)managed.GetProxyCell(Instances("Src")[0]);
+        Assert.False(Module1.dxg(manager, window, source));
+        Instances("Win")[0].GetType().GetField("Sources").SetValue(null, new[] { (IDataSource)Instances("Src")[0] });
+        Assert.True(Module1.dxg(manager, window, source));
+
+        // The host asks a plug-in's native half whether it is a live plug-in with a form of its own.
+        Assert.True(Module1.dgm((CnetmPlugIn*)window));
+        Assert.False(Module1.dgj((CnetmPlugIn*)window));
+        using (var form = new Form())
+        {
+            Instances("Win")[0].GetType().GetField("Form").SetValue(null, form);
+            Assert.True(Module1.dgj((CnetmPlugIn*)window));
+            Instances("Win")[0].GetType().GetField("Form").SetValue(null, null);
+        }
+
+        // Deleting by name reaches the plug-in with that user name only.
+        var removed = new List<object>();
+        managed.PlugInListChanged += (s, e) => { if (!e.IsElementAdded) removed.Add(e.Element); };
+        IPlugIn src = Instances("Src")[0];
+        Assert.False(Module1.dwp(manager, Module1.NativeString("nobody")));
+        Assert.True(Module1.dwp(manager, Module1.NativeString("src")));
+        Assert.Equal(new object[] { src }, removed);
+        Assert.Null(CellMapper.GetAssociatedObject((CafcCell*)source));
+        Assert.False(Module1.dgm((CnetmPlugIn*)source));
+
+        Module1.dwt(manager);
+        Assert.Empty(managed.GetAllPlugIns());
+        Assert.Equal(4, removed.Count);
+    }
+
+    [Fact]
+    public void SavedPlugInsGetTheirOwnDataBackFromTheSystemFile()
+    {
+        Build(SaverSource);
+        Module1.dwg(manager);
+        Assert.True(CreateByName("Saver"));
+        Assert.True(CreateByName("Saver"));
+        Assert.True(CreateByName("Src"));
+        IPlugIn[] savers = Instances("Saver");
+        ISaveData first = (ISaveData)savers[0], second = (ISaveData)savers[1];
+
+        // The host's save infos name the saved plug-ins, in the order they were saved, each with
+        // the parameters of its window.
+        CafcArrayCell* saveInfos = Module1.NativeNew<CafcArrayCell>();
+        manager->m_pSaveInfos = (int)saveInfos;
+        foreach (IPlugIn plugIn in savers.Concat(Instances("Src")))
+        {
+            CnetmPlugInSaveInfo* info = Module1.NewPlugInSaveInfo(((IDataSourcePlugIn)plugIn).UserName, plugIn.GetType().FullName, managed.GetProxyCell(plugIn));
+            info->m_pWindowParams = (int)Module1.NativeNew<CcmWindowParams>();
+            Assert.True(Module1.dzl(info) == (CcmWindowParams*)info->m_pWindowParams);
+            Module1.CafcArrayCell_Add(saveInfos, info);
+        }
+
+        // The estimate adds each plug-in's serialized size, and its data size when data is saved;
+        // a plug-in failing on its data size still counts its serialized size.
+        Assert.Equal(20, Module1.dxd(manager, SmSaveContent.sm_savecontent_none));
+        Assert.Equal(220, Module1.dxd(manager, (SmSaveContent)1));
+        savers[1].GetType().GetField("DataSize").SetValue(savers[1], -1L);
+        Assert.Equal(120, Module1.dxd(manager, (SmSaveContent)1));
+
+        string file = Path.Combine(folder, "system.tla");
+        CafcArchive* store = Module1.ConstructCafcArchive(Module1.NativeNew<CafcArchive>(), file, true);
+        foreach (byte[] data in new[] { new byte[] { 1, 2, 3 }, new byte[] { 4, 5 } })
+        {
+            Module1.CafcArchive_WriteLength(store, data.Length);
+            fixed (byte* p = data) Module1.CafcArchive_Write(store, p, (uint)data.Length);
+        }
+        Module1.eae(null, store);
+        Module1.DestructCafcArchive(store);
+
+        CafcArchive* load = Module1.ConstructCafcArchive(Module1.NativeNew<CafcArchive>(), file, false);
+        Assert.False(Module1.dxj(manager));
+        Module1.dxl(manager, load);
+        Assert.True(Module1.dxj(manager));
+        Stream firstStream = first.SavedDataStream;
+        byte[] buffer = new byte[8];
+        Assert.Equal(3, firstStream.Read(buffer, 0, 8));
+        Assert.Equal(new byte[] { 1, 2, 3 }, buffer.Take(3));
+        Assert.Equal(2, second.SavedDataStream.Read(buffer, 0, 8));
+        Assert.Equal(new byte[] { 4, 5 }, buffer.Take(2));
+        // The archive goes on past the plug-ins' data, to the version marker saved after it.
+        Assert.Equal(100000000000000, Module1.CafcArchive_ReadLength(load));
+
+        // Closing the streams takes them from the plug-ins; the file stays in use until the load is done.
+        Module1.dxk(manager);
+        Assert.Null(first.SavedDataStream);
+        Assert.Throws<ObjectDisposedException>(() => firstStream.ReadByte());
+        Assert.True(Module1.dxj(manager));
+        Module1.dxh(manager);
+        Assert.False(Module1.dxj(manager));
+        Module1.DestructCafcArchive(load);
+    }
+
+    [Fact]
+    public void PlugInsFindTheirSavedEntriesByTypeOrId()
+    {
+        string file = Path.Combine(folder, "saved.tla");
+        PlugInSavedInfo mine = new PlugInSavedInfo(), other = new PlugInSavedInfo();
+        Module1.s_savedPlugIns[file] = new List<KeyValuePair<string, KeyValuePair<string, PlugInSavedInfo>>>
+        {
+            new KeyValuePair<string, KeyValuePair<string, PlugInSavedInfo>>("other-1", new KeyValuePair<string, PlugInSavedInfo>("Other", other)),
+            new KeyValuePair<string, KeyValuePair<string, PlugInSavedInfo>>("mine-1", new KeyValuePair<string, PlugInSavedInfo>(typeof(PlugInManagerJobTests).FullName, mine)),
+        };
+        try
+        {
+            ITlaPlugInSupport support = NetRoot.TlaPlugInSupportObject;
+            Assert.Equal(new[] { "mine-1" }, support.GetSavedPlugInIDs(file, typeof(PlugInManagerJobTests)));
+            Assert.Same(mine, support.GetSavedData(file, typeof(PlugInManagerJobTests)));
+            Assert.Same(other, support.GetSavedData(file, "other-1"));
+            Assert.Null(support.GetSavedData(file, "missing"));
+        }
+        finally
+        {
+            Module1.s_savedPlugIns.Remove(file);
+        }
+    }
+
+    // The run control's call back into the system run: the pool thread posts it to this (the
+    // bridge's main) thread, whose messages are pumped here until it arrives.
+    void WaitForRunStatePasses(int count)
+    {
+        var watch = Stopwatch.StartNew();
+        while (Passes() < count && watch.ElapsedMilliseconds < 10000)
+            Application.DoEvents();
+        Assert.Equal(count, Passes());
+    }
+
+    int Passes()
+    {
+        lock (Module1.s_processRunStateRequests)
+            return Module1.s_processRunStateRequests.Count(r => r == (IntPtr)system->RunControl());
+    }
+
+    [Fact]
+    public void AcquisitionPlugInsRunAlongsideTheSystem()
+    {
+        Build(AcquisitionSource);
+        Module1.dwg(manager);
+        CnetmPlugInRunControl* run = Module1.dxi(manager);
+        Assert.True(CellMapper.GetAssociatedObject((CafcCell*)run) is PlugInRunControl);
+
+        for (int i = 0; i < 4; i++)
+            Assert.True(CreateByName("Acq"));
+        IPlugIn[] all = Instances("Acq");
+        dynamic before = all[0], after = all[1];
+        string[] names = { "before", "after", "disabled", "gone" };
+        for (int i = 0; i < 4; i++)
+        {
+            ((IAcquisitionPlugIn)all[i]).UserName = names[i];
+            ((IAcquisitionPlugIn)all[i]).IsEnabled = i != 2;
+        }
+        before.StartBeforeMainframe = true;
+        var calls = (List<string>)all[0].GetType().BaseType.GetField("Calls").GetValue(null);
+
+        Assert.True(Module1.dyr(run));
+        Module1.dys(run, 86400);
+        Module1.dyt(run);
+        Assert.Equal(new[] { "before setup", "after setup", "gone setup" }, calls);
+        Assert.False(Module1.dyu(run));
+
+        before.Report(RunStateValue.PreTriggerState);
+        WaitForRunStatePasses(1);
+        Assert.False(Module1.dyu(run));
+        // A plug-in deleted during the run, or one that becomes invalid, is waited for no more.
+        managed.DeleteInstance(all[3]);
+        after.Invalidate();
+        Assert.True(Module1.dyu(run));
+        Assert.DoesNotContain(all[1], managed.GetAllPlugIns());
+        Assert.False(Module1.dyy(run));
+
+        calls.Clear();
+        Module1.dyw(run);
+        Module1.dyx(run);
+        Assert.Equal(new[] { "before start 1970-01-02 00:00" }, calls);
+        before.Report(RunStateValue.PostTriggerState);
+        WaitForRunStatePasses(2);
+        Assert.True(Module1.dyy(run));
+        Module1.dyz(run);
+        Assert.Equal("before stop", calls.Last());
+
+        // After the clean-up the plug-ins' state changes no longer reach the system run.
+        Module1.dyv(run);
+        before.Report(RunStateValue.PreTriggerState);
+        Application.DoEvents();
+        Assert.Equal(2, Passes());
+    }
+}

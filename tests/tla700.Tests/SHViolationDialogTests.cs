@@ -1,0 +1,95 @@
+using System.Linq;
+using System.Windows.Forms;
+using Xunit;
+using Zalrotor.LogicAnalyzer.Controls;
+using Zalrotor.LogicAnalyzer.TpiNet;
+
+// The setup/hold violation dialog: the host links its native control to the dialog, and the
+// managed control it hosts works on the instrument's storage and the dialog.
+public unsafe class SHViolationDialogTests
+{
+    static ToolStripMenuItem Item(ToolStripItemCollection items, string text)
+    {
+        return items.OfType<ToolStripMenuItem>().First(i => i.Text.StartsWith(text));
+    }
+
+    [Fact]
+    public void LinkedControlSwitchesTheStorageModeAndClosesTheDialog()
+    {
+        CjmInstrument* inst = LASetupWindowTests.NewInstrument("LA 1", false, "A0");
+        CjmSignalSamplerDefinition* sampler = Module1.NativeNew<CjmSignalSamplerDefinition>();
+        sampler->m_pRootNode = (int)Module1.NativeNew<CjmSignalSamplerTreeNode>();
+        inst->m_pSignalSampler = (int)sampler;
+        CnetmLAConfig* nativeConfig = Module1.NativeNew<CnetmLAConfig>();
+        LAConfig config = LAConfig.Create(nativeConfig, inst);
+        CnetvWinSHViolationControl* native = Module1.NativeNew<CnetvWinSHViolationControl>();
+        native->m_pInstrument = (int)inst;
+        CDialog* dialog = (CDialog*)Module1.@new(200u);
+        CafcCell* mode = (CafcCell*)Module1.fyd(inst)->m_pAcqModeCell;
+
+        Module1.SetControlLink(native, dialog, new CRect { right = 400, bottom = 300 }, 0);
+        CWinSHViolationControl control = (CWinSHViolationControl)CellMapper.GetAssociatedObject((CafcCell*)native);
+        try
+        {
+            Assert.Equal((int)dialog, native->m_pDialog);
+            System.Windows.Forms.CheckBox store = control.GetStoreViolationsCheckBox();
+            Assert.False(store.Checked);
+            store.Checked = true;
+            Assert.Equal((long)JmStorageAcqMode.JmStorageAcqModeViolation, Module1.CafcCell_GetValue(mode));
+            Module1.CafcCell_SetValue(mode, (long)JmStorageAcqMode.JmStorageAcqModeNormal);
+            Assert.False(store.Checked);
+
+            Module1.CnetvWinSHViolationControl_RequestProperties(native);
+            Assert.Equal(1, Module1.SHViolationDialog_GetModuleListRequests(dialog));
+            Assert.Equal(0, Module1.CDialog_GetResult(dialog));
+            control.GetCloseButton().PerformClick();
+            Assert.Equal(1, Module1.CDialog_GetResult(dialog));
+        }
+        finally
+        {
+            control.Dispose();
+            LAConfig.Destroy(nativeConfig);
+        }
+        // Once disposed the control no longer watches the storage.
+        Module1.CafcCell_SetValue(mode, (long)JmStorageAcqMode.JmStorageAcqModeViolation);
+    }
+
+    [Fact]
+    public void TreeMenuChecksTwoLevelsAndShowsTheActiveSortKeyFirst()
+    {
+        CjmInstrument* inst = LASetupWindowTests.NewInstrument("LA 2", false, "A0");
+        CnetvWinSHViolationControl* native = Module1.NativeNew<CnetvWinSHViolationControl>();
+        native->m_pInstrument = (int)inst;
+        Module1.SetControlLink(native, (CDialog*)Module1.@new(200u), new CRect { right = 400, bottom = 300 }, 0);
+        CWinSHViolationControl control = (CWinSHViolationControl)CellMapper.GetAssociatedObject((CafcCell*)native);
+        try
+        {
+            Tree tree = control.GetChannelTree();
+            TreeNodeTek group = new TreeNodeTek("A3");
+            TreeNodeTek clock = new TreeNodeTek("CK0");
+            group.Nodes.Add(new TreeNodeTek("A3(1)"));
+            tree.Nodes.AddRange(new TreeNode[] { group, clock });
+            ToolStripItemCollection menu = tree.ContextMenuStrip.Items;
+            ToolStripMenuItem sortBy = Item(menu, "Sort by");
+
+            Item(menu, "Chec").PerformClick();
+            Assert.True(group.Checked && clock.Checked && group.Nodes[0].Checked);
+            Item(menu, "&Uncheck").PerformClick();
+            Assert.False(group.Checked || clock.Checked || group.Nodes[0].Checked);
+
+            Item(sortBy.DropDownItems, "Name").PerformClick();
+            Assert.Equal(new[] { "A3", "CK0" }, tree.Nodes.Cast<TreeNode>().Select(n => n.Text));
+            Item(sortBy.DropDownItems, "Name").PerformClick();
+            Assert.Equal(new[] { "CK0", "A3" }, tree.Nodes.Cast<TreeNode>().Select(n => n.Text));
+            Assert.Equal("Name (Descending)", sortBy.DropDownItems[0].Text);
+
+            Item(sortBy.DropDownItems, "Hold Time").PerformClick();
+            Assert.Equal(new[] { "Hold Time (Ascending)", null, "MSB->LSB", "Name", "Setup Time" },
+                sortBy.DropDownItems.Cast<ToolStripItem>().Select(i => i is ToolStripSeparator ? null : i.Text));
+        }
+        finally
+        {
+            control.Dispose();
+        }
+    }
+}

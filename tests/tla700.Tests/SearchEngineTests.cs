@@ -1,0 +1,97 @@
+using System;
+using Xunit;
+using Zalrotor.LogicAnalyzer;
+using Zalrotor.LogicAnalyzer.Common;
+using Zalrotor.LogicAnalyzer.TpiNet;
+using Zalrotor.LA;
+
+// J11: a plug-in searches an LA module's acquired data through a search engine. Nothing in the
+// program creates the engine yet (see the report): the test makes it as its creator would.
+[Collection("NetRoot")]
+public unsafe class SearchEngineTests : IDisposable
+{
+    readonly CsmSystemModel* m_previousSystem;
+    readonly CsmSystemModel* m_hostSystem = Module1.NewSystemModel();
+    readonly LAModule m_module;
+
+    public SearchEngineTests()
+    {
+        // The bridge runs searches on the thread that started it (this one).
+        Module1.dvo();
+        m_previousSystem = Module1.AfxGetModuleState()->m_pCurrentSystemModel;
+        Module1.AfxGetModuleState()->m_pCurrentSystemModel = m_hostSystem;
+
+        CcmInstrument* instrument = (CcmInstrument*)Module1.NativeNew<CjmInstrument>();
+        decimal[] samples = { 0m, 0.000001m, 0.000002m, 0.000003m };
+        Module1.CcmInstrument_SetSampleTimestamps(instrument, (int)DataSetValue.Live, samples);
+        Module1.CcmInstrument_SetSampleTimestamps(instrument, (int)DataSetValue.TimeBase, samples);
+        CsmInstrument* systemInstrument = Module1.NewCsmInstrument(instrument);
+        Module1.CsmSystemModel_AddInstrument(m_hostSystem, systemInstrument);
+        m_module = new LAModule(TlaSystem.GetGCSystem());
+        m_module.AfcSystemModule(systemInstrument);
+    }
+
+    public void Dispose()
+    {
+        m_module.Dispose();
+        Module1.AfxGetModuleState()->m_pCurrentSystemModel = m_previousSystem;
+        Module1.dvp();
+    }
+
+    [Fact]
+    public void ClausesOfAModuleSearchFindTheirSamplesBothWays()
+    {
+        using (var engine = new SearchEngine("Find"))
+        {
+            Assert.Equal("Find", engine.Name);
+            IModuleSearch search = engine.CreateModuleSearch(m_module, SearchDataSet.Live);
+            var byTime = (SearchClause)((ModuleSearch)search).CreateSearchClause();
+            byTime.CreateTimestampEvent((TimestampEventOperator)0, 0.0000015m, 0.0000025m, (OffsetTypes)0);
+            var bySample = (SearchClause)((ModuleSearch)search).CreateSearchClause();
+            bySample.CreateSampleEvent(SampleEventOperator.SAMPLEOP_AUTO, 3m, (OffsetTypes)0);
+            Assert.Equal(2, ((ModuleSearch)search).SearchClauses.Length);
+            Assert.Single(byTime.SearchEvents);
+
+            decimal found = -1m;
+            Assert.True(engine.Search(true, 0m, ref found));
+            Assert.Equal(0.000002m, found);
+            Assert.True(engine.Search(true, 0.0000021m, ref found));
+            Assert.Equal(0.000003m, found);
+            Assert.Equal(100, ((ModuleSearch)search).GetProgress());
+            Assert.True(engine.Search(false, 0.0000029m, ref found));
+            Assert.Equal(0.000002m, found);
+            // Nothing before 1.5 µs matches; the found time is left alone.
+            Assert.False(engine.Search(false, 0.000001m, ref found));
+            Assert.Equal(0.000002m, found);
+            // At most one sample looked at from 0: sample 0 does not match.
+            Assert.False(engine.Search(true, 0m, 1, ref found));
+        }
+    }
+
+    [Fact]
+    public void ModuleSearchesAreCheckedKeptInOrderAndRemovedWithTheEngine()
+    {
+        var engine = new SearchEngine("Rules");
+        CcmSearchEx* definition = engine.GetAFCSearchDefinition();
+        decimal found = 0m;
+        Assert.False(engine.Search(true, 0m, ref found));
+
+        Assert.Throws<ArgumentNullException>(() => engine.CreateModuleSearch(null, SearchDataSet.Live));
+        Assert.Throws<ArgumentException>(() => engine.CreateModuleSearch(m_module, (SearchDataSet)7));
+        IModuleSearch live = engine.CreateModuleSearch(m_module, SearchDataSet.Live);
+        IModuleSearch pseudo = engine.CreateModuleSearch(0, m_module, SearchDataSet.PseudoLive);
+        Assert.Equal(new[] { pseudo, live }, engine.ModuleSearches);
+        Assert.Equal(2, definition->m_nModuleSearches);
+        // The list handed out is a copy.
+        engine.ModuleSearches[0] = null;
+        Assert.Same(pseudo, engine.ModuleSearches[0]);
+
+        // An empty clause holds nowhere.
+        ((ModuleSearch)live).CreateSearchClause();
+        Assert.False(engine.Search(true, 0m, ref found));
+
+        engine.Dispose();
+        Assert.Equal(0, definition->m_nModuleSearches);
+        Assert.True(((ModuleSearch)live).IsGarbage);
+    }
+}

@@ -1,0 +1,124 @@
+using System;
+using System.Windows.Forms;
+using Xunit;
+using Zalrotor.LogicAnalyzer.Common;
+using Zalrotor.LogicAnalyzer.PlugIn;
+using Zalrotor.LogicAnalyzer.TpiNet;
+
+[Collection("NetRoot")]
+public unsafe class UserNameTests
+{
+    /// <summary>A plug-in window whose name the user edits.</summary>
+    public class NamedWindow : IDataWindowPlugIn
+    {
+        public static string FirstName;
+        string m_name = FirstName;
+        public Form PrimaryForm => null;
+        public bool Initialize(ITlaPlugInSupport support, bool userInit) => true;
+        public UserControl SystemWindowControl => null;
+        public string UserName { get => m_name; set { m_name = value; UserNameChanged?.Invoke(this, EventArgs.Empty); } }
+        public IDataSource[] GetDataSources() => new IDataSource[0];
+        public event EventHandler UserNameChanged;
+        public bool IsValid => true;
+        public event EventHandler ValidityChanged { add { } remove { } }
+    }
+
+    /// <summary>A plug-in data source whose name the user edits.</summary>
+    public class NamedSource : IDataSourcePlugIn
+    {
+        public static string FirstName;
+        string m_name = FirstName;
+        public Form PrimaryForm => null;
+        public bool Initialize(ITlaPlugInSupport support, bool userInit) => true;
+        public UserControl SystemWindowControl => null;
+        public string UserName { get => m_name; set { m_name = value; UserNameChanged?.Invoke(this, EventArgs.Empty); } }
+        public string FilePath => "";
+        public string FileName => "";
+        public bool IsReference => false;
+        public bool IsReadOnlySetup => false;
+        public bool IsDataAvailable => false;
+        public event EventHandler UserNameChanged;
+    }
+
+    static string Name(CsmDataView* view) => Module1.CsmDataView_GetUserName(view);
+
+    static string[] NameList()
+    {
+        CStringArray* list = Module1.dvu()->m_pNameList;
+        var names = new string[list->count];
+        for (int i = 0; i < names.Length; i++)
+            names[i] = new string(list->get(i)->Data());
+        return names;
+    }
+
+    [Fact]
+    public void HostWindowsWithTheSameNameInAnyCaseAreNumbered()
+    {
+        using (var host = new InProcessHost("Listing 1", "Waveform 1"))
+        {
+            Assert.True(Module1.dvu() != null);
+
+            // A new window named as an old one is the one renamed.
+            CsmDataView* added = host.AddView("LISTING 1");
+            Assert.Equal("LISTING 1 (2)", Name(added));
+            Assert.Equal("Listing 1", Name(host.View(0)));
+
+            // A rename onto a used name renames the window just renamed, to the next free number.
+            CsmDataView* third = host.AddView("Bus");
+            Module1.CafcCell_SetString((CafcCell*)third, "listing 1 (2)");
+            Assert.Equal("listing 1 (2) (2)", Name(third));
+            Module1.CafcCell_SetString((CafcCell*)host.View(1), "listing 1");
+            Assert.Equal("listing 1 (3)", Name(host.View(1)));
+            Assert.Equal("LISTING 1 (2)", Name(added));
+            Assert.Equal(new[] { "Listing 1", "listing 1 (3)", "LISTING 1 (2)", "listing 1 (2) (2)" }, NameList());
+        }
+    }
+
+    [Fact]
+    public void PlugInWindowsAndSourcesAreNumberedAgainstTheHostsOwn()
+    {
+        using (var host = new InProcessHost("Listing 1"))
+        {
+            CafcCell* nativeSource = Module1.NewCell(0);
+            Module1.CafcCell_SetString(nativeSource, "LA 1");
+            Module1.CafcArrayCell_Add(Module1.CsmSystemModel_DataSourceArray(host.System), nativeSource);
+            PlugInManager manager = NetRoot.PlugInManagerObject;
+
+            NamedWindow.FirstName = "listing 1";
+            var window = (NamedWindow)manager.CreatePlugIn(typeof(NamedWindow), false);
+            Assert.Equal("listing 1 (2)", window.UserName);
+            Assert.Equal("Listing 1", Name(host.View(0)));
+
+            NamedSource.FirstName = "Probe";
+            var source = (NamedSource)manager.CreatePlugIn(typeof(NamedSource), false);
+            Assert.Equal("Probe", source.UserName);
+            source.UserName = "la 1";
+            Assert.Equal("la 1 (2)", source.UserName);
+            Assert.Equal("LA 1", Module1.CafcCell_GetString(nativeSource));
+
+            // A window name may equal a source name: they are kept apart.
+            window.UserName = "LA 1";
+            Assert.Equal("LA 1", window.UserName);
+
+            // The host renaming its own window onto the plug-in's renames the host's.
+            Module1.CafcCell_SetString((CafcCell*)host.View(0), "la 1");
+            Assert.Equal("la 1 (2)", Name(host.View(0)));
+            Assert.Equal("LA 1", window.UserName);
+        }
+    }
+
+    [Fact]
+    public void NameCheckDialogKeepsItsFlagAndTicksItsBox()
+    {
+        CWnd* dialog = (CWnd*)Module1.@new(160);
+        dialog->m_hWnd = (int)Module1.CreateStandInWindow(0, 0);
+        var nameCheck = (CnetdWindowNameCheck*)dialog;
+        StandInWindow box = Module1.StandInWindowOf(Module1.CnetdWindow_GetDlgItem(dialog, 1412)->m_hWnd);
+
+        Module1.CnetdWindowNameCheck_SetCheck(nameCheck, 2);
+        Assert.Equal(2, Module1.CnetdWindowNameCheck_IsChecked(nameCheck));
+        Module1.CnetdWindowNameCheck_SetCheck(nameCheck, 0);
+        Assert.Equal(0, Module1.CnetdWindowNameCheck_IsChecked(nameCheck));
+        Assert.Equal(new[] { (241u, 1u), (241u, 0u) }, box.Messages.ConvertAll(m => (m.msg, m.wParam)).ToArray());
+    }
+}

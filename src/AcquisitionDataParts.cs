@@ -70,15 +70,7 @@ abstract partial class AcquisitionData
     {
         ThrowIfUnsupportedDataSet(dset);
         decimal[] timestamps = SampleTimestamps(dset);
-        long lo = 0, hi = timestamps.LongLength;
-        while (lo < hi)
-        {
-            long mid = lo + (hi - lo) / 2;
-            if (timestamps[mid] < timestamp)
-                lo = mid + 1;
-            else
-                hi = mid;
-        }
+        long lo = SamplesBefore(timestamps, timestamp, false);
         if (lo >= timestamps.LongLength)
         {
             return -1;
@@ -94,21 +86,28 @@ abstract partial class AcquisitionData
     {
         ThrowIfUnsupportedDataSet(dset);
         decimal[] timestamps = SampleTimestamps(dset);
-        long lo = 0, hi = timestamps.LongLength;
-        while (lo < hi)
-        {
-            long mid = lo + (hi - lo) / 2;
-            if (timestamps[mid] <= timestamp)
-                lo = mid + 1;
-            else
-                hi = mid;
-        }
+        long lo = SamplesBefore(timestamps, timestamp, true);
         if (lo == 0)
         {
             return -1;
         }
         sampleTimestamp = timestamps[lo - 1];
         return lo - 1;
+    }
+
+    /// <summary>How many of the ordered timestamps lie before the time (with orAt, at or before it).</summary>
+    private static long SamplesBefore(decimal[] timestamps, decimal timestamp, bool orAt)
+    {
+        long lo = 0, hi = timestamps.LongLength;
+        while (lo < hi)
+        {
+            long mid = lo + (hi - lo) / 2;
+            if (timestamps[mid] < timestamp || (orAt && timestamps[mid] == timestamp))
+                lo = mid + 1;
+            else
+                hi = mid;
+        }
+        return lo;
     }
 
     private unsafe decimal[] SampleTimestamps(DataSetValue dset)

@@ -10,20 +10,7 @@ internal partial class CopySetupService
 	/// </summary>
 	private unsafe void CloneTriggerProgram(IModule source, IModule destination)
 	{
-		Zalrotor.LogicAnalyzer.Module sourceModule = source as Zalrotor.LogicAnalyzer.Module;
-		Zalrotor.LogicAnalyzer.Module destinationModule = destination as Zalrotor.LogicAnalyzer.Module;
-		if (sourceModule != null && destinationModule != null)
-		{
-			Module1.GblBeginTransaction(0, 0);
-			try
-			{
-				Module1.CsmInstrument_CopyTriggerProgram(sourceModule.GetSystemInstrument(), destinationModule.GetSystemInstrument());
-			}
-			finally
-			{
-				Module1.GblEndTransaction();
-			}
-		}
+		CopyInstrument(source, destination, &Module1.CsmInstrument_CopyTriggerProgram);
 	}
 
 	/// <summary>
@@ -32,6 +19,11 @@ internal partial class CopySetupService
 	/// </summary>
 	private unsafe void CloneModuleSetup(IModule source, IModule destination)
 	{
+		CopyInstrument(source, destination, &Module1.CsmInstrument_CopyModuleSetup);
+	}
+
+	private static unsafe void CopyInstrument(IModule source, IModule destination, delegate*<CsmInstrument*, CsmInstrument*, void> copy)
+	{
 		Zalrotor.LogicAnalyzer.Module sourceModule = source as Zalrotor.LogicAnalyzer.Module;
 		Zalrotor.LogicAnalyzer.Module destinationModule = destination as Zalrotor.LogicAnalyzer.Module;
 		if (sourceModule != null && destinationModule != null)
@@ -39,7 +31,7 @@ internal partial class CopySetupService
 			Module1.GblBeginTransaction(0, 0);
 			try
 			{
-				Module1.CsmInstrument_CopyModuleSetup(sourceModule.GetSystemInstrument(), destinationModule.GetSystemInstrument());
+				copy(sourceModule.GetSystemInstrument(), destinationModule.GetSystemInstrument());
 			}
 			finally
 			{

@@ -47,6 +47,24 @@ partial class LAModule
             throw new ObjectDisposedException("LAModule", "LAModule object accessed after being disposed.");
         }
     }
+
+    /// <summary>
+    /// The LA instrument's user-name cell, the one its setup window names its undo context after.
+    /// </summary>
+    protected override unsafe CafcCell* GetUserNameCell()
+    {
+        CjmInstrument* instrument = GetLAInstrument();
+        return instrument != null ? Module1.CjmInstrument_GetUserNameCell(instrument) : null;
+    }
+
+    public override unsafe bool IsReadOnlySetup
+    {
+        get
+        {
+            CjmInstrument* instrument = GetLAInstrument();
+            return instrument == null || Module1.LAInstrument_IsReadOnly(instrument);
+        }
+    }
     #endregion Instrument
 
     #region Sub-objects

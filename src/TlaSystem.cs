@@ -50,6 +50,9 @@ unsafe internal partial class TlaSystem : TpiProxyCell, ITlaSystem, IDefault
             m_runControl = new ZalrotorLogicAnalyzer.TlaRunControl(system);
             m_dataWindowArrayBridge = AddBridgeCell((CafcCell*)Module1.CsmSystemModel_DataWindowArray(system));
             SynchNativeWindows(false);
+            if (system->m_pMainArray != null)
+                m_instrumentArrayBridge = AddBridgeCell(system->m_pMainArray);
+            SynchModules(false);
         }
 
         // Plug-in windows and sources are part of the system's collections: their list changes
@@ -96,6 +99,11 @@ unsafe internal partial class TlaSystem : TpiProxyCell, ITlaSystem, IDefault
             entry.Value.Dispose();
         }
         m_nativeWindows.Clear();
+        foreach (KeyValuePair<IntPtr, Zalrotor.LogicAnalyzer.Module> entry in m_modules)
+        {
+            DisposeModule(entry.Value);
+        }
+        m_modules.Clear();
         if (m_symbolFiles != null)
         {
             foreach (SymbolFile file in m_symbolFiles)
@@ -222,6 +230,15 @@ unsafe internal partial class TlaSystem : TpiProxyCell, ITlaSystem, IDefault
     #endregion
 
     #region ITlaSystem Members
+    /// <summary>
+    /// A new search engine for a plug-in, over a search definition of the given name; the
+    /// plug-in adds module searches to it and disposes it when done.
+    /// </summary>
+    public ISearchEngine CreateSearchEngine(string name)
+    {
+        return new SearchEngine(name);
+    }
+
     public ITlaRunControl RunControl
     {
         get { return m_runControl; }
@@ -263,6 +280,10 @@ unsafe internal partial class TlaSystem : TpiProxyCell, ITlaSystem, IDefault
         get
         {
             List<IDataSource> sources = new List<IDataSource>();
+            foreach (KeyValuePair<IntPtr, Zalrotor.LogicAnalyzer.Module> entry in m_modules)
+            {
+                sources.Add(entry.Value);
+            }
             PlugInManager manager = NetRoot.PlugInManagerObject;
             if (manager != null)
             {
@@ -313,6 +334,10 @@ unsafe internal partial class TlaSystem : TpiProxyCell, ITlaSystem, IDefault
         if (bridgeCell != null && bridgeCell == m_dataWindowArrayBridge)
         {
             SynchNativeWindows(true);
+        }
+        else if (bridgeCell != null && bridgeCell == m_instrumentArrayBridge)
+        {
+            SynchModules(true);
         }
     }
 

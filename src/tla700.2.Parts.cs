@@ -258,6 +258,24 @@ internal abstract partial class RecordAccess
 
 internal partial class ScopeAcquisitionData
 {
+    /// <summary>
+    /// The acquisition of a scope instrument: it follows the instrument and is valid while the
+    /// instrument reports data that can be processed.
+    /// </summary>
+    public unsafe ScopeAcquisitionData(CcmInstrument* instrument)
+        : this()
+    {
+        m_instRef = new NativeInstRef();
+        m_instRef.SetInstrument(instrument);
+        m_instRefHandler = new EventHandler(InstRefHandler);
+        m_instRef.Removed += m_instRefHandler;
+        if (instrument != null)
+        {
+            m_coherentBridge = AddBridgeCell((CafcCell*)instrument);
+            Update(m_coherentBridge);
+        }
+    }
+
     /// <summary>A reader of the scope records of the module's instrument.</summary>
     public override unsafe IRecordAccess CreateRecordAccessObject()
     {

@@ -73,6 +73,8 @@ internal sealed unsafe class CcmInstrumentModuleData
     internal int TriggerPercent;
     internal long TriggerPrefill;
     internal long TriggerPostfill;
+    internal CafcCell* UserNameCell;
+    internal bool ReadOnly;
 }
 
 /// <summary>What an instrument holds about its acquisition: time offset, trigger time, samples.</summary>
@@ -185,10 +187,29 @@ internal unsafe partial class Module1
                 data = new CcmInstrumentModuleData();
                 data.MemoryDepthCell = NewCell(0);
                 data.SamplePeriodCell = NewCell(0);
+                data.UserNameCell = NewCell(0);
                 s_instrumentModuleData[(IntPtr)instrument] = data;
             }
             return data;
         }
+    }
+
+    /// <summary>The cell holding the instrument's user name (its string); its watchers hear of a rename.</summary>
+    internal static CafcCell* CcmInstrument_GetUserNameCell(CcmInstrument* instrument)
+    {
+        return CcmInstrument_GetModuleData(instrument).UserNameCell;
+    }
+
+    /// <summary>True while the instrument's setup cannot be changed.</summary>
+    internal static bool CcmInstrument_IsReadOnly(CcmInstrument* instrument)
+    {
+        return CcmInstrument_GetModuleData(instrument).ReadOnly;
+    }
+
+    internal static void CcmInstrument_SetReadOnly(CcmInstrument* instrument, bool readOnly)
+    {
+        CcmInstrument_GetModuleData(instrument).ReadOnly = readOnly;
+        CafcCell_NotifyWatchers((CafcCell*)instrument, AfcChangeReason.AFC_AFTER_FIELD_EDIT);
     }
 
     /// <summary>Replaces the names of the instrument's channel groups and channels; its watchers are told.</summary>

@@ -59,16 +59,10 @@ internal unsafe partial class Module1
     /// </summary>
     internal static JmTrigActionStatus CjmTriggerClause_InsertAction(CjmTriggerClause* self, int index, CjmTriggerResource* action)
     {
-        jj* actions = self->m_pActionArray;
-        if (actions->m_cMaxIndex >= TRIGGER_CLAUSE_MAX_ACTIONS)
-            return (JmTrigActionStatus)3;
-        for (int i = 0; i < actions->m_cMaxIndex; i++)
-        {
-            if (actions->m_rgpArrayCell[i] == action)
-                return (JmTrigActionStatus)1;
-        }
-        jj_InsertAt(actions, index, action);
-        return (JmTrigActionStatus)0;
+        JmTrigActionStatus status = CjmTriggerClause_CanAddAction(self, action);
+        if (status == (JmTrigActionStatus)0)
+            jj_InsertAt(self->m_pActionArray, index, action);
+        return status;
     }
 
     internal static JmTrigActionStatus CjmTriggerClause_CanAddAction(CjmTriggerClause* self, CjmTriggerResource* action)

@@ -17,7 +17,13 @@ public enum LASeries : byte
 {
 }
 
-/// <summary>The kind of an instrument of the system model (its SM_INSTRUMENT_TYPE field).</summary>
+/// <summary>
+/// The kind of an instrument of the system model (its SM_INSTRUMENT_TYPE field); 0 is a field
+/// never set.
+/// </summary>
 public enum SmInstrument
 {
+    smiLA = 1,
+    smiDSO,
+    smiExternalOscilloscope,
 }

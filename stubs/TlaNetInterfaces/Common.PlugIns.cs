@@ -80,6 +80,7 @@ namespace Zalrotor.LogicAnalyzer.Common
     {
         RunStateValue RunState { get; }
         event RunStateChangedHandler RunStateChanged;
+        IDetailedStatus GetDetailedStatus();
     }
 
     public interface IDetailedStatus

@@ -8,5 +8,11 @@ namespace Zalrotor.LogicAnalyzer.Common
         string BitsAssigned { get; set; }
         decimal TimeOffset { get; set; }
         event ObjectEventHandler TimeOffsetChanged;
+        short NumberOfBits { get; }
+        IChannelBit BitOfGroup(short bitNumber);
+        event ObjectEventHandler NameChanged;
+        event ObjectEventHandler BitsAssignedChanged;
+        event ObjectEventHandler PolarityChanged;
+        event ObjectEventHandler CompareEnableChanged;
     }
 }

@@ -176,6 +176,8 @@ namespace Zalrotor.LogicAnalyzer.Common
         long GetSampleOnOrAfter(decimal timestamp, DataSetValue dset, ref decimal sampleTimestamp);
         long GetSampleOnOrBefore(decimal timestamp, DataSetValue dset, ref decimal sampleTimestamp);
         event ObjectEventHandler TimeOffsetChanged;
+        decimal SystemTriggerTime { get; }
+        IRecordAccess CreateRecordAccessObject();
     }
 
     public interface IAnythingEvent
@@ -195,12 +197,15 @@ namespace Zalrotor.LogicAnalyzer.Common
         void StopSHVA();
         event AnalysisStoppedHandler DVWStopped;
         event AnalysisStoppedHandler SHVStopped;
+        ILAModule CurrentModule { get; }
+        event EventHandler Defaulted;
     }
 
     public interface IBusDeskewServiceService
     {
         long NumberOfServices { get; }
         IBusDeskewService CreateService();
+        event EventHandler Defaulted;
     }
 
     public interface IBusy
@@ -213,18 +218,31 @@ namespace Zalrotor.LogicAnalyzer.Common
     {
         string Name { get; set; }
         string HardwareName { get; }
+        PolarityValue Polarity { get; set; }
+        bool CompareEnable { get; }
+        bool CanGroup { get; }
+        bool FromProbe { get; }
+        event ObjectEventHandler NameChanged;
+        event ObjectEventHandler PolarityChanged;
+        event ObjectEventHandler CompareEnableChanged;
     }
 
     public interface IChannelElement
     {
+        IChannelBit Channel { get; }
+        bool IsChild { get; }
     }
 
     public interface IChannelEvent
     {
+        IChannelBit Channel { get; }
     }
 
     public interface IChannelGroupElement
     {
+        IChannelGroup ChannelGroup { get; }
+        bool IsExpanded { get; }
+        event EventHandler RadixChanged;
     }
 
     public interface IChannelGrouping
@@ -235,6 +253,7 @@ namespace Zalrotor.LogicAnalyzer.Common
 
     public interface ICopySetupService
     {
+        void CopySettings(Zalrotor.LogicAnalyzer.TpiNet.IModule source, Zalrotor.LogicAnalyzer.TpiNet.IModule destination, CopyOption[] options);
     }
 
     public interface IDataSourceSearchEngine
@@ -252,6 +271,27 @@ namespace Zalrotor.LogicAnalyzer.Common
 
     public interface IDataSourceTriggerClause
     {
+        string Label { get; set; }
+        Zalrotor.LogicAnalyzer.TpiNet.LogicOperator EventLogic { set; }
+        event ObjectEventHandler LabelChanged;
+        event ObjectEventHandler EventLogicChanged;
+        int NumberOfEvents { get; }
+        IDataSourceTriggerEvent GetEvent(int index);
+        bool CanAddEvent(IDataSourceTriggerEvent @event);
+        void AddEvent(IDataSourceTriggerEvent @event);
+        void InsertEvent(int index, IDataSourceTriggerEvent @event);
+        void RemoveEvent(int index);
+        event ObjectEventHandler NumberOfEventsChanged;
+        int NumberOfActions { get; }
+        IDataSourceTriggerAction GetAction(int index);
+        bool CanAddAction();
+        bool CanAddAction(IDataSourceTriggerAction action);
+        void AddAction(IDataSourceTriggerAction action);
+        void InsertAction(int index, IDataSourceTriggerAction action);
+        void RemoveAction(int index);
+        event ObjectEventHandler NumberOfActionsChanged;
+        void Default();
+        event EventHandler Defaulted;
     }
 
     public interface IDataSourceTriggerEvent
@@ -260,11 +300,20 @@ namespace Zalrotor.LogicAnalyzer.Common
 
     public interface IDataWindowExtension
     {
+        event CommonCollectionChangedHandler DataSourceReferenceChanged;
     }
 
     public interface IDataWindowMarkAccess
     {
         decimal MarkPosition(string markName);
+        int NumberOfMarks { get; }
+        void AddMark(string markName);
+        void DeleteMark(string markName);
+        bool AllowMarkDelete(string markName);
+        void MarkDescription(string markName, string description);
+        void MarkColor(string markName, System.Drawing.Color color);
+        void MarkPosition(string markName, decimal position);
+        event EventHandler NumberOfMarksChanged;
     }
 
     public interface IDefault
@@ -275,14 +324,22 @@ namespace Zalrotor.LogicAnalyzer.Common
 
     public interface IDisplayElement
     {
+        string Name { get; }
+        event EventHandler NameChanged;
     }
 
     public interface IFilters
     {
+        System.Collections.ArrayList List { get; }
+        event ObjectEventHandler ListChanged;
     }
 
     public interface IGroupEvent
     {
+        IChannelGroup ChannelGroup { get; }
+        Zalrotor.LogicAnalyzer.TpiNet.GroupRadix ArgRadix { get; }
+        Zalrotor.LogicAnalyzer.TpiNet.ISymbolFile SymbolTable { get; }
+        bool MatchCase { get; }
     }
 
     public interface IHWSampleDef
@@ -321,34 +378,75 @@ namespace Zalrotor.LogicAnalyzer.Common
 
     public interface ILAElement
     {
+        DataSetValue DataSet { get; }
+        ILAModule ReferencedModule { get; }
+        Zalrotor.LogicAnalyzer.TpiNet.IFilter Filter { get; }
+        event EventHandler FilterChanged;
     }
 
-    public interface ILAModule
+    public interface ILAModule : Zalrotor.LogicAnalyzer.TpiNet.IModule
     {
         Zalrotor.LogicAnalyzer.TpiNet.IMemoryDepth GetMemoryDepthObject();
         Zalrotor.LogicAnalyzer.TpiNet.IClockMode GetClockModeObject();
         ILATrigger GetTriggerObject();
         string GetSupportPackageName();
+        Zalrotor.LogicAnalyzer.TpiNet.IAcquireMode GetAcquireModeObject();
+        int ImportChannelSetup(string fileName, ChannelImportExportOptions options, ref string logFileName);
+        int ExportChannelSetup(string fileName, ChannelImportExportOptions options, ref string logFileName);
+        Zalrotor.LogicAnalyzer.TpiNet.IPhysicalLAModule[] PhysicalLAModules { get; }
+        void LoadSupportPackage(string name);
+        string GetSupportPackageClockOptName(int index);
+        string[] GetSupportPackageClockOptSelNames(int index);
+        int GetSupportPackageClockOptSel(int index);
+        void SetSupportPackageClockOptSel(int index, int select);
+        int SupportPackageClockOptCount { get; }
+        int ImportChannelSetup(string fileName, ref string logFileName);
+        int ExportChannelSetup(string fileName, ref string logFileName);
     }
 
     public interface ILATrigger
     {
+        int NumberOfStates { get; }
+        ILATriggerState GetState(int index);
+        ILATriggerStorage Storage { get; }
     }
 
     public interface ILATriggerAction : IDataSourceTriggerAction
     {
+        string Definition { set; }
+        event ObjectEventHandler DefinitionChanged;
+        bool IsExpressionValid(string expression);
+        void Default();
+        event EventHandler Defaulted;
     }
 
     public interface ILATriggerClause : IDataSourceTriggerClause
     {
+        ILATriggerAction GetLAAction(int index);
     }
 
     public interface ILATriggerState
     {
+        int NumberOfClauses { get; }
+        IDataSourceTriggerClause GetClause(int index);
+        ILATriggerClause GetLAClause(int index);
+        string Label { set; }
+        event ObjectEventHandler LabelChanged;
+        void AddClause(IDataSourceTriggerClause clause);
+        void InsertClause(int index, IDataSourceTriggerClause clause);
+        void RemoveClause(int index);
+        event ObjectEventHandler NumberOfClausesChanged;
+        void Default();
+        event EventHandler Defaulted;
     }
 
     public interface ILATriggerStorage : ILATriggerClause
     {
+        Zalrotor.LogicAnalyzer.TpiNet.GlobalStorageType GlobalStorage { set; }
+        Zalrotor.LogicAnalyzer.TpiNet.StartStopStoreType InitialStartStop { set; }
+        event ObjectEventHandler GlobalStorageChanged;
+        event ObjectEventHandler InitialStartStopChanged;
+        bool IsGlobalStorageTypeValid(Zalrotor.LogicAnalyzer.TpiNet.GlobalStorageType storeType);
     }
 
     public interface ILockingWindow
@@ -356,9 +454,10 @@ namespace Zalrotor.LogicAnalyzer.Common
         decimal GetTimestamp(LockingWindowItem screenItem);
         void SetTimestamp(LockingWindowItem screenItem, decimal value);
         event LockedItemChangedHandler ItemChanged;
+        LockingWindowItem ActiveCursor { set; }
     }
 
-    public interface ILockingWindow2
+    public interface ILockingWindow2 : ILockingWindow
     {
         int NumberOfCursors { get; }
         int NumberOfScreens { get; }
@@ -372,14 +471,20 @@ namespace Zalrotor.LogicAnalyzer.Common
         event LockedItemChangedHandler2 CenterScreenTimestampChanged;
         event EventHandler NumberOfCursorsChanged;
         event EventHandler NumberOfScreensChanged;
+        int ActiveCursorIndex { set; }
+        int ActiveScreenIndex { get; set; }
     }
 
     public interface ILog
     {
+        void CloseLog();
     }
 
     public interface IMeasurableWindow
     {
+        IDisplayElement[] GetDisplayElements();
+        event CommonCollectionChangedHandler DisplayElementsChanged;
+        event EventHandler WindowBoundsChanged;
     }
 
     public interface IModuleConfigPlugIn : IDisposable
@@ -393,15 +498,30 @@ namespace Zalrotor.LogicAnalyzer.Common
 
     public interface IModuleSearch
     {
+        ISearchClause[] SearchClauses { get; }
+        Zalrotor.LogicAnalyzer.TpiNet.IModule TpiNetModule { get; }
+        ISearchClause CreateSearchClause(SearchClauseTestCondition p_eTestcondition, decimal p_nArg1, decimal p_nArg2);
+        ISearchClause CreateSearchClause(SearchClauseTestCondition p_eTestcondition, decimal p_nArg1);
+        ISearchClause CreateSearchClause();
     }
 
     public interface IPhysicalInternalModule
     {
+        int Slot { get; }
+        int MainframeNumber { get; }
+        bool CanMergeLeft { get; }
+        bool CanMergeRight { get; }
     }
 
     public interface IPhysicalModule
     {
         string ModelName { get; }
+        Zalrotor.LogicAnalyzer.TpiNet.IModule LogicalModule { get; }
+        string FirmwareVersion { get; }
+        string SerialNumber { get; }
+        int NumChannels { get; }
+        long MemoryDepth { get; }
+        DiagnosticStatus DiagnosticStatus { get; }
     }
 
     public interface IProtocolSupport
@@ -411,14 +531,31 @@ namespace Zalrotor.LogicAnalyzer.Common
 
     public interface IRecordAccess
     {
+        long NumberOfRecords(DataSetValue which);
+        bool Polarize { get; }
+        DataSetValue DataSet { get; set; }
+        string StringSeparator { get; set; }
+        string TimestampGroupName { get; }
+        decimal RawTimestampMultiplier { get; }
+        bool IsDataSetSupported(DataSetValue which);
+        void FormatRaw();
+        void FormatLogical(string[] groupings);
+        void FormatObjects(object[] objects);
     }
 
     public interface ISAModule
     {
+        Zalrotor.LogicAnalyzer.Serial.IHWSetup GetSerialSetupObject();
+        Zalrotor.LogicAnalyzer.TpiNet.IPhysicalSAModule[] PhysicalSAModules { get; }
+        string Protocol { get; }
     }
 
     public interface ISampleBit
     {
+        event ObjectEventHandler NameChanged;
+        string Name { get; }
+        string HardwareName { get; }
+        long Alignment { get; set; }
     }
 
     public interface ISampleEvent
@@ -427,14 +564,43 @@ namespace Zalrotor.LogicAnalyzer.Common
 
     public interface IScopeAcquisitionData
     {
+        IRecordAccess CreateRecordAccessObject();
     }
 
     public interface ISearchClause
     {
+        ISearchEvent[] SearchEvents { get; }
+        IAnythingEvent CreateAnythingEvent();
+        IGroupEvent CreateGroupEvent(IChannelGroup channelGroup, GroupEventOperator groupOperator, string value, Zalrotor.LogicAnalyzer.TpiNet.GroupRadix radix, bool matchCase);
+        IGroupEvent CreateGroupEvent(IChannelGroup channelGroup, GroupEventOperator groupOperator, string value1, string value2, Zalrotor.LogicAnalyzer.TpiNet.GroupRadix radix);
+        IGroupEvent CreateGroupEvent(IChannelGroup channelGroup, GroupEventOperator groupOperator, string value, Zalrotor.LogicAnalyzer.TpiNet.GroupRadix radix);
+        IGroupEvent CreateGroupEvent(IChannelGroup channelGroup, GroupEventOperator groupOperator);
+        IGroupEvent CreateGroupEvent(IChannelGroup channelGroup);
+        IChannelEvent CreateChannelEvent(IChannelBit channelBit, ChannelEventOperator channelOperator);
+        IChannelEvent CreateChannelEvent(IChannelBit channelBit);
+        ISampleEvent CreateSampleEvent(SampleEventOperator sampleOperator, decimal timeDurationMin, decimal timeDurationMax);
+        ISampleEvent CreateSampleEvent(SampleEventOperator sampleOperator, decimal timeDuration);
+        ISampleEvent CreateSampleEvent(SampleEventOperator sampleOperator, decimal sampleMin, decimal sampleMax, OffsetTypes offset);
+        ISampleEvent CreateSampleEvent(SampleEventOperator sampleOperator, decimal sample, OffsetTypes offset);
+        ISampleEvent CreateSampleEvent();
+        ITimestampEvent CreateTimestampEvent(TimestampEventOperator timestampOperator, decimal timestampMin, decimal timestampMax, OffsetTypes offset);
+        ITimestampEvent CreateTimestampEvent(TimestampEventOperator timestampOperator, decimal timestamp, OffsetTypes offset);
+        ITimestampEvent CreateTimestampEvent();
+        Zalrotor.LogicAnalyzer.TpiNet.IPacketEvent CreatePacketEvent(int index);
+        Zalrotor.LogicAnalyzer.TpiNet.IPacketEvent CreatePacketEvent();
     }
 
     public interface ISearchEngine
     {
+        string Name { get; }
+        IModuleSearch[] ModuleSearches { get; }
+        IModuleSearch CreateModuleSearch(int l_nIndex, Zalrotor.LogicAnalyzer.TpiNet.IModule p_pModule, Zalrotor.LogicAnalyzer.TpiNet.IFilter p_pFilter, Zalrotor.LogicAnalyzer.TpiNet.SearchDataSet p_eDataSet);
+        IModuleSearch CreateModuleSearch(int l_nIndex, Zalrotor.LogicAnalyzer.TpiNet.IModule p_pModule, Zalrotor.LogicAnalyzer.TpiNet.SearchDataSet p_eDataSet);
+        IModuleSearch CreateModuleSearch(Zalrotor.LogicAnalyzer.TpiNet.IModule p_pModule, Zalrotor.LogicAnalyzer.TpiNet.IFilter p_pFilter, Zalrotor.LogicAnalyzer.TpiNet.SearchDataSet p_eDataSet);
+        IModuleSearch CreateModuleSearch(Zalrotor.LogicAnalyzer.TpiNet.IModule p_pModule, Zalrotor.LogicAnalyzer.TpiNet.SearchDataSet p_eDataSet);
+        bool Search(bool p_bDirection, decimal p_nFromTimestamp, ref decimal p_nFoundTmiestamp);
+        void Abort();
+        bool Search(bool p_bDirection, decimal p_nFromTimestamp, long p_nMaxSamples, ref decimal p_nFoundTimestamp);
     }
 
     public interface ISearchEngineProvider
@@ -461,6 +627,10 @@ namespace Zalrotor.LogicAnalyzer.Common
 
     public interface ISearchableWindow
     {
+        string UserName { set; }
+        event EventHandler UserNameChanged;
+        void StartSearch(string name, bool isForward);
+        event SearchCompletedHandler SearchCompleted;
     }
 
     public interface IStandardDataSource

@@ -19,6 +19,16 @@ namespace Zalrotor.LogicAnalyzer.Serial
 
     public interface IHWAccess
     {
+        int NumPhysicalModules { get; }
+        bool IsRealHW { get; }
+        Zalrotor.LogicAnalyzer.TpiNet.ITlaPlugInSupport PlugInSupport { get; }
+        bool CanArmModule(Zalrotor.LogicAnalyzer.TpiNet.IModule target);
+        bool CanUseSignalIn(Zalrotor.LogicAnalyzer.Serial.InternalSignals signal);
+        bool CanUseSignalOut(Zalrotor.LogicAnalyzer.Serial.InternalSignals signal);
+        void PollEvent();
+        bool CanReserveSignal(Zalrotor.LogicAnalyzer.Serial.InternalSignals sig, Zalrotor.LogicAnalyzer.TpiNet.IModule source, Zalrotor.LogicAnalyzer.TpiNet.IModule dest);
+        bool ReserveSignal(Zalrotor.LogicAnalyzer.Serial.InternalSignals sig, Zalrotor.LogicAnalyzer.TpiNet.IModule source, Zalrotor.LogicAnalyzer.TpiNet.IModule dest);
+        event EventHandler SignalReservationsChanged;
     }
 
     public interface IHWLane
@@ -88,6 +98,8 @@ namespace Zalrotor.LogicAnalyzer.Serial
 
     public interface ISystemOptionAccess
     {
+        event EventHandler DefaultNumberOfCursorsChanged;
+        int DefaultNumberOfCursors { get; }
     }
 
     public enum InstrumentTriggerValue

@@ -12,6 +12,8 @@ namespace Zalrotor.LogicAnalyzer.TpiNet
         string[] RedoItems { get; }
         void Undo();
         void Redo();
+        void Undo(int count);
+        void Redo(int count);
         event EventHandler UndoItemsChanged;
         event EventHandler RedoItemsChanged;
     }
@@ -139,6 +141,12 @@ namespace Zalrotor.LogicAnalyzer.TpiNet
 
     public interface IFilter
     {
+        string Name { set; }
+        string Description { set; }
+        bool ContainsShowOrHide();
+        event Zalrotor.LogicAnalyzer.Common.ObjectEventHandler NameChanged;
+        event Zalrotor.LogicAnalyzer.Common.ObjectEventHandler DescriptionChanged;
+        event Zalrotor.LogicAnalyzer.Common.ObjectEventHandler DefinitionChanged;
     }
 
     /// <summary>The data a search runs over; its values are named by the search engine's callers.</summary>
@@ -164,6 +172,20 @@ namespace Zalrotor.LogicAnalyzer.TpiNet
     {
         string Name { get; set; }
         string HwName { get; }
+        DataSignalIndicatorType DataSignalIndicator { get; }
+        bool SetupHoldUsesGlobalValues { get; }
+        SamplerType SampleClock { get; }
+        bool IsPipelineDelaySupported { get; }
+        bool PipelineDelayUsesGlobalValue { get; }
+        long PipelineDelay { get; }
+        GroupParticipationType GroupParticipation { get; }
+        System.Collections.Generic.List<IGridCell> InputChannelCells { get; }
+        event EventHandler NameChanged;
+        event EventHandler DataSignalIndicatorChanged;
+        event EventHandler PolarityChanged;
+        event EventHandler ThresholdChanged;
+        event EventHandler SetupHoldChanged;
+        event EventHandler PipelineDelayChanged;
     }
 
     public interface IGroupCardItem
@@ -257,6 +279,8 @@ namespace Zalrotor.LogicAnalyzer.TpiNet
         event EventHandler SelectedChanged;
         event EventHandler FocusChanged;
         event EventHandler CheckedChanged;
+        bool HasChildren { get; }
+        event EventHandler TextChanged;
     }
 
     #endregion

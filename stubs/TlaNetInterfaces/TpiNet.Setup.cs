@@ -41,6 +41,7 @@ namespace Zalrotor.LogicAnalyzer.TpiNet
         event EventHandler AcquireModeChanged;
         event EventHandler SupportedAcquireModesChanged;
         event EventHandler SupportedSamplesPerChannelChanged;
+        bool HandleAcceleratorKeyEvent(System.Windows.Forms.KeyEventArgs e);
     }
 
     /// <summary>Tells one change of an observable collection, typed by its elements.</summary>

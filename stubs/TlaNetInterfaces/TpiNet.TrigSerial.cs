@@ -31,6 +31,11 @@ namespace Zalrotor.LogicAnalyzer.TpiNet.Acq
     /// <summary>A resource (event or action) of an acquisition trigger program.</summary>
     public interface ILATriggerResource
     {
+        string Definition { set; }
+        event Zalrotor.LogicAnalyzer.Common.ObjectEventHandler DefinitionChanged;
+        bool IsExpressionValid(string expression);
+        void Default();
+        event EventHandler Defaulted;
     }
 }
 

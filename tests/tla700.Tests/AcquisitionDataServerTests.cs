@@ -1,16 +1,59 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using Xunit;
+using Zalrotor.LogicAnalyzer.Common;
+using Zalrotor.LogicAnalyzer.PlugIn;
+using Zalrotor.LogicAnalyzer.TpiNet;
 
 // J15: the host starts the bridge, whose data server answers (source, start, count) requests.
 [Collection("NetRoot")]
-public class AcquisitionDataServerTests
+public unsafe class AcquisitionDataServerTests
 {
+    /// <summary>A data-source plug-in whose acquisition is that of a scope instrument.</summary>
+    class ScopeSource : IDataSourcePlugIn, IDataSource, IStandardDataSource, IDisposable
+    {
+        public static IntPtr Instrument;
+        readonly ScopeAcquisitionData m_acquisition = new ScopeAcquisitionData((CcmInstrument*)Instrument);
+        public Form PrimaryForm => null;
+        public bool Initialize(ITlaPlugInSupport support, bool userInit) => true;
+        public UserControl SystemWindowControl => null;
+        public string UserName { get; set; } = "Scope";
+        public string FilePath => "";
+        public string FileName => "";
+        public bool IsReference => false;
+        public bool IsReadOnlySetup => true;
+        public bool IsDataAvailable => true;
+        public event EventHandler UserNameChanged { add { } remove { } }
+        public IAcquisitionData GetAcquisitionDataObject() => m_acquisition;
+        public IChannelGrouping GetChannelGroupingObject() => null;
+        public void Dispose() => m_acquisition.Dispose();
+    }
+
+    /// <summary>Runs the body with the server set to listen on a free loopback port.</summary>
+    static void OnLoopback(Action<int> body)
+    {
+        string oldAddress = Environment.GetEnvironmentVariable(AcquisitionDataServer.ListenAddressSetting);
+        string oldPort = Environment.GetEnvironmentVariable(AcquisitionDataServer.ListenPortSetting);
+        int port = FreeLoopbackPort();
+        Environment.SetEnvironmentVariable(AcquisitionDataServer.ListenAddressSetting, "127.0.0.1");
+        Environment.SetEnvironmentVariable(AcquisitionDataServer.ListenPortSetting, port.ToString());
+        try
+        {
+            body(port);
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable(AcquisitionDataServer.ListenAddressSetting, oldAddress);
+            Environment.SetEnvironmentVariable(AcquisitionDataServer.ListenPortSetting, oldPort);
+        }
+    }
+
     static int FreeLoopbackPort()
     {
         var probe = new TcpListener(IPAddress.Loopback, 0);
@@ -71,12 +114,7 @@ public class AcquisitionDataServerTests
     [Fact]
     public void TheBridgeServesOnTheSetAddressAnswersAMissingSourceWithAnErrorAndStopsOnShutDown()
     {
-        string oldAddress = Environment.GetEnvironmentVariable(AcquisitionDataServer.ListenAddressSetting);
-        string oldPort = Environment.GetEnvironmentVariable(AcquisitionDataServer.ListenPortSetting);
-        int port = FreeLoopbackPort();
-        Environment.SetEnvironmentVariable(AcquisitionDataServer.ListenAddressSetting, "127.0.0.1");
-        Environment.SetEnvironmentVariable(AcquisitionDataServer.ListenPortSetting, port.ToString());
-        try
+        OnLoopback(port =>
         {
             Module1.dvo();
             try
@@ -100,11 +138,32 @@ public class AcquisitionDataServerTests
             // Shut down: nothing listens on the port any more.
             using (var client = new TcpClient())
                 Assert.Throws<SocketException>(() => client.Connect(IPAddress.Loopback, port));
-        }
-        finally
+        });
+    }
+
+    [Fact]
+    public void ASourcesRawScopeRecordsComeOverTheSocket()
+    {
+        CcmInstrument* instrument = (CcmInstrument*)Module1.NativeNew<CjmInstrument>();
+        Module1.CcmInstrument_AddScopeChannel(instrument, "Ch1", new short[] { 1, 2, 3, 0x1234 });
+        Module1.CcmInstrument_AddScopeChannel(instrument, "Ch2", new short[] { -1, 5, 6, 7, 8 });
+        ScopeSource.Instrument = (IntPtr)instrument;
+        OnLoopback(port =>
         {
-            Environment.SetEnvironmentVariable(AcquisitionDataServer.ListenAddressSetting, oldAddress);
-            Environment.SetEnvironmentVariable(AcquisitionDataServer.ListenPortSetting, oldPort);
-        }
+            using (var host = new InProcessHost())
+            {
+                // The scope is one of the host's instruments.
+                Module1.CsmSystemModel_AddInstrument(host.System, Module1.NewCsmInstrument(instrument));
+                NetRoot.PlugInManagerObject.CreatePlugIn(typeof(ScopeSource), false);
+                int source = Array.FindIndex(NetRoot.TlaPlugInSupportObject.System.DataSources, s => s is ScopeSource);
+                // Records 2 and 3 (the shorter channel has 4): 4 bytes each, every sample high byte first.
+                byte[] expected = BitConverter.GetBytes(2L).Concat(BitConverter.GetBytes(4))
+                    .Concat(new byte[] { 0, 3, 0, 6, 0x12, 0x34, 0, 7 }).ToArray();
+                Assert.Equal(expected, Request(port, source, 2, 10));
+                Assert.Equal(new byte[] { 0, 1, 0xFF, 0xFF }, Request(port, source, 0, 1).Skip(12));
+                // A start past the end gets -1.
+                Assert.Equal(BitConverter.GetBytes(-1L), Request(port, source, 5, 1));
+            }
+        });
     }
 }

@@ -5,8 +5,8 @@ using Zalrotor.LogicAnalyzer.Common;
 using Zalrotor.LogicAnalyzer.TpiNet;
 using Zalrotor.LA;
 
-// J11: a plug-in searches an LA module's acquired data through a search engine. Nothing in the
-// program creates the engine yet (see the report): the test makes it as its creator would.
+// J11: a plug-in searches an LA module's acquired data through a search engine that the system
+// it is handed creates.
 [Collection("NetRoot")]
 public unsafe class SearchEngineTests : IDisposable
 {
@@ -31,6 +31,8 @@ public unsafe class SearchEngineTests : IDisposable
         m_module.AfcSystemModule(systemInstrument);
     }
 
+    static ISearchEngine NewEngine(string name) => NetRoot.TlaPlugInSupportObject.System.CreateSearchEngine(name);
+
     public void Dispose()
     {
         m_module.Dispose();
@@ -41,15 +43,16 @@ public unsafe class SearchEngineTests : IDisposable
     [Fact]
     public void ClausesOfAModuleSearchFindTheirSamplesBothWays()
     {
-        using (var engine = new SearchEngine("Find"))
+        ISearchEngine engine = NewEngine("Find");
+        using ((IDisposable)engine)
         {
             Assert.Equal("Find", engine.Name);
             IModuleSearch search = engine.CreateModuleSearch(m_module, SearchDataSet.Live);
-            var byTime = (SearchClause)((ModuleSearch)search).CreateSearchClause();
+            ISearchClause byTime = search.CreateSearchClause();
             byTime.CreateTimestampEvent((TimestampEventOperator)0, 0.0000015m, 0.0000025m, (OffsetTypes)0);
-            var bySample = (SearchClause)((ModuleSearch)search).CreateSearchClause();
+            ISearchClause bySample = search.CreateSearchClause();
             bySample.CreateSampleEvent(SampleEventOperator.SAMPLEOP_AUTO, 3m, (OffsetTypes)0);
-            Assert.Equal(2, ((ModuleSearch)search).SearchClauses.Length);
+            Assert.Equal(2, search.SearchClauses.Length);
             Assert.Single(byTime.SearchEvents);
 
             decimal found = -1m;
@@ -71,8 +74,8 @@ public unsafe class SearchEngineTests : IDisposable
     [Fact]
     public void ModuleSearchesAreCheckedKeptInOrderAndRemovedWithTheEngine()
     {
-        var engine = new SearchEngine("Rules");
-        CcmSearchEx* definition = engine.GetAFCSearchDefinition();
+        ISearchEngine engine = NewEngine("Rules");
+        CcmSearchEx* definition = ((SearchEngine)engine).GetAFCSearchDefinition();
         decimal found = 0m;
         Assert.False(engine.Search(true, 0m, ref found));
 
@@ -82,15 +85,19 @@ public unsafe class SearchEngineTests : IDisposable
         IModuleSearch pseudo = engine.CreateModuleSearch(0, m_module, SearchDataSet.PseudoLive);
         Assert.Equal(new[] { pseudo, live }, engine.ModuleSearches);
         Assert.Equal(2, definition->m_nModuleSearches);
+        // The same module, data set and filter once more is refused.
+        Assert.Throws<ArgumentException>(() => engine.CreateModuleSearch(m_module, SearchDataSet.Live));
+        Assert.Throws<ArgumentException>(() => engine.CreateModuleSearch(1, m_module, SearchDataSet.PseudoLive));
+        Assert.Equal(2, definition->m_nModuleSearches);
         // The list handed out is a copy.
         engine.ModuleSearches[0] = null;
         Assert.Same(pseudo, engine.ModuleSearches[0]);
 
         // An empty clause holds nowhere.
-        ((ModuleSearch)live).CreateSearchClause();
+        live.CreateSearchClause();
         Assert.False(engine.Search(true, 0m, ref found));
 
-        engine.Dispose();
+        ((IDisposable)engine).Dispose();
         Assert.Equal(0, definition->m_nModuleSearches);
         Assert.True(((ModuleSearch)live).IsGarbage);
     }

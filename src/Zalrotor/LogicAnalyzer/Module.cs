@@ -10,7 +10,7 @@ namespace Zalrotor.LogicAnalyzer
     /// tracks one system instrument of the host's object model and the physical modules that
     /// make it up.
     /// </summary>
-    internal class Module : TpiProxyCell, IModule, IStandardDataSource, IModuleRunStatus
+    internal partial class Module : TpiProxyCell, IModule, IStandardDataSource, IModuleRunStatus
     {
         #region Members
         /// <summary>
@@ -141,6 +141,7 @@ namespace Zalrotor.LogicAnalyzer
         {
             CsmInstrument* systemInstrument = m_pSystemInstrument;
             m_pCommonInstrument = systemInstrument != null ? systemInstrument->GetInstrument() : null;
+            ResetUserNameBridge();
         }
 
         public unsafe CsmInstrument* GetSystemInstrument()
@@ -180,6 +181,10 @@ namespace Zalrotor.LogicAnalyzer
             if (bridgeCell == m_pLoadedBridge)
             {
                 ResetInstRefs();
+            }
+            else if (bridgeCell == m_pUserNameBridge)
+            {
+                OnUserNameChanged();
             }
             base.Update(bridgeCell);
         }

@@ -20,6 +20,7 @@ namespace Zalrotor.LogicAnalyzer
             }
 
             m_pFilter = p_pFilter;
+            m_eRequestedDataSet = p_eDataSet;
             m_searchClauses = new ArrayList();
 
             CcmInstrument* pInstrument = m_Module.GetCommonInstrument();
@@ -30,6 +31,17 @@ namespace Zalrotor.LogicAnalyzer
 
             m_pAFCModuleSearch = Module1.CcmSearchEx_AddModuleSearch(m_pAFCSearchDefinition, l_nIndex, m_pAFCDataSource, pFilter);
             m_pAFCModuleSearchEngine = Module1.CcmModuleSearchEx_GetEngine(m_pAFCModuleSearch);
+        }
+
+        private DataSetValue m_eRequestedDataSet;
+
+        /// <summary>
+        /// The data set the search was created for (Live or PseudoLive); GetDataSet tells instead
+        /// whether that data is state or timing data.
+        /// </summary>
+        public DataSetValue GetRequestedDataSet()
+        {
+            return m_eRequestedDataSet;
         }
 
         /// <summary>

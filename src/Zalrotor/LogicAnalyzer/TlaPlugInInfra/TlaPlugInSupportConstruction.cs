@@ -54,12 +54,12 @@ namespace Zalrotor.LogicAnalyzer.TlaPlugInInfra
 			m_PinUnpinTabbedWindowDelegate = new PinUnpinTabbedWindowDelegate(Module1.CnetmPlugInSupport_PinUnpinTabbedWindow);
 
 			m_ShowFileOpenSaveDialogDelegate = new ShowFileOpenSaveDialogDelegate(OnShowFileOpenSaveDialog);
-			m_ShowSaveModuleDialogDelegate = new ModuleParamDelegate(OnShowSaveModuleDialog);
-			m_ShowSaveAsModuleDialogDelegate = new ModuleParamDelegate(OnShowSaveAsModuleDialog);
-			m_ShowLoadModuleDialogDelegate = new ModuleParamDelegate(OnShowLoadModuleDialog);
-			m_ShowSaveTriggerDialogDelegate = new ModuleParamDelegate(OnShowSaveTriggerDialog);
-			m_ShowSaveAsTriggerDialogDelegate = new ModuleParamDelegate(OnShowSaveAsTriggerDialog);
-			m_ShowLoadTriggerDialogDelegate = new ModuleParamDelegate(OnShowLoadTriggerDialog);
+			m_ShowSaveModuleDialogDelegate = new ModuleParamDelegate(module => Module1.CnetmPlugInSupport_ShowModuleDialog("ShowSaveModuleDialog", module));
+			m_ShowSaveAsModuleDialogDelegate = new ModuleParamDelegate(module => Module1.CnetmPlugInSupport_ShowModuleDialog("ShowSaveAsModuleDialog", module));
+			m_ShowLoadModuleDialogDelegate = new ModuleParamDelegate(module => Module1.CnetmPlugInSupport_ShowModuleDialog("ShowLoadModuleDialog", module));
+			m_ShowSaveTriggerDialogDelegate = new ModuleParamDelegate(module => Module1.CnetmPlugInSupport_ShowModuleDialog("ShowSaveTriggerDialog", module));
+			m_ShowSaveAsTriggerDialogDelegate = new ModuleParamDelegate(module => Module1.CnetmPlugInSupport_ShowModuleDialog("ShowSaveAsTriggerDialog", module));
+			m_ShowLoadTriggerDialogDelegate = new ModuleParamDelegate(module => Module1.CnetmPlugInSupport_ShowModuleDialog("ShowLoadTriggerDialog", module));
 
 			m_ShowLoadSymbolFileDialogDelegate = new ShowLoadSymbolFileDialogDelegate(Module1.CnetmPlugInSupport_ShowLoadSymbolFileDialog);
 		}
@@ -97,36 +97,6 @@ namespace Zalrotor.LogicAnalyzer.TlaPlugInInfra
 			bool accepted = Module1.CnetmPlugInSupport_ShowFileOpenSaveDialog(open, title, defaultExtn, initialFileName, filter, ref value);
 			path.strArg = value;
 			return accepted;
-		}
-
-		private void OnShowSaveModuleDialog(IModule module)
-		{
-			Module1.CnetmPlugInSupport_ShowModuleDialog("ShowSaveModuleDialog", module);
-		}
-
-		private void OnShowSaveAsModuleDialog(IModule module)
-		{
-			Module1.CnetmPlugInSupport_ShowModuleDialog("ShowSaveAsModuleDialog", module);
-		}
-
-		private void OnShowLoadModuleDialog(IModule module)
-		{
-			Module1.CnetmPlugInSupport_ShowModuleDialog("ShowLoadModuleDialog", module);
-		}
-
-		private void OnShowSaveTriggerDialog(IModule module)
-		{
-			Module1.CnetmPlugInSupport_ShowModuleDialog("ShowSaveTriggerDialog", module);
-		}
-
-		private void OnShowSaveAsTriggerDialog(IModule module)
-		{
-			Module1.CnetmPlugInSupport_ShowModuleDialog("ShowSaveAsTriggerDialog", module);
-		}
-
-		private void OnShowLoadTriggerDialog(IModule module)
-		{
-			Module1.CnetmPlugInSupport_ShowModuleDialog("ShowLoadTriggerDialog", module);
 		}
 
 		/// <summary>

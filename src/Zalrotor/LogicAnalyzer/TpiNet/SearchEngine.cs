@@ -559,7 +559,7 @@ unsafe internal partial class SearchEngine : TpiProxyCell, ISearchEngine
                     if(
                         null   != aModule &&
                         aModule == p_pModule &&
-                        aModuleSearch.GetDataSet() == p_eDataSet &&
+                        aModuleSearch.GetRequestedDataSet() == p_eDataSet &&
                         aModuleSearch.GetFilter() == p_pFilter
                         )
                     {

@@ -23,14 +23,9 @@ partial class AcquisitionDataServer
     /// </summary>
     const int RecordsPerWrite = 4096;
 
-    static string ReadSetting(string name)
-    {
-        return Environment.GetEnvironmentVariable(name);
-    }
-
     static IPAddress ListenAddress()
     {
-        string value = ReadSetting(ListenAddressSetting);
+        string value = Environment.GetEnvironmentVariable(ListenAddressSetting);
         IPAddress address;
         if (!string.IsNullOrEmpty(value) && IPAddress.TryParse(value.Trim(), out address))
         {
@@ -41,7 +36,7 @@ partial class AcquisitionDataServer
 
     static int ListenPort()
     {
-        string value = ReadSetting(ListenPortSetting);
+        string value = Environment.GetEnvironmentVariable(ListenPortSetting);
         int port;
         if (!string.IsNullOrEmpty(value) && int.TryParse(value.Trim(), out port) && port >= IPEndPoint.MinPort && port <= IPEndPoint.MaxPort)
         {

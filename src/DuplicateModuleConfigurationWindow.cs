@@ -60,18 +60,6 @@ internal class DuplicateModuleConfigurationWindow : Form
 		CancelButton = m_cancelButton;
 	}
 
-	/// <summary>The modules offered as destinations, in list order.</summary>
-	public IList<IModule> Destinations
-	{
-		get { return m_destinations; }
-	}
-
-	/// <summary>Checks or clears a destination, as a click in the list does.</summary>
-	public void SetDestinationChecked(int index, bool isChecked)
-	{
-		m_destinationList.SetItemChecked(index, isChecked);
-	}
-
 	/// <summary>Copies the source's configuration to every checked destination.</summary>
 	public void CopyToCheckedDestinations()
 	{

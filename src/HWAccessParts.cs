@@ -1,5 +1,3 @@
-using System;
-
 using Zalrotor.LogicAnalyzer.Serial;
 
 /// <summary>
@@ -30,19 +28,6 @@ internal partial class HWAccess
         m_name = (ATL.i*)Module1.@new(4);
         Module1.CString_Set(m_name, name ?? "");
         m_isRealHW = isRealHW;
-    }
-
-    public unsafe string Name
-    {
-        get { return m_name != null ? new string(Module1.fax((ATL.bb*)m_name)) : null; }
-    }
-
-    /// <summary>The channel count of the physical module at the index.</summary>
-    public unsafe int ChannelsOfModule(int index)
-    {
-        if (index < 0 || index >= NumPhysicalModules)
-            throw new ArgumentOutOfRangeException("index");
-        return ((int*)*(int*)((nint)m_chanPerMod + 4))[index];
     }
 
     /// <summary>The VXI line a bridge signal travels on; the bus data has none.</summary>

@@ -9,10 +9,6 @@ using System.Runtime.InteropServices;
 internal abstract class HWListControlBase
 {
     protected unsafe byte* m_pNativeList;
-    private int m_nUpdates;
-
-    /// <summary>Raised each time the managed list is brought up to date with the native one.</summary>
-    public event EventHandler ListUpdated;
 
     protected unsafe HWListControlBase(void* pNativeList)
     {
@@ -20,50 +16,10 @@ internal abstract class HWListControlBase
         *(int*)(m_pNativeList + 96) = (int)GCHandle.ToIntPtr(GCHandle.Alloc(this));
     }
 
-    /// <summary>The number of times the managed list was updated.</summary>
-    public int UpdateCount
-    {
-        get { return m_nUpdates; }
-    }
-
     /// <summary>Brings the managed list up to date; a pending change is taken as done.</summary>
     public unsafe void UpdateManaged()
     {
         m_pNativeList[92] = 0;
-        m_nUpdates++;
-        EventHandler handler = ListUpdated;
-        if (handler != null)
-        {
-            handler(this, EventArgs.Empty);
-        }
-    }
-
-    /// <summary>
-    /// Releases one list-update lock; when the last lock goes and a change arrived meanwhile, the
-    /// managed list is updated.
-    /// </summary>
-    public unsafe void UnlockListUpdate()
-    {
-        int* lockCount = (int*)(m_pNativeList + 88);
-        if (*lockCount > 0)
-        {
-            *lockCount = *lockCount - 1;
-            if (*lockCount == 0 && m_pNativeList[92] != 0)
-            {
-                UpdateManaged();
-            }
-        }
-    }
-
-    /// <summary>Lets go of the native list: its handle to this object is freed.</summary>
-    public unsafe void Detach()
-    {
-        int handle = *(int*)(m_pNativeList + 96);
-        if (handle != 0)
-        {
-            GCHandle.FromIntPtr(new IntPtr(handle)).Free();
-            *(int*)(m_pNativeList + 96) = 0;
-        }
     }
 }
 

@@ -41,11 +41,6 @@ internal abstract class LAModuleObject : TpiProxyCell
         }
     }
 
-    public LAModule GetLAModule()
-    {
-        return m_pLAModule;
-    }
-
     protected override unsafe void CleanUp()
     {
         if (m_pBridge != null)
@@ -220,22 +215,13 @@ internal class LAMemoryDepth : LAModuleObject, IMemoryDepth
 }
 
 /// <summary>
-/// The LA module's sample period, in picoseconds.
+/// The LA module's sample period.
 /// </summary>
 internal class LASamplePeriod : LAModuleObject
 {
     public unsafe LASamplePeriod(LAModule laModule)
         : base(laModule, Module1.LAInstrument_SamplePeriodCell(laModule.GetLAInstrument()))
     {
-    }
-
-    public virtual unsafe long SamplePeriod
-    {
-        get
-        {
-            ThrowIfGarbage();
-            return Module1.LAInstrument_GetSamplePeriod(m_pLAModule.GetLAInstrument());
-        }
     }
 }
 

@@ -81,18 +81,6 @@ internal partial class LATriggerClause : ICloneable
         return Module1.CjmTriggerClause_GetLabel(m_AfcTriggerClause);
     }
 
-    public unsafe LogicOperator GetEventLogic()
-    {
-        if (m_AfcTriggerClause == null)
-            return LogicOperator.And;
-        return Module1.dkb(Module1.CjmTriggerClause_GetClauseType(m_AfcTriggerClause));
-    }
-
-    public LATriggerState GetLATriggerState()
-    {
-        return m_LATriggerState;
-    }
-
     public virtual int NumberOfEvents
     {
         get { return m_TriggerEvents.Count; }

@@ -58,11 +58,6 @@ internal partial class LATriggerState
         return Module1.CjmTriggerState_GetLabel(m_AfcTriggerState);
     }
 
-    public LATrigger GetLATrigger()
-    {
-        return m_LATrigger;
-    }
-
     public virtual int NumberOfClauses
     {
         get { return m_TriggerClauses.Count; }

@@ -44,11 +44,6 @@ internal partial class LATriggerStorage
         return Module1.dke(Module1.eks(m_AfcStorage));
     }
 
-    public unsafe StartStopStoreType GetInitialStartStop()
-    {
-        return Module1.dkg(Module1.CjmStorage_GetStartStop(m_AfcStorage));
-    }
-
     /// <summary>True when the module's storage accepts the storage type.</summary>
     public virtual bool IsGlobalStorageTypeValid(GlobalStorageType storeType)
     {

@@ -219,12 +219,7 @@ internal partial class LockWindowsManager
     /// with the window it concerns.
     /// </summary>
     protected void LogException(Exception ex, IDataWindow window, string title) {
-        string name = null;
-        try {
-            name = (object)window != null ? window.UserName : null;
-        }
-        catch (Exception) {
-        }
+        string name = (object)window != null ? window.UserName : null;
         Trace.WriteLine(title + (name != null ? " (" + name + ")" : "") + ": " + ex.Message, "LockWindowsManager");
         Zalrotor.LogicAnalyzer.NetSystem.Log.LogException(ex);
     }

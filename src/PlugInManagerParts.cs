@@ -263,7 +263,7 @@ internal partial class PlugInManager
 		{
 			return;
 		}
-		CafcArrayCell* saveInfos = *(CafcArrayCell**)((byte*)m_nogcManager + 120);
+		CafcArrayCell* saveInfos = (CafcArrayCell*)*(int*)((byte*)m_nogcManager + 120);
 		if (saveInfos == null)
 		{
 			return;

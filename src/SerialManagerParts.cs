@@ -97,9 +97,9 @@ using Tpi = Zalrotor.LogicAnalyzer.Serial;
         }
 
         /// <summary>
-        /// The first public, concrete class of the DLL that implements the interface and can be
-        /// created without arguments; null when the DLL is no assembly, was built against
-        /// interfaces that do not fit, or has no such class.
+        /// The first public, concrete class of the DLL that implements the interface; null when
+        /// the DLL is no assembly, was built against interfaces that do not fit, or has no such
+        /// class.
         /// </summary>
         protected Type DllImplementsInterface(Type interfaceType, string dllPath)
         {

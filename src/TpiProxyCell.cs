@@ -180,16 +180,11 @@ public abstract class TpiProxyCell : IValidity, IDisposable
 
     protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
     {
+        // From the finalizer too: the native bridge cells still point at this proxy and must stop.
+        ReleaseCells();
         if (disposing)
         {
-            ReleaseCells();
             SetIsGarbage(true);
-        }
-        else
-        {
-            // From the finalizer: the managed lists may be gone, but the native bridge cells still
-            // point at this proxy and must stop.
-            ReleaseCells();
         }
     }
 

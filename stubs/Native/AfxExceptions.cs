@@ -1,15 +1,12 @@
 // Stands in for the native host application: MFC's exception throwers.
 using System;
 
-/// <summary>MFC's CArchiveException: the cause code the thrower was given.</summary>
+/// <summary>MFC's CArchiveException, with the cause code the thrower was given.</summary>
 internal sealed class CArchiveException : Exception
 {
-    internal readonly int Cause;
-
     internal CArchiveException(int cause, int fileName)
         : base("archive exception, cause " + cause)
     {
-        Cause = cause;
     }
 }
 

@@ -13,16 +13,6 @@ public unsafe struct CArchive
 
 internal unsafe partial class Module1
 {
-    internal const int CArchive_load = 1;
-
-    /// <summary>An MFC archive over the stand-in archive's file, loading or storing as that archive does.</summary>
-    internal static CArchive* ConstructCArchive(CArchive* _this, CafcArchive* file)
-    {
-        _this->m_pFile = (int)file;
-        _this->m_nMode = CafcArchive_IsStoring(file) ? 0 : CArchive_load;
-        return _this;
-    }
-
     static FileStream CArchive_File(CArchive* ar)
     {
         return CafcArchive_File((CafcArchive*)ar->m_pFile);

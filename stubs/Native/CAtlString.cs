@@ -1,5 +1,4 @@
 // Stands in for the native host application: ATL's CString (CAtlString), a slot holding a pointer to its zero-terminated characters.
-using System;
 
 namespace ATL
 {
@@ -17,9 +16,8 @@ namespace ATL
         /// <summary>CString::CompareNoCase: negative, zero or positive.</summary>
         public int CompareNoCase(sbyte* psz)
         {
-            string a = m_psz != 0 ? new string((sbyte*)m_psz) : "";
-            string b = psz != null ? new string(psz) : "";
-            return Math.Sign(string.Compare(a, b, StringComparison.OrdinalIgnoreCase));
+            fixed (CAtlString* self = &this)
+                return Module1.CddCString_CompareNoCase(self, psz);
         }
     }
 }

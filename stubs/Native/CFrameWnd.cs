@@ -16,12 +16,4 @@ internal unsafe partial class Module1
     {
         return self != null ? (CView*)self->m_pActiveView : null;
     }
-
-    /// <summary>CFrameWnd::SetActiveView: the view's window becomes a child of the frame's.</summary>
-    internal static void CFrameWnd_SetActiveView(CFrameWnd* self, CView* view)
-    {
-        self->m_pActiveView = (int)view;
-        if (view != null)
-            SetParent((HWND__*)((CWnd*)view)->m_hWnd, (HWND__*)self->m_wnd.m_hWnd);
-    }
 }

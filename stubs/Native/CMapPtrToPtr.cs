@@ -31,18 +31,4 @@ internal unsafe partial class Module1
             return (void**)slot;
         }
     }
-
-    /// <summary>CMapPtrToPtr::Lookup.</summary>
-    internal static bool CMapPtrToPtr_Lookup(CMapPtrToPtr* self, void* key, void** value)
-    {
-        lock (s_ptrMaps)
-        {
-            if (self->m_tableSlot != 0 && s_ptrMaps[self->m_tableSlot].TryGetValue((IntPtr)key, out IntPtr slot))
-            {
-                *value = *(void**)slot;
-                return true;
-            }
-            return false;
-        }
-    }
 }

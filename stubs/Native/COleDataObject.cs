@@ -10,21 +10,14 @@ public unsafe struct COleDataObject
     [FieldOffset(0)] internal int m_formatsSlot;
 }
 
-/// <summary>A drag in progress over a view: where it is and with which keys.</summary>
-internal sealed class StandInDrag
-{
-    internal int X, Y;
-    internal uint KeyState;
-    internal int Entered, Moves;
-}
-
 internal unsafe partial class Module1
 {
     const uint DROPEFFECT_NONE = 0;
     const uint DROPEFFECT_COPY = 1;
 
     static readonly List<List<ushort>> s_dataObjectFormats = new List<List<ushort>> { null };
-    static readonly Dictionary<IntPtr, StandInDrag> s_viewDrags = new Dictionary<IntPtr, StandInDrag>();
+    // The views a drag is over.
+    static readonly HashSet<IntPtr> s_viewDrags = new HashSet<IntPtr>();
 
     /// <summary>Makes the data object offer the clipboard format.</summary>
     internal static void COleDataObject_AddFormat(COleDataObject* self, ushort cfFormat)
@@ -48,40 +41,19 @@ internal unsafe partial class Module1
             return self->m_formatsSlot != 0 && s_dataObjectFormats[self->m_formatsSlot].Contains(cfFormat) ? 1 : 0;
     }
 
-    internal static StandInDrag CcvMeasurableView_GetDrag(CcvMeasurableView* view)
-    {
-        lock (s_viewDrags)
-            return s_viewDrags.TryGetValue((IntPtr)view, out StandInDrag drag) ? drag : null;
-    }
-
     /// <summary>CcvMeasurableView::OnDragEnter: the drag starts over the view; the view offers a copy.</summary>
     internal static uint fya(CcvMeasurableView* self, COleDataObject* dataObject, uint keyState, CPoint point)
     {
         lock (s_viewDrags)
-        {
-            if (!s_viewDrags.TryGetValue((IntPtr)self, out StandInDrag drag))
-                s_viewDrags[(IntPtr)self] = drag = new StandInDrag();
-            drag.Entered++;
-            drag.X = point.x;
-            drag.Y = point.y;
-            drag.KeyState = keyState;
-        }
+            s_viewDrags.Add((IntPtr)self);
         return DROPEFFECT_COPY;
     }
 
-    /// <summary>CcvMeasurableView::OnDragOver: follows the drag; none once it has left the view.</summary>
+    /// <summary>CcvMeasurableView::OnDragOver: a copy while the drag is over the view; none once it has left the view.</summary>
     internal static uint fxz(CcvMeasurableView* self, COleDataObject* pDataObject, uint dwKeyState, CPoint point)
     {
         lock (s_viewDrags)
-        {
-            if (!s_viewDrags.TryGetValue((IntPtr)self, out StandInDrag drag))
-                return DROPEFFECT_NONE;
-            drag.Moves++;
-            drag.X = point.x;
-            drag.Y = point.y;
-            drag.KeyState = dwKeyState;
-        }
-        return DROPEFFECT_COPY;
+            return s_viewDrags.Contains((IntPtr)self) ? DROPEFFECT_COPY : DROPEFFECT_NONE;
     }
 
     /// <summary>CcvMeasurableView::OnDrop: the drag ends at the point; 1 when it was over the view.</summary>

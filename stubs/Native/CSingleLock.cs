@@ -5,14 +5,6 @@ internal unsafe partial class Module1
 {
     // MFC's CSingleLock: +0 the sync object (a CCriticalSection, whose section is at +8), +8 whether it is held.
 
-    /// <summary>CSingleLock::Lock: enters the critical section and marks the lock held.</summary>
-    internal static int CSingleLock_Lock(CSingleLock* self)
-    {
-        EnterCriticalSection((_RTL_CRITICAL_SECTION*)(*(int*)self + 8));
-        *(int*)((byte*)self + 8) = 1;
-        return 1;
-    }
-
     /// <summary>CSingleLock::Unlock: leaves the section when the lock holds it.</summary>
     internal static int ffc(CSingleLock* self)
     {

@@ -154,12 +154,9 @@ internal unsafe partial class Module1
     /// <summary>CMDIChildWnd's close handler: the frame's window goes away.</summary>
     internal static int fsf(CMDIChildWnd* self)
     {
-        CWnd* wnd = (CWnd*)self;
-        if (wnd->m_hWnd == 0)
+        if (((CWnd*)self)->m_hWnd == 0)
             return 0;
-        lock (s_windows)
-            s_windows.Remove(wnd->m_hWnd);
-        wnd->m_hWnd = 0;
+        CWndDelete((CWnd*)self);
         return 1;
     }
 

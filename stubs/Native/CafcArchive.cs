@@ -51,11 +51,6 @@ internal unsafe partial class Module1
             return s_archiveFiles[archive->m_fileSlot];
     }
 
-    internal static bool CafcArchive_IsStoring(CafcArchive* archive)
-    {
-        return archive->m_isStoring != 0;
-    }
-
     /// <summary>CArchive::GetFile()->GetFilePath().</summary>
     internal static string CafcArchive_GetFilePath(CafcArchive* archive)
     {

@@ -14,7 +14,7 @@ public unsafe struct CafcArrayCell
 
     public enum Flags : uint
     {
-        AFC_ARY_RESET = 1,
+        AFC_ARY_RESET = 16,
     }
 
     public int GetSize()

@@ -81,15 +81,6 @@ internal unsafe partial class Module1
         CafcCell_NotifyWatchers(cell, AfcChangeReason.AFC_AFTER_FIELD_EDIT);
     }
 
-    internal static void CafcCell_SetReadOnly(CafcCell* cell, bool readOnly)
-    {
-        int flags = readOnly ? cell->m_flags | CafcCell.FlagReadOnly : cell->m_flags & ~CafcCell.FlagReadOnly;
-        if (flags == cell->m_flags)
-            return;
-        cell->m_flags = flags;
-        CafcCell_NotifyWatchers(cell, AfcChangeReason.AFC_AFTER_FIELD_EDIT);
-    }
-
     internal static void CafcCell_AddWatcher(CafcCell* cell, CnetmAfcBridgeCell* bridge)
     {
         lock (s_cellWatchers)

@@ -21,24 +21,6 @@ internal unsafe partial class Module1
         }
     }
 
-    internal static IntPtr[] CafcCell_GetSubCells(CafcCell* self)
-    {
-        lock (s_subCells)
-            return s_subCells.TryGetValue((IntPtr)self, out List<IntPtr> list) ? list.ToArray() : new IntPtr[0];
-    }
-
-    /// <summary>Records a changed cell in the list.</summary>
-    internal static void CafcChangedList_Add(CafcChangedList* list, CafcCell* cell)
-    {
-        lock (s_changedLists)
-        {
-            if (!s_changedLists.TryGetValue((IntPtr)list, out List<IntPtr> cells))
-                s_changedLists[(IntPtr)list] = cells = new List<IntPtr>();
-            if (!cells.Contains((IntPtr)cell))
-                cells.Add((IntPtr)cell);
-        }
-    }
-
     /// <summary>CafcChangedList::Find: the cell when the list holds it, otherwise null.</summary>
     internal static CafcCell* fem(CafcChangedList* list, CafcCell* cell)
     {

@@ -8,6 +8,4 @@ public unsafe struct CafcColTriggerLineCells
 {
     [FieldOffset(0)] internal CafcArrayCell m_array;
     [FieldOffset(24)] public uint m_nFlags;
-
-    internal const uint Reset = 16;
 }

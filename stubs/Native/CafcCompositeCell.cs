@@ -37,21 +37,27 @@ internal unsafe partial class Module1
         CafcCell_SetValue(CafcCompositeCell_GetField(self, nField), value);
     }
 
-    /// <summary>CafcCompositeCell::RemoveAll: every field goes back to its initial value.</summary>
-    internal static void ffs(CafcCompositeCell* self)
+    /// <summary>The composite's field cells made so far, by field number.</summary>
+    static List<KeyValuePair<int, IntPtr>> CafcCompositeCell_Fields(CafcCompositeCell* self)
     {
-        List<IntPtr> fields = new List<IntPtr>();
+        List<KeyValuePair<int, IntPtr>> fields = new List<KeyValuePair<int, IntPtr>>();
         lock (s_compositeFields)
         {
             foreach (KeyValuePair<(IntPtr, int), IntPtr> entry in s_compositeFields)
             {
                 if (entry.Key.Item1 == (IntPtr)self)
-                    fields.Add(entry.Value);
+                    fields.Add(new KeyValuePair<int, IntPtr>(entry.Key.Item2, entry.Value));
             }
         }
-        foreach (IntPtr field in fields)
+        return fields;
+    }
+
+    /// <summary>CafcCompositeCell::RemoveAll: every field goes back to its initial value.</summary>
+    internal static void ffs(CafcCompositeCell* self)
+    {
+        foreach (KeyValuePair<int, IntPtr> field in CafcCompositeCell_Fields(self))
         {
-            CafcCell_SetValue((CafcCell*)field, 0);
+            CafcCell_SetValue((CafcCell*)field.Value, 0);
         }
     }
     /// <summary>
@@ -60,16 +66,7 @@ internal unsafe partial class Module1
     /// </summary>
     internal static void CafcCompositeCell_CopyFields(CafcCompositeCell* source, CafcCompositeCell* destination)
     {
-        List<KeyValuePair<int, IntPtr>> fields = new List<KeyValuePair<int, IntPtr>>();
-        lock (s_compositeFields)
-        {
-            foreach (KeyValuePair<(IntPtr, int), IntPtr> entry in s_compositeFields)
-            {
-                if (entry.Key.Item1 == (IntPtr)source)
-                    fields.Add(new KeyValuePair<int, IntPtr>(entry.Key.Item2, entry.Value));
-            }
-        }
-        foreach (KeyValuePair<int, IntPtr> field in fields)
+        foreach (KeyValuePair<int, IntPtr> field in CafcCompositeCell_Fields(source))
         {
             CafcCell* from = (CafcCell*)field.Value;
             CafcCell* to = CafcCompositeCell_GetField(destination, field.Key);
@@ -104,22 +101,10 @@ internal unsafe partial class Module1
     internal const int SM_INTERPROBE_MODEL = 21;
     #endregion
 
-    // The CString each string field hands out, by composite and field number.
-    static readonly Dictionary<(IntPtr, int), IntPtr> s_compositeStrings = new Dictionary<(IntPtr, int), IntPtr>();
-
-    /// <summary>CafcCompositeCell::GetFieldString: the field's string, as a CString slot kept for the field.</summary>
+    /// <summary>CafcCompositeCell::GetFieldString: the field's string, as a CString slot kept for the field (its cell's name).</summary>
     internal static ATL.i* fdo(CafcCompositeCell* self, int nField)
     {
-        string value = CafcCell_GetString(CafcCompositeCell_GetField(self, nField)) ?? "";
-        lock (s_compositeStrings)
-        {
-            if (!s_compositeStrings.TryGetValue(((IntPtr)self, nField), out IntPtr slot))
-                s_compositeStrings[((IntPtr)self, nField)] = slot = (IntPtr)@new(4);
-            sbyte* current = (sbyte*)*(int*)slot;
-            if (current == null || new string(current) != value)
-                CString_Set((void*)slot, value);
-            return (ATL.i*)slot;
-        }
+        return fdn(CafcCompositeCell_GetField(self, nField));
     }
 
     /// <summary>Sets a string field; its watchers are told of the change.</summary>

@@ -21,21 +21,3 @@ public unsafe struct CcmDataBuffer
         return (byte*)m_pData + ((long)y * m_nSizeX + x) * m_nBytesPerValue;
     }
 }
-
-internal unsafe partial class Module1
-{
-    /// <summary>A buffer holding the 32-bit values given, as one line.</summary>
-    internal static CcmDataBuffer* NewDataBuffer(int[] values)
-    {
-        CcmDataBuffer* buffer = NativeNew<CcmDataBuffer>();
-        buffer->m_nBytesPerValue = sizeof(int);
-        buffer->m_nSizeX = values.Length;
-        buffer->m_nSizeY = 1;
-        buffer->m_nSizeInvalues = values.Length;
-        int* data = (int*)@new((uint)(values.Length * sizeof(int)));
-        for (int i = 0; i < values.Length; i++)
-            data[i] = values[i];
-        buffer->m_pData = (int)data;
-        return buffer;
-    }
-}

@@ -75,13 +75,4 @@ internal unsafe partial class Module1
     {
         return (Timebase)source->m_timebase;
     }
-
-    /// <summary>Applies a filter to the data source and tells its watchers (aux bit kFilter).</summary>
-    internal static void CcmDataSource_SetFilter(CcmDataSource* source, CcmFilter* filter)
-    {
-        if (source->m_pFilter == (int)filter)
-            return;
-        source->m_pFilter = (int)filter;
-        CafcCell_NotifyAuxWatchers(&source->m_cell, camValueBits.kFilter);
-    }
 }

@@ -39,15 +39,14 @@ public unsafe struct CcmElement
 
 /// <summary>
 /// A cell: +0 the CafcCell header (watched for element changes, aux bits kElement*), +24 the
-/// element array (CcmElement**), +28 the count, +32 the capacity.
+/// element array (CcmElement**), +28 the count.
 /// </summary>
-[StructLayout(LayoutKind.Explicit, Size = 36)]
+[StructLayout(LayoutKind.Explicit, Size = 32)]
 public unsafe struct CcmElementSet
 {
     [FieldOffset(0)] internal CafcCell m_cell;
     [FieldOffset(24)] internal int m_pElements;
     [FieldOffset(28)] internal int m_nCount;
-    [FieldOffset(32)] internal int m_nCapacity;
 }
 
 internal unsafe partial class Module1
@@ -62,26 +61,9 @@ internal unsafe partial class Module1
         return element;
     }
 
-    internal static CcmElement* NewGroupElement(CcmDataSource* source, CjmChannelGroup* group, string name)
-    {
-        CcmElement* element = NativeNew<CcmElement>();
-        element->m_visible = 1;
-        element->m_pDataSource = (int)source;
-        element->m_pGroup = (int)group;
-        element->m_pRadixCell = (int)NewCell(0);
-        CafcCell_SetString(&element->m_cell, name);
-        return element;
-    }
-
     internal static string CcmElement_GetName(CcmElement* element)
     {
         return CafcCell_GetString(&element->m_cell);
-    }
-
-    internal static void CcmElement_SetName(CcmElement* element, string name)
-    {
-        CafcCell_SetString(&element->m_cell, name);
-        CafcCell_NotifyAuxWatchers(&element->m_cell, camValueBits.kName);
     }
 
     internal static CcmDataSource* CcmElement_GetDataSource(CcmElement* element)
@@ -119,46 +101,6 @@ internal unsafe partial class Module1
         if (index < 0 || index >= set->m_nCount)
             throw new ArgumentOutOfRangeException("index");
         return (CcmElement*)((int*)set->m_pElements)[index];
-    }
-
-    /// <summary>Appends an element and tells the set's watchers (aux bit kElementAdded).</summary>
-    internal static void CcmElementSet_Add(CcmElementSet* set, CcmElement* element)
-    {
-        if (set->m_nCount == set->m_nCapacity)
-        {
-            int capacity = set->m_nCapacity == 0 ? 8 : set->m_nCapacity * 2;
-            CcmElement** grown = (CcmElement**)@new((uint)(capacity * sizeof(int)));
-            for (int i = 0; i < set->m_nCount; i++)
-                ((int*)grown)[i] = ((int*)set->m_pElements)[i];
-            set->m_pElements = (int)grown;
-            set->m_nCapacity = capacity;
-        }
-        ((int*)set->m_pElements)[set->m_nCount++] = (int)element;
-        CafcCell_NotifyAuxWatchers(&set->m_cell, camValueBits.kElementAdded);
-    }
-
-    /// <summary>Removes an element and tells the set's watchers (aux bit kElementRemoved).</summary>
-    internal static void CcmElementSet_Remove(CcmElementSet* set, CcmElement* element)
-    {
-        int* items = (int*)set->m_pElements;
-        for (int i = 0; i < set->m_nCount; i++)
-        {
-            if (items[i] == (int)element)
-            {
-                for (int j = i + 1; j < set->m_nCount; j++)
-                    items[j - 1] = items[j];
-                set->m_nCount--;
-                CafcCell_NotifyAuxWatchers(&set->m_cell, camValueBits.kElementRemoved);
-                return;
-            }
-        }
-    }
-
-    /// <summary>Empties the set and tells its watchers (aux bit kElementSetReset).</summary>
-    internal static void CcmElementSet_Reset(CcmElementSet* set)
-    {
-        set->m_nCount = 0;
-        CafcCell_NotifyAuxWatchers(&set->m_cell, camValueBits.kElementSetReset);
     }
     /// <summary>CcmElement::GetDataSource.</summary>
     internal static CcmDataSource* fcn(CcmElement* element)

@@ -45,17 +45,9 @@ internal unsafe partial class Module1
         return ev;
     }
 
-    internal static FCEventTypes CcmFSEventProperties_GetType(CcmFSEventProperties* ev) { return (FCEventTypes)ev->m_type; }
-    internal static int CcmFSEventProperties_GetOperator(CcmFSEventProperties* ev) { return ev->m_operator; }
     internal static Radix CcmFSEventProperties_GetRadix(CcmFSEventProperties* ev) { return (Radix)fbg(ev->m_pRadixCell); }
     internal static DataCompare CcmFSEventProperties_GetCompareState(CcmFSEventProperties* ev) { return (DataCompare)ev->m_compareState; }
     internal static LimitTypes CcmFSEventProperties_GetLowerLimitUseCase(CcmFSEventProperties* ev) { return (LimitTypes)ev->m_lowerLimitUseCase; }
-
-    internal static string CcmFSEventProperties_GetValue(CcmFSEventProperties* ev, int which)
-    {
-        int psz = which == 0 ? ev->m_pszValue1 : ev->m_pszValue2;
-        return psz != 0 ? new string((sbyte*)psz) : null;
-    }
 
     internal static void CcmFSEventProperties_SetOperator(CcmFSEventProperties* ev, int op)
     {

@@ -58,15 +58,11 @@ public unsafe struct CcmTimebaseInstrumentArrayRef
     }
 }
 
-/// <summary>What an instrument holds for the module objects: channels, groups, depth, period, status.</summary>
+/// <summary>What an instrument holds for the module objects: channels, groups, timebases, status.</summary>
 internal sealed unsafe class CcmInstrumentModuleData
 {
     internal readonly List<string> GroupNames = new List<string>();
     internal readonly List<string> ChannelNames = new List<string>();
-    internal readonly List<IntPtr> ExternalChannels = new List<IntPtr>();
-    internal CafcCell* MemoryDepthCell;
-    internal long MaxMemoryDepth;
-    internal CafcCell* SamplePeriodCell;
     internal CcmTimebaseInstrumentArray* TimebaseArray;
     internal Zalrotor.LogicAnalyzer.Common.RunStateValue RunState;
     internal long SampleDepth;
@@ -110,13 +106,6 @@ internal unsafe partial class Module1
         return InstrumentAcquisition(instrument).ModuleState;
     }
 
-    /// <summary>Sets the probe status and tells the instrument's watchers.</summary>
-    internal static void CcmInstrument_SetProbeStatus(CcmInstrument* instrument, VcmModuleProbeStatus status)
-    {
-        InstrumentAcquisition(instrument).ModuleState.m_forecePodStatus = status;
-        CafcCell_NotifyWatchers((CafcCell*)instrument, AfcChangeReason.AFC_AFTER_FIELD_EDIT);
-    }
-
     /// <summary>The cell told when the instrument's time offset changes.</summary>
     internal static CafcCell* CcmInstrument_GetTimeskewCell(CcmInstrument* instrument)
     {
@@ -142,11 +131,6 @@ internal unsafe partial class Module1
         return InstrumentAcquisition(instrument).SystemTriggerTime;
     }
 
-    internal static void CcmInstrument_SetSystemTriggerTime(CcmInstrument* instrument, decimal time)
-    {
-        InstrumentAcquisition(instrument).SystemTriggerTime = time;
-    }
-
     /// <summary>Stores the acquired samples' timestamps (ascending) of a data set.</summary>
     internal static void CcmInstrument_SetSampleTimestamps(CcmInstrument* instrument, int dataSet, decimal[] timestamps)
     {
@@ -161,12 +145,6 @@ internal unsafe partial class Module1
 
     // The channel information each instrument holds.
     static readonly Dictionary<IntPtr, IntPtr> s_instrumentChannelInfo = new Dictionary<IntPtr, IntPtr>();
-
-    internal static void CcmInstrument_SetChannelInfo(CcmInstrument* instrument, CjmChannelInfo* info)
-    {
-        lock (s_instrumentChannelInfo)
-            s_instrumentChannelInfo[(IntPtr)instrument] = (IntPtr)info;
-    }
 
     /// <summary>CcmInstrument::GetChannelInfo: null for an instrument without one.</summary>
     internal static void* fce(CcmInstrument* instrument)
@@ -185,8 +163,6 @@ internal unsafe partial class Module1
             if (!s_instrumentModuleData.TryGetValue((IntPtr)instrument, out CcmInstrumentModuleData data))
             {
                 data = new CcmInstrumentModuleData();
-                data.MemoryDepthCell = NewCell(0);
-                data.SamplePeriodCell = NewCell(0);
                 data.UserNameCell = NewCell(0);
                 s_instrumentModuleData[(IntPtr)instrument] = data;
             }
@@ -204,23 +180,6 @@ internal unsafe partial class Module1
     internal static bool CcmInstrument_IsReadOnly(CcmInstrument* instrument)
     {
         return CcmInstrument_GetModuleData(instrument).ReadOnly;
-    }
-
-    internal static void CcmInstrument_SetReadOnly(CcmInstrument* instrument, bool readOnly)
-    {
-        CcmInstrument_GetModuleData(instrument).ReadOnly = readOnly;
-        CafcCell_NotifyWatchers((CafcCell*)instrument, AfcChangeReason.AFC_AFTER_FIELD_EDIT);
-    }
-
-    /// <summary>Replaces the names of the instrument's channel groups and channels; its watchers are told.</summary>
-    internal static void CcmInstrument_SetChannelNames(CcmInstrument* instrument, string[] groups, string[] channels)
-    {
-        CcmInstrumentModuleData data = CcmInstrument_GetModuleData(instrument);
-        data.GroupNames.Clear();
-        data.GroupNames.AddRange(groups);
-        data.ChannelNames.Clear();
-        data.ChannelNames.AddRange(channels);
-        CafcCell_NotifyWatchers((CafcCell*)instrument, AfcChangeReason.AFC_AFTER_FIELD_EDIT);
     }
 
     internal static int CcmInstrument_GetGroupCount(CcmInstrument* instrument)
@@ -241,70 +200,6 @@ internal unsafe partial class Module1
     internal static string CcmInstrument_GetChannelName(CcmInstrument* instrument, int index)
     {
         return CcmInstrument_GetModuleData(instrument).ChannelNames[index];
-    }
-
-    /// <summary>Adds a scope channel to the instrument; its watchers are told.</summary>
-    internal static void CcmInstrument_AddExternalChannel(CcmInstrument* instrument, CxmChannel* channel)
-    {
-        CcmInstrument_GetModuleData(instrument).ExternalChannels.Add((IntPtr)channel);
-        CafcCell_NotifyWatchers((CafcCell*)instrument, AfcChangeReason.AFC_AFTER_LIST_ADD_ITEM);
-    }
-
-    internal static int CcmInstrument_GetExternalChannelCount(CcmInstrument* instrument)
-    {
-        return CcmInstrument_GetModuleData(instrument).ExternalChannels.Count;
-    }
-
-    internal static CxmChannel* CcmInstrument_GetExternalChannel(CcmInstrument* instrument, int index)
-    {
-        return (CxmChannel*)CcmInstrument_GetModuleData(instrument).ExternalChannels[index];
-    }
-
-    internal static long CcmInstrument_GetMemoryDepth(CcmInstrument* instrument)
-    {
-        return CafcCell_GetValue(CcmInstrument_GetModuleData(instrument).MemoryDepthCell);
-    }
-
-    internal static void CcmInstrument_SetMemoryDepth(CcmInstrument* instrument, long depth)
-    {
-        CafcCell_SetValue(CcmInstrument_GetModuleData(instrument).MemoryDepthCell, depth);
-    }
-
-    internal static long CcmInstrument_GetMaxMemoryDepth(CcmInstrument* instrument)
-    {
-        return CcmInstrument_GetModuleData(instrument).MaxMemoryDepth;
-    }
-
-    internal static void CcmInstrument_SetMaxMemoryDepth(CcmInstrument* instrument, long depth)
-    {
-        CcmInstrument_GetModuleData(instrument).MaxMemoryDepth = depth;
-    }
-
-    internal static long CcmInstrument_GetSamplePeriod(CcmInstrument* instrument)
-    {
-        return CafcCell_GetValue(CcmInstrument_GetModuleData(instrument).SamplePeriodCell);
-    }
-
-    internal static void CcmInstrument_SetSamplePeriod(CcmInstrument* instrument, long picoseconds)
-    {
-        CafcCell_SetValue(CcmInstrument_GetModuleData(instrument).SamplePeriodCell, picoseconds);
-    }
-
-    internal static void CcmInstrument_SetTimebaseArray(CcmInstrument* instrument, CcmTimebaseInstrumentArray* array)
-    {
-        CcmInstrument_GetModuleData(instrument).TimebaseArray = array;
-    }
-
-    /// <summary>Records the status of the last acquisition (run state, depth, trigger position); the instrument's watchers are told.</summary>
-    internal static void CcmInstrument_SetStatus(CcmInstrument* instrument, Zalrotor.LogicAnalyzer.Common.RunStateValue runState, long sampleDepth, int triggerPercent, long prefill, long postfill)
-    {
-        CcmInstrumentModuleData data = CcmInstrument_GetModuleData(instrument);
-        data.RunState = runState;
-        data.SampleDepth = sampleDepth;
-        data.TriggerPercent = triggerPercent;
-        data.TriggerPrefill = prefill;
-        data.TriggerPostfill = postfill;
-        CafcCell_NotifyWatchers((CafcCell*)instrument, AfcChangeReason.AFC_AFTER_FIELD_EDIT);
     }
 
     internal static Zalrotor.LogicAnalyzer.Common.RunStateValue CcmInstrument_RunState(CcmInstrument* instrument, Zalrotor.LogicAnalyzer.Common.DataSetValue dataSet)

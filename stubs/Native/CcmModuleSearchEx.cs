@@ -31,7 +31,6 @@ internal unsafe partial class Module1
 {
     internal static CcmDataSource* CcmModuleSearchEx_GetDataSource(CcmModuleSearchEx* search) { return (CcmDataSource*)search->m_pDataSource; }
     internal static CcmModSearchEngineEx* CcmModuleSearchEx_GetEngine(CcmModuleSearchEx* search) { return (CcmModSearchEngineEx*)search->m_pEngine; }
-    internal static int CcmModuleSearchEx_GetClauseCount(CcmModuleSearchEx* search) { return search->m_nClauses; }
 
     internal static CcmSearchClauseEx* CcmModuleSearchEx_GetClause(CcmModuleSearchEx* search, int index)
     {
@@ -47,11 +46,5 @@ internal unsafe partial class Module1
         InsertIntoPointerArray(&search->m_pClauses, ref search->m_nClauses, &search->m_nCapacity, index, (int)clause);
         CafcCell_NotifyWatchers(&search->m_cell, AfcChangeReason.AFC_AFTER_LIST_ADD_ITEM);
         return clause;
-    }
-
-    internal static void CcmModuleSearchEx_RemoveClause(CcmModuleSearchEx* search, CcmSearchClauseEx* clause)
-    {
-        if (RemoveFromPointerArray(search->m_pClauses, ref search->m_nClauses, (int)clause))
-            CafcCell_NotifyWatchers(&search->m_cell, AfcChangeReason.AFC_AFTER_LIST_DELETE_ITEM);
     }
 }

@@ -22,8 +22,6 @@ public unsafe struct CcmSearchClauseEx
 
 internal unsafe partial class Module1
 {
-    internal static int CcmSearchClauseEx_GetEventCount(CcmSearchClauseEx* clause) { return clause->m_nEvents; }
-
     internal static CcmFSEventProperties* CcmSearchClauseEx_GetEvent(CcmSearchClauseEx* clause, int index)
     {
         if (index < 0 || index >= clause->m_nEvents)

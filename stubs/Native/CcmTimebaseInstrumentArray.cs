@@ -28,14 +28,3 @@ public unsafe struct CcmInstrumentPtrArray
         }
     }
 }
-
-internal unsafe partial class Module1
-{
-    /// <summary>Adds an instrument to the array and records the array on it.</summary>
-    internal static void CcmTimebaseInstrumentArray_Add(CcmTimebaseInstrumentArray* self, CcmInstrument* instrument)
-    {
-        CPtrArray* array = &self->m_instruments.m_array;
-        CPtrArray_SetAtGrow(array, array->m_nSize, instrument);
-        CcmInstrument_SetTimebaseArray(instrument, self);
-    }
-}

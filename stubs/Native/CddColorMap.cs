@@ -14,13 +14,6 @@ internal unsafe partial class Module1
         return (scheme + "\n" + name).ToUpperInvariant();
     }
 
-    /// <summary>The host's scheme gives the named colour this COLORREF.</summary>
-    internal static void CddColorMap_Set(int app, string scheme, string colorName, int colorRef)
-    {
-        lock (s_colorMaps)
-            s_colorMaps[(app, ColorKey(scheme, colorName))] = colorRef;
-    }
-
     /// <summary>The scheme's colour of that name, or CLR_INVALID when the scheme has none.</summary>
     internal static int CddColorMap_Lookup(int app, ATL.CAtlString* scheme, sbyte* colorName)
     {

@@ -100,12 +100,6 @@ internal unsafe partial class Module1
         return (int)CafcCell_GetValue((CafcCell*)self->m_pBorgCell);
     }
 
-    internal static void CjmAutoDeskew_AddHardwareChannel(string hwName)
-    {
-        lock (s_deskewHardwareChannels)
-            s_deskewHardwareChannels.Add(hwName);
-    }
-
     /// <summary>Non-zero when the hardware channel of that name can be deskewed.</summary>
     internal static int gel(sbyte* hwName)
     {

@@ -27,7 +27,6 @@ internal sealed class StandInDeskewState
     internal readonly Dictionary<string, JmTimeRange> ViolationWindows = new Dictionary<string, JmTimeRange>();
     internal long PicosecondsPerStep = 1;
     internal long StepsPerUnit = 1;
-    internal int Resets;
 }
 
 internal unsafe partial class Module1
@@ -91,7 +90,6 @@ internal unsafe partial class Module1
         StandInDeskewState state = DeskewStateOf(manager);
         lock (state)
         {
-            state.Resets++;
             state.Range = default(JmTimeRange);
             if (bAll != 0)
                 state.Channels.Clear();

@@ -30,37 +30,6 @@ public unsafe struct CjmClockExpressionEvent
 
 internal unsafe partial class Module1
 {
-    /// <summary>A definition that can hold the given numbers of expressions and events.</summary>
-    internal static CjmClockDefinition* NewCjmClockDefinition(int maxExpressions, int maxEventsPerExpression)
-    {
-        CjmClockDefinition* def = NativeNew<CjmClockDefinition>();
-        def->m_nMaxExpressions = maxExpressions;
-        def->m_nMaxEventsPerExpression = maxEventsPerExpression;
-        def->m_pExpressions = (int)@new((uint)(4 * maxExpressions));
-        return def;
-    }
-
-    /// <summary>Stores the expression at the index and tells the definition's watchers.</summary>
-    internal static void CjmClockDefinition_SetExpression(CjmClockDefinition* def, int index, CafcArrayCell* expression)
-    {
-        if (index < 0 || index >= def->m_nMaxExpressions)
-            throw new System.ArgumentOutOfRangeException("index");
-        ((int*)def->m_pExpressions)[index] = (int)expression;
-        if (index >= def->m_nExpressions)
-            def->m_nExpressions = index + 1;
-        def->m_cell.m_value++;
-        CafcCell_NotifyWatchers(&def->m_cell, AfcChangeReason.AFC_AFTER_FIELD_EDIT);
-    }
-
-    internal static CjmClockExpressionEvent* NewCjmClockExpressionEvent(string channelName, int value)
-    {
-        CjmClockExpressionEvent* ev = NativeNew<CjmClockExpressionEvent>();
-        CafcCell_SetString(&ev->m_cell, channelName);
-        ev->m_cell.m_value = value;
-        ev->m_bDefined = 1;
-        return ev;
-    }
-
     internal static int CjmClockExpressionEvent_IsDefined(CjmClockExpressionEvent* ev)
     {
         return ev->m_bDefined;

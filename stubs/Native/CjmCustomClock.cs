@@ -71,7 +71,6 @@ public unsafe struct CjmCustomOptions
     {
         internal string Actual;
         internal string Name;
-        internal readonly List<string> SelectionActuals = new List<string>();
         internal readonly List<string> SelectionNames = new List<string>();
         internal readonly List<int> SelectionSlots = new List<int>();
         internal int Selected;
@@ -129,8 +128,6 @@ public unsafe struct CjmCustomOptions
 
 internal unsafe partial class Module1
 {
-    static int s_nextCustomOptionsKey;
-
     /// <summary>A CString slot in the arena holding a copy of the string.</summary>
     internal static ATL.CString* NewCString(string value)
     {
@@ -143,47 +140,6 @@ internal unsafe partial class Module1
     internal static ATL.CString* CafcCell_GetCString(CafcCell* cell)
     {
         return NewCString(CafcCell_GetString(cell));
-    }
-
-    internal static CjmCustomOptions* NewCjmCustomOptions()
-    {
-        CjmCustomOptions* o = NativeNew<CjmCustomOptions>();
-        lock (CjmCustomOptions.s_options)
-        {
-            o->m_key = ++s_nextCustomOptionsKey;
-            CjmCustomOptions.s_options[o->m_key] = new List<CjmCustomOptions.Option>();
-        }
-        return o;
-    }
-
-    /// <summary>Adds an option with its selections (actual and display names alike given in pairs) and tells the watchers.</summary>
-    internal static void CjmCustomOptions_AddOption(CjmCustomOptions* self, string actual, string name, string[] selectionActuals, string[] selectionNames, int selected)
-    {
-        var o = new CjmCustomOptions.Option { Actual = actual, Name = name, Selected = selected };
-        for (int i = 0; i < selectionNames.Length; i++)
-        {
-            o.SelectionActuals.Add(selectionActuals[i]);
-            o.SelectionNames.Add(selectionNames[i]);
-            o.SelectionSlots.Add((int)NewCString(selectionActuals[i]));
-            o.SelectionSlots.Add((int)NewCString(selectionNames[i]));
-        }
-        lock (CjmCustomOptions.s_options)
-            CjmCustomOptions.s_options[self->m_key].Add(o);
-        CafcCell_NotifyWatchers(&self->m_cell, AfcChangeReason.AFC_AFTER_LIST_ADD_ITEM);
-    }
-
-    /// <summary>A custom clock named after its package, with its cells and no options yet.</summary>
-    internal static CjmCustomClock* NewCjmCustomClock(string name, int features)
-    {
-        CjmCustomClock* c = NativeNew<CjmCustomClock>();
-        CafcCell_SetString(&c->m_cell, name);
-        c->m_pDataExpansionOffset = (int)NewCell(0);
-        c->m_pAsyncSamplePeriod = (int)NewCell(0);
-        c->m_pStateSpeed = (int)NewCell(JM_DEFAULT_MAX_SYNC_SPEED);
-        c->m_nFeatures = features;
-        c->m_pCustomOptions = NewCjmCustomOptions();
-        c->m_pMaxClockRate = NewCell(0);
-        return c;
     }
 
     /// <summary>The state speed a custom clock reports while it runs at the package's maximum.</summary>

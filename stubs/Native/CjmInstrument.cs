@@ -236,16 +236,6 @@ internal unsafe partial class Module1
         return self != null ? (CafcCell*)self->m_pSamplePeriodCell : null;
     }
 
-    internal static long LAInstrument_GetSamplePeriod(CjmInstrument* self)
-    {
-        return CafcCell_GetValue((CafcCell*)self->m_pSamplePeriodCell);
-    }
-
-    internal static void LAInstrument_SetSamplePeriod(CjmInstrument* self, long picoseconds)
-    {
-        CafcCell_SetValue((CafcCell*)self->m_pSamplePeriodCell, picoseconds);
-    }
-
     internal static CjmTrigger* LAInstrument_GetTrigger(CjmInstrument* self)
     {
         return (CjmTrigger*)self->m_pTriggerPtr;

@@ -7,9 +7,9 @@ using Zalrotor.LogicAnalyzer.TpiNet;
 /// (both kept as 32-bit pointers). The stand-in adds +136 the samples-per-channel cell, +140 the
 /// list cell of supported acquire modes (its value is a bit set, bit n for mode n), +144 the list
 /// cell of supported samples per channel, and +152/+160 the smallest and largest entry of that list.
-/// </summary>
 /// For the trigger program: +168 the initial start/stop cell (JmStartStopStore, 32-bit pointer),
 /// +172 the storage modes the hardware refuses (bit n for mode n), +176 the storage event array.
+/// </summary>
 [StructLayout(LayoutKind.Explicit, Size = 184)]
 public unsafe struct CjmStorage
 {
@@ -72,18 +72,6 @@ internal unsafe partial class Module1
         CafcCell_NotifyWatchers(list, AfcChangeReason.AFC_AFTER_LIST_ADD_ITEM);
     }
 
-    /// <summary>Adds or removes one acquire mode from the supported list and tells its watchers.</summary>
-    internal static void CjmStorage_SetModeSupported(CjmStorage* self, JmStorageAcqMode mode, bool supported)
-    {
-        CafcCell* list = (CafcCell*)self->m_pSupportedModesListCell;
-        long bit = 1L << (int)mode;
-        long value = supported ? (list->m_value | bit) : (list->m_value & ~bit);
-        if (value == list->m_value)
-            return;
-        list->m_value = value;
-        CafcCell_NotifyWatchers(list, supported ? AfcChangeReason.AFC_AFTER_LIST_ADD_ITEM : AfcChangeReason.AFC_AFTER_LIST_DELETE_ITEM);
-    }
-
     /// <summary>1 when the storage lists the mode as one it can be switched to, else 0.</summary>
     internal static int gia(CjmStorage* self, JmStorageAcqMode mode)
     {
@@ -137,10 +125,5 @@ internal unsafe partial class Module1
     internal static void CjmStorage_SetStartStop(CjmStorage* self, JmStartStopStore store)
     {
         CafcCell_SetValue(CjmStorage_GetStartStopCell(self), (long)store);
-    }
-
-    internal static JmStartStopStore CjmStorage_GetStartStop(CjmStorage* self)
-    {
-        return (JmStartStopStore)CafcCell_GetValue(CjmStorage_GetStartStopCell(self));
     }
 }

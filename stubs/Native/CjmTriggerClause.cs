@@ -43,11 +43,6 @@ internal unsafe partial class Module1
         CafcCell_SetString(&self->m_label, label);
     }
 
-    internal static JtmClauseType CjmTriggerClause_GetClauseType(CjmTriggerClause* self)
-    {
-        return (JtmClauseType)CafcCell_GetValue(&self->m_eventLogic);
-    }
-
     internal static void CjmTriggerClause_SetClauseType(CjmTriggerClause* self, JtmClauseType type)
     {
         CafcCell_SetValue(&self->m_eventLogic, (long)type);

@@ -28,21 +28,9 @@ internal unsafe partial class Module1
         for (int i = 0; i < count; i++)
         {
             CjmGroupCardItem* item = (CjmGroupCardItem*)items->GetAt(i);
-            if (GuidEquals(&item->m_guidChannels, &pChannel->m_id))
+            if (AFCAPICLR.ToNETGuid(&item->m_guidChannels) == AFCAPICLR.ToNETGuid(&pChannel->m_id))
                 return count - 1 - i;
         }
         return -1;
-    }
-
-    static bool GuidEquals(_GUID* a, _GUID* b)
-    {
-        byte* pa = (byte*)a;
-        byte* pb = (byte*)b;
-        for (int i = 0; i < 16; i++)
-        {
-            if (pa[i] != pb[i])
-                return false;
-        }
-        return true;
     }
 }

@@ -19,14 +19,3 @@ public unsafe struct CjmTriggerStateMachine
         return m_fromState;
     }
 }
-
-internal unsafe partial class Module1
-{
-    internal static void CjmTriggerStateMachine_SetFromState(CjmTriggerStateMachine* self, CjmTriggerStateMachine.FromStateEnumerationEnum state)
-    {
-        if (self->m_fromState == state)
-            return;
-        self->m_fromState = state;
-        CafcCell_NotifyWatchers(&self->m_cell, AfcChangeReason.AFC_AFTER_FIELD_EDIT);
-    }
-}

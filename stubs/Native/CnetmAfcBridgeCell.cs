@@ -119,38 +119,6 @@ internal unsafe partial class Module1
         }
         return 0;
     }
-
-}
-
-internal unsafe partial class Module1
-{
-    /// <summary>
-    /// Tells each bridge cell watching the cell of a change on an aux interface (an element set,
-    /// an element, a data source); the bits are at bridge+104 while the proxy's Update runs.
-    /// </summary>
-    internal static void CafcCell_NotifyAuxWatchers(CafcCell* cell, camValueBits changed)
-    {
-        IntPtr[] bridges;
-        lock (s_cellWatchers)
-        {
-            if (!s_cellWatchers.TryGetValue((IntPtr)cell, out System.Collections.Generic.List<IntPtr> list))
-                return;
-            bridges = list.ToArray();
-        }
-        foreach (IntPtr b in bridges)
-        {
-            CnetmAfcBridgeCell* bridge = (CnetmAfcBridgeCell*)b;
-            bridge->m_auxMask = (int)changed;
-            try
-            {
-                CnetmAfcBridgeCell_Notify(bridge, AfcChangeReason.AFC_AFTER_FIELD_EDIT);
-            }
-            finally
-            {
-                bridge->m_auxMask = 0;
-            }
-        }
-    }
 }
 
 /// <summary>The reason of the change on the bridged cell being delivered.</summary>

@@ -14,7 +14,6 @@ internal unsafe partial class Module1
     internal static CnetmTriggerPlugIn* dit(CnetmTriggerPlugIn* self)
     {
         *self = default(CnetmTriggerPlugIn);
-        self->m_plugIn = new CnetmPlugIn();
         return self;
     }
 }

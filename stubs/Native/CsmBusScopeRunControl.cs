@@ -11,7 +11,7 @@ public unsafe struct CsmBusScopeSetupParams
 
 /// <summary>
 /// An LA channel of the bus scope: +0 its pattern data (CcmDataBuffer*; rows per channel values per
-/// sample, sample after sample), +4 non-zero while a record uses it, +8 the signed trigger count.
+/// sample, sample after sample), +8 non-zero while a record uses it, +12 the signed trigger count.
 /// </summary>
 [StructLayout(LayoutKind.Explicit, Size = 16)]
 public unsafe struct CsmBusScopeLAChannel
@@ -71,36 +71,6 @@ internal static unsafe partial class BusScopeService
         if (index < 0 || index >= runControl->m_nChannels)
             throw new ArgumentOutOfRangeException("index");
         return (CsmBusScopeLAChannel*)((int*)runControl->m_pChannels)[index];
-    }
-
-    /// <summary>
-    /// Stores a completed acquisition: its layout, timing, voltages and the channels' pattern data
-    /// (rows per channel values per sample, sample after sample); the setup's watchers are told.
-    /// </summary>
-    internal static void SetAcquisition(DateTime acqTime, int samplesPerRow, int rowsPerChannel, decimal secondsPerSample,
-        long triggerPos, long voltsPerRow, long offset, int[][] channelPatterns, int[] triggerCounts)
-    {
-        CsmBusScopeRunControl* runControl = GetBusScopeRunControl();
-        runControl->acqTime = acqTime.ToOADate();
-        runControl->nSamples = samplesPerRow;
-        runControl->nRowsPerChannel = rowsPerChannel;
-        runControl->nSecondsPerSample = secondsPerSample;
-        runControl->nTriggerPosOffsetFromMemStart = triggerPos;
-        runControl->nVoltsPerRow = voltsPerRow;
-        runControl->nOffset = offset;
-        runControl->m_psmAcqState = Module1.@new(4);
-        runControl->m_psmAcqResults = Module1.@new(4);
-        int** channels = (int**)Module1.@new((uint)(channelPatterns.Length * sizeof(int)));
-        for (int i = 0; i < channelPatterns.Length; i++)
-        {
-            CsmBusScopeLAChannel* channel = Module1.NativeNew<CsmBusScopeLAChannel>();
-            channel->pPatternData = Module1.NewDataBuffer(channelPatterns[i]);
-            channel->m_signedTriggerCount = triggerCounts[i];
-            ((int*)channels)[i] = (int)channel;
-        }
-        runControl->m_pChannels = (int)channels;
-        runControl->m_nChannels = channelPatterns.Length;
-        Module1.CafcCell_NotifyWatchers(&runControl->pAFCBusScopeSetupParams->m_cell, AfcChangeReason.AFC_AFTER_FIELD_EDIT);
     }
 }
 

@@ -53,9 +53,9 @@ public unsafe struct CcmDataMarkSet
 /// The system's view of a data window. A cell: +0 the CafcCell header, whose string is the
 /// window's user name; +24 the view model (CcmViewModel*); +28 the mark set; +32 the center
 /// position; +36 the element set; +40 the cell told when the data sources change; +44 the data
-/// sources (CcmDataSource**); +48 their count; +52 the capacity; +56 the last search asked for
-/// (char*), +60 its direction (non-zero forward), +64 the number of searches; +68 the last export
-/// file (char*), +72 the number of exports; +76 the kind of window (listing or waveform).
+/// sources (CcmDataSource**); +48 their count; +56 the last search asked for
+/// (char*), +60 its direction (non-zero forward); +68 the last export file (char*); +76 the kind of
+/// window (listing or waveform).
 /// </summary>
 [StructLayout(LayoutKind.Explicit, Size = 80)]
 public unsafe struct CsmDataView
@@ -68,12 +68,9 @@ public unsafe struct CsmDataView
     [FieldOffset(40)] internal int m_pDataSourceSetCell;
     [FieldOffset(44)] internal int m_pDataSources;
     [FieldOffset(48)] internal int m_nDataSources;
-    [FieldOffset(52)] internal int m_nDataSourceCapacity;
     [FieldOffset(56)] internal int m_pszLastSearch;
     [FieldOffset(60)] internal int m_lastSearchForward;
-    [FieldOffset(64)] internal int m_nSearches;
     [FieldOffset(68)] internal int m_pszLastExport;
-    [FieldOffset(72)] internal int m_nExports;
     /// <summary>The kind of window (stand-in): 0 a listing window, 1 a waveform window.</summary>
     [FieldOffset(76)] internal int m_viewKind;
 
@@ -194,27 +191,11 @@ internal unsafe partial class Module1
         return (CcmDataSource*)((int*)view->m_pDataSources)[index];
     }
 
-    /// <summary>Adds a data source to the window and tells the data-source-set cell's watchers.</summary>
-    internal static void CsmDataView_AddDataSource(CsmDataView* view, CcmDataSource* source)
-    {
-        GrowPointerArray(&view->m_pDataSources, view->m_nDataSources, &view->m_nDataSourceCapacity);
-        ((int*)view->m_pDataSources)[view->m_nDataSources++] = (int)source;
-        CafcCell_NotifyWatchers(CsmDataView_GetDataSourceSetCell(view), AfcChangeReason.AFC_AFTER_LIST_ADD_ITEM);
-    }
-
-    /// <summary>Removes a data source from the window and tells the data-source-set cell's watchers.</summary>
-    internal static void CsmDataView_RemoveDataSource(CsmDataView* view, CcmDataSource* source)
-    {
-        if (RemoveFromPointerArray(view->m_pDataSources, ref view->m_nDataSources, (int)source))
-            CafcCell_NotifyWatchers(CsmDataView_GetDataSourceSetCell(view), AfcChangeReason.AFC_AFTER_LIST_DELETE_ITEM);
-    }
-
     /// <summary>Records the search asked of the window (the view searches its own data).</summary>
     internal static void CsmDataView_StartSearch(CsmDataView* view, string name, bool isForward)
     {
         view->m_pszLastSearch = (int)NativeString(name);
         view->m_lastSearchForward = isForward ? 1 : 0;
-        view->m_nSearches++;
     }
 
     internal static string CsmDataView_GetLastSearch(CsmDataView* view, out bool isForward)
@@ -227,7 +208,6 @@ internal unsafe partial class Module1
     internal static void CsmDataView_Export(CsmDataView* view, string fileName)
     {
         view->m_pszLastExport = (int)NativeString(fileName);
-        view->m_nExports++;
     }
 
     internal static string CsmDataView_GetLastExport(CsmDataView* view)
@@ -327,20 +307,10 @@ internal unsafe partial class Module1
         CafcCell_NotifyWatchers(&markSet->m_cell, AfcChangeReason.AFC_AFTER_FIELD_EDIT);
     }
 
-    internal static string CcmDataMark_GetDescription(CcmDataMark* mark)
-    {
-        return mark->m_pszDescription != 0 ? new string((sbyte*)mark->m_pszDescription) : "";
-    }
-
     internal static void CcmDataMark_SetDescription(CcmDataMarkSet* markSet, CcmDataMark* mark, string description)
     {
         mark->m_pszDescription = (int)NativeString(description);
         CafcCell_NotifyWatchers(&markSet->m_cell, AfcChangeReason.AFC_AFTER_FIELD_EDIT);
-    }
-
-    internal static Color CcmDataMark_GetColor(CcmDataMark* mark)
-    {
-        return Color.FromArgb(mark->m_color);
     }
 
     internal static void CcmDataMark_SetColor(CcmDataMarkSet* markSet, CcmDataMark* mark, Color color)

@@ -41,11 +41,6 @@ internal unsafe partial class Module1
         return (CnetmHWSetup*)self->m_pModuleSetup;
     }
 
-    internal static void CsmInstrument_SetModuleSetup(CsmInstrument* self, CnetmHWSetup* setup)
-    {
-        self->m_pModuleSetup = (int)setup;
-    }
-
     /// <summary>
     /// Copies the trigger program of one instrument onto another: the trigger settings the
     /// instrument keeps (its composite fields).

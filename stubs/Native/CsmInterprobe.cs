@@ -43,11 +43,4 @@ internal unsafe partial class Module1
         lock (s_interprobeAnalogFeeds)
             s_interprobeAnalogFeeds[((IntPtr)interprobe, card, output)] = channelName;
     }
-
-    /// <summary>The probe channel routed to the output, or null when none is.</summary>
-    internal static string CsmInterprobe_GetAnalogFeed(CsmInterprobe* interprobe, int card, int output)
-    {
-        lock (s_interprobeAnalogFeeds)
-            return s_interprobeAnalogFeeds.TryGetValue(((IntPtr)interprobe, card, output), out string name) ? name : null;
-    }
 }

@@ -60,16 +60,4 @@ internal unsafe partial class Module1
         self->m_diagResult = SmDiagResult.sdrEmpty;
         return self;
     }
-
-    /// <summary>Stores a floating-point field; its watchers are told.</summary>
-    internal static void CsmModule_SetFloat(CsmModule* self, int nField, double value)
-    {
-        CafcCell_SetValue(CafcCompositeCell_GetField((CafcCompositeCell*)self, nField), BitConverter.DoubleToInt64Bits(value));
-    }
-
-    internal static void CsmModule_SetDiagResult(CsmModule* self, SmDiagResult result)
-    {
-        self->m_diagResult = result;
-        CafcCell_NotifyWatchers((CafcCell*)self, AfcChangeReason.AFC_AFTER_FIELD_EDIT);
-    }
 }

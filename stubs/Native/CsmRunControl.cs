@@ -64,11 +64,6 @@ internal unsafe partial class Module1
         flp((CafcCompositeCell*)runControl, SM_REPETITIVE_ITERATION, fdp((CafcCompositeCell*)runControl, SM_REPETITIVE_ITERATION) + 1);
     }
 
-    internal static bool CsmRunControl_IsRepetitive(CsmRunControl* runControl)
-    {
-        return CafcCell_GetValue((CafcCell*)runControl) != 0;
-    }
-
     /// <summary>Switches repetitive runs on or off (kept as the run control's own value); its watchers are told.</summary>
     internal static void CsmRunControl_SetRepetitive(CsmRunControl* runControl, bool repetitive)
     {
@@ -79,11 +74,5 @@ internal unsafe partial class Module1
     {
         lock (s_runControlRepetitiveSetup)
             s_runControlRepetitiveSetup[(IntPtr)runControl] = setup;
-    }
-
-    internal static object CsmRunControl_GetRepetitiveSetup(CsmRunControl* runControl)
-    {
-        lock (s_runControlRepetitiveSetup)
-            return s_runControlRepetitiveSetup.TryGetValue((IntPtr)runControl, out object setup) ? setup : null;
     }
 }

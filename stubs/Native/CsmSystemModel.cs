@@ -139,11 +139,6 @@ internal unsafe partial class Module1
     static readonly System.Collections.Generic.Dictionary<(int, SystemSignal), (int, int)> s_signalReservations = new System.Collections.Generic.Dictionary<(int, SystemSignal), (int, int)>();
     static readonly System.Collections.Generic.Dictionary<int, System.IntPtr> s_reservationCells = new System.Collections.Generic.Dictionary<int, System.IntPtr>();
 
-    static string NativeName(sbyte* name)
-    {
-        return name != null ? new string(name) : "";
-    }
-
     /// <summary>Lets the module named armer arm the instrument named target.</summary>
     internal static void CsmSystemModel_AllowArm(int system, string armer, string target)
     {
@@ -162,21 +157,21 @@ internal unsafe partial class Module1
     internal static int fjf(int system, sbyte* armer, sbyte* target)
     {
         lock (s_armPairs)
-            return s_armPairs.Contains((system, NativeName(armer).ToUpperInvariant(), NativeName(target).ToUpperInvariant())) ? 1 : 0;
+            return s_armPairs.Contains((system, CString_Value(armer).ToUpperInvariant(), CString_Value(target).ToUpperInvariant())) ? 1 : 0;
     }
 
     /// <summary>1 when the named module can take the signal in.</summary>
     internal static int fje(int system, VXISignal signal, sbyte* module)
     {
         lock (s_signalUses)
-            return s_signalUses.Contains((system, NativeName(module).ToUpperInvariant(), signal, true)) ? 1 : 0;
+            return s_signalUses.Contains((system, CString_Value(module).ToUpperInvariant(), signal, true)) ? 1 : 0;
     }
 
     /// <summary>1 when the named module can drive the signal out.</summary>
     internal static int fjd(int system, VXISignal signal, sbyte* module)
     {
         lock (s_signalUses)
-            return s_signalUses.Contains((system, NativeName(module).ToUpperInvariant(), signal, false)) ? 1 : 0;
+            return s_signalUses.Contains((system, CString_Value(module).ToUpperInvariant(), signal, false)) ? 1 : 0;
     }
 
     /// <summary>1 when the signal is free, or already reserved for the same source and destination.</summary>

@@ -1,12 +1,11 @@
 // Stands in for the native host application: a channel of an external oscilloscope.
 using System.Runtime.InteropServices;
 
-/// <summary>A cell (its watchers are told of each change), then +24 the channel's width in bits and +32 its time offset.</summary>
+/// <summary>A cell (its watchers are told of each change), then +32 the channel's time offset.</summary>
 [StructLayout(LayoutKind.Explicit, Size = 48)]
 public unsafe struct CxmChannel
 {
     [FieldOffset(0)] internal CafcCell m_cell;
-    [FieldOffset(24)] internal int m_width;
     [FieldOffset(32)] internal decimal m_timeOffset;
 }
 
@@ -19,32 +18,9 @@ internal static class CxTPIconstants
 
 internal unsafe partial class Module1
 {
-    internal static CxmChannel* NewCxmChannel(string name, int width)
-    {
-        CxmChannel* self = NativeNew<CxmChannel>();
-        self->m_width = width;
-        CafcCell_SetString(&self->m_cell, name);
-        return self;
-    }
-
-    internal static string CxmChannel_GetName(CxmChannel* self)
-    {
-        return CafcCell_GetString(&self->m_cell) ?? "";
-    }
-
     internal static void CxmChannel_SetName(CxmChannel* self, string name)
     {
         CafcCell_SetString(&self->m_cell, name);
-    }
-
-    internal static int CxmChannel_GetWidth(CxmChannel* self)
-    {
-        return self->m_width;
-    }
-
-    internal static decimal CxmChannel_GetTimeOffset(CxmChannel* self)
-    {
-        return self->m_timeOffset;
     }
 
     internal static void CxmChannel_SetTimeOffset(CxmChannel* self, decimal offset)

@@ -6,17 +6,12 @@ internal unsafe partial class Module1
     static readonly object s_transactionLock = new object();
     static int s_transactionLevel;
     static int s_subTransactionLevel;
-    static int s_transactionCount;
 
     /// <summary>Opens a transaction, or nests in the open one; the arguments are the host's undo-name ids.</summary>
     internal static void GblBeginTransaction(int nameId, int flags)
     {
         lock (s_transactionLock)
-        {
-            if (s_transactionLevel == 0)
-                s_transactionCount++;
             s_transactionLevel++;
-        }
     }
 
     /// <summary>Closes the innermost transaction; an End without a Begin is ignored.</summary>
@@ -50,12 +45,5 @@ internal unsafe partial class Module1
             if (s_subTransactionLevel > 0)
                 s_subTransactionLevel--;
         }
-    }
-
-    /// <summary>How many outermost transactions have been opened so far.</summary>
-    internal static int GblTransactionCount()
-    {
-        lock (s_transactionLock)
-            return s_transactionCount;
     }
 }

@@ -1,4 +1,4 @@
-// Stands in for the native host application: the Win32 file calls it makes for the bridge.
+// Stands in for the native host application: the Win32 file, sleep and critical-section calls it makes for the bridge.
 using System;
 using System.IO;
 

@@ -27,5 +27,5 @@ namespace TLAFrameDlg
 internal unsafe partial class Module1
 {
     /// <summary>The program id the host registers this application under with the frame dialog.</summary>
-    internal static int TlaProgramId = 700;
+    internal static int TlaProgramId;
 }

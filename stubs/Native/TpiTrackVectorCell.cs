@@ -34,15 +34,7 @@ internal unsafe partial class Module1
 {
     internal static void TpiTrackVectorCell_Add(TpiTrackVectorCell* vector, void* item)
     {
-        if (vector->m_nCount == vector->m_nCapacity)
-        {
-            int capacity = Math.Max(4, vector->m_nCapacity * 2);
-            int* items = (int*)@new((uint)(capacity * sizeof(int)));
-            for (int i = 0; i < vector->m_nCount; i++)
-                items[i] = ((int*)vector->m_pItems)[i];
-            vector->m_pItems = (int)items;
-            vector->m_nCapacity = capacity;
-        }
+        GrowPointerArray(&vector->m_pItems, vector->m_nCount, &vector->m_nCapacity);
         ((int*)vector->m_pItems)[vector->m_nCount++] = (int)item;
     }
 

@@ -246,7 +246,6 @@ internal unsafe partial class Module1
     const uint WM_SHOWWINDOW = 0x0018;
     const uint WM_WINDOWPOSCHANGED = 0x0047;
     internal const int SW_HIDE = 0;
-    internal const int SW_SHOWNORMAL = 1;
     internal const int SW_SHOWMINIMIZED = 2;
     internal const int SW_SHOWMAXIMIZED = 3;
     internal const int SW_SHOW = 5;

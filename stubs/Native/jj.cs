@@ -49,15 +49,7 @@ internal unsafe partial class Module1
     {
         if (index < 0 || index > self->m_cMaxIndex)
             throw new System.ArgumentOutOfRangeException("index");
-        if (self->m_cMaxIndex == self->m_nMaxSize)
-        {
-            int capacity = System.Math.Max(4, self->m_nMaxSize * 2);
-            int* block = (int*)@new((uint)(capacity * 4));
-            for (int i = 0; i < self->m_cMaxIndex; i++)
-                block[i] = ((int*)self->m_pData)[i];
-            self->m_pData = (int)block;
-            self->m_nMaxSize = capacity;
-        }
+        GrowPointerArray(&self->m_pData, self->m_cMaxIndex, &self->m_nMaxSize);
         int* data = (int*)self->m_pData;
         for (int i = self->m_cMaxIndex; i > index; i--)
             data[i] = data[i - 1];

@@ -18,9 +18,7 @@ namespace Zalrotor.LogicAnalyzer.NetComponents
         {
             m_button = new CheckBox();
             m_button.Appearance = Appearance.Button;
-            m_button.Text = "Compare";
             m_rightButton = new Button();
-            m_rightButton.Text = "\u25BE";
             m_checkBox = new CheckBox();
             Controls.Add(m_button);
             Controls.Add(m_rightButton);

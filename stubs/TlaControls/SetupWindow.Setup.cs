@@ -121,16 +121,6 @@ namespace Zalrotor.LA.SetupWindow.Controls.SetupHold
         public event EventHandler<SamplePointValueChangedEventArgs> SamplePointValueChanged;
         public event EventHandler<FuzzbandSelectionChangedArgs> FuzzbandSelectionChanged;
 
-        public IList<Selector> Selectors
-        {
-            get { return m_selectors; }
-        }
-
-        public IList<SamplePoint> SamplePoints
-        {
-            get { return m_samplePoints; }
-        }
-
         public void Clear()
         {
             m_selectors.Clear();
@@ -189,12 +179,6 @@ namespace Zalrotor.LA.TriggerSHViolationControl
     public class SHPanelStatus : Panel
     {
         private readonly Label m_label = new Label();
-
-        public string StatusText
-        {
-            get { return m_label.Text; }
-            set { m_label.Text = value; }
-        }
 
         public void InitializePanel()
         {

@@ -1,5 +1,4 @@
 // Stands in for the SDK assembly: the module types of Zalrotor.LogicAnalyzer.Common that the bridge names.
-using System;
 
 namespace Zalrotor.LogicAnalyzer.Common
 {

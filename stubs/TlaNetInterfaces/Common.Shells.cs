@@ -781,8 +781,6 @@ namespace Zalrotor.LogicAnalyzer.Common
 
     public enum TriggerResource
     {
-        State = 0,
-        Clause = 1,
         Action = 3,
     }
 }

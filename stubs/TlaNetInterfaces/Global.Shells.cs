@@ -1,6 +1,4 @@
 // Stands in for the SDK assembly: global types that the bridge names.
-using System;
-using Zalrotor.LogicAnalyzer.Common;
 
 public enum AnalysisStopReason
 {

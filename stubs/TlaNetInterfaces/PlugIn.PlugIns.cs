@@ -13,14 +13,6 @@ namespace Zalrotor.LogicAnalyzer.PlugIn
 
     public class PlugInException : Exception
     {
-        public PlugInException()
-        {
-        }
-
-        public PlugInException(string message)
-            : base(message)
-        {
-        }
     }
 
     public interface IPlugIn

@@ -1,6 +1,4 @@
 // Stands in for the SDK assembly: types of Zalrotor.LogicAnalyzer.PlugIn that the bridge names.
-using System;
-using Zalrotor.LogicAnalyzer.Common;
 
 namespace Zalrotor.LogicAnalyzer.PlugIn
 {

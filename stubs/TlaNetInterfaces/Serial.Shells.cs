@@ -44,10 +44,7 @@ namespace Zalrotor.LogicAnalyzer.Serial
     public enum ChannelStatus
     {
         Good,
-        Marginal,
-        Failed,
-        Unknown,
-        NotConnected,
+        NotConnected = 4,
     }
 
     public interface IHWLink
@@ -83,15 +80,9 @@ namespace Zalrotor.LogicAnalyzer.Serial
         IHWLane[] Lanes { get; }
     }
 
-    /// <summary>Which internal signal of a hardware setup changed its use.</summary>
+    /// <summary>Tells that a hardware setup changed its use of the internal signals.</summary>
     public class SignalSetupEventArgs : EventArgs
     {
-        public SignalSetupEventArgs(InternalSignals signal)
-        {
-            Signal = signal;
-        }
-
-        public InternalSignals Signal { get; }
     }
 
     public delegate void SignalSetupHandler(object sender, SignalSetupEventArgs e);

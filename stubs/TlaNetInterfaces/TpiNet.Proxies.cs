@@ -30,13 +30,12 @@ namespace Zalrotor.LogicAnalyzer.TpiNet
         Decimal,
         Ascii,
         SRecord,
-        Symbol,
         GROUPRADIX_BINARY = Binary,
         GROUPRADIX_OCTAL = Octal,
         GROUPRADIX_HEX = Hex,
         GROUPRADIX_DECIMAL = Decimal,
         GROUPRADIX_ASCII = Ascii,
-        GROUPRADIX_SYMBOL = Symbol,
+        GROUPRADIX_SYMBOL = 6,
     }
 
     public interface ISymbolFile
@@ -205,20 +204,12 @@ namespace Zalrotor.LogicAnalyzer.TpiNet
     /// A list that tells its observers of each change. Changes made between BeginReset and the
     /// matching EndReset are told as one Reset when the outermost bracket closes.
     /// </summary>
-    public class ObservableCollection<T> : System.Collections.ObjectModel.Collection<T>, System.Collections.Specialized.INotifyCollectionChanged
+    public class ObservableCollection<T> : System.Collections.ObjectModel.Collection<T>
     {
         private int m_resetDepth;
 
-        private System.Collections.Specialized.NotifyCollectionChangedEventHandler m_untypedCollectionChanged;
-
         /// <summary>Each change is told with arguments typed by the element type.</summary>
         public event NotifyCollectionChangedEventHandler<T> CollectionChanged;
-
-        event System.Collections.Specialized.NotifyCollectionChangedEventHandler System.Collections.Specialized.INotifyCollectionChanged.CollectionChanged
-        {
-            add { m_untypedCollectionChanged += value; }
-            remove { m_untypedCollectionChanged -= value; }
-        }
 
         public void BeginReset()
         {
@@ -263,7 +254,6 @@ namespace Zalrotor.LogicAnalyzer.TpiNet
             if (m_resetDepth > 0)
                 return;
             CollectionChanged?.Invoke(this, e);
-            m_untypedCollectionChanged?.Invoke(this, e);
         }
     }
 

@@ -362,16 +362,11 @@ namespace Zalrotor.LogicAnalyzer.TpiNet
     /// <summary>The position of a sample point on its clock edge.</summary>
     public enum LAClockEdgePos
     {
-        P,
-        Q,
-        V,
     }
 
     /// <summary>The clock edge a sample point belongs to.</summary>
     public enum LAClockEdgeType
     {
-        Rising,
-        Falling,
     }
 
     public enum RepetitiveSaveOptions

@@ -1,5 +1,4 @@
 // Stands in for the SDK assembly: the Zalrotor.LogicAnalyzer.TpiNet namespace.
-using System;
 using System.Drawing;
 
 namespace Zalrotor.LogicAnalyzer.TpiNet

@@ -1,6 +1,4 @@
 // Stands in for the SDK assembly: types of Zalrotor.Gpib.Interop.Tla.Core.ILabelGridCell_Interface that the bridge names.
-using System;
-using Zalrotor.LogicAnalyzer.Common;
 
 namespace Zalrotor.Gpib.Interop.Tla.Core.ILabelGridCell_Interface
 {

@@ -88,7 +88,6 @@ public unsafe class LASetupWindowTests
             Assert.DoesNotContain(ClockingTypeValue.ltCustom, clocking.SupportedClockingTypes);
 
             // The synchronous clock's single clock reads the native clock and tells of DDR changes.
-            Assert.Same(clocking.SyncClockingObject, clocking.SyncClockingObject);
             SingleSyncClocking single = (SingleSyncClocking)((SyncClocking)clocking.SyncClockingObject).SingleSyncClockingObject;
             Assert.Equal(new[] { "CK0", "CK1" }, single.AvailableClocks);
             int ddrChanges = 0;

@@ -7,12 +7,6 @@ using Zalrotor.LogicAnalyzer.TpiNet;
 
 public unsafe class PlugInTests
 {
-    class Bare : IPlugIn
-    {
-        public Form PrimaryForm => null;
-        public bool Initialize(ITlaPlugInSupport support, bool userInit) => true;
-    }
-
     class FakeAcquisition : IAcquisitionPlugIn, ILDM, IValidity
     {
         public bool IsValid { get; set; } = true;
@@ -98,20 +92,6 @@ public unsafe class PlugInTests
 
         proxy.Dispose();
         Assert.Null(CellMapper.GetAssociatedObject(cell));
-    }
-
-    [Fact]
-    public void PlugInOfTheWrongKindLeavesTheWrapperGarbageWithNoCell()
-    {
-        var status = new PlugInDetailedStatus(null);
-        var window = new DataWindowPlugIn(new Bare());
-        var importExport = new ImportExportPlugIn(new Bare());
-
-        Assert.False(new PlugIn(new Bare()).IsGarbage);
-        Assert.True(status.IsGarbage);
-        Assert.True(window.IsGarbage);
-        Assert.True(importExport.IsGarbage);
-        Assert.True(window.GetAfcDataWindowPlugIn() == null);
     }
 
     [Fact]

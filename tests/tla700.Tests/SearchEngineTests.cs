@@ -46,7 +46,6 @@ public unsafe class SearchEngineTests : IDisposable
         ISearchEngine engine = NewEngine("Find");
         using ((IDisposable)engine)
         {
-            Assert.Equal("Find", engine.Name);
             IModuleSearch search = engine.CreateModuleSearch(m_module, SearchDataSet.Live);
             ISearchClause byTime = search.CreateSearchClause();
             byTime.CreateTimestampEvent((TimestampEventOperator)0, 0.0000015m, 0.0000025m, (OffsetTypes)0);

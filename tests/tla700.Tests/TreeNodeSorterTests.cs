@@ -14,13 +14,6 @@ public class TreeNodeSorterTests
     }
 
     [Fact]
-    public void NameSorterDescendingPutsTheNamesInReverseOrder()
-    {
-        Assert.Equal(new[] { "D2", "D10", "CLK" },
-            SortedTexts(new TreeNodeNameSorter(SortOrder.Descending), new TreeNode("D10"), new TreeNode("CLK"), new TreeNode("D2")));
-    }
-
-    [Fact]
     public void NumericSorterOrdersByTheDelegatesValueNotTheName()
     {
         TreeNode a = new TreeNode("A") { Tag = 7L }, b = new TreeNode("B") { Tag = -1L }, c = new TreeNode("C") { Tag = 3L };

@@ -106,9 +106,7 @@ namespace Zalrotor.LA
 		private IGroupEvent CreateGroupEvent (int indexOfEvent, IChannelGroup channelGroup, GroupEventOperator groupOperator,
 			string value, GroupRadix radix)
 		{
-			GroupEvent ev = AddEvent (indexOfEvent, new GroupEvent (indexOfEvent, this));
-			ev.SetGroupArgs (channelGroup, (int)groupOperator, value, null, ToAfcRadix (radix), false);
-			return ev;
+			return CreateGroupEvent (indexOfEvent, channelGroup, groupOperator, value, radix, false);
 		}
 
 		private IGroupEvent CreateGroupEvent (int indexOfEvent, IChannelGroup channelGroup, GroupEventOperator groupOperator)
@@ -120,9 +118,7 @@ namespace Zalrotor.LA
 
 		private IGroupEvent CreateGroupEvent (int indexOfEvent, IChannelGroup channelGroup)
 		{
-			GroupEvent ev = AddEvent (indexOfEvent, new GroupEvent (indexOfEvent, this));
-			ev.SetGroupArgs (channelGroup, 0, null, null, Radix.HEX_RADIX, false);
-			return ev;
+			return CreateGroupEvent (indexOfEvent, channelGroup, (GroupEventOperator)0);
 		}
 
 		private IChannelEvent CreateChannelEvent (int indexOfEvent, IChannelBit channelBit, ChannelEventOperator channelOperator)
@@ -134,9 +130,7 @@ namespace Zalrotor.LA
 
 		private IChannelEvent CreateChannelEvent (int indexOfEvent, IChannelBit channelBit)
 		{
-			ChannelEvent ev = AddEvent (indexOfEvent, new ChannelEvent (indexOfEvent, this));
-			ev.SetChannelArgs (channelBit, 0);
-			return ev;
+			return CreateChannelEvent (indexOfEvent, channelBit, (ChannelEventOperator)0);
 		}
 
 		private ISampleEvent CreateSampleEvent (int indexOfEvent, SampleEventOperator sampleOperator,

@@ -59,8 +59,7 @@ namespace Zalrotor.LA
         }
 
         /// <summary>
-        /// The events made through the search clause do not compare against reference data, so
-        /// the flags are left as they are; 1 when the event names a group, 0 when not.
+        /// The flags are left as they are; 1 when the event names a group, 0 when not.
         /// </summary>
         public int ValidateDataCompare(int* p_bDataCompareEnabled, int* p_bValidDataCompareRange)
         {

@@ -8,11 +8,11 @@ namespace CafcHelper
 	internal static class GuidHelper
 	{
 		/// <summary>
-		/// Copies a native GUID into a managed Guid; both have the same 16-byte layout.
+		/// Copies a native GUID into a managed Guid.
 		/// </summary>
 		public static unsafe Guid ToGuid(this _GUID id)
 		{
-			return *(Guid*)&id;
+			return AFCAPICLR.ToNETGuid(&id);
 		}
 	}
 }

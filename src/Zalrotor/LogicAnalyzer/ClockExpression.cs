@@ -27,32 +27,6 @@ namespace Zalrotor.LogicAnalyzer
             m_value = value;
             m_isClockEvent = isClockEvent;
         }
-
-        /// <summary>
-        /// Name of the channel the event tests.
-        /// </summary>
-        public virtual string ChannelName
-        {
-            get { return m_channelName; }
-        }
-
-        /// <summary>
-        /// The edge of a clock event or the level of a qualifier event, as the
-        /// native definition codes it.
-        /// </summary>
-        public virtual int Value
-        {
-            get { return m_value; }
-        }
-
-        /// <summary>
-        /// True for the first event of an expression (the clock edge), false for
-        /// the qualifiers that follow it.
-        /// </summary>
-        public virtual bool IsClockEvent
-        {
-            get { return m_isClockEvent; }
-        }
     }
 
     ///////////////////////////////////////////////////////////////////////////
@@ -74,14 +48,6 @@ namespace Zalrotor.LogicAnalyzer
         public ClockExpression(List<ClockExpressionEvent> events)
         {
             m_events = events;
-        }
-
-        /// <summary>
-        /// The events of the expression, the clock event first.
-        /// </summary>
-        public virtual List<ClockExpressionEvent> Events
-        {
-            get { return m_events; }
         }
 
         /// <summary>

@@ -2,6 +2,7 @@ using System;
 using System.Windows.Forms;
 
 using Zalrotor.LogicAnalyzer;
+using Zalrotor.LogicAnalyzer.Controls;
 using Zalrotor.LogicAnalyzer.Common;
 
 namespace Zalrotor.LogicAnalyzer

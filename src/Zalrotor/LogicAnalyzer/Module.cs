@@ -39,7 +39,6 @@ namespace Zalrotor.LogicAnalyzer
         /// </summary>
         protected unsafe CnetmAfcBridgeCell* m_pLoadedBridge;
 
-        private RunStateChangedHandler m_runStateChanged;
         #endregion Members
 
         #region ctor/dtor
@@ -259,19 +258,10 @@ namespace Zalrotor.LogicAnalyzer
             }
         }
 
-        public virtual event RunStateChangedHandler RunStateChanged
-        {
-            add { m_runStateChanged += value; }
-            remove { m_runStateChanged -= value; }
-        }
-
         /// <summary>
-        /// Raises RunStateChanged on the plug-ins' side.
+        /// Nothing in the bridge tells a module of run-state changes, so it is never raised.
         /// </summary>
-        protected void OnRunStateChanged(RunStateValue newState)
-        {
-            NetRoot.RaiseEvent(m_runStateChanged, this, new RunStateEventArgs(newState));
-        }
+        public virtual event RunStateChangedHandler RunStateChanged;
         #endregion IModule
     }
 }

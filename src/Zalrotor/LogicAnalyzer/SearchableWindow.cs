@@ -4,6 +4,7 @@ using System.Windows.Forms;
 
 using Zalrotor.LogicAnalyzer;
 using Zalrotor.LogicAnalyzer.Common;
+using Zalrotor.LogicAnalyzer.Controls;
 
 namespace Zalrotor.LogicAnalyzer
 {

@@ -5,6 +5,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.Runtime.InteropServices;
 
 using Zalrotor.LogicAnalyzer.TpiNet;
+using TLAFrameDlg;
 
 using Zalrotor.LogicAnalyzer.Common;
 

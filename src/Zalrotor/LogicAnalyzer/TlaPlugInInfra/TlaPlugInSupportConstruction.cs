@@ -115,7 +115,7 @@ namespace Zalrotor.LogicAnalyzer.TlaPlugInInfra
 		}
 
 		/// <summary>
-		/// Releases what the constructor built; the bridge cells go with the base class.
+		/// Releases what the constructor built: the idle and active-window bridges and the system.
 		/// </summary>
 		protected override void CleanUp()
 		{

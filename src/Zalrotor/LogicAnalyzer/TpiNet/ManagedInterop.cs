@@ -8,11 +8,11 @@ namespace Zalrotor.LogicAnalyzer.TpiNet
     unsafe internal static class ManagedInterop
     {
         /// <summary>
-        /// Copies the native GUID into a managed Guid; both have the same 16-byte layout.
+        /// Copies the native GUID into a managed Guid.
         /// </summary>
         public static Guid ManagedGuid(_GUID* pGuid)
         {
-            return *(Guid*)pGuid;
+            return AFCAPICLR.ToNETGuid(pGuid);
         }
     }
 }

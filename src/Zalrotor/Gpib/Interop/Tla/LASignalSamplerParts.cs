@@ -129,8 +129,7 @@ namespace Zalrotor.Gpib.Interop.Tla
 
 				/// <summary>
 				/// Forgets the trigger groups the sampler was opened on and disposes the channel
-				/// tree built for that context. The bridge cells stay set; base disposal releases
-				/// them.
+				/// tree. The bridge cells stay set; base disposal releases them.
 				/// </summary>
 				private void ClearContext()
 				{

@@ -17,12 +17,13 @@ internal partial class LockWindowsManager
     /// A single-set window moved Cursor0, Cursor1 or its screen-0 center. As for the other
     /// items, the sender's time plus its offset gives the common base time, and each locked window
     /// is set to the base minus its own offset. The screen center follows only while centers are
-    /// locked.
+    /// locked. A multi-cursor window reports the same moves through its cursor and center events,
+    /// so its item events are left to those: handled twice, the later one could undo a newer move.
     /// </summary>
     protected void OnHandleLockedItemChanged(object sender, LockingWindowEventArgs args) {
         ILockingWindow senderWindow = sender as ILockingWindow;
         IDataWindow window = sender as IDataWindow;
-        if ((object)senderWindow == null || (object)window == null || args == null) {
+        if ((object)senderWindow == null || (object)window == null || args == null || sender is ILockingWindow2) {
             return;
         }
         TimeLockInfo senderInfo = FindLockInfo(window);

@@ -230,10 +230,10 @@ internal partial class Module1
         {
             return SearchStatus.SearchFail;
         }
-        // Only the two end-of-data results are mapped to their own statuses. Every other result,
-        // including success, comes back as SearchFail.
         switch (hardwareSetup.Search(sample))
         {
+            case HWSearch.ResultType.Success:
+                return SearchStatus.SearchSuccess;
             case HWSearch.ResultType.FailEndBlock:
                 return SearchStatus.NoMoreData;
             case HWSearch.ResultType.FailEndAcq:

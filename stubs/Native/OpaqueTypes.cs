@@ -467,6 +467,7 @@ public enum SearchStatus
     NoMoreData,
     SearchFail,
     SearchFailAcqEnded,
+    SearchSuccess,
 }
 
 public unsafe struct SigAssignment

@@ -100,7 +100,7 @@ public unsafe class HWSearchTests
             // No match in [10, 110): the host goes on from the next block.
             Assert.Equal(SearchStatus.NoMoreData, Module1.SearchWait(native, &sample));
             Assert.Equal(110, sample);
-            Module1.SearchWait(native, &sample);
+            Assert.Equal(SearchStatus.SearchSuccess, Module1.SearchWait(native, &sample));
             Assert.Equal(120, sample);
             sample = 2000;
             Assert.Equal(SearchStatus.SearchFailAcqEnded, Module1.SearchWait(native, &sample));

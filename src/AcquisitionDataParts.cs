@@ -11,6 +11,23 @@ abstract partial class AcquisitionData
         VcmModuleProbeStatus.VCM_MODULE_PROBE_STATUS_NOT_A_FLEX_PROCESSING_MODULE;
 
     /// <summary>
+    /// Follows the instrument: hears when it is removed and, when there is one, watches it and
+    /// takes its present state.
+    /// </summary>
+    protected unsafe void TrackInstrument(CcmInstrument* instrument)
+    {
+        m_instRef = new NativeInstRef();
+        m_instRef.SetInstrument(instrument);
+        m_instRefHandler = new EventHandler(InstRefHandler);
+        m_instRef.Removed += m_instRefHandler;
+        if (instrument != null)
+        {
+            m_coherentBridge = AddBridgeCell((CafcCell*)instrument);
+            Update(m_coherentBridge);
+        }
+    }
+
+    /// <summary>
     /// Runs on the main thread: writes the offset to the instrument under a transaction.
     /// </summary>
     protected unsafe void OnSetTimeOffset(decimal time)

@@ -389,15 +389,10 @@ internal partial class LAAcquisitionData : AcquisitionData
     {
         m_pLAModule = laModule;
         CcmInstrument* instrument = laModule.GetCommonInstrument();
-        m_instRef = new NativeInstRef();
-        m_instRef.SetInstrument(instrument);
-        m_instRefHandler = new EventHandler(InstRefHandler);
-        m_instRef.Removed += m_instRefHandler;
+        TrackInstrument(instrument);
         if (instrument != null)
         {
-            m_coherentBridge = AddBridgeCell((CafcCell*)instrument);
             m_instTimeskewBridge = AddBridgeCell(Module1.CcmInstrument_GetTimeskewCell(instrument));
-            Update(m_coherentBridge);
         }
     }
 

@@ -55,16 +55,7 @@ internal class SAAcquisitionData : AcquisitionData
     {
         m_saModule = saModule;
         m_index = index;
-        CcmInstrument* instrument = saModule.GetCommonInstrument();
-        m_instRef = new NativeInstRef();
-        m_instRef.SetInstrument(instrument);
-        m_instRefHandler = new EventHandler(InstRefHandler);
-        m_instRef.Removed += m_instRefHandler;
-        if (instrument != null)
-        {
-            m_coherentBridge = AddBridgeCell((CafcCell*)instrument);
-            Update(m_coherentBridge);
-        }
+        TrackInstrument(saModule.GetCommonInstrument());
     }
 
     /// <summary>

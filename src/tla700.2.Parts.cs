@@ -265,15 +265,7 @@ internal partial class ScopeAcquisitionData
     public unsafe ScopeAcquisitionData(CcmInstrument* instrument)
         : this()
     {
-        m_instRef = new NativeInstRef();
-        m_instRef.SetInstrument(instrument);
-        m_instRefHandler = new EventHandler(InstRefHandler);
-        m_instRef.Removed += m_instRefHandler;
-        if (instrument != null)
-        {
-            m_coherentBridge = AddBridgeCell((CafcCell*)instrument);
-            Update(m_coherentBridge);
-        }
+        TrackInstrument(instrument);
     }
 
     /// <summary>A reader of the scope records of the module's instrument.</summary>

@@ -31,22 +31,7 @@ public unsafe class InstrumentModelTests : IDisposable
         Module1.AfxGetModuleState()->m_pCurrentSystemModel = m_previousSystem;
     }
 
-    static CjmInstrument* NewInstrument(bool readOnly)
-    {
-        CjmInstrument* inst = Module1.NativeNew<CjmInstrument>();
-        Module1.CjmInstrument_InitModuleCells(inst);
-        Module1.CjmInstrument_SetStorage(inst, Module1.NewCjmStorage(JmStorageAcqMode.JmStorageAcqModeNormal));
-        Module1.LAInstrument_SetReadOnly(inst, readOnly);
-        CjmChannelGroup* group = Module1.NewCjmChannelGroup("Addr");
-        foreach (string name in new[] { "A0", "A1" })
-        {
-            CjmChannel* channel = Module1.NewCjmChannel(name, "Addr(" + name + ")");
-            Module1.LAInstrument_AddChannel(inst, channel);
-            Module1.CjmChannelGroup_AddChannel(group, channel);
-        }
-        Module1.LAInstrument_AddGroup(inst, group);
-        return inst;
-    }
+    static CjmInstrument* NewInstrument(bool readOnly) => ModuleJoinTests.NewLAInstrument("LA 1", readOnly);
 
     LAModule NewModule(CjmInstrument* inst)
     {

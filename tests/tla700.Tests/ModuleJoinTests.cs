@@ -42,7 +42,7 @@ public unsafe class ModuleJoinTests : IDisposable
     static ITlaSystem PlugInSystem => NetRoot.TlaPlugInSupportObject.System;
 
     /// <summary>An LA instrument named as the user named it, with one group of two channels.</summary>
-    static CjmInstrument* NewLAInstrument(string userName, bool readOnly)
+    internal static CjmInstrument* NewLAInstrument(string userName, bool readOnly)
     {
         CjmInstrument* inst = Module1.NativeNew<CjmInstrument>();
         Module1.CjmInstrument_InitModuleCells(inst);

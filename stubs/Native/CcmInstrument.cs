@@ -80,6 +80,7 @@ internal sealed unsafe class CcmInstrumentAcquisition
     internal decimal TimeOffset;
     internal decimal SystemTriggerTime;
     internal readonly Dictionary<int, decimal[]> SampleTimestamps = new Dictionary<int, decimal[]>();
+    internal readonly Dictionary<int, Dictionary<IntPtr, byte[]>> ChannelSamples = new Dictionary<int, Dictionary<IntPtr, byte[]>>();
     internal CafcCell* TimeskewCell;
 }
 
@@ -141,6 +142,22 @@ internal unsafe partial class Module1
     internal static decimal[] CcmInstrument_GetSampleTimestamps(CcmInstrument* instrument, int dataSet)
     {
         return InstrumentAcquisition(instrument).SampleTimestamps.TryGetValue(dataSet, out decimal[] timestamps) ? timestamps : new decimal[0];
+    }
+
+    /// <summary>Stores the acquired levels (0 or 1, one a sample) of one channel of a data set.</summary>
+    internal static void CcmInstrument_SetChannelSamples(CcmInstrument* instrument, int dataSet, void* channel, byte[] levels)
+    {
+        CcmInstrumentAcquisition acq = InstrumentAcquisition(instrument);
+        if (!acq.ChannelSamples.TryGetValue(dataSet, out Dictionary<IntPtr, byte[]> channels))
+            acq.ChannelSamples[dataSet] = channels = new Dictionary<IntPtr, byte[]>();
+        channels[(IntPtr)channel] = (byte[])levels.Clone();
+    }
+
+    /// <summary>The acquired levels of one channel of a data set; empty when nothing was acquired.</summary>
+    internal static byte[] CcmInstrument_GetChannelSamples(CcmInstrument* instrument, int dataSet, void* channel)
+    {
+        return InstrumentAcquisition(instrument).ChannelSamples.TryGetValue(dataSet, out Dictionary<IntPtr, byte[]> channels)
+            && channels.TryGetValue((IntPtr)channel, out byte[] levels) ? levels : new byte[0];
     }
 
     // The channel information each instrument holds.

@@ -1,24 +1,15 @@
-// Stands in for the native host application: the list of cells changed by one transaction, and the sub-cells a cell registers.
+// Stands in for the native host application: the list of cells changed by one transaction, and the registration of a cell's sub-cells.
 using System;
 using System.Collections.Generic;
 
 internal unsafe partial class Module1
 {
-    // The sub-cells each cell has registered, in order.
-    static readonly Dictionary<IntPtr, List<IntPtr>> s_subCells = new Dictionary<IntPtr, List<IntPtr>>();
     // The cells each changed list holds.
     static readonly Dictionary<IntPtr, List<IntPtr>> s_changedLists = new Dictionary<IntPtr, List<IntPtr>>();
 
-    /// <summary>CafcCell::RegisterCell: the sub-cell becomes part of the cell (once).</summary>
+    /// <summary>CafcCell::RegisterCell: nothing to keep here, a stand-in sub-cell tells its own watchers of its changes.</summary>
     internal static void fen(CafcCell* self, CafcCell* subCell)
     {
-        lock (s_subCells)
-        {
-            if (!s_subCells.TryGetValue((IntPtr)self, out List<IntPtr> list))
-                s_subCells[(IntPtr)self] = list = new List<IntPtr>();
-            if (!list.Contains((IntPtr)subCell))
-                list.Add((IntPtr)subCell);
-        }
     }
 
     /// <summary>CafcChangedList::Find: the cell when the list holds it, otherwise null.</summary>

@@ -10,7 +10,6 @@ using System.Runtime.InteropServices;
 public unsafe struct CcmDataBuffer
 {
     [FieldOffset(20)] internal int m_nSizeX;
-    [FieldOffset(24)] internal int m_nSizeY;
     [FieldOffset(36)] internal int m_nBytesPerValue;
     [FieldOffset(40)] public int m_nSizeInvalues;
     [FieldOffset(44)] internal int m_pData;

@@ -7,7 +7,5 @@ public unsafe struct CcymModuleDriver
     [StructLayout(LayoutKind.Explicit, Size = 8)]
     public struct RegisterBlock
     {
-        [FieldOffset(0)] internal int m_address;
-        [FieldOffset(4)] internal int m_value;
     }
 }

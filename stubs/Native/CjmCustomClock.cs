@@ -33,7 +33,6 @@ public unsafe struct CjmCustomClock
     [FieldOffset(32)] internal int m_pStateSpeed;
     [FieldOffset(36)] internal int m_nFeatures;
     [FieldOffset(0x78)] public CjmCustomOptions* m_pCustomOptions;
-    [FieldOffset(0x88)] internal CafcCell* m_pMaxClockRate;
 
     internal const int FeatureDataExpansion = 1;
     internal const int FeatureAsync = 2;

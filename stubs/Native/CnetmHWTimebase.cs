@@ -6,7 +6,6 @@ using System.Runtime.InteropServices;
 public unsafe struct CnetmHWTimebase
 {
     [FieldOffset(0)] public CafcCell m_cell;
-    [FieldOffset(88)] public CPtrArray fLaneList;
 }
 
 internal unsafe partial class Module1

@@ -9,7 +9,6 @@ using System.Runtime.InteropServices;
 public unsafe struct CnetmPlugInProxyCell
 {
     [FieldOffset(0)] internal CafcCell m_header;
-    [FieldOffset(176)] internal CafcCell m_stateCell;
 }
 
 [StructLayout(LayoutKind.Explicit, Size = 292)]

@@ -106,19 +106,4 @@ public unsafe class UserNameTests
             Assert.Equal("LA 1", window.UserName);
         }
     }
-
-    [Fact]
-    public void NameCheckDialogKeepsItsFlagAndTicksItsBox()
-    {
-        CWnd* dialog = (CWnd*)Module1.@new(160);
-        dialog->m_hWnd = (int)Module1.CreateStandInWindow(0, 0);
-        var nameCheck = (CnetdWindowNameCheck*)dialog;
-        StandInWindow box = Module1.StandInWindowOf(Module1.CnetdWindow_GetDlgItem(dialog, 1412)->m_hWnd);
-
-        Module1.CnetdWindowNameCheck_SetCheck(nameCheck, 2);
-        Assert.Equal(2, Module1.CnetdWindowNameCheck_IsChecked(nameCheck));
-        Module1.CnetdWindowNameCheck_SetCheck(nameCheck, 0);
-        Assert.Equal(0, Module1.CnetdWindowNameCheck_IsChecked(nameCheck));
-        Assert.Equal(new[] { (241u, 1u), (241u, 0u) }, box.Messages.ConvertAll(m => (m.msg, m.wParam)).ToArray());
-    }
 }

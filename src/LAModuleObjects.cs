@@ -217,34 +217,22 @@ internal class LAMemoryDepth : LAModuleObject, IMemoryDepth
 /// <summary>
 /// The LA module's sample period.
 /// </summary>
-internal class LASamplePeriod : LAModuleObject
+internal class LASamplePeriod : TpiProxyCell
 {
-    public unsafe LASamplePeriod(LAModule laModule)
-        : base(laModule, Module1.LAInstrument_SamplePeriodCell(laModule.GetLAInstrument()))
-    {
-    }
 }
 
 /// <summary>
 /// The LA module's channel thresholds.
 /// </summary>
-internal class LAThresholds : LAModuleObject
+internal class LAThresholds : TpiProxyCell
 {
-    public unsafe LAThresholds(LAModule laModule)
-        : base(laModule, (CafcCell*)laModule.GetLAInstrument())
-    {
-    }
 }
 
 /// <summary>
 /// The LA module's compare setup.
 /// </summary>
-internal class LACompareSetup : LAModuleObject
+internal class LACompareSetup : TpiProxyCell
 {
-    public unsafe LACompareSetup(LAModule laModule)
-        : base(laModule, (CafcCell*)laModule.GetLAInstrument())
-    {
-    }
 }
 
 /// <summary>
@@ -355,23 +343,15 @@ internal class ChannelGrouping : LAModuleObject, IChannelGrouping
 /// <summary>
 /// The grouping of the channels the LA module captures.
 /// </summary>
-internal class LACaptureGrouping : ChannelGrouping
+internal class LACaptureGrouping : TpiProxyCell
 {
-    public unsafe LACaptureGrouping(LAModule laModule, bool readOnlySetup)
-        : base(laModule, readOnlySetup)
-    {
-    }
 }
 
 /// <summary>
 /// The grouping of the LA module's input signals.
 /// </summary>
-internal class LAInputSignalGrouping : ChannelGrouping
+internal class LAInputSignalGrouping : TpiProxyCell
 {
-    public unsafe LAInputSignalGrouping(LAModule laModule, bool readOnlySetup)
-        : base(laModule, readOnlySetup)
-    {
-    }
 }
 
 /// <summary>

@@ -10,10 +10,10 @@ using Zalrotor.LogicAnalyzer.TpiNet;
 /// clock manager, +28 its probe set and +32 the proxy nub its managed proxies are listed on; +36 its
 /// channel grid (CjmChannelGrid*), +40 its group card manager (CjmGroupCardManager*) and +44 its
 /// signal sampler definition (CjmSignalSamplerDefinition*).
-/// For the module objects: +48 its trigger program, +52 the support-package name cell, +56 the
-/// sample-period cell (picoseconds), +60 its channels and +64 its channel groups (CPtrArrays), +68
-/// the read-only cell (non-zero while the setup cannot be changed), +72 its display filters
-/// (CcmFilters*), and +352 the sampling cell (a JmSampleMode, read by the clock mode).
+/// For the module objects: +48 its trigger program, +52 the support-package name cell, +60 its
+/// channels and +64 its channel groups (CPtrArrays), +68 the read-only cell (non-zero while the
+/// setup cannot be changed), +72 its display filters (CcmFilters*), and +352 the sampling cell (a
+/// JmSampleMode, read by the clock mode).
 /// </summary>
 [StructLayout(LayoutKind.Explicit, Size = 356)]
 public unsafe struct CjmInstrument
@@ -32,7 +32,6 @@ public unsafe struct CjmInstrument
     [FieldOffset(44)] internal int m_pSignalSampler;
     [FieldOffset(48)] internal int m_pTriggerPtr;
     [FieldOffset(52)] internal int m_pSupportPackageCell;
-    [FieldOffset(56)] internal int m_pSamplePeriodCell;
     [FieldOffset(60)] internal int m_pChannels;
     [FieldOffset(64)] internal int m_pGroups;
     [FieldOffset(68)] internal int m_pReadOnlyCell;
@@ -122,7 +121,6 @@ internal unsafe partial class Module1
     internal static void CjmInstrument_InitModuleCells(CjmInstrument* self)
     {
         if (self->m_pSupportPackageCell == 0) self->m_pSupportPackageCell = (int)NewCell(0);
-        if (self->m_pSamplePeriodCell == 0) self->m_pSamplePeriodCell = (int)NewCell(0);
         if (self->m_pChannels == 0) self->m_pChannels = (int)NativeNew<CPtrArray>();
         if (self->m_pGroups == 0) self->m_pGroups = (int)NativeNew<CPtrArray>();
         if (self->m_pReadOnlyCell == 0) self->m_pReadOnlyCell = (int)NewCell(0);
@@ -229,11 +227,6 @@ internal unsafe partial class Module1
     internal static long LAInstrument_GetMaxMemoryDepth(CjmInstrument* self)
     {
         return fzn(fyd(self));
-    }
-
-    internal static CafcCell* LAInstrument_SamplePeriodCell(CjmInstrument* self)
-    {
-        return self != null ? (CafcCell*)self->m_pSamplePeriodCell : null;
     }
 
     internal static CjmTrigger* LAInstrument_GetTrigger(CjmInstrument* self)

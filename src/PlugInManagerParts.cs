@@ -515,8 +515,8 @@ internal partial class PlugInManager
 
 	/// <summary>
 	/// The services of the system itself, found by plug-ins through GetService: copying module
-	/// setups, auto-deskew (the default bus deskew service and the service that makes more) and
-	/// the system options. Registered once.
+	/// setups, auto-deskew (the default bus deskew service and the service that makes more), the
+	/// system options and the bus-scope acquisition. Registered once.
 	/// </summary>
 	private void RegisterSystemServices()
 	{
@@ -529,6 +529,7 @@ internal partial class PlugInManager
 		m_serviceObjects.Add(new AutoDeskewService());
 		m_serviceObjects.Add(new AutoDeskewServiceService());
 		m_serviceObjects.Add(new SystemOptionAccess());
+		m_serviceObjects.Add(new BusScopeAcquisitionData());
 	}
 
 //-----------------------------

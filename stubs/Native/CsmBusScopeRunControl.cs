@@ -72,6 +72,39 @@ internal static unsafe partial class BusScopeService
             throw new ArgumentOutOfRangeException("index");
         return (CsmBusScopeLAChannel*)((int*)runControl->m_pChannels)[index];
     }
+
+    /// <summary>
+    /// Adds an LA channel whose pattern data holds the values ([row, sample]); the acquisition
+    /// takes their rows and samples per row. The setup's watchers are told.
+    /// </summary>
+    internal static CsmBusScopeLAChannel* AddChannel(CsmBusScopeRunControl* runControl, int[,] values, int triggerCount)
+    {
+        int rows = values.GetLength(0), samples = values.GetLength(1);
+        CcmDataBuffer* data = Module1.NativeNew<CcmDataBuffer>();
+        data->m_nSizeX = rows * samples;
+        data->m_nSizeY = 1;
+        data->m_nBytesPerValue = sizeof(int);
+        data->m_nSizeInvalues = rows * samples;
+        int* block = (int*)Module1.@new((uint)(rows * samples * sizeof(int)));
+        for (int s = 0; s < samples; s++)
+            for (int r = 0; r < rows; r++)
+                block[rows * s + r] = values[r, s];
+        data->m_pData = (int)block;
+        CsmBusScopeLAChannel* channel = Module1.NativeNew<CsmBusScopeLAChannel>();
+        channel->pPatternData = data;
+        channel->m_signedTriggerCount = triggerCount;
+
+        int* channels = (int*)Module1.@new((uint)((runControl->m_nChannels + 1) * sizeof(int)));
+        for (int i = 0; i < runControl->m_nChannels; i++)
+            channels[i] = ((int*)runControl->m_pChannels)[i];
+        channels[runControl->m_nChannels] = (int)channel;
+        runControl->m_pChannels = (int)channels;
+        runControl->m_nChannels++;
+        runControl->nSamples = samples;
+        runControl->nRowsPerChannel = rows;
+        Module1.CafcCell_NotifyWatchers(&runControl->pAFCBusScopeSetupParams->m_cell, AfcChangeReason.AFC_AFTER_LIST_ADD_ITEM);
+        return channel;
+    }
 }
 
 internal unsafe partial class Module1

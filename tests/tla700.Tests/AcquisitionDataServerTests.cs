@@ -167,3 +167,23 @@ public unsafe class AcquisitionDataServerTests
         });
     }
 }
+
+// J15: plug-ins find the bus-scope acquisition among the system's services and read its channels.
+[Collection("NetRoot")]
+public unsafe class BusScopeAcquisitionTests
+{
+    [Fact]
+    public void APlugInFindsTheBusScopeAcquisitionAndReadsTheChannelsOfTheRunControl()
+    {
+        using (new InProcessHost())
+        {
+            Module1.dwg(Module1.dvt());
+            var acquisition = (IBusScopeAcquisitionData)NetRoot.TlaPlugInSupportObject.GetService(typeof(IBusScopeAcquisitionData));
+            BusScopeService.AddChannel(BusScopeService.GetBusScopeRunControl(), new[,] { { 1, 2, 3 }, { 4, 5, 6 } }, -2);
+            IBusScopeChannelRecord record = acquisition.GetChannelRecords().Last();
+            Assert.Equal(-2, record.Triggers);
+            Assert.Equal(new[] { 5, 6 }, record.GetRowData(1, 1, 2));
+            Assert.Equal(new[] { 3, 6 }, record.GetColData(2, 0, 2));
+        }
+    }
+}

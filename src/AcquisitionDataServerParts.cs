@@ -90,8 +90,7 @@ partial class AcquisitionDataServer
                 while (sent < count && bytesPerRecord > 0)
                 {
                     int n = (int)Math.Min(RecordsPerWrite, count - sent);
-                    byte[] buffer = new byte[n * bytesPerRecord];
-                    records.ReadRawRecords(buffer, m_startSample + sent);
+                    byte[] buffer = records.GetBytes1D(m_startSample + sent, n);
                     if (SocketWriteBuffer(stream, buffer, buffer.Length) == RW_ERROR)
                     {
                         return;
@@ -116,7 +115,7 @@ partial class AcquisitionDataServer
 
     /// <summary>
     /// A raw-record reader of the acquisition of the system's data source at the index; null when
-    /// there is no such source or it has no record reader.
+    /// there is no such source, it has no acquisition data it can give or no record reader.
     /// </summary>
     static RecordAccess CreateRecordAccess(int dataSourceIndex)
     {
@@ -127,15 +126,14 @@ partial class AcquisitionDataServer
             return null;
         }
 
-        IStandardDataSource source = sources[dataSourceIndex] as IStandardDataSource;
-        AcquisitionData acquisition = (source != null) ? source.GetAcquisitionDataObject() as AcquisitionData : null;
-        if (acquisition == null || !acquisition.IsValid)
-        {
-            return null;
-        }
-
         try
         {
+            IStandardDataSource source = sources[dataSourceIndex] as IStandardDataSource;
+            AcquisitionData acquisition = (source != null) ? source.GetAcquisitionDataObject() as AcquisitionData : null;
+            if (acquisition == null || !acquisition.IsValid)
+            {
+                return null;
+            }
             return acquisition.CreateRecordAccessObject() as RecordAccess;
         }
         catch (NotSupportedException)

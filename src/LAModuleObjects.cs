@@ -1,5 +1,7 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
+using System.Text;
 using Zalrotor.LogicAnalyzer;
 using Zalrotor.LogicAnalyzer.TpiNet;
 using Zalrotor.LogicAnalyzer.Common;
@@ -376,13 +378,280 @@ internal partial class LAAcquisitionData : AcquisitionData
         }
     }
 
-    /// <summary>
-    /// The bridge has no record reader for LA acquisitions; only scope data is read record by
-    /// record.
-    /// </summary>
-    public override IRecordAccess CreateRecordAccessObject()
+    /// <summary>A reader of the records of the module's instrument.</summary>
+    public override unsafe IRecordAccess CreateRecordAccessObject()
     {
-        throw new NotSupportedException("Record access is not available for LA acquisition data.");
+        LARecordAccess recordAccess = new LARecordAccess();
+        recordAccess.SetInstrument(m_instRef != null ? m_instRef.GetInstrument() : null);
+        return recordAccess;
+    }
+}
+
+/// <summary>
+/// Reads LA records from the levels the instrument acquired for each channel. A record holds one
+/// field per entry of the format (the raw format's one field is every channel of the instrument);
+/// a field of n channels takes (n + 7) / 8 bytes, high byte first, its first channel the most
+/// significant bit.
+/// </summary>
+internal class LARecordAccess : RecordAccess
+{
+    // The channel count of each field; the providers are the fields' channels in order.
+    protected List<int> m_fieldWidths = new List<int>();
+    // The levels of each provider from the first sample of the last fill on.
+    protected byte[][] m_levels = new byte[0][];
+
+    protected unsafe CjmInstrument* GetInstrument()
+    {
+        return (CjmInstrument*)GetCommonInstrument();
+    }
+
+    protected unsafe int NumProviders()
+    {
+        return *(int*)((nint)m_providers + 8);
+    }
+
+    protected unsafe CjmChannel* GetProvider(int index)
+    {
+        return (CjmChannel*)Module1.CObArray_GetAt(m_providers, index);
+    }
+
+    /// <summary>Drops the fields of the format.</summary>
+    protected unsafe void ClearMemberData()
+    {
+        Module1.CObArray_RemoveAll(m_providers);
+        m_fieldWidths.Clear();
+        m_levels = new byte[0][];
+        m_clientBytesPerRecord = 0;
+    }
+
+    /// <summary>Appends a field of the channels.</summary>
+    protected unsafe void AddField(List<IntPtr> channels)
+    {
+        foreach (IntPtr channel in channels)
+        {
+            Module1.feh(m_providers, NumProviders(), (CObject*)channel);
+        }
+        m_fieldWidths.Add(channels.Count);
+        m_clientBytesPerRecord += (channels.Count + 7) / 8;
+    }
+
+    /// <summary>The channels of the instrument's group of that name, in bit order; null when there is none.</summary>
+    protected unsafe List<IntPtr> GetGroupChannels(string name)
+    {
+        CjmInstrument* instrument = GetInstrument();
+        for (int i = 0, count = Module1.LAInstrument_GetGroupCount(instrument); i < count; i++)
+        {
+            CjmChannelGroup* group = Module1.LAInstrument_GetGroup(instrument, i);
+            if (string.Equals(Module1.CjmChannelGroup_GetName(group), name, StringComparison.OrdinalIgnoreCase))
+            {
+                List<IntPtr> channels = new List<IntPtr>();
+                for (short bit = 0; bit < group->xSignalInfo.uiNumChans; bit++)
+                {
+                    channels.Add((IntPtr)Module1.GetChannelGroupBit((CcmChannelGroup*)group, bit));
+                }
+                return channels;
+            }
+        }
+        return null;
+    }
+
+    /// <summary>The instrument's channel of that name; null when there is none.</summary>
+    protected unsafe CjmChannel* GetChannelByName(string name)
+    {
+        CjmInstrument* instrument = GetInstrument();
+        for (int i = 0, count = Module1.LAInstrument_GetChannelCount(instrument); i < count; i++)
+        {
+            CjmChannel* channel = Module1.LAInstrument_GetChannel(instrument, i);
+            if (string.Equals(Module1.CjmChannel_GetName(channel), name, StringComparison.OrdinalIgnoreCase))
+            {
+                return channel;
+            }
+        }
+        return null;
+    }
+
+    /// <summary>The raw format: one field of every channel of the instrument, in channel order.</summary>
+    protected override unsafe bool ValidateFormatRaw()
+    {
+        CjmInstrument* instrument = GetInstrument();
+        if (instrument == null)
+        {
+            return false;
+        }
+        ClearMemberData();
+        List<IntPtr> channels = new List<IntPtr>();
+        for (int i = 0, count = Module1.LAInstrument_GetChannelCount(instrument); i < count; i++)
+        {
+            channels.Add((IntPtr)Module1.LAInstrument_GetChannel(instrument, i));
+        }
+        if (channels.Count == 0)
+        {
+            return false;
+        }
+        AddField(channels);
+        return true;
+    }
+
+    /// <summary>The logical format: one field per named group; an unknown name rejects the whole format.</summary>
+    protected override unsafe bool ValidateFormatLogical(string[] groupings)
+    {
+        if (GetInstrument() == null)
+        {
+            return false;
+        }
+        ClearMemberData();
+        if (groupings == null || groupings.Length == 0)
+        {
+            return false;
+        }
+        foreach (string name in groupings)
+        {
+            List<IntPtr> channels = GetGroupChannels(name);
+            if (channels == null)
+            {
+                ClearMemberData();
+                return false;
+            }
+            AddField(channels);
+        }
+        return true;
+    }
+
+    /// <summary>
+    /// The objects format: one field per channel group (its channels) or channel bit (that
+    /// channel), found by name; any other entry or an unknown name rejects the whole format.
+    /// </summary>
+    protected override unsafe bool ValidateFormatObjects(object[] objects)
+    {
+        if (GetInstrument() == null)
+        {
+            return false;
+        }
+        ClearMemberData();
+        if (objects == null || objects.Length == 0)
+        {
+            return false;
+        }
+        foreach (object obj in objects)
+        {
+            List<IntPtr> channels = null;
+            if (obj is IChannelGroup channelGroup)
+            {
+                channels = GetGroupChannels(channelGroup.Name);
+            }
+            else if (obj is IChannelBit channelBit)
+            {
+                CjmChannel* channel = GetChannelByName(channelBit.Name);
+                if (channel != null)
+                {
+                    channels = new List<IntPtr> { (IntPtr)channel };
+                }
+            }
+            if (channels == null)
+            {
+                ClearMemberData();
+                return false;
+            }
+            AddField(channels);
+        }
+        return true;
+    }
+
+    /// <summary>The fewest samples any channel of the format holds; 0 without a format.</summary>
+    public override unsafe long NumberOfRecords(DataSetValue which)
+    {
+        if (IsGarbage || !IsDataSetSupported(which))
+        {
+            return 0;
+        }
+        ValidateFormatProvider();
+        int providers = NumProviders();
+        if (providers == 0)
+        {
+            return 0;
+        }
+        long records = long.MaxValue;
+        for (int i = 0; i < providers; i++)
+        {
+            records = Math.Min(records, Module1.CcmInstrument_GetChannelSamples(GetCommonInstrument(), (int)which, GetProvider(i)).LongLength);
+        }
+        return records;
+    }
+
+    protected override unsafe void FillSourceBuffers(long startSample, int numSamples)
+    {
+        ValidateFormatProvider();
+        byte[][] levels = new byte[NumProviders()][];
+        for (int i = 0; i < levels.Length; i++)
+        {
+            byte[] samples = Module1.CcmInstrument_GetChannelSamples(GetCommonInstrument(), (int)m_dataSet, GetProvider(i));
+            levels[i] = new byte[numSamples];
+            Array.Copy(samples, startSample, levels[i], 0, Math.Max(0, Math.Min(numSamples, samples.LongLength - startSample)));
+        }
+        m_levels = levels;
+    }
+
+    /// <summary>The bytes of the nth record of the last fill.</summary>
+    protected byte[] GetRecord(int n)
+    {
+        byte[] record = new byte[m_clientBytesPerRecord];
+        int provider = 0;
+        int end = 0;
+        foreach (int width in m_fieldWidths)
+        {
+            end += (width + 7) / 8;
+            for (int k = 0; k < width; k++, provider++)
+            {
+                if (m_levels[provider][n] != 0)
+                {
+                    int bit = width - 1 - k;
+                    record[end - 1 - bit / 8] |= (byte)(1 << (bit % 8));
+                }
+            }
+        }
+        return record;
+    }
+
+    protected override void CopyToClientBytes(long startSample, int startElement, int numElements, byte[,] clientBytes)
+    {
+        for (int n = 0; n < numElements; n++)
+        {
+            byte[] record = GetRecord(n);
+            for (int b = 0; b < record.Length; b++)
+            {
+                clientBytes[startElement + n, b] = record[b];
+            }
+        }
+    }
+
+    protected override void CopyToClientBytes1D(long startSample, int startElement, int numElements, byte[] clientBytes)
+    {
+        for (int n = 0; n < numElements; n++)
+        {
+            GetRecord(n).CopyTo(clientBytes, (startElement + n) * m_clientBytesPerRecord);
+        }
+    }
+
+    /// <summary>Each record as its fields in hexadecimal, joined by the string separator.</summary>
+    protected override void CopyToClientStrings(long startSample, int startElement, int numElements, string[] clientStrings)
+    {
+        for (int n = 0; n < numElements; n++)
+        {
+            byte[] record = GetRecord(n);
+            StringBuilder text = new StringBuilder();
+            for (int f = 0, at = 0; f < m_fieldWidths.Count; f++)
+            {
+                if (f > 0)
+                {
+                    text.Append(m_stringSeparator);
+                }
+                for (int end = at + (m_fieldWidths[f] + 7) / 8; at < end; at++)
+                {
+                    text.Append(record[at].ToString("X2"));
+                }
+            }
+            clientStrings[startElement + n] = text.ToString();
+        }
     }
 }
 

@@ -62,6 +62,23 @@ namespace ZalrotorLogicAnalyzer
         }
         #endregion Construction
 
+        /// <summary>
+        /// The acquisition of the module's instrument, made on first use; null without an instrument.
+        /// </summary>
+        public override unsafe Zalrotor.LogicAnalyzer.Common.IAcquisitionData GetAcquisitionDataObject()
+        {
+            CcmInstrument* pInstrument = GetCommonInstrument();
+            if( pInstrument == null )
+            {
+                return null;
+            }
+            if( m_pAcquisitionDataObject == null )
+            {
+                m_pAcquisitionDataObject = new ScopeAcquisitionData( pInstrument );
+            }
+            return m_pAcquisitionDataObject;
+        }
+
         #region attributes
         protected ScopeAcquisitionData m_pAcquisitionDataObject;
         protected ExternalOscilloscopeChannelGrouping m_pChannelGroupingObject;

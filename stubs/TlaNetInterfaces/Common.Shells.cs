@@ -541,6 +541,9 @@ namespace Zalrotor.LogicAnalyzer.Common
         void FormatRaw();
         void FormatLogical(string[] groupings);
         void FormatObjects(object[] objects);
+        byte[,] GetBytes(long start, int count);
+        byte[] GetBytes1D(long start, int count);
+        string[] GetStrings(long start, int count);
     }
 
     public interface ISAModule

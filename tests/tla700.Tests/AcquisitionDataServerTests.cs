@@ -15,25 +15,49 @@ using Zalrotor.LogicAnalyzer.TpiNet;
 [Collection("NetRoot")]
 public unsafe class AcquisitionDataServerTests
 {
-    /// <summary>A data-source plug-in whose acquisition is that of a scope instrument.</summary>
-    class ScopeSource : IDataSourcePlugIn, IDataSource, IStandardDataSource, IDisposable
+    /// <summary>A data-source plug-in that has no acquisition data to give.</summary>
+    class NoAcquisitionSource : IDataSourcePlugIn, IDataSource, IStandardDataSource
     {
-        public static IntPtr Instrument;
-        readonly ScopeAcquisitionData m_acquisition = new ScopeAcquisitionData((CcmInstrument*)Instrument);
         public Form PrimaryForm => null;
         public bool Initialize(ITlaPlugInSupport support, bool userInit) => true;
         public UserControl SystemWindowControl => null;
-        public string UserName { get; set; } = "Scope";
+        public string UserName { get; set; } = "No acquisition";
         public string FilePath => "";
         public string FileName => "";
         public bool IsReference => false;
         public bool IsReadOnlySetup => true;
         public bool IsDataAvailable => true;
         public event EventHandler UserNameChanged { add { } remove { } }
-        public IAcquisitionData GetAcquisitionDataObject() => m_acquisition;
+        public IAcquisitionData GetAcquisitionDataObject() => throw new NotSupportedException();
         public IChannelGrouping GetChannelGroupingObject() => null;
-        public void Dispose() => m_acquisition.Dispose();
     }
+
+    /// <summary>
+    /// The host adds an LA instrument (group Addr of channels A0 and A1) and a DSO instrument
+    /// (channels Ch1 and Ch2) with what they acquired; the system makes their modules.
+    /// </summary>
+    static void AddInstruments(CsmSystemModel* system)
+    {
+        CjmInstrument* la = ModuleJoinTests.NewLAInstrument("Bus", false);
+        byte[][] levels = { new byte[] { 1, 0, 1, 1, 0 }, new byte[] { 0, 0, 1, 1, 1 } };
+        for (int i = 0; i < levels.Length; i++)
+            Module1.CcmInstrument_SetChannelSamples((CcmInstrument*)la, (int)DataSetValue.Acquired, Module1.LAInstrument_GetChannel(la, i), levels[i]);
+        CcmInstrument* dso = (CcmInstrument*)Module1.NativeNew<CjmInstrument>();
+        Module1.CcmInstrument_AddScopeChannel(dso, "Ch1", new short[] { 1, 2, 3, 0x1234 });
+        Module1.CcmInstrument_AddScopeChannel(dso, "Ch2", new short[] { -1, 5, 6, 7, 8 });
+        foreach (var added in new[] { ((IntPtr)la, SmInstrument.smiLA), ((IntPtr)dso, SmInstrument.smiDSO) })
+        {
+            CsmInstrument* inst = Module1.NewCsmInstrument((CcmInstrument*)added.Item1);
+            Module1.flp((CafcCompositeCell*)inst, Module1.SM_INSTRUMENT_TYPE, (int)added.Item2);
+            Module1.CsmSystemModel_AddInstrument(system, inst);
+        }
+        Assert.True(InProcessHost.WaitFor(() => NetRoot.TlaPlugInSupportObject.System.DataSources.Length == 2));
+    }
+
+    static int SourceIndex<T>() => Array.FindIndex(NetRoot.TlaPlugInSupportObject.System.DataSources, s => s is T);
+
+    static IRecordAccess Records<T>() =>
+        ((IStandardDataSource)NetRoot.TlaPlugInSupportObject.System.DataSources[SourceIndex<T>()]).GetAcquisitionDataObject().CreateRecordAccessObject();
 
     /// <summary>Runs the body with the server set to listen on a free loopback port.</summary>
     static void OnLoopback(Action<int> body)
@@ -119,7 +143,9 @@ public unsafe class AcquisitionDataServerTests
             Module1.dvo();
             try
             {
-                // No data source at index 3: the record count is -1.
+                // A source without acquisition data, and no data source at index 3: the record count is -1.
+                NetRoot.PlugInManagerObject.CreatePlugIn(typeof(NoAcquisitionSource), false);
+                Assert.Equal(BitConverter.GetBytes(-1L), Request(port, SourceIndex<NoAcquisitionSource>(), 0, 10));
                 Assert.Equal(BitConverter.GetBytes(-1L), Request(port, 3, 0, 10));
                 // A request cut short (no count) is closed without an answer.
                 using (TcpClient client = Connect(port))
@@ -142,29 +168,54 @@ public unsafe class AcquisitionDataServerTests
     }
 
     [Fact]
-    public void ASourcesRawScopeRecordsComeOverTheSocket()
+    public void TheRawRecordsOfTheHostsLAAndDSOModulesComeOverTheSocket()
     {
-        CcmInstrument* instrument = (CcmInstrument*)Module1.NativeNew<CjmInstrument>();
-        Module1.CcmInstrument_AddScopeChannel(instrument, "Ch1", new short[] { 1, 2, 3, 0x1234 });
-        Module1.CcmInstrument_AddScopeChannel(instrument, "Ch2", new short[] { -1, 5, 6, 7, 8 });
-        ScopeSource.Instrument = (IntPtr)instrument;
         OnLoopback(port =>
         {
             using (var host = new InProcessHost())
             {
-                // The scope is one of the host's instruments.
-                Module1.CsmSystemModel_AddInstrument(host.System, Module1.NewCsmInstrument(instrument));
-                NetRoot.PlugInManagerObject.CreatePlugIn(typeof(ScopeSource), false);
-                int source = Array.FindIndex(NetRoot.TlaPlugInSupportObject.System.DataSources, s => s is ScopeSource);
+                AddInstruments(host.System);
+                int dso = SourceIndex<IDSOModule>(), la = SourceIndex<ILAModule>();
                 // Records 2 and 3 (the shorter channel has 4): 4 bytes each, every sample high byte first.
                 byte[] expected = BitConverter.GetBytes(2L).Concat(BitConverter.GetBytes(4))
                     .Concat(new byte[] { 0, 3, 0, 6, 0x12, 0x34, 0, 7 }).ToArray();
-                Assert.Equal(expected, Request(port, source, 2, 10));
-                Assert.Equal(new byte[] { 0, 1, 0xFF, 0xFF }, Request(port, source, 0, 1).Skip(12));
+                Assert.Equal(expected, Request(port, dso, 2, 10));
+                Assert.Equal(new byte[] { 0, 1, 0xFF, 0xFF }, Request(port, dso, 0, 1).Skip(12));
+                // LA records 3 and 4: one byte of both channels each, A0 the high bit.
+                Assert.Equal(BitConverter.GetBytes(2L).Concat(BitConverter.GetBytes(1)).Concat(new byte[] { 3, 1 }), Request(port, la, 3, 10));
                 // A start past the end gets -1.
-                Assert.Equal(BitConverter.GetBytes(-1L), Request(port, source, 5, 1));
+                Assert.Equal(BitConverter.GetBytes(-1L), Request(port, dso, 5, 1));
+                Assert.Equal(BitConverter.GetBytes(-1L), Request(port, la, 6, 1));
             }
         });
+    }
+
+    [Fact]
+    public void APlugInReadsTheRecordsOfTheHostsLAAndDSOModules()
+    {
+        using (var host = new InProcessHost())
+        {
+            AddInstruments(host.System);
+            // Raw: one field of every channel, A0 the high bit; a count past the end is clamped.
+            IRecordAccess la = Records<ILAModule>();
+            la.FormatRaw();
+            Assert.Equal(5, la.NumberOfRecords(DataSetValue.Acquired));
+            Assert.Equal(new byte[,] { { 0 }, { 3 }, { 3 }, { 1 } }, la.GetBytes(1, 10));
+            // Logical: a field per named group; objects: a channel bit is a field of its own.
+            la.FormatLogical(new[] { "addr", "Addr" });
+            Assert.Equal(new[] { "03,03", "01,01" }, la.GetStrings(3, 2));
+            var a1 = ((IStandardDataSource)NetRoot.TlaPlugInSupportObject.System.DataSources[SourceIndex<ILAModule>()]).GetChannelGroupingObject().Bits[1];
+            la.FormatObjects(new object[] { a1 });
+            Assert.Equal(new byte[] { 0, 0, 1, 1, 1 }, la.GetBytes1D(0, 5));
+            Assert.Throws<ArgumentException>(() => la.FormatLogical(new[] { "Data" }));
+            Assert.Throws<ArgumentOutOfRangeException>(() => la.GetBytes1D(5, 1));
+
+            IRecordAccess dso = Records<IDSOModule>();
+            dso.FormatLogical(new[] { "Ch2" });
+            Assert.Equal(new byte[] { 0, 8 }, dso.GetBytes1D(4, 1));
+            dso.FormatRaw();
+            Assert.Equal(new byte[,] { { 0, 3, 0, 6 }, { 0x12, 0x34, 0, 7 } }, dso.GetBytes(2, 10));
+        }
     }
 }
 

@@ -82,7 +82,6 @@ internal static unsafe partial class BusScopeService
         int rows = values.GetLength(0), samples = values.GetLength(1);
         CcmDataBuffer* data = Module1.NativeNew<CcmDataBuffer>();
         data->m_nSizeX = rows * samples;
-        data->m_nSizeY = 1;
         data->m_nBytesPerValue = sizeof(int);
         data->m_nSizeInvalues = rows * samples;
         int* block = (int*)Module1.@new((uint)(rows * samples * sizeof(int)));

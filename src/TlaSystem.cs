@@ -239,6 +239,15 @@ unsafe internal partial class TlaSystem : TpiProxyCell, ITlaSystem, IDefault
         return new SearchEngine(name);
     }
 
+    /// <summary>
+    /// A new correlator for a plug-in; the plug-in adds the sources to merge and disposes it when
+    /// done.
+    /// </summary>
+    public ICorrelator CreateCorrelator()
+    {
+        return new Zalrotor.LogicAnalyzer.TLAApplication.TlaCorrelator();
+    }
+
     public ITlaRunControl RunControl
     {
         get { return m_runControl; }

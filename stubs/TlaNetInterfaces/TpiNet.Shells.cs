@@ -353,6 +353,7 @@ namespace Zalrotor.LogicAnalyzer.TpiNet
         Zalrotor.LogicAnalyzer.Common.IDataSource[] DataSources { get; }
         event CollectionChangedHandler DataSourcesChanged;
         Zalrotor.LogicAnalyzer.Common.ISearchEngine CreateSearchEngine(string name);
+        ICorrelator CreateCorrelator();
     }
 
     public interface IWaveformWindow

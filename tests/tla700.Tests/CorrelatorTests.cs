@@ -1,44 +1,41 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading;
 using Xunit;
 using Zalrotor.LogicAnalyzer.Common;
-using Zalrotor.LogicAnalyzer.TLAApplication;
+using Zalrotor.LogicAnalyzer.TpiNet;
 
-// J12: a plug-in correlates the samples of two LA acquisitions through TlaCorrelator.
+// J12: a plug-in takes a correlator from the system it is handed and correlates the samples of
+// two LA acquisitions of the host.
 [Collection("NetRoot")]
 public unsafe class CorrelatorTests : IDisposable
 {
-    readonly List<IDisposable> m_owned = new List<IDisposable>();
-    readonly TlaSystem m_system = new TlaSystem(null);
-    readonly CsmSystemModel* m_hostSystem = Module1.NewSystemModel();
     readonly CsmSystemModel* m_previousSystem;
+    readonly CsmSystemModel* m_hostSystem = Module1.NewSystemModel();
 
     public CorrelatorTests()
     {
-        // The host's current system model, which holds the instruments the modules track.
         m_previousSystem = Module1.AfxGetModuleState()->m_pCurrentSystemModel;
         Module1.AfxGetModuleState()->m_pCurrentSystemModel = m_hostSystem;
+        Module1.dvo();
     }
 
-    LAModule NewLAModule(decimal[] timestamps, decimal timeOffset)
+    static ITlaSystem PlugInSystem => NetRoot.TlaPlugInSupportObject.System;
+
+    /// <summary>The module of an LA instrument the host adds, with its acquired samples' times.</summary>
+    IStandardDataSource AddLAModule(string name, decimal[] timestamps, decimal timeOffset)
     {
-        CcmInstrument* instrument = (CcmInstrument*)Module1.NativeNew<CjmInstrument>();
+        CcmInstrument* instrument = (CcmInstrument*)ModuleJoinTests.NewLAInstrument(name, false);
         Module1.CcmInstrument_SetSampleTimestamps(instrument, (int)DataSetValue.TimeBase, timestamps);
         Module1.CcmInstrument_SetTimeOffset(instrument, timeOffset);
-        CsmInstrument* systemInstrument = Module1.NewCsmInstrument(instrument);
-        Module1.CsmSystemModel_AddInstrument(m_hostSystem, systemInstrument);
-        var module = new LAModule(m_system);
-        module.AfcSystemModule(systemInstrument);
-        m_owned.Add(module);
-        return module;
+        ModuleJoinTests.AddInstrument(m_hostSystem, instrument, SmInstrument.smiLA, "LA-136");
+        return (IStandardDataSource)PlugInSystem.DataSources.Single(s => s.UserName == name);
     }
 
     public void Dispose()
     {
-        foreach (IDisposable d in m_owned)
-            d.Dispose();
-        m_system.Dispose();
+        Module1.dvp();
         Module1.AfxGetModuleState()->m_pCurrentSystemModel = m_previousSystem;
     }
 
@@ -47,11 +44,11 @@ public unsafe class CorrelatorTests : IDisposable
     [Fact]
     public void TwoAcquisitionsAreMergedInTimeOrderWithTheirOffsets()
     {
-        LAModule a = NewLAModule(new[] { 0m, 10m, 20m, 30m }, 0m);
-        LAModule b = NewLAModule(new[] { 5m, 10m, 25m }, 2m);
-        var correlator = new TlaCorrelator();
-        m_owned.Add(correlator);
+        IStandardDataSource a = AddLAModule("A", new[] { 0m, 10m, 20m, 30m }, 0m);
+        IStandardDataSource b = AddLAModule("B", new[] { 5m, 10m, 25m }, 2m);
+        ICorrelator correlator = PlugInSystem.CreateCorrelator();
 
+        Assert.Equal(-1, correlator.AddItem(null, DataSetValue.TimeBase, null));
         Assert.Equal(0, correlator.AddItem(a, DataSetValue.Live, null));
         Assert.Equal(1, correlator.AddItem(b, DataSetValue.TimeBase, null));
         // Any data set but Sample is the module's time base: the same entry again.
@@ -83,10 +80,9 @@ public unsafe class CorrelatorTests : IDisposable
     [Fact]
     public void AHostTimeOffsetChangeResequencesAndDisposalUnhooks()
     {
-        LAModule a = NewLAModule(new[] { 0m, 10m }, 0m);
-        LAModule b = NewLAModule(new[] { 5m }, 0m);
-        var correlator = new TlaCorrelator();
-        m_owned.Add(correlator);
+        IStandardDataSource a = AddLAModule("A", new[] { 0m, 10m }, 0m);
+        IStandardDataSource b = AddLAModule("B", new[] { 5m }, 0m);
+        ICorrelator correlator = PlugInSystem.CreateCorrelator();
         correlator.AddItem(a, DataSetValue.TimeBase, null);
         correlator.AddItem(b, DataSetValue.TimeBase, null);
         Assert.Equal("1:0@5", Text(correlator.AtOrAfterTime(1m)));
@@ -94,16 +90,16 @@ public unsafe class CorrelatorTests : IDisposable
         using (var changed = new ManualResetEventSlim())
         {
             correlator.SequencingChanged += (s, e) => changed.Set();
-            Module1.CcmInstrument_SetTimeOffset(b.GetCommonInstrument(), 20m);
+            Module1.CcmInstrument_SetTimeOffset(((LAModule)b).GetCommonInstrument(), 20m);
             Assert.True(changed.Wait(5000), "SequencingChanged was not raised");
         }
         Assert.Equal("0:1@10", Text(correlator.AtOrAfterTime(1m)));
         Assert.Equal("1:0@25", Text(correlator.EndPoint()));
 
         // A disposed correlator no longer answers, and a later offset change does not reach it.
-        correlator.Dispose();
+        ((IDisposable)correlator).Dispose();
         Assert.Equal(0, correlator.NumberOfPoints());
         Assert.Equal(-1, correlator.BeginPoint().Item);
-        Module1.CcmInstrument_SetTimeOffset(b.GetCommonInstrument(), 0m);
+        Module1.CcmInstrument_SetTimeOffset(((LAModule)b).GetCommonInstrument(), 0m);
     }
 }

@@ -62,8 +62,10 @@ public unsafe class ModuleJoinTests : IDisposable
         return inst;
     }
 
+    CsmInstrument* AddInstrument(CcmInstrument* instrument, SmInstrument kind, string model) => AddInstrument(m_system, instrument, kind, model);
+
     /// <summary>A system instrument of the kind over one module of the model, as the host adds it.</summary>
-    CsmInstrument* AddInstrument(CcmInstrument* instrument, SmInstrument kind, string model)
+    internal static CsmInstrument* AddInstrument(CsmSystemModel* system, CcmInstrument* instrument, SmInstrument kind, string model)
     {
         CsmInstrument* inst = Module1.NewCsmInstrument(instrument);
         Module1.flp((CafcCompositeCell*)inst, Module1.SM_INSTRUMENT_TYPE, (int)kind);
@@ -71,7 +73,7 @@ public unsafe class ModuleJoinTests : IDisposable
         Module1.CafcCompositeCell_SetFieldString((CafcCompositeCell*)module, Module1.SM_MODULE_NOMENCLATURE, model);
         Module1.CafcCell_SetValue(Module1.CafcCompositeCell_GetField((CafcCompositeCell*)module, Module1.SM_MODULE_CHAN_WIDTH), 34);
         Module1.CsmInstrument_AddModule(inst, module);
-        Module1.CsmSystemModel_AddInstrument(m_system, inst);
+        Module1.CsmSystemModel_AddInstrument(system, inst);
         return inst;
     }
 

@@ -48,11 +48,12 @@ unsafe internal partial class TlaSystem : TpiProxyCell, ITlaSystem, IDefault
         if (system != null)
         {
             m_runControl = new ZalrotorLogicAnalyzer.TlaRunControl(system);
-            m_dataWindowArrayBridge = AddBridgeCell((CafcCell*)Module1.CsmSystemModel_DataWindowArray(system));
-            SynchNativeWindows(false);
+            // The modules come first: the windows' elements look up the modules their data is from.
             if (system->m_pMainArray != null)
                 m_instrumentArrayBridge = AddBridgeCell(system->m_pMainArray);
             SynchModules(false);
+            m_dataWindowArrayBridge = AddBridgeCell((CafcCell*)Module1.CsmSystemModel_DataWindowArray(system));
+            SynchNativeWindows(false);
         }
 
         // Plug-in windows and sources are part of the system's collections: their list changes

@@ -64,7 +64,7 @@ internal unsafe partial class Module1
             return s_cellStrings[cell->m_stringSlot];
     }
 
-    internal static void CafcCell_SetString(CafcCell* cell, string value)
+    internal static void CafcCell_SetString(CafcCell* cell, string value, camValueBits aux = 0)
     {
         lock (s_cellStrings)
         {
@@ -78,7 +78,7 @@ internal unsafe partial class Module1
             else
                 s_cellStrings[cell->m_stringSlot] = value;
         }
-        CafcCell_NotifyWatchers(cell, AfcChangeReason.AFC_AFTER_FIELD_EDIT);
+        CafcCell_NotifyWatchers(cell, AfcChangeReason.AFC_AFTER_FIELD_EDIT, aux);
     }
 
     internal static void CafcCell_AddWatcher(CafcCell* cell, CnetmAfcBridgeCell* bridge)
@@ -106,8 +106,8 @@ internal unsafe partial class Module1
         }
     }
 
-    /// <summary>Tells each bridge cell watching the cell, with the reason at bridge+92.</summary>
-    internal static void CafcCell_NotifyWatchers(CafcCell* cell, AfcChangeReason reason)
+    /// <summary>Tells each bridge cell watching the cell, with the reason at bridge+92 and the aux-interface bits of what changed at bridge+104.</summary>
+    internal static void CafcCell_NotifyWatchers(CafcCell* cell, AfcChangeReason reason, camValueBits aux = 0)
     {
         IntPtr[] bridges;
         lock (s_cellWatchers)
@@ -117,7 +117,7 @@ internal unsafe partial class Module1
             bridges = list.ToArray();
         }
         foreach (IntPtr b in bridges)
-            CnetmAfcBridgeCell_Notify((CnetmAfcBridgeCell*)b, reason);
+            CnetmAfcBridgeCell_Notify((CnetmAfcBridgeCell*)b, reason, aux);
     }
     /// <summary>A deleted cell: its watchers are no longer told of it.</summary>
     internal static void CafcCell_DropWatchers(CafcCell* cell)

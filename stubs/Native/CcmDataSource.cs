@@ -70,6 +70,13 @@ internal unsafe partial class Module1
         }
     }
 
+    /// <summary>Applies a filter (null for none); the source's watchers are told with the filter bit.</summary>
+    internal static void CcmDataSource_SetFilter(CcmDataSource* source, CcmFilter* filter)
+    {
+        source->m_pFilter = (int)filter;
+        CafcCell_NotifyWatchers(&source->m_cell, AfcChangeReason.AFC_AFTER_FIELD_EDIT, camValueBits.kFilter);
+    }
+
     /// <summary>The timebase the data source's data comes from.</summary>
     internal static Timebase fgt(CcmDataSource* source)
     {

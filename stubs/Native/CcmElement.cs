@@ -39,14 +39,15 @@ public unsafe struct CcmElement
 
 /// <summary>
 /// A cell: +0 the CafcCell header (watched for element changes, aux bits kElement*), +24 the
-/// element array (CcmElement**), +28 the count.
+/// element array (CcmElement**), +28 the count, +32 the capacity.
 /// </summary>
-[StructLayout(LayoutKind.Explicit, Size = 32)]
+[StructLayout(LayoutKind.Explicit, Size = 36)]
 public unsafe struct CcmElementSet
 {
     [FieldOffset(0)] internal CafcCell m_cell;
     [FieldOffset(24)] internal int m_pElements;
     [FieldOffset(28)] internal int m_nCount;
+    [FieldOffset(32)] internal int m_nCapacity;
 }
 
 internal unsafe partial class Module1
@@ -61,9 +62,22 @@ internal unsafe partial class Module1
         return element;
     }
 
+    internal static CcmElement* NewGroupElement(CcmDataSource* source, CjmChannelGroup* group, string name)
+    {
+        CcmElement* element = NewChannelElement(source, null, name);
+        element->m_pGroup = (int)group;
+        return element;
+    }
+
     internal static string CcmElement_GetName(CcmElement* element)
     {
         return CafcCell_GetString(&element->m_cell);
+    }
+
+    /// <summary>Renames the element; its watchers are told with the name bit.</summary>
+    internal static void CcmElement_SetName(CcmElement* element, string name)
+    {
+        CafcCell_SetString(&element->m_cell, name, camValueBits.kName);
     }
 
     internal static CcmDataSource* CcmElement_GetDataSource(CcmElement* element)
@@ -101,6 +115,21 @@ internal unsafe partial class Module1
         if (index < 0 || index >= set->m_nCount)
             throw new ArgumentOutOfRangeException("index");
         return (CcmElement*)((int*)set->m_pElements)[index];
+    }
+
+    /// <summary>Appends an element to the set; the set's watchers are told with the added bit.</summary>
+    internal static void CcmElementSet_Add(CcmElementSet* set, CcmElement* element)
+    {
+        GrowPointerArray(&set->m_pElements, set->m_nCount, &set->m_nCapacity);
+        ((int*)set->m_pElements)[set->m_nCount++] = (int)element;
+        CafcCell_NotifyWatchers(&set->m_cell, AfcChangeReason.AFC_AFTER_LIST_ADD_ITEM, camValueBits.kElementAdded);
+    }
+
+    /// <summary>Removes an element from the set; the set's watchers are told with the removed bit.</summary>
+    internal static void CcmElementSet_Remove(CcmElementSet* set, CcmElement* element)
+    {
+        if (RemoveFromPointerArray(set->m_pElements, ref set->m_nCount, (int)element))
+            CafcCell_NotifyWatchers(&set->m_cell, AfcChangeReason.AFC_AFTER_LIST_DELETE_ITEM, camValueBits.kElementRemoved);
     }
     /// <summary>CcmElement::GetDataSource.</summary>
     internal static CcmDataSource* fcn(CcmElement* element)

@@ -71,13 +71,14 @@ internal unsafe partial class Module1
         }
     }
 
-    internal static void CnetmAfcBridgeCell_Notify(CnetmAfcBridgeCell* _this, AfcChangeReason reason)
+    internal static void CnetmAfcBridgeCell_Notify(CnetmAfcBridgeCell* _this, AfcChangeReason reason, camValueBits aux)
     {
         if (_this->m_proxy == IntPtr.Zero)
             return;
         if (!(GCHandle.FromIntPtr(_this->m_proxy).Target is TpiProxyCell proxy))
             return;
         _this->m_reasons = (int)reason;
+        _this->m_auxMask = (int)aux;
         try
         {
             proxy.Update(_this);
@@ -85,6 +86,7 @@ internal unsafe partial class Module1
         finally
         {
             _this->m_reasons = 0;
+            _this->m_auxMask = 0;
         }
     }
 

@@ -98,11 +98,11 @@ namespace Zalrotor.LogicAnalyzer
         {
             if (Module1.CcmElement_GetChannel(pElement) != null)
             {
-                return new ChannelElement(pElement);
+                return new ChannelElement(pElement, m_system);
             }
             if (Module1.CcmElement_GetGroup(pElement) != null)
             {
-                return new ChannelGroupElement(pElement);
+                return new ChannelGroupElement(pElement, m_system);
             }
             return null;
         }

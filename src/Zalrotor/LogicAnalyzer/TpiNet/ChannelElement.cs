@@ -23,7 +23,7 @@ namespace Zalrotor.LogicAnalyzer.TpiNet
         /// If the channel lookup throws, the base part is disposed before the exception is
         /// rethrown, so no bridge cells are left behind.
         /// </summary>
-        public unsafe ChannelElement(CcmElement *p_pElement) : base(p_pElement)
+        public unsafe ChannelElement(CcmElement *p_pElement, TlaSystem system) : base(p_pElement, system)
         {
             try
             {

@@ -11,9 +11,9 @@ namespace Zalrotor.LogicAnalyzer.TpiNet
         #region ctor
         /// <summary>
         /// Wraps a native display element: watches it for name changes and its data source for
-        /// filter changes, and finds the LA module the data comes from.
+        /// filter changes, and finds the LA module of the window's system the data comes from.
         /// </summary>
-        protected unsafe LAElement(CcmElement* p_pElement)
+        protected unsafe LAElement(CcmElement* p_pElement, TlaSystem system)
         {
             if (p_pElement == null)
             {
@@ -26,7 +26,7 @@ namespace Zalrotor.LogicAnalyzer.TpiNet
             m_pAfcDataSource = Module1.CcmElement_GetDataSource(p_pElement);
             if (m_pAfcDataSource != null)
             {
-                m_pLAModule = FindLAModule(m_pAfcDataSource->instrument());
+                m_pLAModule = FindLAModule(system, m_pAfcDataSource->instrument());
                 m_pFilterChangeBridge = AddBridgeCell((CafcCell*)m_pAfcDataSource);
                 SyncToFilter();
             }
@@ -37,9 +37,8 @@ namespace Zalrotor.LogicAnalyzer.TpiNet
         /// <summary>
         /// The LA module among the system's data sources whose instrument is the given one.
         /// </summary>
-        protected static unsafe LAModule FindLAModule(CcmInstrument* pInstrument)
+        protected static unsafe LAModule FindLAModule(TlaSystem system, CcmInstrument* pInstrument)
         {
-            TlaSystem system = TlaSystem.GetGCSystem();
             if (system == null || pInstrument == null)
             {
                 return null;
@@ -136,7 +135,7 @@ namespace Zalrotor.LogicAnalyzer.TpiNet
         /// <summary>
         /// Wraps a native group element: finds the group it shows and watches its radix.
         /// </summary>
-        public unsafe ChannelGroupElement(CcmElement* p_pElement) : base(p_pElement)
+        public unsafe ChannelGroupElement(CcmElement* p_pElement, TlaSystem system) : base(p_pElement, system)
         {
             try
             {

@@ -47,14 +47,14 @@ internal unsafe partial class Module1
         CafcCell_NotifyWatchers(&clause->m_cell, AfcChangeReason.AFC_AFTER_FIELD_EDIT);
     }
 
-    /// <summary>A clause holds on a sample when it has events and every one of them holds.</summary>
-    internal static bool CcmSearchClauseEx_Matches(CcmSearchClauseEx* clause, long sampleNumber, decimal timestamp)
+    /// <summary>A clause holds on a sample of the source when it has events and every one of them holds.</summary>
+    internal static bool CcmSearchClauseEx_Matches(CcmSearchClauseEx* clause, CcmDataSource* source, long sampleNumber, decimal timestamp)
     {
         if (clause->m_nEvents == 0)
             return false;
         for (int i = 0; i < clause->m_nEvents; i++)
         {
-            if (!CcmFSEventProperties_Matches(CcmSearchClauseEx_GetEvent(clause, i), sampleNumber, timestamp))
+            if (!CcmFSEventProperties_Matches(CcmSearchClauseEx_GetEvent(clause, i), source, sampleNumber, timestamp))
                 return false;
         }
         return true;

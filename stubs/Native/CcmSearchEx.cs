@@ -114,7 +114,7 @@ internal unsafe partial class Module1
                 bool any = false;
                 for (int c = 0; c < search->m_nClauses; c++)
                 {
-                    bits[c] = CcmSearchClauseEx_Matches(CcmModuleSearchEx_GetClause(search, c), i, t);
+                    bits[c] = CcmSearchClauseEx_Matches(CcmModuleSearchEx_GetClause(search, c), source, i, t);
                     any |= bits[c];
                 }
                 if (any)

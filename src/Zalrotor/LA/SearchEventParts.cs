@@ -25,12 +25,14 @@ namespace Zalrotor.LA
     unsafe internal partial class GroupEvent
     {
         /// <summary>
-        /// Sets what the group must show: the operator, the value(s) in the radix, and whether case
-        /// matters (for ASCII values).
+        /// Sets what the group must show: the group, the operator, the value(s) in the radix, and
+        /// whether case matters (for ASCII values).
         /// </summary>
         internal void SetGroupArgs(IChannelGroup channelGroup, int groupOperator, string value1, string value2, Radix radix, bool matchCase)
         {
             m_pChannelGroup = channelGroup;
+            ChannelGroup group = channelGroup as ChannelGroup;
+            Module1.CcmFSEventProperties_SetGroup(GetAfcEvent(), group != null ? group.AfcChannelGroup() : null);
             Module1.CcmFSEventProperties_SetOperator(GetAfcEvent(), groupOperator);
             Module1.CcmFSEventProperties_SetValues(GetAfcEvent(), value1, value2, radix, matchCase);
         }
@@ -75,6 +77,8 @@ namespace Zalrotor.LA
         internal void SetChannelArgs(IChannelBit channelBit, int channelOperator)
         {
             m_pChannelBit = channelBit;
+            LAChannelBit bit = channelBit as LAChannelBit;
+            Module1.CcmFSEventProperties_SetChannel(GetAfcEvent(), bit != null ? bit.AfcChannelBit() : null);
             Module1.CcmFSEventProperties_SetOperator(GetAfcEvent(), channelOperator);
         }
 

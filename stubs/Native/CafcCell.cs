@@ -106,7 +106,7 @@ internal unsafe partial class Module1
         }
     }
 
-    /// <summary>Tells each bridge cell watching the cell, with the reason at bridge+92 and the aux-interface bits of what changed at bridge+104.</summary>
+    /// <summary>Tells each bridge cell watching the cell, with the reason at bridge+92 and the aux bits at bridge+104.</summary>
     internal static void CafcCell_NotifyWatchers(CafcCell* cell, AfcChangeReason reason, camValueBits aux = 0)
     {
         IntPtr[] bridges;

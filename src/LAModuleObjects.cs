@@ -390,8 +390,8 @@ internal partial class LAAcquisitionData : AcquisitionData
 /// <summary>
 /// Reads LA records from the levels the instrument acquired for each channel. A record holds one
 /// field per entry of the format (the raw format's one field is every channel of the instrument);
-/// a field of n channels takes (n + 7) / 8 bytes, high byte first, its first channel the most
-/// significant bit.
+/// a field of n channels takes (n + 7) / 8 bytes, high byte first, its first channel bit 0 as in
+/// the group's bit numbers.
 /// </summary>
 internal class LARecordAccess : RecordAccess
 {
@@ -604,7 +604,7 @@ internal class LARecordAccess : RecordAccess
             {
                 if (m_levels[provider][n] != 0)
                 {
-                    int bit = width - 1 - k;
+                    int bit = k;
                     record[end - 1 - bit / 8] |= (byte)(1 << (bit % 8));
                 }
             }

@@ -182,7 +182,7 @@ public unsafe class AcquisitionDataServerTests
                 Assert.Equal(expected, Request(port, dso, 2, 10));
                 Assert.Equal(new byte[] { 0, 1, 0xFF, 0xFF }, Request(port, dso, 0, 1).Skip(12));
                 // LA records 3 and 4: one byte of both channels each, A0 the high bit.
-                Assert.Equal(BitConverter.GetBytes(2L).Concat(BitConverter.GetBytes(1)).Concat(new byte[] { 3, 1 }), Request(port, la, 3, 10));
+                Assert.Equal(BitConverter.GetBytes(2L).Concat(BitConverter.GetBytes(1)).Concat(new byte[] { 3, 2 }), Request(port, la, 3, 10));
                 // A start past the end gets -1.
                 Assert.Equal(BitConverter.GetBytes(-1L), Request(port, dso, 5, 1));
                 Assert.Equal(BitConverter.GetBytes(-1L), Request(port, la, 6, 1));
@@ -196,14 +196,14 @@ public unsafe class AcquisitionDataServerTests
         using (var host = new InProcessHost())
         {
             AddInstruments(host.System);
-            // Raw: one field of every channel, A0 the high bit; a count past the end is clamped.
+            // Raw: one field of every channel, A0 the low bit; a count past the end is clamped.
             IRecordAccess la = Records<ILAModule>();
             la.FormatRaw();
             Assert.Equal(5, la.NumberOfRecords(DataSetValue.Acquired));
-            Assert.Equal(new byte[,] { { 0 }, { 3 }, { 3 }, { 1 } }, la.GetBytes(1, 10));
+            Assert.Equal(new byte[,] { { 0 }, { 3 }, { 3 }, { 2 } }, la.GetBytes(1, 10));
             // Logical: a field per named group; objects: a channel bit is a field of its own.
             la.FormatLogical(new[] { "addr", "Addr" });
-            Assert.Equal(new[] { "03,03", "01,01" }, la.GetStrings(3, 2));
+            Assert.Equal(new[] { "03,03", "02,02" }, la.GetStrings(3, 2));
             var a1 = ((IStandardDataSource)NetRoot.TlaPlugInSupportObject.System.DataSources[SourceIndex<ILAModule>()]).GetChannelGroupingObject().Bits[1];
             la.FormatObjects(new object[] { a1 });
             Assert.Equal(new byte[] { 0, 0, 1, 1, 1 }, la.GetBytes1D(0, 5));

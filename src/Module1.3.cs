@@ -874,17 +874,17 @@ internal partial class Module1
     {
         if (pMenu != null && table != null)
         {
-            int count = GetMenuItemCount(*(HMENU__**)((byte*)pMenu + 4));
+            int count = GetMenuItemCount((HMENU__*)*(int*)((byte*)pMenu + 4));
             for (int itemIndex = 0; itemIndex < count; ++itemIndex)
             {
                 // GetMenuItemID returns 0xFFFFFFFF (uint.MaxValue) for an item that opens a
                 // submenu, and 0 for a separator. Neither of these is a table key, so separators
                 // are skipped.
-                uint nID = GetMenuItemID(*(HMENU__**)((byte*)pMenu + 4), itemIndex);
+                uint nID = GetMenuItemID((HMENU__*)*(int*)((byte*)pMenu + 4), itemIndex);
                 if (nID == uint.MaxValue)
                 {
                     // submenu, go down
-                    efk(fsu(GetSubMenu(*(HMENU__**)((byte*)pMenu + 4), itemIndex)), table);
+                    efk(fsu(GetSubMenu((HMENU__*)*(int*)((byte*)pMenu + 4), itemIndex)), table);
                 }
                 else if (nID > 0u && table.ContainsKey((object)nID))
                 {
@@ -907,13 +907,13 @@ internal partial class Module1
             efk(pMenu, table);
 
             // remove old items
-            int olditemIndex = GetMenuItemCount(*(HMENU__**)((byte*)pMenu + 4)) - 1;
+            int olditemIndex = GetMenuItemCount((HMENU__*)*(int*)((byte*)pMenu + 4)) - 1;
             // Deleting by position from the last index down keeps the remaining positions valid.
             // Counting upward would skip every other item, because each deletion shifts later
             // items left.
             for (; olditemIndex >= 0; --olditemIndex)
             {
-                DeleteMenu(*(HMENU__**)((byte*)pMenu + 4), (uint)olditemIndex, 0x400u); // MF_BYPOSITION
+                DeleteMenu((HMENU__*)*(int*)((byte*)pMenu + 4), (uint)olditemIndex, 0x400u); // MF_BYPOSITION
             }
             // add back new ids that are needed
             efm(pMenu, item.DropDownItems, table);
@@ -940,11 +940,11 @@ internal partial class Module1
                     int itemIndex = (int)nIndex - 2; // the MDI menu and window menu do not have a match
                     if (itemIndex >= 0 && itemIndex < items.Count)
                     {
-                        CMenu* frameMenu = *(CMenu**)((byte*)frame + 600);
+                        CMenu* frameMenu = (CMenu*)*(int*)((byte*)frame + 600);
                         // The popup must be the frame's own submenu at nIndex, where the frame
                         // menu pointer sits at offset 600. Otherwise a popup from another menu
                         // would be rebuilt from the wrong strip item.
-                        if (pPopupMenu == fsu(GetSubMenu(*(HMENU__**)((byte*)frameMenu + 4), (int)nIndex)))
+                        if (pPopupMenu == fsu(GetSubMenu((HMENU__*)*(int*)((byte*)frameMenu + 4), (int)nIndex)))
                         {
                             Hashtable table = eex(frame);
                             if (table != null)
@@ -1019,7 +1019,7 @@ internal partial class Module1
     /// </summary>
     internal static unsafe HMENU__* egd(CMenu* menu)
     {
-        return (menu == null) ? null : *(HMENU__**)((byte*)menu + 4);
+        return (menu == null) ? null : (HMENU__*)*(int*)((byte*)menu + 4);
     }
 
     /* Plug-in setup and trigger views */

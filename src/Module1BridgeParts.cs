@@ -75,7 +75,7 @@ internal partial class Module1
         {
             return;
         }
-        HMENU__* hMenu = *(HMENU__**)((byte*)pMenu + 4);
+        HMENU__* hMenu = (HMENU__*)*(int*)((byte*)pMenu + 4);
         foreach (ToolStripItem item in items)
         {
             if (!item.Available)

@@ -67,7 +67,7 @@ public unsafe class PlugInFrameTests
             Popup(bar);
             Popup(bar);
             HMENU__* filePopup = Popup(bar);
-            *(CMenu**)((byte*)frame + 600) = Module1.fsu(bar);
+            *(int*)((byte*)frame + 600) = (int)Module1.fsu(bar);
 
             Module1.efo(frame, Module1.fsu(filePopup), 2u);
             Module1.efo(frame, Module1.fsu(filePopup), 2u);

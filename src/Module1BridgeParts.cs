@@ -195,7 +195,7 @@ internal partial class Module1
         }
         for (int i = 0; i < count; i++)
         {
-            CcmElement* element = ((CcmElement**)(*(int*)((nint)aSelectedElements + 4)))[i];
+            CcmElement* element = (CcmElement*)((int*)(*(int*)((nint)aSelectedElements + 4)))[i];
             if (dfo(_this, element) == 0)
             {
                 return 0;

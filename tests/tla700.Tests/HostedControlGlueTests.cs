@@ -59,6 +59,14 @@ public unsafe class HostedControlGlueTests
             Assert.Equal(1, Module1.eno(setup, laElement));
             Assert.Equal(1, Module1.enp(setup, laElement, null, 0, default));
             Assert.Same(period, Assert.Single(measurer.Added));
+            // A selection of three elements with one value each (the host's element and byte arrays).
+            dy* selection = (dy*)Module1.@new(20u);
+            dx* values = (dx*)Module1.@new(20u);
+            for (int i = 0; i < 3; i++)
+                Module1.dfp(selection, laElement);
+            Module1.CArray_SetSize(values, 3, 1);
+            Assert.Equal(1, Module1.enq(setup, selection, values));
+            Assert.Equal(2, measurer.Added.Count);
 
             TpiNetClipboard.Data = new object[] { new Unmarked() };
             Assert.Equal(1, Module1.enw(setup));
@@ -66,7 +74,7 @@ public unsafe class HostedControlGlueTests
             Assert.Equal(0, Module1.enp(setup, laElement, null, 0, default));
             TpiNetClipboard.Data = new object[] { "text" };
             Assert.Equal(0, Module1.enw(setup));
-            Assert.Single(measurer.Added);
+            Assert.Equal(2, measurer.Added.Count);
         }
         finally
         {

@@ -542,6 +542,17 @@ internal partial class Module1
 
     /* Form frame */
 
+    /// <summary>
+    /// Hands the form frame set up for a plug-in whose dgj is true the plug-in's primary form; ebc
+    /// finds it at slot 336.
+    /// </summary>
+    internal static unsafe void ebb(CnetvFormFrame* frame, CnetmPlugIn* plugIn)
+    {
+        PlugInProxy plugInProxy = (PlugInProxy)CellMapper.GetAssociatedObject((CafcCell*)plugIn);
+        Form form = ((Zalrotor.LogicAnalyzer.PlugIn.IPlugIn)plugInProxy.GetPlugInInstance()).PrimaryForm;
+        CellMapper.AddAssociation((CafcCell*)((byte*)frame + 336), form);
+    }
+
     internal static unsafe Form ebc(CnetvFormFrame* frame)
     {
         return CellMapper.GetAssociatedObject((CafcCell*)((byte*)frame + 336)) as Form;
@@ -796,6 +807,15 @@ internal partial class Module1
     }
 
     /// <summary>
+    /// Hands the plug-in frame the plug-in's primary form as ebb does, before efc moves the form's
+    /// menu; eeu finds it at slot 336.
+    /// </summary>
+    internal static unsafe void efb(CnetvPlugInFrame* frame, CnetmPlugIn* plugIn)
+    {
+        ebb((CnetvFormFrame*)frame, plugIn);
+    }
+
+    /// <summary>
     /// Moves the form's menu into slot 424 of the frame. That slot holds either a MainMenu or a
     /// MenuStrip, which is why ebd/eev and eew read the same cell with different casts. A MainMenu
     /// wins over MainMenuStrip when both exist.
@@ -960,6 +980,21 @@ internal partial class Module1
                     }
                 }
             }
+        }
+    }
+
+    /// <summary>
+    /// Runs a chosen command of the plug-in's menus: the item efm recorded under the id performs
+    /// its click. An id that is not in the table does nothing.
+    /// </summary>
+    internal static unsafe void efp(CnetvPlugInFrame* frame, uint nID)
+    {
+        Hashtable table = eex(frame);
+        if (table != null)
+        {
+            ToolStripMenuItem item = table[(object)nID] as ToolStripMenuItem;
+            if (item != null)
+                item.PerformClick();
         }
     }
 

@@ -37,58 +37,6 @@ public unsafe class PlugInFrameTests
         public event EventHandler ValidityChanged { add { } remove { } }
     }
 
-    static HMENU__* Popup(HMENU__* bar)
-    {
-        HMENU__* popup = Module1.CreatePopupMenu();
-        Module1.AppendMenuA(bar, 0x10u, (uint)popup, null);
-        return popup;
-    }
-
-    [Fact]
-    public void PlugInMenuStripIsCopiedIntoTheFramesPopupUnderFreeCommandIds()
-    {
-        CnetvPlugInFrame* frame = (CnetvPlugInFrame*)Module1.eeo();
-        ToolStripMenuItem open = new ToolStripMenuItem("Open"), close = new ToolStripMenuItem("Close") { Enabled = false };
-        ToolStripMenuItem file = new ToolStripMenuItem("File");
-        ToolStripMenuItem recent = new ToolStripMenuItem("Recent");
-        recent.DropDownItems.AddRange(new ToolStripItem[] { new ToolStripMenuItem("a.tla"), new ToolStripMenuItem("hidden") { Available = false } });
-        file.DropDownItems.AddRange(new ToolStripItem[] { open, new ToolStripSeparator(), close, recent });
-        MenuStripEx strip = new MenuStripEx();
-        strip.Items.Add(file);
-        int activations = 0;
-        strip.MenuActivate += (s, e) => activations++;
-        using (Form form = new Form { MainMenuStrip = strip })
-        {
-            // The host hands the frame the plug-in's form, then creates the frame's menu bar:
-            // the MDI and window menus, then one popup per strip item.
-            CellMapper.AddAssociation((CafcCell*)((byte*)frame + 336), form);
-            Module1.efc(frame);
-            HMENU__* bar = Module1.CreatePopupMenu();
-            Popup(bar);
-            Popup(bar);
-            HMENU__* filePopup = Popup(bar);
-            *(int*)((byte*)frame + 600) = (int)Module1.fsu(bar);
-
-            Module1.efo(frame, Module1.fsu(filePopup), 2u);
-            Module1.efo(frame, Module1.fsu(filePopup), 2u);
-            Module1.efo(frame, Module1.fsu(filePopup), 1u);
-
-            var items = Module1.StandInMenuOf(filePopup).Items;
-            Assert.Equal(new[] { "Open", null, "Close", "Recent" }, items.Select(i => i.text));
-            Assert.Equal(new[] { 55001u, 0u, 55002u, uint.MaxValue }, items.Select(i => i.id));
-            Assert.Equal(1u, items[2].flags & 1u);
-            Assert.Equal(new[] { ("a.tla", 55003u) }, Module1.StandInMenuOf((HMENU__*)items[3].subMenu).Items.Select(i => (i.text, i.id)));
-            Hashtable table = Module1.eex(frame);
-            Assert.Equal(3, table.Count);
-            Assert.Same(open, table[55001u]);
-            Assert.Equal(2, activations);
-
-            Module1.efd(frame);
-            Assert.Null(Module1.eeu(frame));
-            Assert.Null(Module1.eex(frame));
-        }
-    }
-
     [Fact]
     public void SystemCloseReachesTheFormOnlyWhenItHasAControlBox()
     {

@@ -96,6 +96,23 @@ public class Acq : SourceBase, IAcquisitionPlugIn, IValidity
     public void Invalidate() { valid = false; if (ValidityChanged != null) ValidityChanged(this, EventArgs.Empty); }
 }";
 
+    const string MenusSource = @"
+public class Menus : IPlugIn
+{
+    readonly Form form = new Form();
+    public Menus()
+    {
+        ToolStripMenuItem recent = new ToolStripMenuItem(""Recent"");
+        recent.DropDownItems.AddRange(new ToolStripItem[] { new ToolStripMenuItem(""a.tla""), new ToolStripMenuItem(""hidden"") { Available = false } });
+        ToolStripMenuItem file = new ToolStripMenuItem(""File"");
+        file.DropDownItems.AddRange(new ToolStripItem[] { new ToolStripMenuItem(""Open""), new ToolStripSeparator(), new ToolStripMenuItem(""Close"") { Enabled = false }, recent });
+        form.MainMenuStrip = new MenuStripEx();
+        form.MainMenuStrip.Items.Add(file);
+    }
+    public Form PrimaryForm { get { return form; } }
+    public bool Initialize(ITlaPlugInSupport support, bool userInit) { return true; }
+}";
+
     readonly string folder = Path.Combine(Path.GetTempPath(), "tla700-plugins-" + Guid.NewGuid().ToString("N"));
     readonly CsmSystemModel* previousSystem;
     readonly CsmSystemModel* system = Module1.NewSystemModel();
@@ -128,7 +145,8 @@ public class Acq : SourceBase, IAcquisitionPlugIn, IValidity
     string Build(string source, params string[] resources)
     {
         string name = "P" + Guid.NewGuid().ToString("N");
-        var options = new CompilerParameters(new[] { "System.dll", "System.Windows.Forms.dll", typeof(IPlugIn).Assembly.Location },
+        var options = new CompilerParameters(new[] { "System.dll", "System.Drawing.dll", "System.Windows.Forms.dll", typeof(IPlugIn).Assembly.Location,
+            typeof(MenuStripEx).Assembly.Location },
             Path.Combine(folder, name + ".dll"));
         options.EmbeddedResources.AddRange(resources);
         CompilerResults built = new CSharpCodeProvider().CompileAssemblyFromSource(options, Usings + source);
@@ -381,5 +399,64 @@ public class Acq : SourceBase, IAcquisitionPlugIn, IValidity
         before.Report(RunStateValue.PreTriggerState);
         Application.DoEvents();
         Assert.Equal(2, Passes());
+    }
+
+    static HMENU__* Popup(HMENU__* bar)
+    {
+        HMENU__* popup = Module1.CreatePopupMenu();
+        Module1.AppendMenuA(bar, 0x10u, (uint)popup, null);
+        return popup;
+    }
+
+    [Fact]
+    public void PlugInsFormOpensInItsFramesWhoseMenuCommandsReachTheirItems()
+    {
+        Build(MenusSource);
+        Module1.dwg(manager);
+        Assert.True(CreateByName("Menus"));
+        CnetmPlugIn* plugIn = (CnetmPlugIn*)managed.GetProxyCell(Instances("Menus")[0]);
+        using (Form form = Instances("Menus")[0].PrimaryForm)
+        {
+            // The host makes the frame's menu bar, then the frame; it hands the bar the MDI and
+            // window menus, then one popup per strip item, and keeps the bar at frame+600.
+            HMENU__* bar = Module1.CreatePopupMenu();
+            CMenu* barMenu = Module1.fsu(bar);
+            CnetvPlugInFrame* frame = Module1.CnetvPlugInFrame_Open(plugIn);
+            Assert.Same(form, Module1.eeu(frame));
+            Assert.Same(form, Module1.ebn(Module1.CnetvFormFrame_Open(plugIn)));
+            Assert.True(bar == Module1.egd(barMenu));
+            Popup(bar);
+            Popup(bar);
+            HMENU__* filePopup = Popup(bar);
+            *(int*)((byte*)frame + 600) = (int)barMenu;
+            MenuStripEx strip = (MenuStripEx)form.MainMenuStrip;
+            int activations = 0, opened = 0;
+            strip.MenuActivate += (s, e) => activations++;
+
+            Module1.efo(frame, Module1.fsu(filePopup), 2u);
+            Module1.efo(frame, Module1.fsu(filePopup), 2u);
+            Module1.efo(frame, Module1.fsu(filePopup), 1u);
+
+            var items = Module1.StandInMenuOf(filePopup).Items;
+            Assert.Equal(new[] { "Open", null, "Close", "Recent" }, items.Select(i => i.text));
+            Assert.Equal(new[] { 55001u, 0u, 55002u, uint.MaxValue }, items.Select(i => i.id));
+            Assert.Equal(1u, items[2].flags & 1u);
+            Assert.Equal(new[] { ("a.tla", 55003u) }, Module1.StandInMenuOf((HMENU__*)items[3].subMenu).Items.Select(i => (i.text, i.id)));
+            System.Collections.Hashtable table = Module1.eex(frame);
+            Assert.Equal(3, table.Count);
+            ToolStripItem open = ((ToolStripMenuItem)strip.Items[0]).DropDownItems[0];
+            Assert.Same(open, table[55001u]);
+            Assert.Equal(2, activations);
+
+            // A chosen command runs its item's click; an id the table does not hold does nothing.
+            open.Click += (s, e) => opened++;
+            Module1.CnetvPlugInFrame_OnCommand(frame, 55001u, 0);
+            Module1.CnetvPlugInFrame_OnCommand(frame, 55050u, 0);
+            Assert.Equal(1, opened);
+
+            Module1.efd(frame);
+            Assert.Null(Module1.eeu(frame));
+            Assert.Null(Module1.eex(frame));
+        }
     }
 }

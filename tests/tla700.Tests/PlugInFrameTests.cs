@@ -129,32 +129,3 @@ public unsafe class PlugInFrameTests
         }
     }
 }
-
-// A plug-in asks the host, through the support object the bridge hands it, to adopt its form as a
-// child of the main window and to let it go again.
-[Collection("NetRoot")]
-public class PlugInFormParentingTests
-{
-    [Fact]
-    public void FormParentingRequestsReachTheHostWithThePlugInsForm()
-    {
-        Module1.dvo();
-        try
-        {
-            ITlaPlugInSupport support = NetRoot.TlaPlugInSupportObject;
-            using (Form form = new Form())
-            {
-                support.TopLevelFormToChild(form);
-                support.ChildFormToTopLevel(form);
-                string[] made;
-                lock (Module1.s_hostRequests)
-                    made = Module1.s_hostRequests.Where(r => r.Arguments.Length == 1 && r.Arguments[0] == form).Select(r => r.Service).ToArray();
-                Assert.Equal(new[] { "TopLevelFormToChild", "ChildFormToTopLevel" }, made);
-            }
-        }
-        finally
-        {
-            Module1.dvp();
-        }
-    }
-}

@@ -1,9 +1,6 @@
 using System;
-using System.Collections;
-using System.Linq;
 using System.Windows.Forms;
 using Xunit;
-using Zalrotor.LogicAnalyzer.NetSystem;
 using Zalrotor.LogicAnalyzer.PlugIn;
 using Zalrotor.LogicAnalyzer.TpiNet;
 
@@ -35,66 +32,6 @@ public unsafe class PlugInFrameTests
         public event EventHandler UserNameChanged { add { } remove { } }
         public bool IsValid => true;
         public event EventHandler ValidityChanged { add { } remove { } }
-    }
-
-    [Fact]
-    public void SystemCloseReachesTheFormOnlyWhenItHasAControlBox()
-    {
-        CnetvPlugInFrame* frame = (CnetvPlugInFrame*)Module1.eeo();
-        int frameWnd = Module1.CWnd_GetSafeHandle((CWnd*)frame);
-        Form boxless = new Form { ControlBox = false };
-        CellMapper.AddAssociation((CafcCell*)((byte*)frame + 336), boxless);
-
-        Module1.efy(frame, 0xF061u, 0);
-        Assert.False(boxless.IsDisposed);
-        Module1.efy(frame, 0xF020u, 0);
-        Assert.Equal(new[] { 0xF020u }, Module1.StandInWindowOf(frameWnd).Messages.Where(m => m.msg == 0x112u).Select(m => m.wParam));
-
-        Form form = new Form();
-        CellMapper.AddAssociation((CafcCell*)((byte*)frame + 336), form);
-        Module1.efy(frame, 0xF061u, 0);
-        Assert.True(form.IsDisposed);
-        Assert.Single(Module1.StandInWindowOf(frameWnd).Messages, m => m.msg == 0x112u);
-
-        Module1.efr(frame);
-        Assert.Null(Module1.eeu(frame));
-        boxless.Dispose();
-    }
-
-    [Fact]
-    public void FormViewHelperKeepsTheFrameInStepUntilTheViewLetsGo()
-    {
-        CWnd* frame = (CWnd*)Module1.@new(604u);
-        CWnd* mdiClient = (CWnd*)Module1.@new(84u);
-        CnetvFormView* view = (CnetvFormView*)Module1.ebh();
-        Module1.CWnd_SetParentWnd(frame, mdiClient);
-        Module1.CWnd_SetParentWnd((CWnd*)view, frame);
-        int frameWnd = Module1.CWnd_GetSafeHandle(frame);
-        using (TlaForm form = new TlaForm())
-        {
-            CellMapper.AddAssociation((CafcCell*)((byte*)frame + 336), form);
-            Module1.ebu(view);
-            Assert.True(Module1.ebw(view, false));
-
-            form.Text = "Bus view";
-            form.WindowState = FormWindowState.Maximized;
-            form.Activate();
-            Assert.Equal("Bus view", Module1.GetWindowTextA(frameWnd));
-            Assert.Contains(Module1.StandInWindowOf(mdiClient->m_hWnd).Messages, m => m.msg == 0x222u && m.wParam == (uint)frameWnd);
-            Assert.NotEqual(0, Module1.GetWindowLongA((HWND__*)frameWnd, -16) & 0x01000000);
-
-            Module1.ebv(view);
-            form.Text = "Renamed";
-            Assert.Equal("Bus view", Module1.GetWindowTextA(frameWnd));
-            Assert.False(Module1.ebw(view, true));
-
-            // The frame closes: the form goes back to being a top-level window.
-            form.TopLevel = false;
-            Assert.Equal(1, Module1.ebe((CnetvFormFrame*)frame));
-            Assert.True(form.TopLevel);
-            Assert.True(form.ShowInTaskbar);
-            CellMapper.RemoveAssociation((CafcCell*)((byte*)frame + 336));
-        }
     }
 
     [Fact]

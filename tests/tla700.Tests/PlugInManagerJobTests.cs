@@ -96,10 +96,10 @@ public class Acq : SourceBase, IAcquisitionPlugIn, IValidity
     public void Invalidate() { valid = false; if (ValidityChanged != null) ValidityChanged(this, EventArgs.Empty); }
 }";
 
-    const string MenusSource = @"
+    const string FormSource = @"
 public class Menus : IPlugIn
 {
-    readonly Form form = new Form();
+    readonly Form form = new Zalrotor.LogicAnalyzer.NetSystem.TlaForm();
     public Menus()
     {
         ToolStripMenuItem recent = new ToolStripMenuItem(""Recent"");
@@ -408,13 +408,18 @@ public class Menus : IPlugIn
         return popup;
     }
 
+    CnetmPlugIn* PlugInWithForm()
+    {
+        Build(FormSource);
+        Module1.dwg(manager);
+        Assert.True(CreateByName("Menus"));
+        return (CnetmPlugIn*)managed.GetProxyCell(Instances("Menus")[0]);
+    }
+
     [Fact]
     public void PlugInsFormOpensInItsFramesWhoseMenuCommandsReachTheirItems()
     {
-        Build(MenusSource);
-        Module1.dwg(manager);
-        Assert.True(CreateByName("Menus"));
-        CnetmPlugIn* plugIn = (CnetmPlugIn*)managed.GetProxyCell(Instances("Menus")[0]);
+        CnetmPlugIn* plugIn = PlugInWithForm();
         using (Form form = Instances("Menus")[0].PrimaryForm)
         {
             // The host makes the frame's menu bar, then the frame; it hands the bar the MDI and
@@ -423,7 +428,6 @@ public class Menus : IPlugIn
             CMenu* barMenu = Module1.fsu(bar);
             CnetvPlugInFrame* frame = Module1.CnetvPlugInFrame_Open(plugIn);
             Assert.Same(form, Module1.eeu(frame));
-            Assert.Same(form, Module1.ebn(Module1.CnetvFormFrame_Open(plugIn)));
             Assert.True(bar == Module1.egd(barMenu));
             Popup(bar);
             Popup(bar);
@@ -454,9 +458,54 @@ public class Menus : IPlugIn
             Module1.CnetvPlugInFrame_OnCommand(frame, 55050u, 0);
             Assert.Equal(1, opened);
 
-            Module1.efd(frame);
+            // SC_CLOSE reaches the form only while it has a control box; other system commands
+            // take the frame's default handling.
+            int frameWnd = Module1.CWnd_GetSafeHandle((CWnd*)frame);
+            form.ControlBox = false;
+            Module1.efy(frame, 0xF061u, 0);
+            Module1.efy(frame, 0xF020u, 0);
+            Assert.False(form.IsDisposed);
+            form.ControlBox = true;
+            Module1.efy(frame, 0xF061u, 0);
+            Assert.True(form.IsDisposed);
+            Assert.Equal(new[] { 0xF020u }, Module1.StandInWindowOf(frameWnd).Messages.Where(m => m.msg == 0x112u).Select(m => m.wParam));
+
+            Module1.efr(frame);
             Assert.Null(Module1.eeu(frame));
+            Module1.efd(frame);
             Assert.Null(Module1.eex(frame));
+        }
+    }
+
+    [Fact]
+    public void FormViewHelperKeepsTheFrameInStepUntilTheViewLetsGo()
+    {
+        CWnd* mdiClient = (CWnd*)Module1.@new(84u);
+        CnetvFormView* view = Module1.CnetvFormFrame_Open(PlugInWithForm(), mdiClient);
+        CWnd* frame = Module1.CWnd_GetParentWnd((CWnd*)view);
+        int frameWnd = Module1.CWnd_GetSafeHandle(frame);
+        using (var form = (Zalrotor.LogicAnalyzer.NetSystem.TlaForm)Module1.ebn(view))
+        {
+            Module1.ebu(view);
+            Assert.True(Module1.ebw(view, false));
+
+            form.Text = "Bus view";
+            form.WindowState = FormWindowState.Maximized;
+            form.Activate();
+            Assert.Equal("Bus view", Module1.GetWindowTextA(frameWnd));
+            Assert.Contains(Module1.StandInWindowOf(mdiClient->m_hWnd).Messages, m => m.msg == 0x222u && m.wParam == (uint)frameWnd);
+            Assert.NotEqual(0, Module1.GetWindowLongA((HWND__*)frameWnd, -16) & 0x01000000);
+
+            Module1.ebv(view);
+            form.Text = "Renamed";
+            Assert.Equal("Bus view", Module1.GetWindowTextA(frameWnd));
+            Assert.False(Module1.ebw(view, true));
+
+            // The frame closes: the form goes back to being a top-level window.
+            form.TopLevel = false;
+            Assert.Equal(1, Module1.ebe((CnetvFormFrame*)frame));
+            Assert.True(form.TopLevel);
+            Assert.True(form.ShowInTaskbar);
         }
     }
 }

@@ -542,6 +542,17 @@ internal partial class Module1
 
     /* Form frame */
 
+    /// <summary>
+    /// Hands the form frame set up for a plug-in whose dgj is true the plug-in's primary form; ebc
+    /// finds it at slot 336.
+    /// </summary>
+    internal static unsafe void ebb(CnetvFormFrame* frame, CnetmPlugIn* plugIn)
+    {
+        PlugInProxy plugInProxy = (PlugInProxy)CellMapper.GetAssociatedObject((CafcCell*)plugIn);
+        Form form = ((Zalrotor.LogicAnalyzer.PlugIn.IPlugIn)plugInProxy.GetPlugInInstance()).PrimaryForm;
+        CellMapper.AddAssociation((CafcCell*)((byte*)frame + 336), form);
+    }
+
     internal static unsafe Form ebc(CnetvFormFrame* frame)
     {
         return CellMapper.GetAssociatedObject((CafcCell*)((byte*)frame + 336)) as Form;
@@ -796,6 +807,15 @@ internal partial class Module1
     }
 
     /// <summary>
+    /// Hands the plug-in frame the plug-in's primary form as ebb does, before efc moves the form's
+    /// menu; eeu finds it at slot 336.
+    /// </summary>
+    internal static unsafe void efb(CnetvPlugInFrame* frame, CnetmPlugIn* plugIn)
+    {
+        ebb((CnetvFormFrame*)frame, plugIn);
+    }
+
+    /// <summary>
     /// Moves the form's menu into slot 424 of the frame. That slot holds either a MainMenu or a
     /// MenuStrip, which is why ebd/eev and eew read the same cell with different casts. A MainMenu
     /// wins over MainMenuStrip when both exist.
@@ -874,17 +894,17 @@ internal partial class Module1
     {
         if (pMenu != null && table != null)
         {
-            int count = GetMenuItemCount(*(HMENU__**)((byte*)pMenu + 4));
+            int count = GetMenuItemCount((HMENU__*)*(int*)((byte*)pMenu + 4));
             for (int itemIndex = 0; itemIndex < count; ++itemIndex)
             {
                 // GetMenuItemID returns 0xFFFFFFFF (uint.MaxValue) for an item that opens a
                 // submenu, and 0 for a separator. Neither of these is a table key, so separators
                 // are skipped.
-                uint nID = GetMenuItemID(*(HMENU__**)((byte*)pMenu + 4), itemIndex);
+                uint nID = GetMenuItemID((HMENU__*)*(int*)((byte*)pMenu + 4), itemIndex);
                 if (nID == uint.MaxValue)
                 {
                     // submenu, go down
-                    efk(fsu(GetSubMenu(*(HMENU__**)((byte*)pMenu + 4), itemIndex)), table);
+                    efk(fsu(GetSubMenu((HMENU__*)*(int*)((byte*)pMenu + 4), itemIndex)), table);
                 }
                 else if (nID > 0u && table.ContainsKey((object)nID))
                 {
@@ -907,13 +927,13 @@ internal partial class Module1
             efk(pMenu, table);
 
             // remove old items
-            int olditemIndex = GetMenuItemCount(*(HMENU__**)((byte*)pMenu + 4)) - 1;
+            int olditemIndex = GetMenuItemCount((HMENU__*)*(int*)((byte*)pMenu + 4)) - 1;
             // Deleting by position from the last index down keeps the remaining positions valid.
             // Counting upward would skip every other item, because each deletion shifts later
             // items left.
             for (; olditemIndex >= 0; --olditemIndex)
             {
-                DeleteMenu(*(HMENU__**)((byte*)pMenu + 4), (uint)olditemIndex, 0x400u); // MF_BYPOSITION
+                DeleteMenu((HMENU__*)*(int*)((byte*)pMenu + 4), (uint)olditemIndex, 0x400u); // MF_BYPOSITION
             }
             // add back new ids that are needed
             efm(pMenu, item.DropDownItems, table);
@@ -940,11 +960,11 @@ internal partial class Module1
                     int itemIndex = (int)nIndex - 2; // the MDI menu and window menu do not have a match
                     if (itemIndex >= 0 && itemIndex < items.Count)
                     {
-                        CMenu* frameMenu = *(CMenu**)((byte*)frame + 600);
+                        CMenu* frameMenu = (CMenu*)*(int*)((byte*)frame + 600);
                         // The popup must be the frame's own submenu at nIndex, where the frame
                         // menu pointer sits at offset 600. Otherwise a popup from another menu
                         // would be rebuilt from the wrong strip item.
-                        if (pPopupMenu == fsu(GetSubMenu(*(HMENU__**)((byte*)frameMenu + 4), (int)nIndex)))
+                        if (pPopupMenu == fsu(GetSubMenu((HMENU__*)*(int*)((byte*)frameMenu + 4), (int)nIndex)))
                         {
                             Hashtable table = eex(frame);
                             if (table != null)
@@ -960,6 +980,21 @@ internal partial class Module1
                     }
                 }
             }
+        }
+    }
+
+    /// <summary>
+    /// Runs a chosen command of the plug-in's menus: the item efm recorded under the id performs
+    /// its click. An id that is not in the table does nothing.
+    /// </summary>
+    internal static unsafe void efp(CnetvPlugInFrame* frame, uint nID)
+    {
+        Hashtable table = eex(frame);
+        if (table != null)
+        {
+            ToolStripMenuItem item = table[(object)nID] as ToolStripMenuItem;
+            if (item != null)
+                item.PerformClick();
         }
     }
 
@@ -1019,7 +1054,7 @@ internal partial class Module1
     /// </summary>
     internal static unsafe HMENU__* egd(CMenu* menu)
     {
-        return (menu == null) ? null : *(HMENU__**)((byte*)menu + 4);
+        return (menu == null) ? null : (HMENU__*)*(int*)((byte*)menu + 4);
     }
 
     /* Plug-in setup and trigger views */

@@ -75,7 +75,7 @@ internal partial class Module1
         {
             return;
         }
-        HMENU__* hMenu = *(HMENU__**)((byte*)pMenu + 4);
+        HMENU__* hMenu = (HMENU__*)*(int*)((byte*)pMenu + 4);
         foreach (ToolStripItem item in items)
         {
             if (!item.Available)
@@ -195,7 +195,7 @@ internal partial class Module1
         }
         for (int i = 0; i < count; i++)
         {
-            CcmElement* element = ((CcmElement**)(*(int*)((nint)aSelectedElements + 4)))[i];
+            CcmElement* element = (CcmElement*)((int*)(*(int*)((nint)aSelectedElements + 4)))[i];
             if (dfo(_this, element) == 0)
             {
                 return 0;

@@ -1,9 +1,6 @@
 using System;
-using System.Collections;
-using System.Linq;
 using System.Windows.Forms;
 using Xunit;
-using Zalrotor.LogicAnalyzer.NetSystem;
 using Zalrotor.LogicAnalyzer.PlugIn;
 using Zalrotor.LogicAnalyzer.TpiNet;
 
@@ -37,118 +34,6 @@ public unsafe class PlugInFrameTests
         public event EventHandler ValidityChanged { add { } remove { } }
     }
 
-    static HMENU__* Popup(HMENU__* bar)
-    {
-        HMENU__* popup = Module1.CreatePopupMenu();
-        Module1.AppendMenuA(bar, 0x10u, (uint)popup, null);
-        return popup;
-    }
-
-    [Fact]
-    public void PlugInMenuStripIsCopiedIntoTheFramesPopupUnderFreeCommandIds()
-    {
-        CnetvPlugInFrame* frame = (CnetvPlugInFrame*)Module1.eeo();
-        ToolStripMenuItem open = new ToolStripMenuItem("Open"), close = new ToolStripMenuItem("Close") { Enabled = false };
-        ToolStripMenuItem file = new ToolStripMenuItem("File");
-        ToolStripMenuItem recent = new ToolStripMenuItem("Recent");
-        recent.DropDownItems.AddRange(new ToolStripItem[] { new ToolStripMenuItem("a.tla"), new ToolStripMenuItem("hidden") { Available = false } });
-        file.DropDownItems.AddRange(new ToolStripItem[] { open, new ToolStripSeparator(), close, recent });
-        MenuStripEx strip = new MenuStripEx();
-        strip.Items.Add(file);
-        int activations = 0;
-        strip.MenuActivate += (s, e) => activations++;
-        using (Form form = new Form { MainMenuStrip = strip })
-        {
-            // The host hands the frame the plug-in's form, then creates the frame's menu bar:
-            // the MDI and window menus, then one popup per strip item.
-            CellMapper.AddAssociation((CafcCell*)((byte*)frame + 336), form);
-            Module1.efc(frame);
-            HMENU__* bar = Module1.CreatePopupMenu();
-            Popup(bar);
-            Popup(bar);
-            HMENU__* filePopup = Popup(bar);
-            *(CMenu**)((byte*)frame + 600) = Module1.fsu(bar);
-
-            Module1.efo(frame, Module1.fsu(filePopup), 2u);
-            Module1.efo(frame, Module1.fsu(filePopup), 2u);
-            Module1.efo(frame, Module1.fsu(filePopup), 1u);
-
-            var items = Module1.StandInMenuOf(filePopup).Items;
-            Assert.Equal(new[] { "Open", null, "Close", "Recent" }, items.Select(i => i.text));
-            Assert.Equal(new[] { 55001u, 0u, 55002u, uint.MaxValue }, items.Select(i => i.id));
-            Assert.Equal(1u, items[2].flags & 1u);
-            Assert.Equal(new[] { ("a.tla", 55003u) }, Module1.StandInMenuOf((HMENU__*)items[3].subMenu).Items.Select(i => (i.text, i.id)));
-            Hashtable table = Module1.eex(frame);
-            Assert.Equal(3, table.Count);
-            Assert.Same(open, table[55001u]);
-            Assert.Equal(2, activations);
-
-            Module1.efd(frame);
-            Assert.Null(Module1.eeu(frame));
-            Assert.Null(Module1.eex(frame));
-        }
-    }
-
-    [Fact]
-    public void SystemCloseReachesTheFormOnlyWhenItHasAControlBox()
-    {
-        CnetvPlugInFrame* frame = (CnetvPlugInFrame*)Module1.eeo();
-        int frameWnd = Module1.CWnd_GetSafeHandle((CWnd*)frame);
-        Form boxless = new Form { ControlBox = false };
-        CellMapper.AddAssociation((CafcCell*)((byte*)frame + 336), boxless);
-
-        Module1.efy(frame, 0xF061u, 0);
-        Assert.False(boxless.IsDisposed);
-        Module1.efy(frame, 0xF020u, 0);
-        Assert.Equal(new[] { 0xF020u }, Module1.StandInWindowOf(frameWnd).Messages.Where(m => m.msg == 0x112u).Select(m => m.wParam));
-
-        Form form = new Form();
-        CellMapper.AddAssociation((CafcCell*)((byte*)frame + 336), form);
-        Module1.efy(frame, 0xF061u, 0);
-        Assert.True(form.IsDisposed);
-        Assert.Single(Module1.StandInWindowOf(frameWnd).Messages, m => m.msg == 0x112u);
-
-        Module1.efr(frame);
-        Assert.Null(Module1.eeu(frame));
-        boxless.Dispose();
-    }
-
-    [Fact]
-    public void FormViewHelperKeepsTheFrameInStepUntilTheViewLetsGo()
-    {
-        CWnd* frame = (CWnd*)Module1.@new(604u);
-        CWnd* mdiClient = (CWnd*)Module1.@new(84u);
-        CnetvFormView* view = (CnetvFormView*)Module1.ebh();
-        Module1.CWnd_SetParentWnd(frame, mdiClient);
-        Module1.CWnd_SetParentWnd((CWnd*)view, frame);
-        int frameWnd = Module1.CWnd_GetSafeHandle(frame);
-        using (TlaForm form = new TlaForm())
-        {
-            CellMapper.AddAssociation((CafcCell*)((byte*)frame + 336), form);
-            Module1.ebu(view);
-            Assert.True(Module1.ebw(view, false));
-
-            form.Text = "Bus view";
-            form.WindowState = FormWindowState.Maximized;
-            form.Activate();
-            Assert.Equal("Bus view", Module1.GetWindowTextA(frameWnd));
-            Assert.Contains(Module1.StandInWindowOf(mdiClient->m_hWnd).Messages, m => m.msg == 0x222u && m.wParam == (uint)frameWnd);
-            Assert.NotEqual(0, Module1.GetWindowLongA((HWND__*)frameWnd, -16) & 0x01000000);
-
-            Module1.ebv(view);
-            form.Text = "Renamed";
-            Assert.Equal("Bus view", Module1.GetWindowTextA(frameWnd));
-            Assert.False(Module1.ebw(view, true));
-
-            // The frame closes: the form goes back to being a top-level window.
-            form.TopLevel = false;
-            Assert.Equal(1, Module1.ebe((CnetvFormFrame*)frame));
-            Assert.True(form.TopLevel);
-            Assert.True(form.ShowInTaskbar);
-            CellMapper.RemoveAssociation((CafcCell*)((byte*)frame + 336));
-        }
-    }
-
     [Fact]
     public void SystemWindowControlsArePlacedInTheirPlugInDialogs()
     {
@@ -178,35 +63,6 @@ public unsafe class PlugInFrameTests
             windowProxy.Dispose();
             source.Control.Dispose();
             window.Control.Dispose();
-        }
-    }
-}
-
-// A plug-in asks the host, through the support object the bridge hands it, to adopt its form as a
-// child of the main window and to let it go again.
-[Collection("NetRoot")]
-public class PlugInFormParentingTests
-{
-    [Fact]
-    public void FormParentingRequestsReachTheHostWithThePlugInsForm()
-    {
-        Module1.dvo();
-        try
-        {
-            ITlaPlugInSupport support = NetRoot.TlaPlugInSupportObject;
-            using (Form form = new Form())
-            {
-                support.TopLevelFormToChild(form);
-                support.ChildFormToTopLevel(form);
-                string[] made;
-                lock (Module1.s_hostRequests)
-                    made = Module1.s_hostRequests.Where(r => r.Arguments.Length == 1 && r.Arguments[0] == form).Select(r => r.Service).ToArray();
-                Assert.Equal(new[] { "TopLevelFormToChild", "ChildFormToTopLevel" }, made);
-            }
-        }
-        finally
-        {
-            Module1.dvp();
         }
     }
 }

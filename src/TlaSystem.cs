@@ -200,22 +200,22 @@ unsafe internal partial class TlaSystem : TpiProxyCell, ITlaSystem, IDefault
 
     /// <summary>
     /// Loads a symbol file (or returns the one already loaded) and keeps it for the life of the
-    /// system. Returns null when the host has no symbol table for the file.
+    /// system: a pattern file when the host's table is a pattern table (bit_table_type 2), a
+    /// range file otherwise. Returns null when the host has no symbol table for the file.
     /// </summary>
     public ISymbolFile LoadSymbolFile(string fileName, bool preventUnload)
     {
         ISymbolFile found = FindSymbolFile(fileName);
         if (found != null)
             return found;
-        SymbolFile file;
-        try
-        {
-            file = new SymbolFile(fileName, preventUnload);
-        }
-        catch (System.IO.FileNotFoundException)
-        {
+        CcmSymbolTable* table = Module1.CcmSymbolTable_Load(fileName);
+        if (table == null)
             return null;
-        }
+        SymbolFile file;
+        if (table->bit_table_type == 2)
+            file = new PatternSymbolFile(fileName, preventUnload);
+        else
+            file = new RangeSymbolFile(fileName, preventUnload);
         m_symbolFiles.Add(file);
         return file;
     }

@@ -52,7 +52,7 @@ internal unsafe partial class Module1
     internal static void CsmSystemModel_Default(CsmSystemModel* system)
     {
         if (system->m_pRunControl != null)
-            CafcCell_SetValue((CafcCell*)system->m_pRunControl, 0);
+            flp((CafcCompositeCell*)system->m_pRunControl, SM_RUN_STATE, 0);
         CafcCell_NotifyWatchers(&system->m_cell, AfcChangeReason.AFC_AFTER_FIELD_EDIT);
     }
 

@@ -137,6 +137,10 @@ public unsafe class InstrumentModelTests : IDisposable
         Assert.Same(file, system.FindSymbolFile(@"C:\SYMBOLS\model.tsf"));
         Assert.False(Module1.CcmSymbolTable_CanUnload(table));
         Assert.Null(system.LoadSymbolFile(@"C:\Symbols\absent.tsf", true));
+        // The table's type decides the kind: 2 a pattern file, any other a range file.
+        Module1.CcmSymbolTable_Add(@"C:\Symbols\pattern.tsf", 2, 0);
+        Assert.IsAssignableFrom<IRangeSymbolFile>(file);
+        Assert.IsAssignableFrom<IPatternSymbolFile>(system.LoadSymbolFile(@"C:\Symbols\pattern.tsf", false));
 
         Module1.dvp();
         Assert.True(Module1.CcmSymbolTable_CanUnload(table));
@@ -184,6 +188,10 @@ public unsafe class InstrumentModelTests : IDisposable
         Assert.True(started.Wait(10000));
         Assert.Equal(0, started.CurrentCount);
         Assert.Equal(0, completed.CurrentCount);
+
+        // A system Default stops the run.
+        TlaSystem.GetGCSystem().Default();
+        Assert.False(run.IsRunning);
     }
 
     [Fact]

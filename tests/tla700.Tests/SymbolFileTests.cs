@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using Xunit;
 using Zalrotor.LogicAnalyzer.TpiNet;
 
@@ -32,12 +31,6 @@ public unsafe class SymbolFileTests
         {
             Assert.Equal(GroupRadix.Binary, file.SymbolRadix);
         }
-    }
-
-    [Fact]
-    public void FileWithoutTableIsRefused()
-    {
-        Assert.Throws<FileNotFoundException>(() => new PatternSymbolFile(@"C:\Symbols\missing.tsf", true));
     }
 
     [Fact]

@@ -64,7 +64,7 @@ internal sealed unsafe class CcmInstrumentModuleData
     internal readonly List<string> GroupNames = new List<string>();
     internal readonly List<string> ChannelNames = new List<string>();
     internal CcmTimebaseInstrumentArray* TimebaseArray;
-    internal Zalrotor.LogicAnalyzer.Common.RunStateValue RunState;
+    internal CafcCell* RunStateCell;
     internal long SampleDepth;
     internal int TriggerPercent;
     internal long TriggerPrefill;
@@ -181,6 +181,7 @@ internal unsafe partial class Module1
             {
                 data = new CcmInstrumentModuleData();
                 data.UserNameCell = NewCell(0);
+                data.RunStateCell = NewCell(0);
                 s_instrumentModuleData[(IntPtr)instrument] = data;
             }
             return data;
@@ -219,9 +220,15 @@ internal unsafe partial class Module1
         return CcmInstrument_GetModuleData(instrument).ChannelNames[index];
     }
 
+    /// <summary>The cell holding the instrument's run state (a RunStateValue); its watchers hear of a start or stop.</summary>
+    internal static CafcCell* CcmInstrument_GetRunStateCell(CcmInstrument* instrument)
+    {
+        return CcmInstrument_GetModuleData(instrument).RunStateCell;
+    }
+
     internal static Zalrotor.LogicAnalyzer.Common.RunStateValue CcmInstrument_RunState(CcmInstrument* instrument, Zalrotor.LogicAnalyzer.Common.DataSetValue dataSet)
     {
-        return CcmInstrument_GetModuleData(instrument).RunState;
+        return (Zalrotor.LogicAnalyzer.Common.RunStateValue)CafcCell_GetValue(CcmInstrument_GetModuleData(instrument).RunStateCell);
     }
 
     internal static long CcmInstrument_SampleDepth(CcmInstrument* instrument, Zalrotor.LogicAnalyzer.Common.DataSetValue dataSet)

@@ -114,6 +114,16 @@ public unsafe class ModuleJoinTests : IDisposable
         Assert.True(renamed.Wait(10000));
         Assert.Equal("Bus 2", ((IDataSource)module).UserName);
 
+        // A run start and stop of the instrument reach the plug-in.
+        var states = new List<RunStateValue>();
+        var ran = new SemaphoreSlim(0);
+        ((IModuleRunStatus)module).RunStateChanged += (s, e) => { lock (states) states.Add(e.NewState); ran.Release(); };
+        Module1.CafcCell_SetValue(Module1.CcmInstrument_GetRunStateCell((CcmInstrument*)la), (long)RunStateValue.PreTriggerState);
+        Assert.True(ran.Wait(10000));
+        Module1.CafcCell_SetValue(Module1.CcmInstrument_GetRunStateCell((CcmInstrument*)la), (long)RunStateValue.Stopped);
+        Assert.True(ran.Wait(10000));
+        Assert.Equal(new[] { RunStateValue.PreTriggerState, RunStateValue.Stopped }, states.ToArray());
+
         Module1.CsmSystemModel_RemoveInstrument(m_system, laInst);
         Assert.True(changed.Wait(10000));
         Assert.False(changes.Last().IsElementAdded);

@@ -39,6 +39,11 @@ namespace Zalrotor.LogicAnalyzer
         /// </summary>
         protected unsafe CnetmAfcBridgeCell* m_pLoadedBridge;
 
+        /// <summary>
+        /// Watches the instrument's run state, so a run start or stop raises RunStateChanged.
+        /// </summary>
+        protected unsafe CnetmAfcBridgeCell* m_pRunStateBridge;
+
         #endregion Members
 
         #region ctor/dtor
@@ -141,6 +146,15 @@ namespace Zalrotor.LogicAnalyzer
             CsmInstrument* systemInstrument = m_pSystemInstrument;
             m_pCommonInstrument = systemInstrument != null ? systemInstrument->GetInstrument() : null;
             ResetUserNameBridge();
+            if (m_pRunStateBridge != null)
+            {
+                RemoveBridgeCell(m_pRunStateBridge);
+                m_pRunStateBridge = null;
+            }
+            if (m_pCommonInstrument != null)
+            {
+                m_pRunStateBridge = AddBridgeCell(Module1.CcmInstrument_GetRunStateCell(m_pCommonInstrument));
+            }
         }
 
         public unsafe CsmInstrument* GetSystemInstrument()
@@ -184,6 +198,11 @@ namespace Zalrotor.LogicAnalyzer
             else if (bridgeCell == m_pUserNameBridge)
             {
                 OnUserNameChanged();
+            }
+            else if (bridgeCell == m_pRunStateBridge)
+            {
+                RunStateValue state = (RunStateValue)Module1.CafcCell_GetValue(Module1.CcmInstrument_GetRunStateCell(m_pCommonInstrument));
+                NetRoot.RaiseEvent(RunStateChanged, this, new RunStateEventArgs(state));
             }
             base.Update(bridgeCell);
         }
@@ -259,7 +278,7 @@ namespace Zalrotor.LogicAnalyzer
         }
 
         /// <summary>
-        /// Nothing in the bridge tells a module of run-state changes, so it is never raised.
+        /// Raised when the run state of the module's instrument changes.
         /// </summary>
         public virtual event RunStateChangedHandler RunStateChanged;
         #endregion IModule

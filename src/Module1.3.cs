@@ -526,9 +526,71 @@ internal partial class Module1
     internal static unsafe CcmWindowParams* dzl(CnetmPlugInSaveInfo* saveInfo) { return (CcmWindowParams*)*(int*)((byte*)saveInfo + 124); }
     internal static unsafe void dzp(CnetmPlugInInstrumentArray* instruments) { ffo((CafcByteCell*)instruments); }
     internal static unsafe CRuntimeClass* dzq() { return frt(); }
-    internal static unsafe void dzw(CnetmSavePlugInData* saveData, CafcArchive* archive) { }
+    /// <summary>
+    /// The data of the plug-ins a system file saves, after their states: storing, for each save
+    /// info of the cell (+4) marked with data (dzj), the size the plug-in gives and the bytes it
+    /// writes into the archive stream it is handed. Loading, dxl hands each plug-in its block.
+    /// </summary>
+    internal static unsafe void dzw(CnetmSavePlugInData* saveData, CafcArchive* archive)
+    {
+        if (!CafcArchive_IsStoring(archive))
+        {
+            return;
+        }
+        CafcArrayCell* saveInfos = (CafcArrayCell*)*(int*)((byte*)saveData + 4);
+        for (int n = 0; n < fcg(saveInfos); n++)
+        {
+            CnetmPlugInSaveInfo* saveInfo = (CnetmPlugInSaveInfo*)fcf(saveInfos, n);
+            if (dzj(saveInfo) == 0)
+            {
+                continue;
+            }
+            Zalrotor.LogicAnalyzer.PlugIn.ISaveData data = SavedPlugIn(saveInfo) as Zalrotor.LogicAnalyzer.PlugIn.ISaveData;
+            CafcArchive_WriteLength(archive, data != null ? data.GetDataSize() : 0);
+            if (data != null)
+            {
+                data.SavedDataStream = new AfcArchiveStream(archive);
+                data.SavedDataStream = null;
+            }
+        }
+    }
     internal static unsafe CRuntimeClass* dzx() { return frt(); }
-    internal static unsafe void ead(CnetmSavePlugInState* saveState, CafcArchive* archive) { }
+
+    /// <summary>
+    /// The states of the plug-ins a system file saves, a block for each save info of the cell
+    /// (+4): storing, an ISerializable plug-in's state serialized through a PlugInSerializer (an
+    /// empty block for any other); loading, the plug-in manager re-creates each saved plug-in with
+    /// its state.
+    /// </summary>
+    internal static unsafe void ead(CnetmSavePlugInState* saveState, CafcArchive* archive)
+    {
+        CafcArrayCell* saveInfos = (CafcArrayCell*)*(int*)((byte*)saveState + 4);
+        System.Runtime.Serialization.Formatters.Binary.BinaryFormatter formatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+        for (int n = 0; n < fcg(saveInfos); n++)
+        {
+            CnetmPlugInSaveInfo* saveInfo = (CnetmPlugInSaveInfo*)fcf(saveInfos, n);
+            if (CafcArchive_IsStoring(archive))
+            {
+                System.Runtime.Serialization.ISerializable plugIn = SavedPlugIn(saveInfo) as System.Runtime.Serialization.ISerializable;
+                System.IO.MemoryStream state = new System.IO.MemoryStream();
+                if (plugIn != null)
+                {
+                    formatter.Serialize(state, new PlugInSerializer(plugIn));
+                }
+                WriteSavedBlock(archive, state.ToArray());
+            }
+            else
+            {
+                byte[] state = ReadSavedBlock(archive);
+                PlugInSerializer serializer = null;
+                if (state.Length > 0)
+                {
+                    serializer = (PlugInSerializer)formatter.Deserialize(new System.IO.MemoryStream(state));
+                }
+                NetRoot.PlugInManagerObject.CreateSavedPlugIn(saveInfo, serializer);
+            }
+        }
+    }
 
     internal static unsafe void eae(CnetmSavePlugInState* saveState, CafcArchive* archive)
     {
@@ -536,7 +598,52 @@ internal partial class Module1
     }
     internal static unsafe CRuntimeClass* eag() { return frt(); }
     internal static unsafe void eam(CcmTestDataCell* testData) { ffs((CafcCompositeCell*)testData); }
-    internal static unsafe void ean(CnetmSavePlugIn* savePlugIn, CafcArchive* archive) { }
+    /// <summary>
+    /// The types of the plug-ins a system file saves, a block for each save info of the cell (+4):
+    /// storing, the assembly-qualified name of the plug-in's type; loading, the save info takes
+    /// back its type name.
+    /// </summary>
+    internal static unsafe void ean(CnetmSavePlugIn* savePlugIn, CafcArchive* archive)
+    {
+        CafcArrayCell* saveInfos = (CafcArrayCell*)*(int*)((byte*)savePlugIn + 4);
+        for (int n = 0; n < fcg(saveInfos); n++)
+        {
+            CnetmPlugInSaveInfo* saveInfo = (CnetmPlugInSaveInfo*)fcf(saveInfos, n);
+            if (CafcArchive_IsStoring(archive))
+            {
+                WriteSavedBlock(archive, Encoding.UTF8.GetBytes(SavedPlugIn(saveInfo).GetType().AssemblyQualifiedName));
+            }
+            else
+            {
+                CnetmPlugInSaveInfo_SetTypeName(saveInfo, Encoding.UTF8.GetString(ReadSavedBlock(archive)));
+            }
+        }
+    }
+
+    /// <summary>The plug-in of a save info's cell (+120), or null when it has no cell.</summary>
+    static unsafe Zalrotor.LogicAnalyzer.PlugIn.IPlugIn SavedPlugIn(CnetmPlugInSaveInfo* saveInfo)
+    {
+        CnetmPlugInProxyCell* cell = (CnetmPlugInProxyCell*)*(int*)((byte*)saveInfo + 120);
+        return cell != null ? NetRoot.PlugInManagerObject.GetPlugIn(cell) : null;
+    }
+
+    /// <summary>Stores a block of bytes after its length.</summary>
+    static unsafe void WriteSavedBlock(CafcArchive* archive, byte[] bytes)
+    {
+        CafcArchive_WriteLength(archive, bytes.Length);
+        new AfcArchiveStream(archive).Write(bytes, 0, bytes.Length);
+    }
+
+    static unsafe byte[] ReadSavedBlock(CafcArchive* archive)
+    {
+        long length = CafcArchive_ReadLength(archive);
+        byte[] bytes = new byte[length];
+        using (AfcArchiveStream stream = new AfcArchiveStream(archive, length))
+        {
+            stream.Read(bytes, 0, bytes.Length);
+        }
+        return bytes;
+    }
     internal static unsafe CRuntimeClass* eas() { return fsb(); }
     internal static unsafe CRuntimeClass* eaz() { return eeq(); }
 

@@ -90,6 +90,30 @@ internal partial class PlugInManager
 	/// </summary>
 	public IPlugIn CreatePlugIn(Type type, [MarshalAs(UnmanagedType.U1)] bool initFromUI)
 	{
+		return CreatePlugIn(type, initFromUI, null);
+	}
+
+	/// <summary>
+	/// Re-creates a plug-in saved in the system file: the type its save info names, made with its
+	/// saved state when it has one. The save info takes the new plug-in's cell. Returns null when
+	/// no serializable type of that name is found or the plug-in is not created.
+	/// </summary>
+	unsafe public IPlugIn CreateSavedPlugIn(CnetmPlugInSaveInfo* info, PlugInSerializer state)
+	{
+		IPlugIn plugIn = CreatePlugIn(TypeFromSavedInfo(info), false, state);
+		if (plugIn != null)
+		{
+			*(int*)((byte*)info + 120) = (int)GetProxyCell(plugIn);
+		}
+		return plugIn;
+	}
+
+	/// <summary>
+	/// A saved state goes to the type's deserialization constructor (SerializationInfo,
+	/// StreamingContext); without one the default constructor is used.
+	/// </summary>
+	private IPlugIn CreatePlugIn(Type type, bool initFromUI, PlugInSerializer state)
+	{
 		if ((type == null) || (m_plugInRecords == null) || !MayAddInstance(type))
 		{
 			return null;
@@ -98,7 +122,15 @@ internal partial class PlugInManager
 		IPlugIn plugIn;
 		try
 		{
-			plugIn = Activator.CreateInstance(type) as IPlugIn;
+			if (state != null)
+			{
+				plugIn = Activator.CreateInstance(type, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null,
+					new object[] { state.InfoObject, state.Context }, null) as IPlugIn;
+			}
+			else
+			{
+				plugIn = Activator.CreateInstance(type) as IPlugIn;
+			}
 		}
 		catch (Exception ex)
 		{
@@ -255,7 +287,8 @@ internal partial class PlugInManager
 	/// <summary>
 	/// While a system file is loaded, each re-created plug-in that saved data gets a stream over
 	/// its data in the archive. The save infos of the native manager name the plug-ins in the
-	/// order they were saved; the data of each follows in the archive, preceded by its length.
+	/// order they were saved; the data of each one saved with data (dzj) follows in the archive,
+	/// preceded by its length. The data of a plug-in that did not come back is passed over.
 	/// </summary>
 	unsafe public void ReconnectSavedDataStreams(CafcArchive* archive)
 	{
@@ -271,17 +304,18 @@ internal partial class PlugInManager
 		for (int n = 0; n < Module1.fcg(saveInfos); n++)
 		{
 			CnetmPlugInSaveInfo* saveInfo = (CnetmPlugInSaveInfo*)Module1.fcf(saveInfos, n);
-			if (saveInfo == null)
-			{
-				continue;
-			}
-			CnetmPlugInProxyCell* cell = (CnetmPlugInProxyCell*)*(int*)((byte*)saveInfo + 120);
-			ISaveData saveData = GetPlugIn(cell) as ISaveData;
-			if (saveData == null)
+			if (saveInfo == null || Module1.dzj(saveInfo) == 0)
 			{
 				continue;
 			}
 			long length = Module1.CafcArchive_ReadLength(archive);
+			CnetmPlugInProxyCell* cell = (CnetmPlugInProxyCell*)*(int*)((byte*)saveInfo + 120);
+			ISaveData saveData = (cell != null ? GetPlugIn(cell) : null) as ISaveData;
+			if (saveData == null)
+			{
+				Module1.CafcArchive_Seek(archive, Module1.CafcArchive_GetPosition(archive) + length);
+				continue;
+			}
 			SavedDataStreamInfo info = new SavedDataStreamInfo();
 			info.stream = new AfcArchiveStream(archive, length);
 			info.afcPlugInName = Module1.CnetmPlugInSaveInfo_GetName(saveInfo);

@@ -3,11 +3,10 @@ using System;
 using System.IO;
 using System.Runtime.InteropServices;
 
-/// <summary>+24 the mode (bit 0 set when loading), +28 the archive whose file is read or written.</summary>
+/// <summary>+28 the archive whose file is read or written.</summary>
 [StructLayout(LayoutKind.Explicit, Size = 32)]
 public unsafe struct CArchive
 {
-    [FieldOffset(24)] internal int m_nMode;
     [FieldOffset(28)] internal int m_pFile;
 }
 

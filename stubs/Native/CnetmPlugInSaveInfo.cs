@@ -41,4 +41,9 @@ internal unsafe partial class Module1
     {
         return info->m_lpszTypeName != 0 ? new string((sbyte*)info->m_lpszTypeName) : null;
     }
+
+    internal static void CnetmPlugInSaveInfo_SetTypeName(CnetmPlugInSaveInfo* info, string typeName)
+    {
+        info->m_lpszTypeName = (int)NativeString(typeName);
+    }
 }

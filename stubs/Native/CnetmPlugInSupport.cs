@@ -31,10 +31,6 @@ internal unsafe partial class Module1
     /// </summary>
     internal static readonly Dictionary<string, Queue<object>> s_hostAnswers = new Dictionary<string, Queue<object>>();
 
-    /// <summary>The saved plug-in entries of each system file: file path → (saved ID, type name, data).</summary>
-    internal static readonly Dictionary<string, List<KeyValuePair<string, KeyValuePair<string, PlugInSavedInfo>>>> s_savedPlugIns =
-        new Dictionary<string, List<KeyValuePair<string, KeyValuePair<string, PlugInSavedInfo>>>>(StringComparer.OrdinalIgnoreCase);
-
     /// <summary>The tabs the host shows, by tab ID, and whether each one is pinned.</summary>
     internal static readonly Dictionary<TabbedWindowID, Control> s_hostTabs = new Dictionary<TabbedWindowID, Control>();
     internal static readonly Dictionary<TabbedWindowID, bool> s_hostTabPinned = new Dictionary<TabbedWindowID, bool>();
@@ -92,48 +88,21 @@ internal unsafe partial class Module1
     internal static string[] CnetmPlugInSupport_GetSavedPlugInIDs(string filePath, Type plugInType)
     {
         RecordHostRequest("GetSavedPlugInIDs", filePath, plugInType);
-        List<string> ids = new List<string>();
-        List<KeyValuePair<string, KeyValuePair<string, PlugInSavedInfo>>> entries;
-        if (filePath != null && plugInType != null && s_savedPlugIns.TryGetValue(filePath, out entries))
-        {
-            foreach (KeyValuePair<string, KeyValuePair<string, PlugInSavedInfo>> entry in entries)
-            {
-                if (entry.Value.Key == plugInType.FullName)
-                    ids.Add(entry.Key);
-            }
-        }
-        return ids.ToArray();
+        return CnetmPlugInManager_SavedIDs(filePath, plugInType).ToArray();
     }
 
+    /// <summary>The saved entry of that ID in a system file, or null.</summary>
     internal static PlugInSavedInfo CnetmPlugInSupport_GetSavedDataByID(string filePath, string savedPlugInID)
     {
         RecordHostRequest("GetSavedData", filePath, savedPlugInID);
-        List<KeyValuePair<string, KeyValuePair<string, PlugInSavedInfo>>> entries;
-        if (filePath != null && s_savedPlugIns.TryGetValue(filePath, out entries))
-        {
-            foreach (KeyValuePair<string, KeyValuePair<string, PlugInSavedInfo>> entry in entries)
-            {
-                if (entry.Key == savedPlugInID)
-                    return entry.Value.Value;
-            }
-        }
-        return null;
+        return CnetmPlugInManager_SavedIDs(filePath, null).Contains(savedPlugInID) ? new PlugInSavedInfo() : null;
     }
 
-    /// <summary>The first saved entry of the given type in a system file.</summary>
+    /// <summary>The first saved entry of the given type in a system file, or null.</summary>
     internal static PlugInSavedInfo CnetmPlugInSupport_GetSavedDataByType(string filePath, Type plugInType)
     {
         RecordHostRequest("GetSavedData", filePath, plugInType);
-        List<KeyValuePair<string, KeyValuePair<string, PlugInSavedInfo>>> entries;
-        if (filePath != null && plugInType != null && s_savedPlugIns.TryGetValue(filePath, out entries))
-        {
-            foreach (KeyValuePair<string, KeyValuePair<string, PlugInSavedInfo>> entry in entries)
-            {
-                if (entry.Value.Key == plugInType.FullName)
-                    return entry.Value.Value;
-            }
-        }
-        return null;
+        return CnetmPlugInManager_SavedIDs(filePath, plugInType).Count > 0 ? new PlugInSavedInfo() : null;
     }
 
     internal static void CnetmPlugInSupport_AddIndependentTab(Control tabContent, string label, TabbedWindowID tabbedID)

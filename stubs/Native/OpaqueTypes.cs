@@ -276,18 +276,6 @@ public unsafe struct CnetmPublishedIxyList
 {
 }
 
-public unsafe struct CnetmSavePlugIn
-{
-}
-
-public unsafe struct CnetmSavePlugInData
-{
-}
-
-public unsafe struct CnetmSavePlugInState
-{
-}
-
 public unsafe struct CnetmSaveRestoreCell
 {
 }

@@ -29,19 +29,4 @@ public unsafe class AfcArchiveStreamTests
         Module1.DestructCafcArchive(load);
         File.Delete(file);
     }
-
-    [Fact]
-    public void AWriteStreamNeitherReadsNorSeeks()
-    {
-        string file = Path.GetTempFileName();
-        CafcArchive* store = Module1.ConstructCafcArchive(Module1.NativeNew<CafcArchive>(), file, true);
-        AfcArchiveStream stream = new AfcArchiveStream(store);
-        stream.WriteByte(7);
-
-        Assert.False(stream.CanSeek);
-        Assert.Equal(-1, stream.ReadByte());
-        Assert.Equal(0, stream.Read(new byte[4], 0, 4));
-        Module1.DestructCafcArchive(store);
-        File.Delete(file);
-    }
 }

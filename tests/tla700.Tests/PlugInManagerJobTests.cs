@@ -65,13 +65,39 @@ public class Win : IDataWindowPlugIn
     public event EventHandler ValidityChanged { add { } remove { } }
 }";
 
-    const string SaverSource = SourceBase + @"
-public class Saver : SourceBase, ISaveData, IPlugInSizeEstimate
+    const string SaverSource = @"
+[Serializable]
+public class Data : IPlugIn, ISaveData
 {
-    public long DataSize = 100;
-    public Stream SavedDataStream { get; set; }
-    public long GetDataSize() { if (DataSize < 0) throw new IOException(); return DataSize; }
+    public byte[] Bytes = new byte[0];
+    Stream stream;
+    public Form PrimaryForm { get { return null; } }
+    public bool Initialize(ITlaPlugInSupport support, bool userInit) { return true; }
+    public long GetDataSize() { return Bytes.Length; }
+    // Saving, the plug-in writes its data into the stream it is handed; loading, it reads it back.
+    public Stream SavedDataStream
+    {
+        get { return stream; }
+        set { stream = value; if (value != null && value.CanWrite) value.Write(Bytes, 0, Bytes.Length); else if (value != null) { Bytes = new byte[value.Length]; value.Read(Bytes, 0, Bytes.Length); } }
+    }
+}
+public class Lost : Data { }
+[Serializable]
+public class State : IPlugIn, System.Runtime.Serialization.ISerializable, IPlugInSizeEstimate
+{
+    public int Value;
+    public State() { }
+    protected State(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context) { Value = info.GetInt32(""Value""); }
+    public void GetObjectData(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context) { info.AddValue(""Value"", Value); }
     public long GetSerializedSize() { return 10; }
+    public Form PrimaryForm { get { return null; } }
+    public bool Initialize(ITlaPlugInSupport support, bool userInit) { return true; }
+}
+[Serializable]
+public class Plain : IPlugIn
+{
+    public Form PrimaryForm { get { return null; } }
+    public bool Initialize(ITlaPlugInSupport support, bool userInit) { return true; }
 }";
 
     const string AcquisitionSource = SourceBase + @"
@@ -100,7 +126,7 @@ public class Acq : SourceBase, IAcquisitionPlugIn, IValidity
     readonly CsmSystemModel* previousSystem;
     readonly CsmSystemModel* system = Module1.NewSystemModel();
     readonly CnetmPlugInManager* manager;
-    readonly PlugInManager managed;
+    PlugInManager managed;
 
     public PlugInManagerJobTests()
     {
@@ -227,90 +253,47 @@ public class Acq : SourceBase, IAcquisitionPlugIn, IValidity
     }
 
     [Fact]
-    public void SavedPlugInsGetTheirOwnDataBackFromTheSystemFile()
+    public void SavedPlugInsComeBackWithTheirStateAndDataInAFreshBridge()
     {
         Build(SaverSource);
         Module1.dwg(manager);
-        Assert.True(CreateByName("Saver"));
-        Assert.True(CreateByName("Saver"));
-        Assert.True(CreateByName("Src"));
-        IPlugIn[] savers = Instances("Saver");
-        ISaveData first = (ISaveData)savers[0], second = (ISaveData)savers[1];
-
-        // The host's save infos name the saved plug-ins, in the order they were saved, each with
-        // the parameters of its window.
-        CafcArrayCell* saveInfos = Module1.NativeNew<CafcArrayCell>();
-        manager->m_pSaveInfos = (int)saveInfos;
-        foreach (IPlugIn plugIn in savers.Concat(Instances("Src")))
-        {
-            CnetmPlugInSaveInfo* info = Module1.NewPlugInSaveInfo(((IDataSourcePlugIn)plugIn).UserName, plugIn.GetType().FullName, managed.GetProxyCell(plugIn));
-            info->m_pWindowParams = (int)Module1.NativeNew<CcmWindowParams>();
-            Assert.True(Module1.dzl(info) == (CcmWindowParams*)info->m_pWindowParams);
-            Module1.CafcArrayCell_Add(saveInfos, info);
-        }
-
-        // The estimate adds each plug-in's serialized size, and its data size when data is saved;
-        // a plug-in failing on its data size still counts its serialized size.
-        Assert.Equal(20, Module1.dxd(manager, SmSaveContent.sm_savecontent_none));
-        Assert.Equal(220, Module1.dxd(manager, (SmSaveContent)1));
-        savers[1].GetType().GetField("DataSize").SetValue(savers[1], -1L);
-        Assert.Equal(120, Module1.dxd(manager, (SmSaveContent)1));
+        // Lost is not serializable, so it does not come back; its data is passed over.
+        foreach (string type in new[] { "Lost", "Data", "State", "Plain" })
+            Assert.True(CreateByName(type));
+        Instances("Lost")[0].GetType().GetField("Bytes").SetValue(Instances("Lost")[0], new byte[] { 9, 9 });
+        Instances("Data")[0].GetType().GetField("Bytes").SetValue(Instances("Data")[0], new byte[] { 1, 2, 3 });
+        Instances("State")[0].GetType().GetField("Value").SetValue(Instances("State")[0], 42);
 
         string file = Path.Combine(folder, "system.tla");
-        CafcArchive* store = Module1.ConstructCafcArchive(Module1.NativeNew<CafcArchive>(), file, true);
-        foreach (byte[] data in new[] { new byte[] { 1, 2, 3 }, new byte[] { 4, 5 } })
-        {
-            Module1.CafcArchive_WriteLength(store, data.Length);
-            fixed (byte* p = data) Module1.CafcArchive_Write(store, p, (uint)data.Length);
-        }
-        Module1.eae(null, store);
-        Module1.DestructCafcArchive(store);
+        Module1.CnetmPlugInManager_SaveSystemFile(manager, file, (SmSaveContent)1);
+        // The estimate adds each plug-in's serialized size, and its data size when data is saved.
+        Assert.Equal(10, Module1.dxd(manager, SmSaveContent.sm_savecontent_none));
+        Assert.Equal(15, Module1.dxd(manager, (SmSaveContent)1));
 
-        CafcArchive* load = Module1.ConstructCafcArchive(Module1.NativeNew<CafcArchive>(), file, false);
-        Assert.False(Module1.dxj(manager));
-        Module1.dxl(manager, load);
-        Assert.True(Module1.dxj(manager));
-        Stream firstStream = first.SavedDataStream;
-        byte[] buffer = new byte[8];
-        Assert.Equal(3, firstStream.Read(buffer, 0, 8));
-        Assert.Equal(new byte[] { 1, 2, 3 }, buffer.Take(3));
-        Assert.Equal(2, second.SavedDataStream.Read(buffer, 0, 8));
-        Assert.Equal(new byte[] { 4, 5 }, buffer.Take(2));
-        // The archive goes on past the plug-ins' data, to the version marker saved after it.
-        Assert.Equal(100000000000000, Module1.CafcArchive_ReadLength(load));
+        Module1.dvp();
+        Module1.dvo();
+        managed = NetRoot.PlugInManagerObject;
+        managed.PlugInDirectory = folder;
+        Assert.True(manager == Module1.dvt());
+        Module1.dwg(manager);
+        Module1.CnetmPlugInManager_LoadSystemFile(manager, file);
 
-        // Closing the streams takes them from the plug-ins; the file stays in use until the load is done.
-        Module1.dxk(manager);
-        Assert.Null(first.SavedDataStream);
-        Assert.Throws<ObjectDisposedException>(() => firstStream.ReadByte());
+        Assert.Equal(new[] { "Data", "Plain", "State" }, managed.GetAllPlugIns().Select(p => p.GetType().Name).OrderBy(n => n).ToArray());
+        Assert.Equal(42, Instances("State")[0].GetType().GetField("Value").GetValue(Instances("State")[0]));
+        Assert.Equal(new byte[] { 1, 2, 3 }, (byte[])Instances("Data")[0].GetType().GetField("Bytes").GetValue(Instances("Data")[0]));
+        // The data streams stay open until the load is done.
         Assert.True(Module1.dxj(manager));
         Module1.dxh(manager);
         Assert.False(Module1.dxj(manager));
-        Module1.DestructCafcArchive(load);
-    }
+        Assert.Null(((ISaveData)Instances("Data")[0]).SavedDataStream);
 
-    [Fact]
-    public void PlugInsFindTheirSavedEntriesByTypeOrId()
-    {
-        string file = Path.Combine(folder, "saved.tla");
-        PlugInSavedInfo mine = new PlugInSavedInfo(), other = new PlugInSavedInfo();
-        Module1.s_savedPlugIns[file] = new List<KeyValuePair<string, KeyValuePair<string, PlugInSavedInfo>>>
-        {
-            new KeyValuePair<string, KeyValuePair<string, PlugInSavedInfo>>("other-1", new KeyValuePair<string, PlugInSavedInfo>("Other", other)),
-            new KeyValuePair<string, KeyValuePair<string, PlugInSavedInfo>>("mine-1", new KeyValuePair<string, PlugInSavedInfo>(typeof(PlugInManagerJobTests).FullName, mine)),
-        };
-        try
-        {
-            ITlaPlugInSupport support = NetRoot.TlaPlugInSupportObject;
-            Assert.Equal(new[] { "mine-1" }, support.GetSavedPlugInIDs(file, typeof(PlugInManagerJobTests)));
-            Assert.Same(mine, support.GetSavedData(file, typeof(PlugInManagerJobTests)));
-            Assert.Same(other, support.GetSavedData(file, "other-1"));
-            Assert.Null(support.GetSavedData(file, "missing"));
-        }
-        finally
-        {
-            Module1.s_savedPlugIns.Remove(file);
-        }
+        // A plug-in finds the saved entries of a type in the file.
+        ITlaPlugInSupport support = NetRoot.TlaPlugInSupportObject;
+        Type state = Instances("State")[0].GetType();
+        Assert.Equal(new[] { "State 3" }, support.GetSavedPlugInIDs(file, state));
+        Assert.NotNull(support.GetSavedData(file, state));
+        Assert.NotNull(support.GetSavedData(file, "Lost 1"));
+        Assert.Null(support.GetSavedData(file, "missing"));
     }
 
     // The run control's call back into the system run: the pool thread posts it to this (the

@@ -98,4 +98,10 @@ internal unsafe partial class Module1
     {
         CafcArchive_File(archive).Flush();
     }
+
+    /// <summary>CArchive::IsStoring.</summary>
+    internal static bool CafcArchive_IsStoring(CafcArchive* archive)
+    {
+        return archive->m_isStoring != 0;
+    }
 }

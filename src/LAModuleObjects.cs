@@ -83,7 +83,7 @@ internal abstract class LAModuleObject : TpiProxyCell
 /// <summary>
 /// The LA module's trigger program.
 /// </summary>
-internal class LATrigger : LAModuleObject, ILATrigger
+internal class LATrigger : LAModuleObject, ILATrigger, IDataSourceTrigger
 {
     protected unsafe CjmTrigger* m_pAfcTrigger;
     private ArrayList m_states = new ArrayList();
@@ -113,6 +113,29 @@ internal class LATrigger : LAModuleObject, ILATrigger
     public ILATriggerStorage Storage
     {
         get { ThrowIfGarbage(); return m_storage; }
+    }
+
+    /// <summary>The trigger position the instrument keeps: the percentage of the memory filled after the trigger.</summary>
+    public unsafe int Position
+    {
+        get
+        {
+            ThrowIfGarbage();
+            return (int)Module1.CafcCell_GetValue(Module1.LAInstrument_TriggerPositionCell(m_pLAModule.GetLAInstrument()));
+        }
+        set
+        {
+            ThrowIfGarbage();
+            try
+            {
+                Module1.GblBeginTransaction(0, 0);
+                Module1.CafcCell_SetValue(Module1.LAInstrument_TriggerPositionCell(m_pLAModule.GetLAInstrument()), value);
+            }
+            finally
+            {
+                Module1.GblEndTransaction();
+            }
+        }
     }
 
     /// <summary>The native trigger added or removed states: the wrappers follow.</summary>

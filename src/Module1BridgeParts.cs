@@ -251,12 +251,11 @@ internal partial class Module1
     internal static readonly _GUID GUID_NULL = default(_GUID);
 
     /// <summary>
-    /// The status-message service of the LA configuration mapped to the instrument, or null when
-    /// none is mapped.
+    /// The status-message service of the instrument's LA configuration, or null when it has none.
     /// </summary>
     internal static unsafe IStatusMessages GetStatusMessages(CjmInstrument* pInst)
     {
-        LAConfig config = CellMapper.GetAssociatedObject((CafcCell*)pInst) as LAConfig;
+        LAConfig config = LAConfig.FromInstrument(pInst);
         if (config == null)
         {
             return null;

@@ -13,7 +13,9 @@ using Zalrotor.LogicAnalyzer.TpiNet;
 /// For the module objects: +48 its trigger program, +52 the support-package name cell, +56 the
 /// sample-period cell (picoseconds), +60 its channels and +64 its channel groups (CPtrArrays), +68
 /// the read-only cell (non-zero while the setup cannot be changed), +72 its display filters
-/// (CcmFilters*), and +352 the sampling cell (a JmSampleMode, read by the clock mode).
+/// (CcmFilters*), +344 the trigger position cell (the percentage of the memory filled after the
+/// trigger), +348 its configuration (CnetmLAConfig*, linked to the bridge's LAConfig) and +352
+/// the sampling cell (a JmSampleMode, read by the clock mode).
 /// </summary>
 [StructLayout(LayoutKind.Explicit, Size = 356)]
 public unsafe struct CjmInstrument
@@ -37,6 +39,8 @@ public unsafe struct CjmInstrument
     [FieldOffset(64)] internal int m_pGroups;
     [FieldOffset(68)] internal int m_pReadOnlyCell;
     [FieldOffset(72)] internal int m_pFilters;
+    [FieldOffset(344)] internal int m_pTriggerPositionCell;
+    [FieldOffset(348)] internal int m_pLAConfig;
     [FieldOffset(352)] internal int m_pSampling;
 
     public int pJmAutoDeskew => m_pAutoDeskew;
@@ -117,6 +121,43 @@ internal unsafe partial class Module1
         return (CjmAutoDeskew*)pAutoDeskewRef;
     }
 
+    /// <summary>
+    /// A new LA instrument as the host builds one: its storage, the given clock and probe set, its
+    /// cells, deskew object, group card manager and channel grid, the module cells, and last its
+    /// configuration, which the bridge links to an LAConfig.
+    /// </summary>
+    internal static CjmInstrument* NewCjmInstrument(string userName, CjmClock* clock, ProbeSet* probeSet)
+    {
+        CjmInstrument* self = NativeNew<CjmInstrument>();
+        self->m_pStorage = (int)NewCjmStorage(JmStorageAcqMode.JmStorageAcqModeNormal);
+        self->m_pClockPtr = (int)clock;
+        self->m_pProbeSet = (int)probeSet;
+        self->m_pUserNameCell = (int)NewCell(0);
+        CafcCell_SetString((CafcCell*)self->m_pUserNameCell, userName);
+        self->m_pTriggerModelCell = (int)NewCell(0);
+        self->m_pProbeActivityCell = (int)NewCell(0);
+        self->m_pAutoDeskew = (int)NewCjmAutoDeskew(null, null);
+        CjmGroupCardManager* cards = NativeNew<CjmGroupCardManager>();
+        cards->m_pGroupCards = (int)NativeNew<CjmGroupCardCollection>();
+        self->m_pGroupCardManager = (int)cards;
+        CjmChannelGrid* grid = NativeNew<CjmChannelGrid>();
+        grid->m_pRows = (int)NativeNew<CjmGridRowCollection>();
+        self->m_pChannelGrid = (int)grid;
+        CjmInstrument_InitModuleCells(self);
+        CnetmLAConfig* config = NativeNew<CnetmLAConfig>();
+        LAConfig.Create(config, self);
+        self->m_pLAConfig = (int)config;
+        return self;
+    }
+
+    /// <summary>The instrument's deleting destructor: its configuration goes with it.</summary>
+    internal static void CjmInstrumentDelete(CjmInstrument* self)
+    {
+        if (self->m_pLAConfig != 0)
+            LAConfig.Destroy((CnetmLAConfig*)self->m_pLAConfig);
+        self->m_pLAConfig = 0;
+    }
+
     #region Module objects (LA module, acquire and clock mode, memory depth, channels)
     /// <summary>Gives the instrument the cells and lists the module objects read.</summary>
     internal static void CjmInstrument_InitModuleCells(CjmInstrument* self)
@@ -128,6 +169,7 @@ internal unsafe partial class Module1
         if (self->m_pReadOnlyCell == 0) self->m_pReadOnlyCell = (int)NewCell(0);
         if (self->m_pSampling == 0) self->m_pSampling = (int)NewCell((long)JmSampleMode.JmSampleAsync);
         if (self->m_pFilters == 0) self->m_pFilters = (int)NewCcmFilters();
+        if (self->m_pTriggerPositionCell == 0) self->m_pTriggerPositionCell = (int)NewCell(0);
     }
 
     /// <summary>The instrument's current setup, where its acquire mode is kept: its storage.</summary>
@@ -234,6 +276,11 @@ internal unsafe partial class Module1
     internal static CafcCell* LAInstrument_SamplePeriodCell(CjmInstrument* self)
     {
         return self != null ? (CafcCell*)self->m_pSamplePeriodCell : null;
+    }
+
+    internal static CafcCell* LAInstrument_TriggerPositionCell(CjmInstrument* self)
+    {
+        return (CafcCell*)self->m_pTriggerPositionCell;
     }
 
     internal static CjmTrigger* LAInstrument_GetTrigger(CjmInstrument* self)

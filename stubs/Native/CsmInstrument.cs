@@ -3,7 +3,8 @@ using System.Runtime.InteropServices;
 
 /// <summary>
 /// A composite cell: the cell header, then (stand-in layout) +24 the instrument it stands for, +28
-/// the next system instrument of the system model, +32 the module setup proxy of a serial module.
+/// the next system instrument of the system model, +32 the module setup (a composite of the
+/// module's setup and memory settings).
 /// </summary>
 [StructLayout(LayoutKind.Explicit, Size = 40)]
 public unsafe struct CsmInstrument
@@ -26,6 +27,7 @@ internal unsafe partial class Module1
     {
         CsmInstrument* self = NativeNew<CsmInstrument>();
         self->m_pInstrument = (int)instrument;
+        self->m_pModuleSetup = (int)NativeNew<CafcCompositeCell>();
         return self;
     }
 
@@ -42,14 +44,36 @@ internal unsafe partial class Module1
     }
 
     /// <summary>
-    /// Copies the trigger program of one instrument onto another: the trigger settings the
-    /// instrument keeps (its composite fields).
+    /// Copies the trigger program of one LA instrument onto another: the destination trigger's
+    /// states give way to copies of the source's, with copies of their clauses, events and actions.
     /// </summary>
     internal static void CsmInstrument_CopyTriggerProgram(CsmInstrument* source, CsmInstrument* destination)
     {
         if (source == null || destination == null || source->m_pInstrument == 0 || destination->m_pInstrument == 0)
             return;
-        CafcCompositeCell_CopyFields((CafcCompositeCell*)source->m_pInstrument, (CafcCompositeCell*)destination->m_pInstrument);
+        CjmTrigger* from = LAInstrument_GetTrigger((CjmInstrument*)source->m_pInstrument);
+        CjmTrigger* to = LAInstrument_GetTrigger((CjmInstrument*)destination->m_pInstrument);
+        if (from == null || to == null)
+            return;
+        int* old = (int*)to->m_pStates;
+        int oldCount = to->m_nStates;
+        to->m_pStates = 0;
+        to->m_nStates = 0;
+        for (int i = 0; i < oldCount; i++)
+            CafcCell_NotifyWatchers(&((CjmTriggerState*)old[i])->m_cell, AfcChangeReason.AFC_AFTER_LIST_DELETE_ITEM);
+        for (int i = 0; i < from->m_nStates; i++)
+        {
+            CjmTriggerState* state = (CjmTriggerState*)((int*)from->m_pStates)[i];
+            CjmTriggerState* copy = NewCjmTriggerState(to, CjmTriggerState_GetLabel(state));
+            CjmTriggerClauseArray* clauses = CjmTriggerState_GetClauseArray(state);
+            for (int c = 0; c < clauses->m_cMaxIndex; c++)
+            {
+                CjmTriggerClause* clause = CjmTriggerClause_Clone(CjmTriggerClauseArray_GetAt(clauses, c));
+                clause->m_pTrigger = to;
+                CjmTriggerClauseArray_InsertAt(CjmTriggerState_GetClauseArray(copy), c, clause);
+            }
+            CjmTrigger_AddState(to, copy);
+        }
     }
 
     /// <summary>Copies the setup and memory settings of one instrument's module setup onto another's.</summary>

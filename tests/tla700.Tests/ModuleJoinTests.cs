@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Windows.Forms;
 using Microsoft.CSharp;
 using Xunit;
 using Zalrotor.LogicAnalyzer;
@@ -146,6 +147,59 @@ public unsafe class ModuleJoinTests : IDisposable
         Assert.Equal(2048, Module1.LAInstrument_GetMemoryDepth(to));
         Assert.Equal(1024, Module1.LAInstrument_GetMemoryDepth(reference));
         Assert.True(Source<IDataSource>("Reference").IsReadOnlySetup);
+    }
+
+    [Fact]
+    public void DuplicatingTheSetupOrTheTriggerCopiesThemToTheCheckedLAModule()
+    {
+        CjmInstrument* from = NewLAInstrument("From", false);
+        CjmInstrument* to = NewLAInstrument("To", false);
+        CjmTrigger* trigger = Module1.NewCjmTrigger();
+        CjmTriggerState* state = Module1.NewCjmTriggerState(trigger, "Main");
+        CjmTriggerClause* clause = Module1.NewCjmTriggerClause(trigger, "If");
+        Module1.jj_InsertAt(clause->m_pEventArray, 0, Module1.NewCjmTriggerResource(Module1.TRIGGER_RESOURCE_EVENT, "A0 = 1"));
+        Module1.jj_InsertAt(clause->m_pActionArray, 0, Module1.NewCjmTriggerResource(Module1.TRIGGER_RESOURCE_ACTION, "Trigger"));
+        Module1.CjmTriggerClauseArray_InsertAt(Module1.CjmTriggerState_GetClauseArray(state), 0, clause);
+        Module1.CjmTrigger_AddState(trigger, state);
+        Module1.LAInstrument_SetTrigger(from, trigger);
+        Module1.LAInstrument_SetTrigger(to, Module1.NewCjmTrigger());
+        CsmInstrument* fromInst = AddInstrument((CcmInstrument*)from, SmInstrument.smiLA, "LA-136");
+        CsmInstrument* toInst = AddInstrument((CcmInstrument*)to, SmInstrument.smiLA, "LA-136");
+        Module1.LAInstrument_SetMemoryDepth(from, 2048);
+        Module1.CafcCell_SetValue(Module1.LAInstrument_TriggerPositionCell(from), 30);
+        Module1.flp((CafcCompositeCell*)Module1.CsmInstrument_GetModuleSetup(fromInst), 1, 7);
+
+        // The user checks the other module in the window and confirms.
+        EventHandler confirm = (s, e) =>
+        {
+            Form window = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal && f.Visible);
+            if (window == null) return;
+            window.Controls.OfType<CheckedListBox>().Single().SetItemChecked(0, true);
+            window.DialogResult = DialogResult.OK;
+        };
+        Application.Idle += confirm;
+        try
+        {
+            Module1.dvy(Module1.NativeString("From"), false);
+            Assert.Equal(2048, Module1.LAInstrument_GetMemoryDepth(to));
+            Assert.Equal(30, ((IDataSourceTrigger)Source<ILAModule>("To").GetTriggerObject()).Position);
+            Assert.Equal(7, Module1.fdp((CafcCompositeCell*)Module1.CsmInstrument_GetModuleSetup(toInst), 1));
+            Assert.Equal(0, Source<ILAModule>("To").GetTriggerObject().NumberOfStates);
+
+            Module1.dvy(Module1.NativeString("From"), true);
+        }
+        finally
+        {
+            Application.Idle -= confirm;
+        }
+        Assert.Equal(1, Source<ILAModule>("To").GetTriggerObject().GetState(0).NumberOfClauses);
+        CjmTrigger* copied = Module1.LAInstrument_GetTrigger(to);
+        CjmTriggerState* copiedState = (CjmTriggerState*)((int*)copied->m_pStates)[0];
+        Assert.Equal("Main", Module1.CjmTriggerState_GetLabel(copiedState));
+        CjmTriggerClause* copy = Module1.CjmTriggerClauseArray_GetAt(Module1.CjmTriggerState_GetClauseArray(copiedState), 0);
+        Assert.True(copy != clause && copy->m_pTrigger == copied);
+        Assert.Equal("A0 = 1", Module1.CjmTriggerResource_GetDefinition((CjmTriggerResource*)copy->m_pEventArray->m_rgpArrayCell[0]));
+        Assert.Equal("Trigger", Module1.CjmTriggerResource_GetDefinition((CjmTriggerResource*)copy->m_pActionArray->m_rgpArrayCell[0]));
     }
 
     // A support package whose module configuration tells what data source it was given.

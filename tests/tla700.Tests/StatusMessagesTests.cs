@@ -2,6 +2,7 @@ using System;
 using Xunit;
 using Zalrotor.LogicAnalyzer.TpiNet;
 
+[Collection("NetRoot")]
 public unsafe class StatusMessagesTests
 {
     [Fact]
@@ -54,22 +55,31 @@ public unsafe class StatusMessagesTests
         Assert.Equal(String.Empty, manager.MessageText(created));
     }
 
+    // The host makes the LA instrument with its configuration; its status-message exports reach
+    // the configuration's messages, and the native callback answers the button and progress bar.
     [Fact]
-    public void NativeCallbackAnswersButtonAndProgressBar()
+    public void HostExportsReachTheInstrumentsMessagesUntilTheInstrumentIsDeleted()
     {
-        CnetmStatusCallback* pCallback = Module1.NativeNew<CnetmStatusCallback>();
-        Module1.CnetmStatusCallback_SetProgress(pCallback, 40);
-        LAStatusMessageManager manager = new LAStatusMessageManager(null);
-        Guid id = manager.CreateMessage(MessageTypeValue.Warning, "working");
-        manager.AddButton(id, "Stop", new LAStatusCallback(pCallback).InvokeButton);
-        manager.AddProgressBar(id, new LAStatusCallback(pCallback).InvokeProgress);
-        manager.ShowMessage(id);
+        using (new InProcessHost())
+        {
+            CjmInstrument* inst = Module1.NewCjmInstrument("LA 1", Module1.NewCjmClock(0, false, null, new string[0]), Module1.NewProbeSet(1500, -2000, 5000, 10));
+            CnetmStatusCallback* pCallback = Module1.NativeNew<CnetmStatusCallback>();
+            Module1.CnetmStatusCallback_SetProgress(pCallback, 40);
+            _GUID id = Module1.CnetmStatusMessages_CreateMessage(inst, CnetmStatusMessages.StatusMessageType.StatusMessageWarning, Module1.NativeString("working"));
+            Module1.CnetmStatusMessages_AddButton(inst, &id, Module1.NativeString("Stop"), pCallback);
+            Module1.CnetmStatusMessages_AddProgressBar(inst, &id, pCallback);
+            Module1.CnetmStatusMessages_ShowMessage(inst, &id);
 
-        StatusMessage shown = manager.TopShownMessage;
-        shown.Actions[0].ActionCallback();
+            Assert.Equal(1, Module1.CnetmStatusMessages_IsMessageShown(inst, &id));
+            StatusMessage shown = ((ILAConfig)LAConfig.FromInstrument(inst)).StatusMessages.TopShownMessage;
+            Assert.Equal("working", shown.Message);
+            shown.Actions[0].ActionCallback();
+            Assert.Equal(1, Module1.CnetmStatusCallback_GetButtonPresses(pCallback));
+            Assert.Equal(40, shown.ProgressBarCallback());
 
-        Assert.Equal(1, Module1.CnetmStatusCallback_GetButtonPresses(pCallback));
-        Assert.True(shown.ShowProgressBar);
-        Assert.Equal(40, shown.ProgressBarCallback());
+            Module1.CjmInstrumentDelete(inst);
+            Assert.Null(LAConfig.FromInstrument(inst));
+            Assert.Equal(0, Module1.CnetmStatusMessages_IsMessageShown(inst, &id));
+        }
     }
 }

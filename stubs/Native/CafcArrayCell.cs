@@ -76,15 +76,29 @@ internal unsafe partial class Module1
         return index;
     }
 
-    /// <summary>Removes the object at the index and tells the watchers an item was deleted.</summary>
+    /// <summary>Puts the object at the index and tells the watchers an item was added.</summary>
+    internal static void CafcArrayCell_InsertAt(CafcArrayCell* self, int index, void* item)
+    {
+        int value = (int)item;
+        CArray_SetAtGrow((byte*)self + 24, self->m_nSize, &value, 4);
+        int* items = (int*)self->m_pData;
+        for (int i = self->m_nSize - 1; i > index; i--)
+            items[i] = items[i - 1];
+        items[index] = value;
+        CafcCell_NotifyWatchers((CafcCell*)self, AfcChangeReason.AFC_AFTER_LIST_ADD_ITEM);
+    }
+
+    /// <summary>Removes the object at the index and tells the watchers an item was deleted; an open transaction keeps the edit.</summary>
     internal static void CafcArrayCell_RemoveAt(CafcArrayCell* self, int index)
     {
         if (index < 0 || index >= self->m_nSize)
             throw new ArgumentOutOfRangeException(nameof(index));
         int* items = (int*)self->m_pData;
+        IntPtr p = (IntPtr)self, item = (IntPtr)items[index];
         for (int i = index; i < self->m_nSize - 1; i++)
             items[i] = items[i + 1];
         self->m_nSize--;
+        GblRecordEdit(() => CafcArrayCell_InsertAt((CafcArrayCell*)p, index, (void*)item), () => CafcArrayCell_RemoveAt((CafcArrayCell*)p, index));
         CafcCell_NotifyWatchers((CafcCell*)self, AfcChangeReason.AFC_AFTER_LIST_DELETE_ITEM);
     }
 

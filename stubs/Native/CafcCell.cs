@@ -49,12 +49,15 @@ internal unsafe partial class Module1
         return cell->m_value;
     }
 
-    /// <summary>Stores the value and notifies the watchers when it changed.</summary>
+    /// <summary>Stores the value and notifies the watchers when it changed; an open transaction keeps the edit.</summary>
     internal static void CafcCell_SetValue(CafcCell* cell, long value)
     {
         if (cell->m_value == value)
             return;
+        IntPtr p = (IntPtr)cell;
+        long before = cell->m_value;
         cell->m_value = value;
+        GblRecordEdit(() => CafcCell_SetValue((CafcCell*)p, before), () => CafcCell_SetValue((CafcCell*)p, value));
         CafcCell_NotifyWatchers(cell, AfcChangeReason.AFC_AFTER_FIELD_EDIT);
     }
 
@@ -64,12 +67,16 @@ internal unsafe partial class Module1
             return s_cellStrings[cell->m_stringSlot];
     }
 
+    /// <summary>Stores the string and notifies the watchers when it changed; an open transaction keeps the edit.</summary>
     internal static void CafcCell_SetString(CafcCell* cell, string value)
     {
+        IntPtr p = (IntPtr)cell;
+        string before;
         lock (s_cellStrings)
         {
             if (cell->m_stringSlot != 0 && s_cellStrings[cell->m_stringSlot] == value)
                 return;
+            before = s_cellStrings[cell->m_stringSlot];
             if (cell->m_stringSlot == 0)
             {
                 s_cellStrings.Add(value);
@@ -78,6 +85,7 @@ internal unsafe partial class Module1
             else
                 s_cellStrings[cell->m_stringSlot] = value;
         }
+        GblRecordEdit(() => CafcCell_SetString((CafcCell*)p, before), () => CafcCell_SetString((CafcCell*)p, value));
         CafcCell_NotifyWatchers(cell, AfcChangeReason.AFC_AFTER_FIELD_EDIT);
     }
 

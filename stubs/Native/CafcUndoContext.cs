@@ -1,4 +1,4 @@
-// Stands in for the native host application: the AFC undo context, a named pair of undo and redo stacks of cell edits.
+// Stands in for the native host application: the AFC undo context, a named pair of undo and redo stacks of edits.
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
@@ -17,13 +17,12 @@ public unsafe struct CafcUndoContext
 
 internal unsafe partial class Module1
 {
-    /// <summary>One undoable edit: the cell and its values before and after.</summary>
+    /// <summary>One undo item: its name, how to take it back and how to make it again.</summary>
     sealed class UndoEdit
     {
         internal string Name;
-        internal IntPtr Cell;
-        internal long Before;
-        internal long After;
+        internal Action Undo;
+        internal Action Redo;
     }
 
     sealed class UndoStacks
@@ -75,13 +74,21 @@ internal unsafe partial class Module1
     /// <summary>Sets the cell under the context: the edit goes on the undo stack and clears the redo stack.</summary>
     internal static void CafcUndoContext_SetValue(CafcUndoContext* context, string name, CafcCell* cell, long value)
     {
+        IntPtr p = (IntPtr)cell;
+        long before = cell->m_value;
+        CafcCell_SetValue(cell, value);
+        CafcUndoContext_AddItem(context, name, () => CafcCell_SetValue((CafcCell*)p, before), () => CafcCell_SetValue((CafcCell*)p, value));
+    }
+
+    /// <summary>Puts an item, whose edits are made, on the undo stack; the redo stack is cleared.</summary>
+    internal static void CafcUndoContext_AddItem(CafcUndoContext* context, string name, Action undo, Action redo)
+    {
         lock (s_undoStacks)
         {
             UndoStacks stacks = s_undoStacks[context->m_slot];
-            stacks.Undo.Add(new UndoEdit { Name = name, Cell = (IntPtr)cell, Before = cell->m_value, After = value });
+            stacks.Undo.Add(new UndoEdit { Name = name, Undo = undo, Redo = redo });
             stacks.Redo.Clear();
         }
-        CafcCell_SetValue(cell, value);
         CafcCell_NotifyWatchers(&context->m_notifier, AfcChangeReason.AFC_AFTER_FIELD_EDIT);
     }
 
@@ -99,13 +106,13 @@ internal unsafe partial class Module1
         }
     }
 
-    /// <summary>Takes back the newest count edits (fewer if the stack is shorter).</summary>
+    /// <summary>Takes back the newest count items (fewer if the stack is shorter).</summary>
     internal static void CafcUndoContext_Undo(CafcUndoContext* context, int count)
     {
         UndoRedoSteps(context, count, false);
     }
 
-    /// <summary>Applies again the newest count undone edits.</summary>
+    /// <summary>Makes again the newest count undone items.</summary>
     internal static void CafcUndoContext_Redo(CafcUndoContext* context, int count)
     {
         UndoRedoSteps(context, count, true);
@@ -126,7 +133,7 @@ internal unsafe partial class Module1
                 from.RemoveAt(from.Count - 1);
                 (redo ? stacks.Undo : stacks.Redo).Add(edit);
             }
-            CafcCell_SetValue((CafcCell*)edit.Cell, redo ? edit.After : edit.Before);
+            (redo ? edit.Redo : edit.Undo)();
             CafcCell_NotifyWatchers(&context->m_notifier, AfcChangeReason.AFC_AFTER_FIELD_EDIT);
         }
     }

@@ -49,8 +49,12 @@ internal unsafe partial class Module1
     {
         if (self->m_setupTime == setupTime && self->m_holdTime == holdTime)
             return;
+        System.IntPtr p = (System.IntPtr)self;
+        long setupBefore = self->m_setupTime, holdBefore = self->m_holdTime;
         self->m_setupTime = setupTime;
         self->m_holdTime = holdTime;
+        GblRecordEdit(() => CjmUISamplePoint_SetSetupHoldTime((CjmUISamplePoint*)p, setupBefore, holdBefore),
+            () => CjmUISamplePoint_SetSetupHoldTime((CjmUISamplePoint*)p, setupTime, holdTime));
         CafcCell_NotifyWatchers(&self->m_setupHold, AfcChangeReason.AFC_AFTER_FIELD_EDIT, 1u);
     }
 }

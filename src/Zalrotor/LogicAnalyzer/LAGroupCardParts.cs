@@ -11,10 +11,10 @@ namespace Zalrotor.LogicAnalyzer
         protected unsafe CjmGroupCard* m_pAFCGroupCard;
 
         /// <summary>
-        /// Mirrors the items of a native group card; each item is coupled with its channel cell in
-        /// the channel grid. The card owns its items, a link cell keeps them in line with the
-        /// native items, and a bridge cell on the card raises the name, definition and polarity
-        /// events.
+        /// Mirrors the items of a native group card, its edits going into the setup's undo context;
+        /// each item is coupled with its channel cell in the channel grid. The card owns its items,
+        /// a link cell keeps them in line with the native items, and a bridge cell on the card
+        /// raises the name, definition and polarity events.
         /// </summary>
         public unsafe LAGroupCard(CjmGroupCard* pGroupCard, LAChannelGrid pChannelGrid, LASetup pLASetup)
         {
@@ -24,6 +24,8 @@ namespace Zalrotor.LogicAnalyzer
             bool initialized = false;
             try
             {
+                UndoRedo pUndoRedo = m_pLASetup.UndoRedoObject as UndoRedo;
+                m_pAFCUndoContext = pUndoRedo.UndoContext;
                 m_groupCardID = AFCAPICLR.ToNETGuid(&pGroupCard->m_id);
                 m_pUnmanagedCollection = (CjmGroupCardItemCollection*)pGroupCard->m_pItems;
                 m_ownsChildren = true;
@@ -92,6 +94,7 @@ namespace Zalrotor.LogicAnalyzer
             {
                 throw new InvalidOperationException("Read only group cannot be modified.");
             }
+            Module1.GblSetUndoContext(m_pAFCUndoContext);
             Module1.GblBeginTransaction(0, 0);
             try
             {
@@ -121,6 +124,7 @@ namespace Zalrotor.LogicAnalyzer
             {
                 throw new InvalidOperationException("Read only group cannot be modified.");
             }
+            Module1.GblSetUndoContext(m_pAFCUndoContext);
             Module1.GblBeginTransaction(0, 0);
             try
             {

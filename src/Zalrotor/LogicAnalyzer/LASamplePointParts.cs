@@ -7,8 +7,8 @@ namespace Zalrotor.LogicAnalyzer
     internal partial class LASamplePoint
     {
         /// <summary>
-        /// Wraps a native sample point; one bridge cell per watched cell raises the matching
-        /// event.
+        /// Wraps a native sample point; its edits go into the setup's undo context, and one bridge
+        /// cell per watched cell raises the matching event.
         /// </summary>
         public unsafe LASamplePoint(CjmUISamplePoint* pSamplePoint, LASetup pLASetup)
         {
@@ -17,6 +17,8 @@ namespace Zalrotor.LogicAnalyzer
             bool initialized = false;
             try
             {
+                UndoRedo pUndoRedo = m_pLASetup.UndoRedoObject as UndoRedo;
+                m_pAFCUndoContext = pUndoRedo.UndoContext;
                 m_pStateBridgeCell = AddBridgeCell(&pSamplePoint->m_state);
                 m_pSetupHoldBridgeCell = AddBridgeCell(&pSamplePoint->m_setupHold);
                 m_pClockEdgeBridgeCell = AddBridgeCell(&pSamplePoint->m_clockEdge);
@@ -62,6 +64,7 @@ namespace Zalrotor.LogicAnalyzer
 
         protected unsafe void OnSetSetupHoldTime(long setupTime, long holdTime)
         {
+            Module1.GblSetUndoContext(m_pAFCUndoContext);
             Module1.GblBeginTransaction(0, 0);
             try
             {

@@ -85,6 +85,7 @@ namespace Zalrotor.LogicAnalyzer.TpiNet
             if (pCell == null)
                 throw new ObjectDisposedException("LAChannelCell");
 
+            Module1.GblSetUndoContext(m_undoRedo.UndoContext);
             Module1.GblBeginTransaction(0, 0);
             try
             {

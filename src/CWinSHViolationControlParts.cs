@@ -98,11 +98,12 @@ internal partial class CWinSHViolationControl
 	}
 
 	/// <summary>
-	/// A check box clicked in the tree is written to the model node's channel.
+	/// A check box changed in the tree, by a click or by Check All/Uncheck All, is written to the
+	/// model node's channel; a check the model itself set matches it already.
 	/// </summary>
 	private void ChannelTree_AfterCheck(object sender, TreeViewEventArgs e)
 	{
-		if (m_pSignalSampler == null || e.Action == TreeViewAction.Unknown)
+		if (m_pSignalSampler == null)
 		{
 			return;
 		}

@@ -35,7 +35,7 @@ public unsafe class LASetupWindowTests
         return inst;
     }
 
-    static CjmGridRow* AddRow(CjmInstrument* inst, params string[] hwNames)
+    internal static CjmGridRow* AddRow(CjmInstrument* inst, params string[] hwNames)
     {
         CjmGridRow* row = Module1.NativeNew<CjmGridRow>();
         *(Guid*)&row->m_TrigGuid = Guid.NewGuid();
@@ -176,7 +176,7 @@ public unsafe class LASetupWindowTests
             LAConfig.Destroy(native);
         }
     }
-    static CjmSignalSamplerTreeNode* NewNode(CjmSignalSamplerTreeNode* parent, int kind, void* obj)
+    internal static CjmSignalSamplerTreeNode* NewNode(CjmSignalSamplerTreeNode* parent, int kind, void* obj)
     {
         CjmSignalSamplerTreeNode* node = Module1.NativeNew<CjmSignalSamplerTreeNode>();
         *(Guid*)node->GetID_ptr() = Guid.NewGuid();

@@ -6,6 +6,7 @@ using Zalrotor.LogicAnalyzer.TpiNet;
 
 // The setup/hold violation dialog: the host links its native control to the dialog, and the
 // managed control it hosts works on the instrument's storage and the dialog.
+[Collection("NetRoot")]
 public unsafe class SHViolationDialogTests
 {
     static ToolStripMenuItem Item(ToolStripItemCollection items, string text)
@@ -90,6 +91,39 @@ public unsafe class SHViolationDialogTests
         finally
         {
             control.Dispose();
+        }
+    }
+
+    [Fact]
+    public void CheckAllAndUncheckAllReachTheInstrumentsSamplerNodes()
+    {
+        using (new InProcessHost())
+        {
+            CjmInstrument* inst = Module1.NewCjmInstrument("LA 3", Module1.NewCjmClock(0, false, null, new[] { "CK0" }), Module1.NewProbeSet(1500, -2000, 5000, 10));
+            CjmGridRow* row = LASetupWindowTests.AddRow(inst, "A0");
+            Module1.CafcCell_NotifyWatchers((CafcCell*)((CjmChannelGrid*)inst->m_pChannelGrid)->m_pRows, AfcChangeReason.AFC_AFTER_FIELD_EDIT);
+            CjmSignalSamplerDefinition* sampler = Module1.NativeNew<CjmSignalSamplerDefinition>();
+            CjmSignalSamplerTreeNode* root = LASetupWindowTests.NewNode(null, 0, null);
+            CjmSignalSamplerTreeNode* channel = LASetupWindowTests.NewNode(root, CjmSignalSamplerTreeNode.KindChannelCell, ((CjmGridCellArray*)row->m_pCells)->m_array.GetAt(0));
+            sampler->m_pRootNode = (int)root;
+            inst->m_pSignalSampler = (int)sampler;
+            CnetvWinSHViolationControl* native = Module1.NativeNew<CnetvWinSHViolationControl>();
+            native->m_pInstrument = (int)inst;
+            Module1.SetControlLink(native, (CDialog*)Module1.@new(200u), new CRect { right = 400, bottom = 300 }, 0);
+            CWinSHViolationControl control = (CWinSHViolationControl)CellMapper.GetAssociatedObject((CafcCell*)native);
+            try
+            {
+                ToolStripItemCollection menu = control.GetChannelTree().ContextMenuStrip.Items;
+                Item(menu, "Chec").PerformClick();
+                Assert.NotEqual(0L, Module1.CafcCell_GetValue((CafcCell*)channel) & CjmSignalSamplerTreeNode.StateChecked);
+                Item(menu, "&Uncheck").PerformClick();
+                Assert.Equal(0L, Module1.CafcCell_GetValue((CafcCell*)channel) & CjmSignalSamplerTreeNode.StateChecked);
+            }
+            finally
+            {
+                control.Dispose();
+                Module1.CjmInstrumentDelete(inst);
+            }
         }
     }
 }

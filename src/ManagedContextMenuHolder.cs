@@ -233,7 +233,8 @@ internal partial class ManagedContextMenuHolder : IDisposable
     {
         if (disposing)
         {
-            // m_contextMenu is the strip built in InitializeTreeContextMenu.
+            // Only m_contextMenu is released here; the strip built in InitializeTreeContextMenu is
+            // kept in m_contextMenuStrip.
             m_contextMenu.Dispose();
         }
     }

@@ -7,8 +7,9 @@ internal partial class ManagedContextMenuHolder
 {
 #region Constructor
     /// <summary>
-    /// Builds the context menu of the violation control's channel tree. Every sort key starts
-    /// unsorted (Descending), so its first click sorts ascending.
+    /// Builds the context menu of the violation control's channel tree, kept in
+    /// m_contextMenuStrip apart from m_contextMenu, the holder's own menu that Dispose releases.
+    /// Every sort key starts unsorted (Descending), so its first click sorts ascending.
     /// </summary>
     public ManagedContextMenuHolder(CWinSHViolationControl pWinSHVControl)
     {
@@ -18,8 +19,8 @@ internal partial class ManagedContextMenuHolder
         m_NameSortOrder = SortOrder.Descending;
         m_SetupTimeSortOrder = SortOrder.Descending;
         m_HoldTimeSortOrder = SortOrder.Descending;
+        m_contextMenu = new ContextMenuStrip();
         InitializeTreeContextMenu();
-        m_contextMenu = m_contextMenuStrip;
     }
 #endregion
 

@@ -123,8 +123,8 @@ internal unsafe partial class Module1
 
     /// <summary>
     /// A new LA instrument as the host builds one: its storage, the given clock and probe set, its
-    /// cells, deskew object, group card manager and channel grid, the module cells, and last its
-    /// configuration, which the bridge links to an LAConfig.
+    /// cells, deskew object, group card manager, channel grid and signal sampler definition (a root
+    /// node), the module cells, and last its configuration, which the bridge links to an LAConfig.
     /// </summary>
     internal static CjmInstrument* NewCjmInstrument(string userName, CjmClock* clock, ProbeSet* probeSet)
     {
@@ -143,6 +143,9 @@ internal unsafe partial class Module1
         CjmChannelGrid* grid = NativeNew<CjmChannelGrid>();
         grid->m_pRows = (int)NativeNew<CjmGridRowCollection>();
         self->m_pChannelGrid = (int)grid;
+        CjmSignalSamplerDefinition* sampler = NativeNew<CjmSignalSamplerDefinition>();
+        sampler->m_pRootNode = (int)NativeNew<CjmSignalSamplerTreeNode>();
+        self->m_pSignalSampler = (int)sampler;
         CjmInstrument_InitModuleCells(self);
         CnetmLAConfig* config = NativeNew<CnetmLAConfig>();
         LAConfig.Create(config, self);

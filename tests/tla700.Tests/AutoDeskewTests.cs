@@ -66,8 +66,7 @@ public unsafe class AutoDeskewTests
     public void SetupDeskewTellsOfTheInstrumentsAnalysisAndUndoNotifiers()
     {
         CjmInstrument* inst = LASetupWindowTests.NewInstrument("LA D", false, "A0");
-        CnetmLAConfig* native = Module1.NativeNew<CnetmLAConfig>();
-        LAConfig config = LAConfig.Create(native, inst);
+        LAConfig config = LAConfig.FromInstrument(inst);
         try
         {
             LAAutoDeskew deskew = (LAAutoDeskew)((LASetup)config.LASetupObject).AutoDeskewObject;
@@ -91,7 +90,7 @@ public unsafe class AutoDeskewTests
         }
         finally
         {
-            LAConfig.Destroy(native);
+            Module1.CjmInstrumentDelete(inst);
         }
     }
 

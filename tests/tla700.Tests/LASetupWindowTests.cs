@@ -11,27 +11,13 @@ using Zalrotor.Gpib.Interop.Tla.Core.ISignalSampler_Interface;
 // window works on its LASetup (clocking, channel grid, undo context).
 public unsafe class LASetupWindowTests
 {
-    // An LA instrument as the host holds it: storage, clock, cells, probe set, deskew object, an
-    // empty group card manager and a channel grid with one row of channel cells.
+    // An LA instrument as the host makes it, with its configuration, and one row of channel cells.
     internal static CjmInstrument* NewInstrument(string name, bool customOffered, params string[] hwNames)
     {
-        CjmInstrument* inst = Module1.NativeNew<CjmInstrument>();
-        inst->m_pStorage = (int)Module1.NewCjmStorage(JmStorageAcqMode.JmStorageAcqModeNormal);
-        inst->m_pClockPtr = (int)Module1.NewCjmClock(0, customOffered, null, new[] { "CK0", "CK1" });
-        CafcCell* user = Module1.NewCell(0);
-        Module1.CafcCell_SetString(user, name);
-        inst->m_pUserNameCell = (int)user;
-        inst->m_pTriggerModelCell = (int)Module1.NewCell(0);
-        inst->m_pProbeActivityCell = (int)Module1.NewCell(0);
-        inst->m_pProbeSet = (int)Module1.NewProbeSet(1500, -2000, 5000, 10);
-        inst->m_pAutoDeskew = (int)Module1.NewCjmAutoDeskew(null, null);
-        CjmGroupCardManager* cards = Module1.NativeNew<CjmGroupCardManager>();
-        cards->m_pGroupCards = (int)Module1.NativeNew<CjmGroupCardCollection>();
-        inst->m_pGroupCardManager = (int)cards;
-        CjmChannelGrid* grid = Module1.NativeNew<CjmChannelGrid>();
-        grid->m_pRows = (int)Module1.NativeNew<CjmGridRowCollection>();
-        inst->m_pChannelGrid = (int)grid;
+        CjmInstrument* inst = Module1.NewCjmInstrument(name, Module1.NewCjmClock(0, customOffered, null, new[] { "CK0", "CK1" }),
+            Module1.NewProbeSet(1500, -2000, 5000, 10));
         AddRow(inst, hwNames);
+        Changed((void*)((CjmChannelGrid*)inst->m_pChannelGrid)->m_pRows);
         return inst;
     }
 
@@ -64,8 +50,8 @@ public unsafe class LASetupWindowTests
     public void HostMadeConfigGivesTheSetupItsUndoContextAndClockingFollowsTheNativeClock()
     {
         CjmInstrument* inst = NewInstrument("LA 1", true, "A0");
-        CnetmLAConfig* native = Module1.NativeNew<CnetmLAConfig>();
-        LAConfig config = LAConfig.Create(native, inst);
+        CnetmLAConfig* native = (CnetmLAConfig*)inst->m_pLAConfig;
+        LAConfig config = LAConfig.FromInstrument(inst);
         try
         {
             LASetup setup = (LASetup)config.LASetupObject;
@@ -99,7 +85,7 @@ public unsafe class LASetupWindowTests
         }
         finally
         {
-            LAConfig.Destroy(native);
+            Module1.CjmInstrumentDelete(inst);
         }
         Assert.True(Module1.GetManagedUndoContext(native) == null);
         Assert.Null(config.LASetupObject);
@@ -109,8 +95,6 @@ public unsafe class LASetupWindowTests
     public void ChannelGridReadsAndRenamesNativeChannelsAndFollowsAddedRows()
     {
         CjmInstrument* inst = NewInstrument("LA 2", false, "A0", "A1");
-        CnetmLAConfig* native = Module1.NativeNew<CnetmLAConfig>();
-        LAConfig.Create(native, inst);
         try
         {
             LASetup setup = (LASetup)LAConfig.FromInstrument(inst).LASetupObject;
@@ -134,15 +118,15 @@ public unsafe class LASetupWindowTests
         }
         finally
         {
-            LAConfig.Destroy(native);
+            Module1.CjmInstrumentDelete(inst);
         }
     }
     [Fact]
     public void SwappedStorageIsFollowedAndCtrlZYStepThroughTheSetupsUndoContext()
     {
         CjmInstrument* inst = NewInstrument("LA 3", false, "A0");
-        CnetmLAConfig* native = Module1.NativeNew<CnetmLAConfig>();
-        LAConfig config = LAConfig.Create(native, inst);
+        CnetmLAConfig* native = (CnetmLAConfig*)inst->m_pLAConfig;
+        LAConfig config = LAConfig.FromInstrument(inst);
         try
         {
             LASetup setup = (LASetup)config.LASetupObject;
@@ -173,7 +157,7 @@ public unsafe class LASetupWindowTests
         }
         finally
         {
-            LAConfig.Destroy(native);
+            Module1.CjmInstrumentDelete(inst);
         }
     }
     internal static CjmSignalSamplerTreeNode* NewNode(CjmSignalSamplerTreeNode* parent, int kind, void* obj)
@@ -191,8 +175,7 @@ public unsafe class LASetupWindowTests
     public void SamplerTreeResolvesChannelNodesToGridCellsAndWritesNodeStates()
     {
         CjmInstrument* inst = NewInstrument("LA 4", false, "A0", "A1");
-        CnetmLAConfig* native = Module1.NativeNew<CnetmLAConfig>();
-        LAConfig config = LAConfig.Create(native, inst);
+        LAConfig config = LAConfig.FromInstrument(inst);
         try
         {
             LASetup setup = (LASetup)config.LASetupObject;
@@ -230,7 +213,7 @@ public unsafe class LASetupWindowTests
         }
         finally
         {
-            LAConfig.Destroy(native);
+            Module1.CjmInstrumentDelete(inst);
         }
     }
 }

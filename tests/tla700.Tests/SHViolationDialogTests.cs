@@ -18,11 +18,6 @@ public unsafe class SHViolationDialogTests
     public void LinkedControlSwitchesTheStorageModeAndClosesTheDialog()
     {
         CjmInstrument* inst = LASetupWindowTests.NewInstrument("LA 1", false, "A0");
-        CjmSignalSamplerDefinition* sampler = Module1.NativeNew<CjmSignalSamplerDefinition>();
-        sampler->m_pRootNode = (int)Module1.NativeNew<CjmSignalSamplerTreeNode>();
-        inst->m_pSignalSampler = (int)sampler;
-        CnetmLAConfig* nativeConfig = Module1.NativeNew<CnetmLAConfig>();
-        LAConfig config = LAConfig.Create(nativeConfig, inst);
         CnetvWinSHViolationControl* native = Module1.NativeNew<CnetvWinSHViolationControl>();
         native->m_pInstrument = (int)inst;
         CDialog* dialog = (CDialog*)Module1.@new(200u);
@@ -49,7 +44,7 @@ public unsafe class SHViolationDialogTests
         finally
         {
             control.Dispose();
-            LAConfig.Destroy(nativeConfig);
+            Module1.CjmInstrumentDelete(inst);
         }
         // Once disposed the control no longer watches the storage.
         Module1.CafcCell_SetValue(mode, (long)JmStorageAcqMode.JmStorageAcqModeViolation);
@@ -91,6 +86,7 @@ public unsafe class SHViolationDialogTests
         finally
         {
             control.Dispose();
+            Module1.CjmInstrumentDelete(inst);
         }
     }
 
@@ -102,11 +98,8 @@ public unsafe class SHViolationDialogTests
             CjmInstrument* inst = Module1.NewCjmInstrument("LA 3", Module1.NewCjmClock(0, false, null, new[] { "CK0" }), Module1.NewProbeSet(1500, -2000, 5000, 10));
             CjmGridRow* row = LASetupWindowTests.AddRow(inst, "A0");
             Module1.CafcCell_NotifyWatchers((CafcCell*)((CjmChannelGrid*)inst->m_pChannelGrid)->m_pRows, AfcChangeReason.AFC_AFTER_FIELD_EDIT);
-            CjmSignalSamplerDefinition* sampler = Module1.NativeNew<CjmSignalSamplerDefinition>();
-            CjmSignalSamplerTreeNode* root = LASetupWindowTests.NewNode(null, 0, null);
+            CjmSignalSamplerTreeNode* root = (CjmSignalSamplerTreeNode*)((CjmSignalSamplerDefinition*)inst->m_pSignalSampler)->m_pRootNode;
             CjmSignalSamplerTreeNode* channel = LASetupWindowTests.NewNode(root, CjmSignalSamplerTreeNode.KindChannelCell, ((CjmGridCellArray*)row->m_pCells)->m_array.GetAt(0));
-            sampler->m_pRootNode = (int)root;
-            inst->m_pSignalSampler = (int)sampler;
             CnetvWinSHViolationControl* native = Module1.NativeNew<CnetvWinSHViolationControl>();
             native->m_pInstrument = (int)inst;
             Module1.SetControlLink(native, (CDialog*)Module1.@new(200u), new CRect { right = 400, bottom = 300 }, 0);

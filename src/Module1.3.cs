@@ -221,13 +221,13 @@ internal partial class Module1
 
         // The save-info array pointer lives at byte offset 120 of the manager. Its count is
         // re-read on every pass, so this loop walks the live array.
-        for (int n = 0; n < fcg(*(CafcArrayCell**)((byte*)manager + 120)); n++)
+        for (int n = 0; n < fcg((CafcArrayCell*)*(int*)((byte*)manager + 120)); n++)
         {
             Zalrotor.LogicAnalyzer.PlugIn.IPlugIn plugIn = null;
             Zalrotor.LogicAnalyzer.PlugIn.ISaveData saveData = null;
             Zalrotor.LogicAnalyzer.PlugIn.IPlugInSizeEstimate sizeEstimate = null;
 
-            CnetmPlugInSaveInfo* saveInfo = (CnetmPlugInSaveInfo*)fcf(*(CafcArrayCell**)((byte*)manager + 120), n);
+            CnetmPlugInSaveInfo* saveInfo = (CnetmPlugInSaveInfo*)fcf((CafcArrayCell*)*(int*)((byte*)manager + 120), n);
             if (saveInfo != null)
             {
                 CnetmPlugInProxyCell* cell = (CnetmPlugInProxyCell*)*(int*)((byte*)saveInfo + 120);

@@ -10,7 +10,7 @@ using Zalrotor.LogicAnalyzer.PlugIn;
 /// +120 the array of plug-in save infos saved in or read from the system file; the stand-in keeps +4 the
 /// run-control cell.
 /// </summary>
-[StructLayout(LayoutKind.Explicit, Size = 128)]
+[StructLayout(LayoutKind.Explicit, Size = 124)]
 public unsafe struct CnetmPlugInManager
 {
     [FieldOffset(4)] internal CnetmPlugInRunControl* m_pRunControl;

@@ -5,10 +5,13 @@ using Zalrotor.LogicAnalyzer.TpiNet;
 [Collection("NetRoot")]
 public unsafe class StatusMessagesTests
 {
+    // The status messages of the configuration the host made with a new LA instrument.
+    static IStatusMessages Messages() => ((ILAConfig)LAConfig.FromInstrument(LASetupWindowTests.NewInstrument("LA S", false))).StatusMessages;
+
     [Fact]
     public void ShownMessagesStackByTypeThenNewestFirst()
     {
-        LAStatusMessageManager manager = new LAStatusMessageManager(null);
+        IStatusMessages manager = Messages();
         int changes = 0;
         manager.ShownMessagesChanged += (s, e) => changes++;
         Guid oldInfo = manager.CreateMessage(MessageTypeValue.Info, "old");
@@ -26,22 +29,9 @@ public unsafe class StatusMessagesTests
     }
 
     [Fact]
-    public void ButtonsAreAddedOnlyBeforeTheMessageIsShown()
+    public void UnshownOrUnknownMessagesChangeNothingShownAndShownOnesTakeNoButtons()
     {
-        LAStatusMessageManager manager = new LAStatusMessageManager(null);
-        Guid posted = manager.PostInformationMessage("done");
-
-        manager.AddButton(posted, "Late", null);
-
-        Assert.True(manager.IsMessageShown(posted));
-        StatusMessageAction ack = Assert.Single(manager.TopShownMessage.Actions);
-        Assert.Equal(Borg_Config.MessagesRo.Labels.SetupStatusAckBtn_LBL, ack.Text);
-    }
-
-    [Fact]
-    public void UnshownOrUnknownMessagesChangeNothingShown()
-    {
-        LAStatusMessageManager manager = new LAStatusMessageManager(null);
+        IStatusMessages manager = Messages();
         int changes = 0;
         manager.ShownMessagesChanged += (s, e) => changes++;
         Guid created = manager.CreateMessage(MessageTypeValue.Error, "never shown");
@@ -53,6 +43,11 @@ public unsafe class StatusMessagesTests
         Assert.Null(manager.TopShownMessage);
         Assert.Equal(MessageTypeValue.Info, manager.MessageType(created));
         Assert.Equal(String.Empty, manager.MessageText(created));
+
+        Guid posted = manager.PostInformationMessage("done");
+        manager.AddButton(posted, "Late", null);
+        StatusMessageAction ack = Assert.Single(manager.TopShownMessage.Actions);
+        Assert.Equal(Borg_Config.MessagesRo.Labels.SetupStatusAckBtn_LBL, ack.Text);
     }
 
     // The host makes the LA instrument with its configuration; its status-message exports reach

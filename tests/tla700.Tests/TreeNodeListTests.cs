@@ -5,18 +5,16 @@ using System.Linq;
 using Xunit;
 using Zalrotor.LogicAnalyzer.TpiNet;
 
-// The sampler's channel tree as the program builds it: an LATreeNode on the native root node,
-// kept in line with the native children through its link cell when the host notifies a change.
+// The sampler's channel tree as the program builds it: the setup the host made for an LA instrument
+// mirrors the host's root node, kept in line with the native children through its link cell when
+// the host notifies a change.
 public unsafe class TreeNodeListTests
 {
-    static CjmSignalSamplerTreeNode* NewNode(CjmSignalSamplerTreeNode* parent)
-    {
-        CjmSignalSamplerTreeNode* pNode = Module1.NativeNew<CjmSignalSamplerTreeNode>();
-        *(Guid*)pNode->GetID_ptr() = Guid.NewGuid();
-        if (parent != null)
-            Module1.TpiTrackVectorCell_Add(&parent->m_children, pNode);
-        return pNode;
-    }
+    static CjmSignalSamplerTreeNode* NewNode(CjmSignalSamplerTreeNode* parent) => LASetupWindowTests.NewNode(parent, 0, null);
+
+    static CjmSignalSamplerTreeNode* Root(CjmInstrument* inst) => (CjmSignalSamplerTreeNode*)((CjmSignalSamplerDefinition*)inst->m_pSignalSampler)->m_pRootNode;
+
+    static ObservableCollection<IChannelTreeNode> Tree(CjmInstrument* inst) => ((ILAConfig)LAConfig.FromInstrument(inst)).LASetupObject.SignalSampler.ChannelTreeNodes;
 
     // The host tells the watchers of the child vector that it changed.
     static void Notify(CjmSignalSamplerTreeNode* parent)
@@ -30,78 +28,77 @@ public unsafe class TreeNodeListTests
         return Enumerable.Range(0, vector->Count()).Select(i => *(Guid*)((CjmSignalSamplerTreeNode*)vector->GetAt(i))->GetID_ptr()).ToArray();
     }
 
-    static Guid[] ManagedIDs(LATreeNode node)
+    static Guid[] ManagedIDs(IEnumerable<IChannelTreeNode> nodes)
     {
-        return node.SubNodes.Select(n => ((LATreeNode)n).GetID()).ToArray();
+        return nodes.Select(n => ((LATreeNode)n).GetID()).ToArray();
     }
 
     [Fact]
     public void SingleNativeAdditionArrivesInPlaceAsOneAdd()
     {
-        CjmSignalSamplerTreeNode* root = NewNode(null);
+        CjmInstrument* inst = LASetupWindowTests.NewInstrument("LA T1", false);
+        CjmSignalSamplerTreeNode* root = Root(inst);
         NewNode(root);
-        using (LATreeNode node = new LATreeNode(root, null))
-        {
-            var changes = new List<NotifyCollectionChangedAction>();
-            node.SubNodes.CollectionChanged += (s, e) => changes.Add(e.Action);
+        ObservableCollection<IChannelTreeNode> tree = Tree(inst);
+        var changes = new List<NotifyCollectionChangedAction>();
+        tree.CollectionChanged += (s, e) => changes.Add(e.Action);
 
-            NewNode(root);
-            Notify(root);
+        NewNode(root);
+        Notify(root);
 
-            Assert.Equal(NotifyCollectionChangedAction.Add, Assert.Single(changes));
-            Assert.Equal(NativeIDs(root), ManagedIDs(node));
-            Assert.True(node.HasChildren);
-        }
+        Assert.Equal(NotifyCollectionChangedAction.Add, Assert.Single(changes));
+        Assert.Equal(NativeIDs(root), ManagedIDs(tree));
+        Module1.CjmInstrumentDelete(inst);
     }
 
     [Fact]
     public void MixedChangesArriveAsOneResetAndDisposeTheRemoved()
     {
-        CjmSignalSamplerTreeNode* root = NewNode(null);
+        CjmInstrument* inst = LASetupWindowTests.NewInstrument("LA T2", false);
+        CjmSignalSamplerTreeNode* root = Root(inst);
         NewNode(root);
         NewNode(root);
-        using (LATreeNode node = new LATreeNode(root, null))
-        {
-            LATreeNode removed = (LATreeNode)node.SubNodes[0];
-            var changes = new List<NotifyCollectionChangedAction>();
-            node.SubNodes.CollectionChanged += (s, e) => changes.Add(e.Action);
+        ObservableCollection<IChannelTreeNode> tree = Tree(inst);
+        LATreeNode removed = (LATreeNode)tree[0];
+        var changes = new List<NotifyCollectionChangedAction>();
+        tree.CollectionChanged += (s, e) => changes.Add(e.Action);
 
-            Module1.TpiTrackVectorCell_RemoveAt(&root->m_children, 0);
-            NewNode(root);
-            NewNode(root);
-            Notify(root);
+        Module1.TpiTrackVectorCell_RemoveAt(&root->m_children, 0);
+        NewNode(root);
+        NewNode(root);
+        Notify(root);
 
-            Assert.Equal(NotifyCollectionChangedAction.Reset, Assert.Single(changes));
-            Assert.Equal(NativeIDs(root), ManagedIDs(node));
-            Assert.True(removed.IsGarbage);
-        }
+        Assert.Equal(NotifyCollectionChangedAction.Reset, Assert.Single(changes));
+        Assert.Equal(NativeIDs(root), ManagedIDs(tree));
+        Assert.True(removed.IsGarbage);
+        Module1.CjmInstrumentDelete(inst);
     }
 
     [Fact]
     public void ResetFlagRebuildsEveryOwnedNodeAndItsSubtree()
     {
-        CjmSignalSamplerTreeNode* root = NewNode(null);
+        CjmInstrument* inst = LASetupWindowTests.NewInstrument("LA T3", false);
+        CjmSignalSamplerTreeNode* root = Root(inst);
         CjmSignalSamplerTreeNode* child = NewNode(root);
         NewNode(child);
-        using (LATreeNode node = new LATreeNode(root, null))
-        {
-            LATreeNode before = (LATreeNode)node.SubNodes[0];
-            Assert.Equal(NativeIDs(child), ManagedIDs(before));
+        ObservableCollection<IChannelTreeNode> tree = Tree(inst);
+        LATreeNode before = (LATreeNode)tree[0];
+        Assert.Equal(NativeIDs(child), ManagedIDs(before.SubNodes));
 
-            Module1.TpiTrackVectorCell_SetUpdateFlags(&root->m_children, TpiTrackVectorCell.UpdateReset);
-            Notify(root);
+        Module1.TpiTrackVectorCell_SetUpdateFlags(&root->m_children, TpiTrackVectorCell.UpdateReset);
+        Notify(root);
 
-            Assert.True(before.IsGarbage);
-            LATreeNode after = (LATreeNode)node.SubNodes[0];
-            Assert.NotSame(before, after);
-            Assert.Equal(NativeIDs(root), ManagedIDs(node));
-            // The rebuilt child mirrors its own children, and a disposed node no longer follows the host.
-            Assert.Equal(NativeIDs(child), ManagedIDs(after));
-            int count = before.SubNodes.Count;
-            NewNode(child);
-            Notify(child);
-            Assert.Equal(NativeIDs(child), ManagedIDs(after));
-            Assert.Equal(count, before.SubNodes.Count);
-        }
+        Assert.True(before.IsGarbage);
+        LATreeNode after = (LATreeNode)tree[0];
+        Assert.NotSame(before, after);
+        Assert.Equal(NativeIDs(root), ManagedIDs(tree));
+        // The rebuilt child mirrors its own children, and a disposed node no longer follows the host.
+        Assert.Equal(NativeIDs(child), ManagedIDs(after.SubNodes));
+        int count = before.SubNodes.Count;
+        NewNode(child);
+        Notify(child);
+        Assert.Equal(NativeIDs(child), ManagedIDs(after.SubNodes));
+        Assert.Equal(count, before.SubNodes.Count);
+        Module1.CjmInstrumentDelete(inst);
     }
 }

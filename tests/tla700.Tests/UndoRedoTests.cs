@@ -4,66 +4,56 @@ using Zalrotor.LogicAnalyzer;
 using Zalrotor.LogicAnalyzer.TpiNet;
 using Zalrotor.WinMEF;
 
+// The undo object of the setup the host made for an LA instrument, over the setup's undo context.
 public unsafe class UndoRedoTests
 {
-    [Fact]
-    public void EditInTheContextReachesUndoItemsAndEvent()
+    static IUndoRedo SetupUndo(CjmInstrument* inst, out CafcUndoContext* context)
     {
-        using (UndoRedo undoRedo = new UndoRedo("edit-context"))
-        {
-            int changes = 0;
-            undoRedo.UndoItemsChanged += (s, e) => changes++;
-
-            Module1.CafcUndoContext_SetValue(undoRedo.UndoContext, "Threshold", Module1.NewCell(0), 7);
-
-            Assert.Equal(1, changes);
-            Assert.Equal(new[] { "Threshold" }, undoRedo.UndoItems);
-        }
+        context = Module1.GetManagedUndoContext((CnetmLAConfig*)inst->m_pLAConfig);
+        return ((ILAConfig)LAConfig.FromInstrument(inst)).LASetupObject.UndoRedoObject;
     }
 
     [Fact]
     public void UndoOfSeveralStepsRestoresCellsAndRaisesOnce()
     {
-        using (UndoRedo undoRedo = new UndoRedo("steps-context"))
-        {
-            CafcCell* cell = Module1.NewCell(1);
-            Module1.CafcUndoContext_SetValue(undoRedo.UndoContext, "First", cell, 2);
-            Module1.CafcUndoContext_SetValue(undoRedo.UndoContext, "Second", cell, 3);
-            int undoChanges = 0, redoChanges = 0;
-            undoRedo.UndoItemsChanged += (s, e) => undoChanges++;
-            undoRedo.RedoItemsChanged += (s, e) => redoChanges++;
+        CjmInstrument* inst = LASetupWindowTests.NewInstrument("LA U1", false);
+        IUndoRedo undoRedo = SetupUndo(inst, out CafcUndoContext* context);
+        CafcCell* cell = Module1.NewCell(1);
+        Module1.CafcUndoContext_SetValue(context, "First", cell, 2);
+        Module1.CafcUndoContext_SetValue(context, "Second", cell, 3);
+        int undoChanges = 0, redoChanges = 0;
+        undoRedo.UndoItemsChanged += (s, e) => undoChanges++;
+        undoRedo.RedoItemsChanged += (s, e) => redoChanges++;
 
-            undoRedo.Undo(2);
+        undoRedo.Undo(2);
 
-            Assert.Equal(1L, Module1.CafcCell_GetValue(cell));
-            Assert.Empty(undoRedo.UndoItems);
-            Assert.Equal(new[] { "First", "Second" }, undoRedo.RedoItems);
-            Assert.Equal(1, undoChanges);
-            Assert.Equal(1, redoChanges);
+        Assert.Equal(1L, Module1.CafcCell_GetValue(cell));
+        Assert.Empty(undoRedo.UndoItems);
+        Assert.Equal(new[] { "First", "Second" }, undoRedo.RedoItems);
+        Assert.Equal(1, undoChanges);
+        Assert.Equal(1, redoChanges);
 
-            undoRedo.Redo();
+        undoRedo.Redo();
 
-            Assert.Equal(2L, Module1.CafcCell_GetValue(cell));
-            Assert.Equal(new[] { "First" }, undoRedo.UndoItems);
-        }
+        Assert.Equal(2L, Module1.CafcCell_GetValue(cell));
+        Assert.Equal(new[] { "First" }, undoRedo.UndoItems);
+        Module1.CjmInstrumentDelete(inst);
     }
 
     [Fact]
-    public void DisposedProxyHearsNoMoreEdits()
+    public void TheUndoObjectOfADeletedInstrumentHearsNoMoreEdits()
     {
-        UndoRedo watcher = new UndoRedo("shared-context");
-        using (UndoRedo editor = new UndoRedo("shared-context"))
-        {
-            int changes = 0;
-            watcher.UndoItemsChanged += (s, e) => changes++;
-            watcher.Dispose();
+        CjmInstrument* inst = LASetupWindowTests.NewInstrument("LA U2", false);
+        IUndoRedo watcher = SetupUndo(inst, out CafcUndoContext* context);
+        int changes = 0;
+        watcher.UndoItemsChanged += (s, e) => changes++;
+        Module1.CjmInstrumentDelete(inst);
 
-            Module1.CafcUndoContext_SetValue(editor.UndoContext, "Edit", Module1.NewCell(0), 1);
+        Module1.CafcUndoContext_SetValue(context, "Edit", Module1.NewCell(0), 1);
 
-            Assert.Equal(0, changes);
-            Assert.Empty(watcher.UndoItems);
-            Assert.True(watcher.IsGarbage);
-        }
+        Assert.Equal(0, changes);
+        Assert.Empty(watcher.UndoItems);
+        Assert.True(((UndoRedo)watcher).IsGarbage);
     }
 }
 

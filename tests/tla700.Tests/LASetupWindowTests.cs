@@ -9,6 +9,7 @@ using Zalrotor.Gpib.Interop.Tla.Core.ISignalSampler_Interface;
 
 // The LA setup window's model: the host makes the LAConfig of an LA instrument and the setup
 // window works on its LASetup (clocking, channel grid, undo context).
+[Collection("NetRoot")]
 public unsafe class LASetupWindowTests
 {
     // An LA instrument as the host makes it, with its configuration, and one row of channel cells.
@@ -46,49 +47,54 @@ public unsafe class LASetupWindowTests
         Module1.CafcCell_NotifyWatchers((CafcCell*)cell, AfcChangeReason.AFC_AFTER_FIELD_EDIT);
     }
 
+    // J17 from the start: the bridge is up, the host makes an LA instrument with its configuration,
+    // and a plug-in works on the setup through the SDK while the host reads its undo context.
     [Fact]
     public void HostMadeConfigGivesTheSetupItsUndoContextAndClockingFollowsTheNativeClock()
     {
-        CjmInstrument* inst = NewInstrument("LA 1", true, "A0");
-        CnetmLAConfig* native = (CnetmLAConfig*)inst->m_pLAConfig;
-        LAConfig config = LAConfig.FromInstrument(inst);
-        try
+        using (new InProcessHost())
         {
-            LASetup setup = (LASetup)config.LASetupObject;
-            Assert.Equal("LA 1", setup.UserName);
-            CafcUndoContext* context = Module1.GetManagedUndoContext(native);
-            Assert.True(context != null);
-            Assert.True(context == ((UndoRedo)setup.UndoRedoObject).UndoContext);
+            CjmInstrument* inst = NewInstrument("LA 1", true, "A0");
+            CnetmLAConfig* native = (CnetmLAConfig*)inst->m_pLAConfig;
+            ILAConfig config = LAConfig.FromInstrument(inst);
+            try
+            {
+                ILASetup setup = config.LASetupObject;
+                Assert.Equal("LA 1", setup.UserName);
+                CafcUndoContext* context = Module1.GetManagedUndoContext(native);
+                Assert.True(context != null);
+                Assert.True(context == ((UndoRedo)setup.UndoRedoObject).UndoContext);
 
-            Clocking clocking = (Clocking)setup.ClockingObject;
-            Assert.Equal(new[] { ClockingTypeValue.ltAsynchronous, ClockingTypeValue.ltSynchronous, ClockingTypeValue.ltCustom },
-                clocking.SupportedClockingTypes.ToArray());
-            int supportedChanges = 0, typeChanges = 0;
-            clocking.SupportedClockingTypesChanged += (s, e) => supportedChanges++;
-            clocking.ClockingTypeChanged += (s, e) => typeChanges++;
-            CjmClock* clock = inst->m_pClock;
-            Module1.CafcCell_SetValue((CafcCell*)clock->RAfxGet_m_pClockingStyleInfo(), 0);
-            Module1.CafcCell_SetValue(clock->RAfxGet_m_pClockingStyle(), 1);
-            Assert.Equal(1, supportedChanges);
-            Assert.Equal(1, typeChanges);
-            Assert.DoesNotContain(ClockingTypeValue.ltCustom, clocking.SupportedClockingTypes);
+                IClocking clocking = setup.ClockingObject;
+                Assert.Equal(new[] { ClockingTypeValue.ltAsynchronous, ClockingTypeValue.ltSynchronous, ClockingTypeValue.ltCustom },
+                    clocking.SupportedClockingTypes.ToArray());
+                int supportedChanges = 0, typeChanges = 0;
+                clocking.SupportedClockingTypesChanged += (s, e) => supportedChanges++;
+                clocking.ClockingTypeChanged += (s, e) => typeChanges++;
+                CjmClock* clock = inst->m_pClock;
+                Module1.CafcCell_SetValue((CafcCell*)clock->RAfxGet_m_pClockingStyleInfo(), 0);
+                Module1.CafcCell_SetValue(clock->RAfxGet_m_pClockingStyle(), 1);
+                Assert.Equal(1, supportedChanges);
+                Assert.Equal(1, typeChanges);
+                Assert.DoesNotContain(ClockingTypeValue.ltCustom, clocking.SupportedClockingTypes);
 
-            // The synchronous clock's single clock reads the native clock and tells of DDR changes.
-            SingleSyncClocking single = (SingleSyncClocking)((SyncClocking)clocking.SyncClockingObject).SingleSyncClockingObject;
-            Assert.Equal(new[] { "CK0", "CK1" }, single.AvailableClocks);
-            int ddrChanges = 0;
-            single.DDRChanged += (s, e) => ddrChanges++;
-            CjmSingleSyncClock* pSingle = clock->RAfxGet_m_pSyncClock()->RAfxGet_m_pSingleSyncClock();
-            Module1.CafcCell_SetValue((CafcCell*)pSingle->RAfxGet_m_pDDRStatus(), 1);
-            Assert.True(single.DDR);
-            Assert.Equal(1, ddrChanges);
+                // The synchronous clock's single clock reads the native clock and tells of DDR changes.
+                ISingleSyncClocking single = clocking.SyncClockingObject.SingleSyncClockingObject;
+                Assert.Equal(new[] { "CK0", "CK1" }, single.AvailableClocks);
+                int ddrChanges = 0;
+                single.DDRChanged += (s, e) => ddrChanges++;
+                CjmSingleSyncClock* pSingle = clock->RAfxGet_m_pSyncClock()->RAfxGet_m_pSingleSyncClock();
+                Module1.CafcCell_SetValue((CafcCell*)pSingle->RAfxGet_m_pDDRStatus(), 1);
+                Assert.True(single.DDR);
+                Assert.Equal(1, ddrChanges);
+            }
+            finally
+            {
+                Module1.CjmInstrumentDelete(inst);
+            }
+            Assert.True(Module1.GetManagedUndoContext(native) == null);
+            Assert.Null(config.LASetupObject);
         }
-        finally
-        {
-            Module1.CjmInstrumentDelete(inst);
-        }
-        Assert.True(Module1.GetManagedUndoContext(native) == null);
-        Assert.Null(config.LASetupObject);
     }
 
     [Fact]

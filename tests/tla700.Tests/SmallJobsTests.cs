@@ -1,7 +1,9 @@
 using System;
+using System.CodeDom.Compiler;
+using System.IO;
 using System.Collections.Generic;
 using System.Linq;
-using System.Windows.Forms;
+using Microsoft.CSharp;
 using Xunit;
 using Zalrotor.LogicAnalyzer.Common;
 using Zalrotor.LogicAnalyzer.PlugIn;
@@ -11,33 +13,34 @@ using Zalrotor.LogicAnalyzer.TpiNet;
 [Collection("NetRoot")]
 public unsafe class SmallJobsTests
 {
-    class Source : IDataSourcePlugIn
-    {
-        public Form PrimaryForm => null;
-        public bool Initialize(ITlaPlugInSupport support, bool userInit) => true;
-        public UserControl SystemWindowControl => null;
-        public string UserName { get; set; } = "Source";
-        public string FilePath => "";
-        public string FileName => "";
-        public bool IsReference => false;
-        public bool IsReadOnlySetup => false;
-        public bool IsDataAvailable => false;
-        public event EventHandler UserNameChanged { add { } remove { } }
-    }
-
-    class Window : IDataWindowPlugIn, IDataSourceChangeNotifier
-    {
-        public Form PrimaryForm => null;
-        public bool Initialize(ITlaPlugInSupport support, bool userInit) => true;
-        public UserControl SystemWindowControl => null;
-        public string UserName { get; set; } = "Window";
-        public IDataSource[] GetDataSources() => new IDataSource[0];
-        public event EventHandler UserNameChanged { add { } remove { } }
-        public bool IsValid => true;
-        public event EventHandler ValidityChanged { add { } remove { } }
-        public event EventHandler DataSourceSetChanged;
-        public void ChangeSources() => DataSourceSetChanged?.Invoke(this, EventArgs.Empty);
-    }
+    // A data-source plug-in and a data window that tells when its sources change.
+    const string PlugInSource = @"using System; using System.Windows.Forms; using Zalrotor.LogicAnalyzer.Common; using Zalrotor.LogicAnalyzer.PlugIn; using Zalrotor.LogicAnalyzer.TpiNet;
+public class ExplorerSource : IDataSourcePlugIn
+{
+    public Form PrimaryForm { get { return null; } }
+    public bool Initialize(ITlaPlugInSupport support, bool userInit) { return true; }
+    public UserControl SystemWindowControl { get { return null; } }
+    public string UserName { get; set; }
+    public string FilePath { get { return """"; } }
+    public string FileName { get { return """"; } }
+    public bool IsReference { get { return false; } }
+    public bool IsReadOnlySetup { get { return false; } }
+    public bool IsDataAvailable { get { return false; } }
+    public event EventHandler UserNameChanged { add { } remove { } }
+}
+public class ExplorerWindow : IDataWindowPlugIn, IDataSourceChangeNotifier
+{
+    public Form PrimaryForm { get { return null; } }
+    public bool Initialize(ITlaPlugInSupport support, bool userInit) { return true; }
+    public UserControl SystemWindowControl { get { return null; } }
+    public string UserName { get; set; }
+    public IDataSource[] GetDataSources() { return new IDataSource[0]; }
+    public event EventHandler UserNameChanged { add { } remove { } }
+    public bool IsValid { get { return true; } }
+    public event EventHandler ValidityChanged { add { } remove { } }
+    public event EventHandler DataSourceSetChanged;
+    public void ChangeSources() { if (DataSourceSetChanged != null) DataSourceSetChanged(this, EventArgs.Empty); }
+}";
 
     class Download : IBackgroundTask
     {
@@ -48,17 +51,16 @@ public unsafe class SmallJobsTests
     [Fact]
     public void BlockedDataSourceChangesArriveAsOneNotificationWhenUnblocked()
     {
-        using (new InProcessHost())
+        using (InProcessHost host = new InProcessHost())
         {
             ITlaSystem system = NetRoot.TlaPlugInSupportObject.System;
             var seen = new List<SystemCollectionEventArgs>();
             system.DataSourcesChanged += (s, e) => { lock (seen) seen.Add(e); };
-            PlugInManager manager = NetRoot.PlugInManagerObject;
 
             Module1.duc(true);
             Module1.due(true);
-            manager.CreatePlugIn(typeof(Source), false);
-            manager.CreatePlugIn(typeof(Source), false);
+            foreach (string name in new[] { "Bus 1", "Bus 2" })
+                ModuleJoinTests.AddInstrument(host.System, (CcmInstrument*)ModuleJoinTests.NewLAInstrument(name, false), SmInstrument.smiLA, "LA-136");
             Assert.True(((TlaSystem)system).IsSaveSystemInProgress);
             Module1.due(false);
             Module1.duc(false);
@@ -73,10 +75,24 @@ public unsafe class SmallJobsTests
     [Fact]
     public void ExplorerIsToldOfSourceAndWindowChangesUntilTheHostDropsIt()
     {
+        string folder = Path.Combine(Path.GetTempPath(), "tla700-explorer-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(folder);
+        var options = new CompilerParameters(new[] { "System.dll", "System.Windows.Forms.dll", typeof(IPlugIn).Assembly.Location }, Path.Combine(folder, "ExplorerProbe.dll"));
+        CompilerResults built = new CSharpCodeProvider().CompileAssemblyFromSource(options, PlugInSource);
+        Assert.False(built.Errors.HasErrors, string.Join("\n", built.Output.Cast<string>()));
         using (new InProcessHost())
         {
+            // The host discovers the plug-ins and creates them by name.
             PlugInManager manager = NetRoot.PlugInManagerObject;
-            var window = (Window)manager.CreatePlugIn(typeof(Window), false);
+            manager.PlugInDirectory = folder;
+            Module1.dwg(Module1.dvt());
+            Func<string, IPlugIn> create = name =>
+            {
+                Assert.True(Module1.dwo(Module1.dvt(), Module1.NativeString(manager.GetTypes().Single(t => t.Name == name).AssemblyQualifiedName), false));
+                return manager.GetAllPlugIns().Last();
+            };
+            Action<IPlugIn> changeSources = window => window.GetType().GetMethod("ChangeSources").Invoke(window, null);
+            IPlugIn window1 = create("ExplorerWindow");
             CsdTlaExplorer* explorer = Module1.NativeNew<CsdTlaExplorer>();
             explorer->m_plugInCacheValid = 1;
             explorer->m_notifierOpen = 1;
@@ -84,27 +100,28 @@ public unsafe class SmallJobsTests
             Module1.ejj(explorer);
             Assert.IsType<NetTlaExplorer>(CellMapper.GetAssociatedObject(&explorer->m_cell));
 
-            manager.CreatePlugIn(typeof(Source), false);
+            create("ExplorerSource");
             Assert.Equal(0, explorer->m_plugInCacheValid);
 
-            window.ChangeSources();
+            changeSources(window1);
             Assert.Equal(1, explorer->m_updateCount);
             Assert.Equal(0, explorer->m_notifierOpen);
             Assert.Equal(1, explorer->m_plugInCacheValid);
 
             // A window added later is watched like the one already there.
-            var later = (Window)manager.CreatePlugIn(typeof(Window), false);
-            later.ChangeSources();
+            IPlugIn window2 = create("ExplorerWindow");
+            changeSources(window2);
             Assert.Equal(2, explorer->m_updateCount);
 
             Module1.ejk(explorer);
             Assert.Null(CellMapper.GetAssociatedObject(&explorer->m_cell));
-            window.ChangeSources();
-            later.ChangeSources();
-            manager.CreatePlugIn(typeof(Source), false);
+            changeSources(window1);
+            changeSources(window2);
+            create("ExplorerSource");
             Assert.Equal(2, explorer->m_updateCount);
             Assert.Equal(1, explorer->m_plugInCacheValid);
         }
+        Directory.Delete(folder, true);
     }
 
     [Fact]
@@ -114,9 +131,14 @@ public unsafe class SmallJobsTests
         using (new InProcessHost())
         {
             var system = (TlaSystem)NetRoot.TlaPlugInSupportObject.System;
+            var removed = new Download();
             system.BgTaskManager.Add(download);
+            system.BgTaskManager.Add(download);
+            system.BgTaskManager.Add(removed);
+            system.BgTaskManager.Remove(removed);
             Module1.AbortDownload();
             Assert.Equal(1, download.Aborts);
+            Assert.Equal(0, removed.Aborts);
 
             // After a reset the system is new and knows no task of the old one.
             Module1.dvv();
@@ -131,10 +153,12 @@ public unsafe class SmallJobsTests
     public void ResourceManagerUpdateSearchesTheGpibBus()
     {
         int before = BeltaraVRAPI.CRemoteAPI.UpdatedBuses.Count(b => b == "gpib");
+        using (new InProcessHost())
+        {
+            Module1.dhx();
 
-        Module1.dhx();
-
-        Assert.Equal("1", BeltaraVRAPI.CRemoteAPI.GetPreference("SearchGPIB"));
-        Assert.True(InProcessHost.WaitFor(() => BeltaraVRAPI.CRemoteAPI.UpdatedBuses.Count(b => b == "gpib") == before + 1));
+            Assert.Equal("1", BeltaraVRAPI.CRemoteAPI.GetPreference("SearchGPIB"));
+            Assert.True(InProcessHost.WaitFor(() => BeltaraVRAPI.CRemoteAPI.UpdatedBuses.Count(b => b == "gpib") == before + 1));
+        }
     }
 }

@@ -50,67 +50,54 @@ public unsafe class SHViolationDialogTests
         Module1.CafcCell_SetValue(mode, (long)JmStorageAcqMode.JmStorageAcqModeViolation);
     }
 
-    [Fact]
-    public void TreeMenuChecksTwoLevelsAndShowsTheActiveSortKeyFirst()
+    static CjmSignalSamplerTreeNode* Node(CjmSignalSamplerTreeNode* parent, CjmGridCellArray* cells, int index)
     {
-        CjmInstrument* inst = LASetupWindowTests.NewInstrument("LA 2", false, "A0");
-        CnetvWinSHViolationControl* native = Module1.NativeNew<CnetvWinSHViolationControl>();
-        native->m_pInstrument = (int)inst;
-        Module1.SetControlLink(native, (CDialog*)Module1.@new(200u), new CRect { right = 400, bottom = 300 }, 0);
-        CWinSHViolationControl control = (CWinSHViolationControl)CellMapper.GetAssociatedObject((CafcCell*)native);
-        try
-        {
-            Tree tree = control.GetChannelTree();
-            TreeNodeTek group = new TreeNodeTek("A3");
-            TreeNodeTek clock = new TreeNodeTek("CK0");
-            group.Nodes.Add(new TreeNodeTek("A3(1)"));
-            tree.Nodes.AddRange(new TreeNode[] { group, clock });
-            ToolStripItemCollection menu = tree.ContextMenuStrip.Items;
-            ToolStripMenuItem sortBy = Item(menu, "Sort by");
-
-            Item(menu, "Chec").PerformClick();
-            Assert.True(group.Checked && clock.Checked && group.Nodes[0].Checked);
-            Item(menu, "&Uncheck").PerformClick();
-            Assert.False(group.Checked || clock.Checked || group.Nodes[0].Checked);
-
-            Item(sortBy.DropDownItems, "Name").PerformClick();
-            Assert.Equal(new[] { "A3", "CK0" }, tree.Nodes.Cast<TreeNode>().Select(n => n.Text));
-            Item(sortBy.DropDownItems, "Name").PerformClick();
-            Assert.Equal(new[] { "CK0", "A3" }, tree.Nodes.Cast<TreeNode>().Select(n => n.Text));
-            Assert.Equal("Name (Descending)", sortBy.DropDownItems[0].Text);
-
-            Item(sortBy.DropDownItems, "Hold Time").PerformClick();
-            Assert.Equal(new[] { "Hold Time (Ascending)", null, "MSB->LSB", "Name", "Setup Time" },
-                sortBy.DropDownItems.Cast<ToolStripItem>().Select(i => i is ToolStripSeparator ? null : i.Text));
-        }
-        finally
-        {
-            control.Dispose();
-            Module1.CjmInstrumentDelete(inst);
-        }
+        CjmChannelGridCell* cell = (CjmChannelGridCell*)cells->m_array.GetAt(index);
+        CjmSignalSamplerTreeNode* node = LASetupWindowTests.NewNode(parent, CjmSignalSamplerTreeNode.KindChannelCell, cell);
+        Module1.CafcCell_SetString((CafcCell*)node, new string((sbyte*)cell->m_pHwName));
+        return node;
     }
 
+    // J19 from the start: the host links its native control to the dialog; the control builds its
+    // tree from the instrument's sampler nodes, and the tree's menu checks them and sorts the tree.
     [Fact]
-    public void CheckAllAndUncheckAllReachTheInstrumentsSamplerNodes()
+    public void TreeMenuChecksTwoLevelsIntoTheSamplerNodesAndShowsTheActiveSortKeyFirst()
     {
         using (new InProcessHost())
         {
-            CjmInstrument* inst = Module1.NewCjmInstrument("LA 3", Module1.NewCjmClock(0, false, null, new[] { "CK0" }), Module1.NewProbeSet(1500, -2000, 5000, 10));
-            CjmGridRow* row = LASetupWindowTests.AddRow(inst, "A0");
+            CjmInstrument* inst = Module1.NewCjmInstrument("LA 2", Module1.NewCjmClock(0, false, null, new[] { "CK0" }), Module1.NewProbeSet(1500, -2000, 5000, 10));
+            CjmGridCellArray* cells = (CjmGridCellArray*)LASetupWindowTests.AddRow(inst, "A3", "A3(1)", "CK0")->m_pCells;
             Module1.CafcCell_NotifyWatchers((CafcCell*)((CjmChannelGrid*)inst->m_pChannelGrid)->m_pRows, AfcChangeReason.AFC_AFTER_FIELD_EDIT);
             CjmSignalSamplerTreeNode* root = (CjmSignalSamplerTreeNode*)((CjmSignalSamplerDefinition*)inst->m_pSignalSampler)->m_pRootNode;
-            CjmSignalSamplerTreeNode* channel = LASetupWindowTests.NewNode(root, CjmSignalSamplerTreeNode.KindChannelCell, ((CjmGridCellArray*)row->m_pCells)->m_array.GetAt(0));
+            CjmSignalSamplerTreeNode* channel = Node(Node(root, cells, 0), cells, 1);
+            Node(root, cells, 2);
             CnetvWinSHViolationControl* native = Module1.NativeNew<CnetvWinSHViolationControl>();
             native->m_pInstrument = (int)inst;
             Module1.SetControlLink(native, (CDialog*)Module1.@new(200u), new CRect { right = 400, bottom = 300 }, 0);
             CWinSHViolationControl control = (CWinSHViolationControl)CellMapper.GetAssociatedObject((CafcCell*)native);
             try
             {
-                ToolStripItemCollection menu = control.GetChannelTree().ContextMenuStrip.Items;
+                Tree tree = control.GetChannelTree();
+                TreeNode group = tree.Nodes[0], clock = tree.Nodes[1];
+                ToolStripItemCollection menu = tree.ContextMenuStrip.Items;
+                ToolStripMenuItem sortBy = Item(menu, "Sort by");
+
                 Item(menu, "Chec").PerformClick();
+                Assert.True(group.Checked && clock.Checked && group.Nodes[0].Checked);
                 Assert.NotEqual(0L, Module1.CafcCell_GetValue((CafcCell*)channel) & CjmSignalSamplerTreeNode.StateChecked);
                 Item(menu, "&Uncheck").PerformClick();
+                Assert.False(group.Checked || clock.Checked || group.Nodes[0].Checked);
                 Assert.Equal(0L, Module1.CafcCell_GetValue((CafcCell*)channel) & CjmSignalSamplerTreeNode.StateChecked);
+
+                Item(sortBy.DropDownItems, "Name").PerformClick();
+                Assert.Equal(new[] { "A3", "CK0" }, tree.Nodes.Cast<TreeNode>().Select(n => n.Text));
+                Item(sortBy.DropDownItems, "Name").PerformClick();
+                Assert.Equal(new[] { "CK0", "A3" }, tree.Nodes.Cast<TreeNode>().Select(n => n.Text));
+                Assert.Equal("Name (Descending)", sortBy.DropDownItems[0].Text);
+
+                Item(sortBy.DropDownItems, "Hold Time").PerformClick();
+                Assert.Equal(new[] { "Hold Time (Ascending)", null, "MSB->LSB", "Name", "Setup Time" },
+                    sortBy.DropDownItems.Cast<ToolStripItem>().Select(i => i is ToolStripSeparator ? null : i.Text));
             }
             finally
             {

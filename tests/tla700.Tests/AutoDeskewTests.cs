@@ -4,13 +4,14 @@ using Xunit;
 using Zalrotor.LogicAnalyzer;
 using Zalrotor.LogicAnalyzer.Common;
 using Zalrotor.LogicAnalyzer.TpiNet;
-using Zalrotor.WinMEF;
 
 // Auto-deskew: the bus deskew services a plug-in finds through its support object, the deskew
 // model of an LA setup, and the host's deskew manager wrappers.
 [Collection("NetRoot")]
 public unsafe class AutoDeskewTests
 {
+    // J18 from the start: the host starts the bridge and discovers the plug-ins; a plug-in reaches
+    // the deskew services through its support object.
     [Fact]
     public void PlugInRunsTheDataValidWindowAnalysisThroughACreatedService()
     {
@@ -66,10 +67,9 @@ public unsafe class AutoDeskewTests
     public void SetupDeskewTellsOfTheInstrumentsAnalysisAndUndoNotifiers()
     {
         CjmInstrument* inst = LASetupWindowTests.NewInstrument("LA D", false, "A0");
-        LAConfig config = LAConfig.FromInstrument(inst);
         try
         {
-            LAAutoDeskew deskew = (LAAutoDeskew)((LASetup)config.LASetupObject).AutoDeskewObject;
+            IAutoDeskew deskew = ((ILAConfig)LAConfig.FromInstrument(inst)).LASetupObject.AutoDeskewObject;
             var events = new List<string>();
             deskew.AnalysisCompleted += (s, e) => events.Add("completed");
             deskew.AnalysisStopped += (s, e) => events.Add("stopped");

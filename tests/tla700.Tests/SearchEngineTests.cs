@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Xunit;
 using Zalrotor.LogicAnalyzer;
 using Zalrotor.LogicAnalyzer.Common;
@@ -10,35 +11,23 @@ using Zalrotor.LA;
 [Collection("NetRoot")]
 public unsafe class SearchEngineTests : IDisposable
 {
-    readonly CsmSystemModel* m_previousSystem;
-    readonly CsmSystemModel* m_hostSystem = Module1.NewSystemModel();
-    readonly LAModule m_module;
+    // The bridge runs searches on the thread that started it (this one).
+    readonly InProcessHost m_host = new InProcessHost();
+    readonly IModule m_module;
 
     public SearchEngineTests()
     {
-        // The bridge runs searches on the thread that started it (this one).
-        Module1.dvo();
-        m_previousSystem = Module1.AfxGetModuleState()->m_pCurrentSystemModel;
-        Module1.AfxGetModuleState()->m_pCurrentSystemModel = m_hostSystem;
-
         CcmInstrument* instrument = (CcmInstrument*)Module1.NativeNew<CjmInstrument>();
         decimal[] samples = { 0m, 0.000001m, 0.000002m, 0.000003m };
         Module1.CcmInstrument_SetSampleTimestamps(instrument, (int)DataSetValue.Live, samples);
         Module1.CcmInstrument_SetSampleTimestamps(instrument, (int)DataSetValue.TimeBase, samples);
-        CsmInstrument* systemInstrument = Module1.NewCsmInstrument(instrument);
-        Module1.CsmSystemModel_AddInstrument(m_hostSystem, systemInstrument);
-        m_module = new LAModule(TlaSystem.GetGCSystem());
-        m_module.AfcSystemModule(systemInstrument);
+        ModuleJoinTests.AddInstrument(m_host.System, instrument, SmInstrument.smiLA, "LA-136");
+        m_module = (IModule)NetRoot.TlaPlugInSupportObject.System.DataSources.Single();
     }
 
     static ISearchEngine NewEngine(string name) => NetRoot.TlaPlugInSupportObject.System.CreateSearchEngine(name);
 
-    public void Dispose()
-    {
-        m_module.Dispose();
-        Module1.AfxGetModuleState()->m_pCurrentSystemModel = m_previousSystem;
-        Module1.dvp();
-    }
+    public void Dispose() => m_host.Dispose();
 
     [Fact]
     public void ClausesOfAModuleSearchFindTheirSamplesBothWays()

@@ -1,44 +1,27 @@
 using System;
-using System.Collections.Generic;
+using System.Linq;
 using System.Threading;
 using Xunit;
 using Zalrotor.LogicAnalyzer.Common;
 using Zalrotor.LogicAnalyzer.TpiNet;
 
-// J14: a plug-in reaches the LA module's channels, memory depth and trigger, and loads symbol
-// files through the system, on a running bridge.
+// J14: a plug-in reaches the channels, memory depth, trigger, records and filters of the LA module
+// the system makes for the host's instrument, and the system's run control.
 [Collection("NetRoot")]
 public unsafe class InstrumentModelTests : IDisposable
 {
-    readonly List<IDisposable> m_owned = new List<IDisposable>();
-    readonly CsmSystemModel* m_previousSystem;
-    readonly CsmSystemModel* m_system;
+    readonly InProcessHost m_host = new InProcessHost();
+    CsmSystemModel* m_system => m_host.System;
 
-    public InstrumentModelTests()
-    {
-        AFX_MODULE_STATE* state = Module1.AfxGetModuleState();
-        m_previousSystem = state->m_pCurrentSystemModel;
-        m_system = Module1.NewSystemModel();
-        state->m_pCurrentSystemModel = m_system;
-        Module1.dvo();
-    }
-
-    public void Dispose()
-    {
-        foreach (IDisposable d in m_owned)
-            d.Dispose();
-        Module1.dvp();
-        Module1.AfxGetModuleState()->m_pCurrentSystemModel = m_previousSystem;
-    }
+    public void Dispose() => m_host.Dispose();
 
     static CjmInstrument* NewInstrument(bool readOnly) => ModuleJoinTests.NewLAInstrument("LA 1", readOnly);
 
+    /// <summary>The module the system makes for the LA instrument the host adds.</summary>
     LAModule NewModule(CjmInstrument* inst)
     {
-        var module = new LAModule(TlaSystem.GetGCSystem());
-        module.AfcSystemModule(Module1.NewCsmInstrument((CcmInstrument*)inst));
-        m_owned.Add(module);
-        return module;
+        ModuleJoinTests.AddInstrument(m_system, (CcmInstrument*)inst, SmInstrument.smiLA, "LA-136");
+        return (LAModule)NetRoot.TlaPlugInSupportObject.System.DataSources.Last();
     }
 
     [Fact]
@@ -126,31 +109,9 @@ public unsafe class InstrumentModelTests : IDisposable
     }
 
     [Fact]
-    public void SymbolFilesLoadOnceThroughTheSystemAndUnloadWithIt()
-    {
-        CcmSymbolTable* table = Module1.CcmSymbolTable_Add(@"C:\Symbols\model.tsf", 1, 0);
-        TlaSystem system = TlaSystem.GetGCSystem();
-
-        ISymbolFile file = system.LoadSymbolFile(@"C:\Symbols\model.tsf", true);
-        Assert.NotNull(file);
-        Assert.Same(file, system.LoadSymbolFile(@"c:\symbols\MODEL.TSF", true));
-        Assert.Same(file, system.FindSymbolFile(@"C:\SYMBOLS\model.tsf"));
-        Assert.False(Module1.CcmSymbolTable_CanUnload(table));
-        Assert.Null(system.LoadSymbolFile(@"C:\Symbols\absent.tsf", true));
-        // The table's type decides the kind: 2 a pattern file, any other a range file.
-        Module1.CcmSymbolTable_Add(@"C:\Symbols\pattern.tsf", 2, 0);
-        Assert.IsAssignableFrom<IRangeSymbolFile>(file);
-        Assert.IsAssignableFrom<IPatternSymbolFile>(system.LoadSymbolFile(@"C:\Symbols\pattern.tsf", false));
-
-        Module1.dvp();
-        Assert.True(Module1.CcmSymbolTable_CanUnload(table));
-        Module1.dvo();
-    }
-
-    [Fact]
     public void RunControlReportsRunsAndRepetitiveStopsButNotDefaulting()
     {
-        var run = (ZalrotorLogicAnalyzer.TlaRunControl)TlaSystem.GetGCSystem().RunControl;
+        var run = (ZalrotorLogicAnalyzer.TlaRunControl)NetRoot.TlaPlugInSupportObject.System.RunControl;
         var started = new SemaphoreSlim(0);
         var completed = new SemaphoreSlim(0);
         var iteration = new SemaphoreSlim(0);
@@ -190,35 +151,20 @@ public unsafe class InstrumentModelTests : IDisposable
         Assert.Equal(0, completed.CurrentCount);
 
         // A system Default stops the run.
-        TlaSystem.GetGCSystem().Default();
+        ((IDefault)NetRoot.TlaPlugInSupportObject.System).Default();
         Assert.False(run.IsRunning);
     }
 
     [Fact]
-    public void InstrumentReferenceLastsWhileTheSystemHoldsTheInstrument()
+    public void RecordAccessReadsItsInstrumentOnlyWhileTheSystemHoldsIt()
     {
-        CcmInstrument* kept = (CcmInstrument*)NewInstrument(false);
-        CsmInstrument* systemInstrument = Module1.NewCsmInstrument(kept);
-        Module1.CsmSystemModel_AddInstrument(m_system, systemInstrument);
-        var reference = new NativeInstRef();
-        m_owned.Add(reference);
-        var removed = new ManualResetEventSlim();
-        reference.Removed += (s, e) => removed.Set();
-        reference.SetInstrument(kept);
-
+        LAModule module = NewModule(NewInstrument(false));
+        IRecordAccess records = ((IStandardDataSource)module).GetAcquisitionDataObject().CreateRecordAccessObject();
         Module1.CsmSystemModel_AddInstrument(m_system, Module1.NewCsmInstrument((CcmInstrument*)NewInstrument(false)));
-        Assert.False(reference.IsGarbage);
-        Assert.True(reference.GetInstrument() == kept);
+        records.FormatLogical(new[] { "Addr" });
 
-        Module1.CsmSystemModel_RemoveInstrument(m_system, systemInstrument);
-        Assert.True(removed.Wait(10000));
-        Assert.True(reference.IsGarbage);
-        Assert.True(reference.GetInstrument() == null);
-
-        var stranger = new NativeInstRef();
-        m_owned.Add(stranger);
-        stranger.SetInstrument(kept);
-        Assert.True(stranger.IsGarbage);
+        Module1.CsmSystemModel_RemoveInstrument(m_system, module.GetSystemInstrument());
+        Assert.Throws<ArgumentException>(() => records.FormatLogical(new[] { "Addr" }));
     }
 
     [Fact]

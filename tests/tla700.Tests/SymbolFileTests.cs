@@ -1,15 +1,50 @@
 using System;
 using Xunit;
+using Zalrotor.LogicAnalyzer.Common;
 using Zalrotor.LogicAnalyzer.TpiNet;
 
+// J14: the symbol files the running bridge's system loads for the host's symbol tables, as eoe
+// does for a group-value control in symbol radix.
+[Collection("NetRoot")]
 public unsafe class SymbolFileTests
 {
+    static TlaSystem System => (TlaSystem)NetRoot.TlaPlugInSupportObject.System;
+
+    [Fact]
+    public void SymbolFilesLoadOnceAsTheirTablesKindAndUnloadWithTheBridge()
+    {
+        CcmSymbolTable* table = Module1.CcmSymbolTable_Add(@"C:\Symbols\model.tsf", 1, 0);
+        Module1.CcmSymbolTable_Add(@"C:\Symbols\pattern.tsf", 2, 9);
+        ISymbolFile file;
+        int reloads = 0;
+        using (new InProcessHost())
+        {
+            file = System.LoadSymbolFile(@"C:\Symbols\model.tsf", true);
+            Assert.Same(file, System.LoadSymbolFile(@"c:\symbols\MODEL.TSF", true));
+            Assert.Same(file, System.FindSymbolFile(@"C:\SYMBOLS\model.tsf"));
+            Assert.False(Module1.CcmSymbolTable_CanUnload(table));
+            Assert.Null(System.LoadSymbolFile(@"C:\Symbols\absent.tsf", true));
+            // The table's type decides the kind: 2 a pattern file, any other a range file.
+            Assert.IsAssignableFrom<IRangeSymbolFile>(file);
+            ISymbolFile pattern = System.LoadSymbolFile(@"C:\Symbols\pattern.tsf", false);
+            Assert.IsAssignableFrom<IPatternSymbolFile>(pattern);
+            // An unknown radix reads as binary.
+            Assert.Equal(GroupRadix.Binary, pattern.SymbolRadix);
+            file.Reloaded += (s, e) => reloads++;
+        }
+        Module1.CcmSymbolTable_Reload(table, 2, 0);
+        Assert.True(Module1.CcmSymbolTable_CanUnload(table));
+        Assert.Equal(0, reloads);
+        Assert.True(((IValidity)file).IsGarbage);
+    }
+
     [Fact]
     public void ReloadOfTheTableReachesReloadedWithTheNewContents()
     {
         CcmSymbolTable* table = Module1.CcmSymbolTable_Add(@"C:\Symbols\reload.tsf", 1, 0);
-        using (RangeSymbolFile file = new RangeSymbolFile(@"c:\symbols\RELOAD.tsf", false))
+        using (new InProcessHost())
         {
+            ISymbolFile file = System.LoadSymbolFile(@"C:\Symbols\reload.tsf", false);
             int reloads = 0;
             file.Reloaded += (s, e) => reloads++;
             Assert.False(file.IsPatternFile);
@@ -21,32 +56,5 @@ public unsafe class SymbolFileTests
             Assert.True(file.IsPatternFile);
             Assert.Equal(GroupRadix.Decimal, file.SymbolRadix);
         }
-    }
-
-    [Fact]
-    public void UnknownRadixReadsAsBinary()
-    {
-        Module1.CcmSymbolTable_Add(@"C:\Symbols\radix.tsf", 2, 9);
-        using (PatternSymbolFile file = new PatternSymbolFile(@"C:\Symbols\radix.tsf", false))
-        {
-            Assert.Equal(GroupRadix.Binary, file.SymbolRadix);
-        }
-    }
-
-    [Fact]
-    public void PreventedUnloadLastsUntilDispose()
-    {
-        CcmSymbolTable* table = Module1.CcmSymbolTable_Add(@"C:\Symbols\locked.tsf", 2, 0);
-        PatternSymbolFile file = new PatternSymbolFile(@"C:\Symbols\locked.tsf", true);
-        Assert.False(Module1.CcmSymbolTable_CanUnload(table));
-
-        int reloads = 0;
-        file.Reloaded += (s, e) => reloads++;
-        file.Dispose();
-        Module1.CcmSymbolTable_Reload(table, 2, 0);
-
-        Assert.True(Module1.CcmSymbolTable_CanUnload(table));
-        Assert.Equal(0, reloads);
-        Assert.True(file.IsGarbage);
     }
 }

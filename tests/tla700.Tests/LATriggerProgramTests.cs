@@ -1,5 +1,9 @@
 using System;
+using System.CodeDom.Compiler;
+using System.IO;
+using System.Linq;
 using System.Threading;
+using Microsoft.CSharp;
 using Xunit;
 using Zalrotor.LogicAnalyzer.Common;
 using Zalrotor.LogicAnalyzer.PlugIn;
@@ -10,19 +14,15 @@ using Zalrotor.LogicAnalyzer.TpiNet;
 [Collection("NetRoot")]
 public unsafe class LATriggerProgramTests : IDisposable
 {
-    readonly CjmInstrument* m_inst;
-    readonly CjmTrigger* m_trigger;
+    readonly InProcessHost m_host = new InProcessHost();
+    readonly CjmInstrument* m_inst = ModuleJoinTests.NewLAInstrument("LA 1", false);
+    readonly CjmTrigger* m_trigger = Module1.NewCjmTrigger();
     readonly CjmStorage* m_storage;
-    readonly LAModule m_module;
+    readonly ILAModule m_module;
 
     public LATriggerProgramTests()
     {
-        Module1.dvo();
-        m_inst = Module1.NativeNew<CjmInstrument>();
-        Module1.CjmInstrument_InitModuleCells(m_inst);
-        m_storage = Module1.NewCjmStorage(JmStorageAcqMode.JmStorageAcqModeNormal);
-        Module1.CjmInstrument_SetStorage(m_inst, m_storage);
-        m_trigger = Module1.NewCjmTrigger();
+        m_storage = Module1.fyd(m_inst);
         Module1.LAInstrument_SetTrigger(m_inst, m_trigger);
         foreach (string label in new[] { "S1", "S2" })
         {
@@ -32,17 +32,13 @@ public unsafe class LATriggerProgramTests : IDisposable
             Module1.CjmTriggerClauseArray_InsertAt(Module1.CjmTriggerState_GetClauseArray(state), 0, clause);
             Module1.CjmTrigger_AddState(m_trigger, state);
         }
-        m_module = new LAModule(TlaSystem.GetGCSystem());
-        m_module.AfcSystemModule(Module1.NewCsmInstrument((CcmInstrument*)m_inst));
+        ModuleJoinTests.AddInstrument(m_host.System, (CcmInstrument*)m_inst, SmInstrument.smiLA, "LA-136");
+        m_module = (ILAModule)NetRoot.TlaPlugInSupportObject.System.DataSources.Single();
     }
 
-    public void Dispose()
-    {
-        m_module.Dispose();
-        Module1.dvp();
-    }
+    public void Dispose() => m_host.Dispose();
 
-    LATrigger Trigger => (LATrigger)((ILAModule)m_module).GetTriggerObject();
+    LATrigger Trigger => (LATrigger)m_module.GetTriggerObject();
 
     static CjmTriggerState* NativeState(CjmTrigger* trigger, int i) => (CjmTriggerState*)((int*)trigger->m_pStates)[i];
 
@@ -142,13 +138,14 @@ public unsafe class LATriggerProgramTests : IDisposable
         Assert.Equal("A0 = 1", Module1.CjmTriggerResource_GetDefinition(afcEvent));
     }
 
-    class TriggerPlugInDouble : IPlugIn, ITriggerPlugIn
-    {
-        public IDragDropTriggerProgram Received;
-        public System.Windows.Forms.Form PrimaryForm => null;
-        public bool Initialize(ITlaPlugInSupport support, bool userInit) => true;
-        public bool CreateTriggerProgram(IDragDropTriggerProgram program) { Received = program; return true; }
-    }
+    // A trigger plug-in as a third party ships it; it tells what program it was handed.
+    const string TriggerPlugInSource = @"
+public class DropTarget : Zalrotor.LogicAnalyzer.PlugIn.IPlugIn, Zalrotor.LogicAnalyzer.Common.ITriggerPlugIn {
+  public System.Windows.Forms.Form PrimaryForm { get { return null; } }
+  public bool Initialize(Zalrotor.LogicAnalyzer.TpiNet.ITlaPlugInSupport support, bool userInit) { return true; }
+  public bool CreateTriggerProgram(Zalrotor.LogicAnalyzer.TpiNet.IDragDropTriggerProgram program) {
+    System.AppDomain.CurrentDomain.SetData(""dropped"", program); return true; }
+}";
 
     class DraggedProgram : IDragDropTriggerProgram
     {
@@ -158,37 +155,45 @@ public unsafe class LATriggerProgramTests : IDisposable
     [Fact]
     public void DroppedTriggerProgramReachesTheTriggerPlugIn()
     {
-        var instance = new TriggerPlugInDouble();
+        string folder = Path.Combine(Path.GetTempPath(), "tla700-trigger-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(folder);
+        var options = new CompilerParameters(new[] { "System.dll", "System.Windows.Forms.dll", typeof(IPlugIn).Assembly.Location },
+            Path.Combine(folder, "DropTarget" + Guid.NewGuid().ToString("N") + ".dll"));
+        CompilerResults built = new CSharpCodeProvider().CompileAssemblyFromSource(options, TriggerPlugInSource);
+        Assert.False(built.Errors.HasErrors);
+        AppDomain.CurrentDomain.SetData("dropped", null);
         object[] previous = TpiNetClipboard.Data;
-        using (var plugIn = new TriggerPlugIn(instance))
+        try
         {
-            try
-            {
-                CcmDragDropTriggerSetup* setup = Module1.NativeNew<CcmDragDropTriggerSetup>();
-                Module1.CcmDragDropTriggerSetup_SetPlugIn(setup, plugIn.GetAfcTriggerPlugIn());
-                CcmElement* element = Module1.NativeNew<CcmElement>();
-                ATL.i* tip = (ATL.i*)Module1.NativeNew<ATL.CString>();
+            PlugInManager manager = NetRoot.PlugInManagerObject;
+            manager.PlugInDirectory = folder;
+            Module1.dwg(Module1.dvt());
+            Assert.True(Module1.dwo(Module1.dvt(), Module1.NativeString(manager.GetTypes().Single(t => t.Name == "DropTarget").AssemblyQualifiedName), false));
+            CcmDragDropTriggerSetup* setup = Module1.NativeNew<CcmDragDropTriggerSetup>();
+            Module1.CcmDragDropTriggerSetup_SetPlugIn(setup, (CnetmTriggerPlugIn*)manager.GetProxyCell(manager.GetAllPlugIns().Single()));
+            CcmElement* element = Module1.NativeNew<CcmElement>();
+            ATL.i* tip = (ATL.i*)Module1.NativeNew<ATL.CString>();
 
-                // Something that is no trigger program on the clipboard: nothing to drop.
-                TpiNetClipboard.Data = new object[] { "text" };
-                Assert.Equal(0, Module1.enk(setup));
-                Assert.Equal(0, Module1.eng(setup, element, null));
-                Assert.Equal(0, Module1.enh(setup, element, default(CcvMeasurableView.ChannelValue), null));
-                Assert.Null(instance.Received);
+            // Something that is no trigger program on the clipboard: nothing to drop.
+            TpiNetClipboard.Data = new object[] { "text" };
+            Assert.Equal(0, Module1.enk(setup));
+            Assert.Equal(0, Module1.eng(setup, element, null));
+            Assert.Equal(0, Module1.enh(setup, element, default(CcvMeasurableView.ChannelValue), null));
+            Assert.Null(AppDomain.CurrentDomain.GetData("dropped"));
 
-                var program = new DraggedProgram();
-                TpiNetClipboard.Data = new object[] { program };
-                Assert.Equal(1, Module1.enk(setup));
-                Assert.Equal(1, Module1.eng(setup, element, null));
-                Assert.Equal(1, Module1.eni(setup, element, default(CcvMeasurableView.ChannelValue), tip, null));
-                Assert.Equal(program.ToString(), new string((sbyte*)((ATL.CString*)tip)->m_psz));
-                Assert.Equal(1, Module1.enh(setup, element, default(CcvMeasurableView.ChannelValue), null));
-                Assert.Same(program, instance.Received);
-            }
-            finally
-            {
-                TpiNetClipboard.Data = previous;
-            }
+            var program = new DraggedProgram();
+            TpiNetClipboard.Data = new object[] { program };
+            Assert.Equal(1, Module1.enk(setup));
+            Assert.Equal(1, Module1.eng(setup, element, null));
+            Assert.Equal(1, Module1.eni(setup, element, default(CcvMeasurableView.ChannelValue), tip, null));
+            Assert.Equal(program.ToString(), new string((sbyte*)((ATL.CString*)tip)->m_psz));
+            Assert.Equal(1, Module1.enh(setup, element, default(CcvMeasurableView.ChannelValue), null));
+            Assert.Same(program, AppDomain.CurrentDomain.GetData("dropped"));
+        }
+        finally
+        {
+            TpiNetClipboard.Data = previous;
+            try { Directory.Delete(folder, true); } catch (IOException) { } catch (UnauthorizedAccessException) { }
         }
     }
 }

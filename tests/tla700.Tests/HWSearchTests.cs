@@ -1,11 +1,17 @@
 using System;
+using System.CodeDom.Compiler;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using Microsoft.CSharp;
 using Xunit;
 using Zalrotor.LogicAnalyzer.Common;
 using Zalrotor.LogicAnalyzer.Serial;
 
-public unsafe class HWSearchTests
+// J10: the host searches the hardware of a serial module whose setup the installed support
+// package made.
+[Collection("NetRoot")]
+public unsafe class HWSearchTests : IDisposable
 {
     class HWGroup : IHWSearchGroup
     {
@@ -24,7 +30,7 @@ public unsafe class HWSearchTests
 
     // A serial module's search hardware: matches per sample definition, at most Kept of them
     // reported per search.
-    class Hardware : IHWSetup, ISearchEngineProvider, IHWSampleSearchEngine, IHWSampleSearch
+    public class Hardware : IHWSetup, ISearchEngineProvider, IHWSampleSearchEngine, IHWSampleSearch
     {
         public Dictionary<int, long[]> Matches = new Dictionary<int, long[]>();
         public int Kept = 100;
@@ -65,6 +71,46 @@ public unsafe class HWSearchTests
         public bool UsesSignalOut(InternalSignals s) => false;
     }
 
+    // The support package: its setup is the search hardware above.
+    const string PackageSource = @"
+using System.Windows.Forms;
+using Zalrotor.LogicAnalyzer.Common;
+using Zalrotor.LogicAnalyzer.Serial;
+[FirmwareIdentity(""FW-SEARCH"")]
+public class SearchSetup : HWSearchTests.Hardware { public SearchSetup(IHWAccess access, bool noGroup) { } }
+public class SearchConfig : IModuleConfigPlugIn {
+  public Form SetupWindow { get { return null; } }
+  public Form TriggerWindow { get { return null; } }
+  public IDataSource DataSource { get { return null; } }
+  public bool InitializeDataSource(IDataSource source) { return true; }
+  public bool ActivateSetupPage(string page) { return false; }
+  public void Dispose() { }
+}";
+
+    readonly string m_folder = Path.Combine(Path.GetTempPath(), "tla700-hwsearch-" + Guid.NewGuid().ToString("N"));
+    readonly InProcessHost m_host;
+    readonly CnetmHWSetup* m_native;
+    readonly Hardware m_hw;
+
+    public HWSearchTests()
+    {
+        Directory.CreateDirectory(m_folder);
+        var options = new CompilerParameters(new[] { "System.dll", "System.Windows.Forms.dll", typeof(IHWSetup).Assembly.Location,
+            typeof(HWSearchTests).Assembly.Location }, Path.Combine(m_folder, "SearchPkg.dll"));
+        CompilerResults built = new CSharpCodeProvider().CompileAssemblyFromSource(options, PackageSource);
+        Assert.False(built.Errors.HasErrors, built.Errors.Count > 0 ? built.Errors[0].ToString() : "");
+        m_host = new InProcessHost();
+        NetRoot.PlugInManagerObject.PlugInDirectory = m_folder;
+        m_native = Module1.CreateHWSetupObjects(Module1.NativeString("FW-SEARCH"), null, Module1.NewCcymConfig("Serial 1", new[] { 34 }));
+        m_hw = (Hardware)Module1.epq(m_native);
+    }
+
+    public void Dispose()
+    {
+        m_host.Dispose();
+        try { Directory.Delete(m_folder, true); } catch (IOException) { } catch (UnauthorizedAccessException) { }
+    }
+
     const int Passes = (int)SearchCondition.Passes, Fails = (int)SearchCondition.Fails, Or = 0, And = 1;
 
     static CcmFSEventProperties* Event(int criteria, int option, string group, string value) =>
@@ -83,94 +129,84 @@ public unsafe class HWSearchTests
     [Fact]
     public void HostSearchesTheModuleHardwareForAPattern()
     {
-        var hw = new Hardware();
-        using (var setup = new HWSetup(hw))
-        {
-            CnetmHWSetup* native = setup.GetCnetmHWSetup();
-            Assert.Equal(1, Module1.Search(native, StateSearch(E(Passes, Or, "Addr", "1x0")), 1, 100));
-            var def = (SampleDef)Assert.Single(hw.SampleDefs);
-            Assert.False(def.NOT);
-            var group = (HWGroup)Assert.Single(def.SearchGroups);
-            Assert.Equal("Addr", group.Name);
-            Assert.Equal(new byte[] { 0, 4 }, group.Content);
-            Assert.Equal(new byte[] { 0, 5 }, group.Mask);
+        Assert.Equal(1, Module1.Search(m_native, StateSearch(E(Passes, Or, "Addr", "1x0")), 1, 100));
+        var def = (SampleDef)Assert.Single(m_hw.SampleDefs);
+        Assert.False(def.NOT);
+        var group = (HWGroup)Assert.Single(def.SearchGroups);
+        Assert.Equal("Addr", group.Name);
+        Assert.Equal(new byte[] { 0, 4 }, group.Content);
+        Assert.Equal(new byte[] { 0, 5 }, group.Mask);
 
-            hw.Matches[0] = new long[] { 5, 120, 130 };
-            long sample = 10;
-            // No match in [10, 110): the host goes on from the next block.
-            Assert.Equal(SearchStatus.NoMoreData, Module1.SearchWait(native, &sample));
-            Assert.Equal(110, sample);
-            Assert.Equal(SearchStatus.SearchSuccess, Module1.SearchWait(native, &sample));
-            Assert.Equal(120, sample);
-            sample = 2000;
-            Assert.Equal(SearchStatus.SearchFailAcqEnded, Module1.SearchWait(native, &sample));
+        m_hw.Matches[0] = new long[] { 5, 120, 130 };
+        long sample = 10;
+        // No match in [10, 110): the host goes on from the next block.
+        Assert.Equal(SearchStatus.NoMoreData, Module1.SearchWait(m_native, &sample));
+        Assert.Equal(110, sample);
+        Assert.Equal(SearchStatus.SearchSuccess, Module1.SearchWait(m_native, &sample));
+        Assert.Equal(120, sample);
+        sample = 2000;
+        Assert.Equal(SearchStatus.SearchFailAcqEnded, Module1.SearchWait(m_native, &sample));
 
-            // Backward from 100: the nearest earlier match.
-            Assert.Equal(1, Module1.Search(native, StateSearch(E(Passes, Or, "Addr", "1x0")), 0, 100));
-            hw.Matches[0] = new long[] { 50, 5 };
-            sample = 100;
-            Module1.SearchWait(native, &sample);
-            Assert.Equal(50, sample);
-        }
+        // Backward from 100: the nearest earlier match.
+        Assert.Equal(1, Module1.Search(m_native, StateSearch(E(Passes, Or, "Addr", "1x0")), 0, 100));
+        m_hw.Matches[0] = new long[] { 50, 5 };
+        sample = 100;
+        Module1.SearchWait(m_native, &sample);
+        Assert.Equal(50, sample);
     }
 
     [Fact]
     public void SearchTreeRules()
     {
-        var hw = new Hardware();
-        CnetmHWSetup* native;
-        using (var setup = new HWSetup(hw))
-        {
-            native = setup.GetCnetmHWSetup();
-            // A passes B and not C: A and B share one definition, C gets an inverted one.
-            Assert.Equal(1, Module1.Search(native, StateSearch(E(Passes, Or, "A", "1"), E(Passes, And, "B", "0"), E(Fails, And, "C", "1")), 1, 100));
-            Assert.Equal(2, hw.SampleDefs.Count);
-            var both = (SampleDef)hw.SampleDefs.Single(d => !d.NOT);
-            Assert.Equal(new[] { "A", "B" }, both.SearchGroups.Cast<HWGroup>().Select(g => g.Name).OrderBy(n => n));
-            Assert.Single(hw.SampleDefs.Single(d => d.NOT).SearchGroups);
-            int iBoth = hw.SampleDefs.IndexOf(both);
-            hw.Matches[iBoth] = new long[] { 3, 8, 12 };
-            hw.Matches[1 - iBoth] = new long[] { 5, 12 };
-            long sample = 0;
-            Module1.SearchWait(native, &sample);
-            Assert.Equal(12, sample);
+        // A passes B and not C: A and B share one definition, C gets an inverted one.
+        Assert.Equal(1, Module1.Search(m_native, StateSearch(E(Passes, Or, "A", "1"), E(Passes, And, "B", "0"), E(Fails, And, "C", "1")), 1, 100));
+        Assert.Equal(2, m_hw.SampleDefs.Count);
+        var both = (SampleDef)m_hw.SampleDefs.Single(d => !d.NOT);
+        Assert.Equal(new[] { "A", "B" }, both.SearchGroups.Cast<HWGroup>().Select(g => g.Name).OrderBy(n => n));
+        Assert.Single(m_hw.SampleDefs.Single(d => d.NOT).SearchGroups);
+        int iBoth = m_hw.SampleDefs.IndexOf(both);
+        m_hw.Matches[iBoth] = new long[] { 3, 8, 12 };
+        m_hw.Matches[1 - iBoth] = new long[] { 5, 12 };
+        long sample = 0;
+        Module1.SearchWait(m_native, &sample);
+        Assert.Equal(12, sample);
 
-            // Not A or not B share one inverted definition.
-            Assert.Equal(1, Module1.Search(native, StateSearch(E(Fails, Or, "A", "1"), E(Fails, Or, "B", "1")), 1, 100));
-            Assert.True(((SampleDef)Assert.Single(hw.SampleDefs)).NOT);
-            Assert.Equal(2, hw.SampleDefs[0].SearchGroups.Count);
+        // Not A or not B share one inverted definition.
+        Assert.Equal(1, Module1.Search(m_native, StateSearch(E(Fails, Or, "A", "1"), E(Fails, Or, "B", "1")), 1, 100));
+        Assert.True(((SampleDef)Assert.Single(m_hw.SampleDefs)).NOT);
+        Assert.Equal(2, m_hw.SampleDefs[0].SearchGroups.Count);
 
-            // A and not B on a hardware that reports one match per definition: the search goes on
-            // past what was reported until both meet.
-            Assert.Equal(1, Module1.Search(native, StateSearch(E(Passes, Or, "A", "1"), E(Fails, And, "B", "1")), 1, 100));
-            int iA = hw.SampleDefs.FindIndex(d => !d.NOT);
-            hw.Matches.Clear();
-            hw.Matches[iA] = new long[] { 20, 30, 50 };
-            hw.Matches[1 - iA] = new long[] { 50 };
-            hw.Kept = 1;
-            hw.Starts.Clear();
-            sample = 10;
-            Module1.SearchWait(native, &sample);
-            Assert.Equal(50, sample);
-            Assert.Equal(new long[] { 10, 21, 31 }, hw.Starts);
-            hw.Kept = 100;
+        // A and not B on a hardware that reports one match per definition: the search goes on
+        // past what was reported until both meet.
+        Assert.Equal(1, Module1.Search(m_native, StateSearch(E(Passes, Or, "A", "1"), E(Fails, And, "B", "1")), 1, 100));
+        int iA = m_hw.SampleDefs.FindIndex(d => !d.NOT);
+        m_hw.Matches.Clear();
+        m_hw.Matches[iA] = new long[] { 20, 30, 50 };
+        m_hw.Matches[1 - iA] = new long[] { 50 };
+        m_hw.Kept = 1;
+        m_hw.Starts.Clear();
+        sample = 10;
+        Module1.SearchWait(m_native, &sample);
+        Assert.Equal(50, sample);
+        Assert.Equal(new long[] { 10, 21, 31 }, m_hw.Starts);
+        m_hw.Kept = 100;
 
-            // An event with no group values matches every sample; with "fails" none, and a
-            // search with nothing left to look for is refused.
-            Assert.Equal(1, Module1.Search(native, StateSearch(E(Passes, Or, null, null), E(Passes, And, "A", "1")), 1, 100));
-            Assert.Single(hw.SampleDefs);
-            Assert.Equal(0, Module1.Search(native, StateSearch(E(Fails, Or, null, null), E(Passes, And, "A", "1")), 1, 100));
-            // Groups the hardware lacks, local clauses only, or two state clauses: no search.
-            Assert.Equal(0, Module1.Search(native, StateSearch(E(Passes, Or, "Missing", "1")), 1, 100));
-            Assert.Equal(0, Module1.Search(native, Module1.NewCcmModuleSearch(new[] {
-                Module1.NewCcmSearchClause2(0, 1, new[] { Event(Passes, Or, "A", "1") }) }), 1, 100));
-            Assert.Equal(0, Module1.Search(native, Module1.NewCcmModuleSearch(new[] {
-                Module1.NewCcmSearchClause2(0, 0, new[] { Event(Passes, Or, "A", "1") }),
-                Module1.NewCcmSearchClause2(0, 0, new[] { Event(Passes, Or, "B", "1") }) }), 1, 100));
-        }
+        // An event with no group values matches every sample; with "fails" none, and a
+        // search with nothing left to look for is refused.
+        Assert.Equal(1, Module1.Search(m_native, StateSearch(E(Passes, Or, null, null), E(Passes, And, "A", "1")), 1, 100));
+        Assert.Single(m_hw.SampleDefs);
+        Assert.Equal(0, Module1.Search(m_native, StateSearch(E(Fails, Or, null, null), E(Passes, And, "A", "1")), 1, 100));
+        // Groups the hardware lacks, local clauses only, or two state clauses: no search.
+        Assert.Equal(0, Module1.Search(m_native, StateSearch(E(Passes, Or, "Missing", "1")), 1, 100));
+        Assert.Equal(0, Module1.Search(m_native, Module1.NewCcmModuleSearch(new[] {
+            Module1.NewCcmSearchClause2(0, 1, new[] { Event(Passes, Or, "A", "1") }) }), 1, 100));
+        Assert.Equal(0, Module1.Search(m_native, Module1.NewCcmModuleSearch(new[] {
+            Module1.NewCcmSearchClause2(0, 0, new[] { Event(Passes, Or, "A", "1") }),
+            Module1.NewCcmSearchClause2(0, 0, new[] { Event(Passes, Or, "B", "1") }) }), 1, 100));
         // A setup let go no longer searches.
+        Module1.DeleteAllSerialObjects();
         long s = 0;
-        Assert.Equal(0, Module1.Search(native, StateSearch(E(Passes, Or, "A", "1")), 1, 100));
-        Assert.Equal(SearchStatus.SearchFail, Module1.SearchWait(native, &s));
+        Assert.Equal(0, Module1.Search(m_native, StateSearch(E(Passes, Or, "A", "1")), 1, 100));
+        Assert.Equal(SearchStatus.SearchFail, Module1.SearchWait(m_native, &s));
     }
 }

@@ -6,7 +6,7 @@ using Xunit;
 using Zalrotor.LogicAnalyzer.Common;
 using Zalrotor.LogicAnalyzer.Serial;
 
-// The bridge's statics (NetRoot) are started and destroyed here: not run beside other such tests.
+// J9: the host has the serial manager make a module's setup from the installed support package.
 [Collection("NetRoot")]
 public unsafe class SerialSupportTests : IDisposable
 {
@@ -67,32 +67,27 @@ namespace SerialPkg {
   }
 }";
 
-    readonly string m_plugIns;
-    readonly bool m_createdPlugIns;
+    readonly string m_plugIns = Path.Combine(Path.GetTempPath(), "tla700-serial-" + Guid.NewGuid().ToString("N"));
+    readonly InProcessHost m_host = new InProcessHost();
 
     public SerialSupportTests()
     {
         foreach (string k in new[] { "access", "noGroup", "invalidated", "timebases" })
             AppDomain.CurrentDomain.SetData("pkg." + k, null);
         // The serial manager looks for packages below the plug-in directory.
-        m_plugIns = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PlugIns");
-        m_createdPlugIns = !Directory.Exists(m_plugIns);
-        string dir = Path.Combine(m_plugIns, "serial-" + Guid.NewGuid().ToString("N"));
+        string dir = Path.Combine(m_plugIns, "package");
         Directory.CreateDirectory(dir);
         var options = new CompilerParameters(new[] { "System.dll", "System.Windows.Forms.dll", typeof(IHWSetup).Assembly.Location },
                 Path.Combine(dir, "SerialPkg.dll"));
         CompilerResults results = new CSharpCodeProvider().CompileAssemblyFromSource(options, PackageSource);
         Assert.False(results.Errors.HasErrors, results.Errors.Count > 0 ? results.Errors[0].ToString() : "");
-        Module1.dvo();
+        NetRoot.PlugInManagerObject.PlugInDirectory = m_plugIns;
     }
 
     public void Dispose()
     {
-        Module1.dvp();
-        foreach (string d in Directory.GetDirectories(m_plugIns, "serial-*"))
-            try { Directory.Delete(d, true); } catch (IOException) { } catch (UnauthorizedAccessException) { }
-        if (m_createdPlugIns && Directory.GetFileSystemEntries(m_plugIns).Length == 0)
-            Directory.Delete(m_plugIns);
+        m_host.Dispose();
+        try { Directory.Delete(m_plugIns, true); } catch (IOException) { } catch (UnauthorizedAccessException) { }
     }
 
     class Lane : IHWLane, IHWChannel

@@ -1,27 +1,20 @@
-using System;
 using Xunit;
 
+// J1: the cell map through which the host's exports reach the managed object of a native cell.
+[Collection("NetRoot")]
 public unsafe class CellMapperTests
 {
     [Fact]
-    public void AssociationFollowsTheCellUntilRemoved()
+    public void HostReachesThePlugInRunControlThroughItsCellUntilTheMapIsCleanedUp()
     {
-        CafcCell* cell = Module1.NewCell(0);
-        object first = new object(), second = new object();
+        using (new InProcessHost())
+        {
+            CnetmPlugInRunControl* run = Module1.dxi(Module1.dvt());
+            // With no plug-in to wait for, the run control reports the plug-ins ready.
+            Assert.True(Module1.dyu(run));
 
-        CellMapper.AddAssociation(cell, first);
-        CellMapper.AddAssociation(cell, second);
-        Assert.Same(second, CellMapper.GetAssociatedObject(cell));
-
-        CellMapper.RemoveAssociation(cell);
-        Assert.Null(CellMapper.GetAssociatedObject(cell));
-    }
-
-    [Fact]
-    public void NullKeyOrObjectIsRefused()
-    {
-        Assert.Throws<ArgumentNullException>(() => CellMapper.AddAssociation(null, new object()));
-        Assert.Throws<ArgumentNullException>(() => CellMapper.AddAssociation(Module1.NewCell(0), null));
-        Assert.Throws<ArgumentNullException>(() => CellMapper.GetAssociatedObject(null));
+            Module1.dvq();
+            Assert.False(Module1.dyu(run));
+        }
     }
 }

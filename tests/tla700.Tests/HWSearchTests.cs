@@ -98,7 +98,7 @@ public class SearchConfig : IModuleConfigPlugIn {
         var options = new CompilerParameters(new[] { "System.dll", "System.Windows.Forms.dll", typeof(IHWSetup).Assembly.Location,
             typeof(HWSearchTests).Assembly.Location }, Path.Combine(m_folder, "SearchPkg.dll"));
         CompilerResults built = new CSharpCodeProvider().CompileAssemblyFromSource(options, PackageSource);
-        Assert.False(built.Errors.HasErrors, built.Errors.Count > 0 ? built.Errors[0].ToString() : "");
+        Assert.False(built.Errors.HasErrors);
         m_host = new InProcessHost();
         NetRoot.PlugInManagerObject.PlugInDirectory = m_folder;
         m_native = Module1.CreateHWSetupObjects(Module1.NativeString("FW-SEARCH"), null, Module1.NewCcymConfig("Serial 1", new[] { 34 }));
@@ -108,7 +108,7 @@ public class SearchConfig : IModuleConfigPlugIn {
     public void Dispose()
     {
         m_host.Dispose();
-        try { Directory.Delete(m_folder, true); } catch (IOException) { } catch (UnauthorizedAccessException) { }
+        Directory.Delete(m_folder, true);
     }
 
     const int Passes = (int)SearchCondition.Passes, Fails = (int)SearchCondition.Fails, Or = 0, And = 1;

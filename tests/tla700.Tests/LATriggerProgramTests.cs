@@ -158,7 +158,7 @@ public class DropTarget : Zalrotor.LogicAnalyzer.PlugIn.IPlugIn, Zalrotor.LogicA
         string folder = Path.Combine(Path.GetTempPath(), "tla700-trigger-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(folder);
         var options = new CompilerParameters(new[] { "System.dll", "System.Windows.Forms.dll", typeof(IPlugIn).Assembly.Location },
-            Path.Combine(folder, "DropTarget" + Guid.NewGuid().ToString("N") + ".dll"));
+            Path.Combine(folder, "DropTarget.dll"));
         CompilerResults built = new CSharpCodeProvider().CompileAssemblyFromSource(options, TriggerPlugInSource);
         Assert.False(built.Errors.HasErrors);
         AppDomain.CurrentDomain.SetData("dropped", null);
@@ -193,7 +193,7 @@ public class DropTarget : Zalrotor.LogicAnalyzer.PlugIn.IPlugIn, Zalrotor.LogicA
         finally
         {
             TpiNetClipboard.Data = previous;
-            try { Directory.Delete(folder, true); } catch (IOException) { } catch (UnauthorizedAccessException) { }
+            Directory.Delete(folder, true);
         }
     }
 }

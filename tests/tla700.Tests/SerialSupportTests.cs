@@ -87,7 +87,7 @@ namespace SerialPkg {
     public void Dispose()
     {
         m_host.Dispose();
-        try { Directory.Delete(m_plugIns, true); } catch (IOException) { } catch (UnauthorizedAccessException) { }
+        Directory.Delete(m_plugIns, true);
     }
 
     class Lane : IHWLane, IHWChannel

@@ -11,7 +11,7 @@ public unsafe class SymbolFileTests
     static TlaSystem System => (TlaSystem)NetRoot.TlaPlugInSupportObject.System;
 
     [Fact]
-    public void SymbolFilesLoadOnceAsTheirTablesKindAndUnloadWithTheBridge()
+    public void SymbolFilesLoadOnceAsTheirTablesKindFollowReloadsAndUnloadWithTheBridge()
     {
         CcmSymbolTable* table = Module1.CcmSymbolTable_Add(@"C:\Symbols\model.tsf", 1, 0);
         Module1.CcmSymbolTable_Add(@"C:\Symbols\pattern.tsf", 2, 9);
@@ -24,37 +24,23 @@ public unsafe class SymbolFileTests
             Assert.Same(file, System.FindSymbolFile(@"C:\SYMBOLS\model.tsf"));
             Assert.False(Module1.CcmSymbolTable_CanUnload(table));
             Assert.Null(System.LoadSymbolFile(@"C:\Symbols\absent.tsf", true));
-            // The table's type decides the kind: 2 a pattern file, any other a range file.
+            // The table's type decides the kind: 2 a pattern file, any other a range file. An
+            // unknown radix reads as binary.
             Assert.IsAssignableFrom<IRangeSymbolFile>(file);
+            Assert.Equal(GroupRadix.Hex, file.SymbolRadix);
             ISymbolFile pattern = System.LoadSymbolFile(@"C:\Symbols\pattern.tsf", false);
             Assert.IsAssignableFrom<IPatternSymbolFile>(pattern);
-            // An unknown radix reads as binary.
             Assert.Equal(GroupRadix.Binary, pattern.SymbolRadix);
-            file.Reloaded += (s, e) => reloads++;
-        }
-        Module1.CcmSymbolTable_Reload(table, 2, 0);
-        Assert.True(Module1.CcmSymbolTable_CanUnload(table));
-        Assert.Equal(0, reloads);
-        Assert.True(((IValidity)file).IsGarbage);
-    }
 
-    [Fact]
-    public void ReloadOfTheTableReachesReloadedWithTheNewContents()
-    {
-        CcmSymbolTable* table = Module1.CcmSymbolTable_Add(@"C:\Symbols\reload.tsf", 1, 0);
-        using (new InProcessHost())
-        {
-            ISymbolFile file = System.LoadSymbolFile(@"C:\Symbols\reload.tsf", false);
-            int reloads = 0;
             file.Reloaded += (s, e) => reloads++;
-            Assert.False(file.IsPatternFile);
-            Assert.Equal(GroupRadix.Hex, file.SymbolRadix);
-
             Module1.CcmSymbolTable_Reload(table, 2, 4);
-
             Assert.Equal(1, reloads);
             Assert.True(file.IsPatternFile);
             Assert.Equal(GroupRadix.Decimal, file.SymbolRadix);
         }
+        Module1.CcmSymbolTable_Reload(table, 2, 0);
+        Assert.True(Module1.CcmSymbolTable_CanUnload(table));
+        Assert.Equal(1, reloads);
+        Assert.True(((IValidity)file).IsGarbage);
     }
 }

@@ -354,6 +354,8 @@ namespace Zalrotor.LogicAnalyzer.TpiNet
         event CollectionChangedHandler DataSourcesChanged;
         Zalrotor.LogicAnalyzer.Common.ISearchEngine CreateSearchEngine(string name);
         ICorrelator CreateCorrelator();
+        ISymbolFile FindSymbolFile(string fileName);
+        ISymbolFile LoadSymbolFile(string fileName, bool preventUnload);
     }
 
     public interface IWaveformWindow

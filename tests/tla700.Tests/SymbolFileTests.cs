@@ -3,12 +3,12 @@ using Xunit;
 using Zalrotor.LogicAnalyzer.Common;
 using Zalrotor.LogicAnalyzer.TpiNet;
 
-// J14: the symbol files the running bridge's system loads for the host's symbol tables, as eoe
-// does for a group-value control in symbol radix.
+// J14: the symbol files a plug-in loads through the running bridge's system for the host's symbol
+// tables, as eoe does for a group-value control in symbol radix.
 [Collection("NetRoot")]
 public unsafe class SymbolFileTests
 {
-    static TlaSystem System => (TlaSystem)NetRoot.TlaPlugInSupportObject.System;
+    static ITlaSystem System => NetRoot.TlaPlugInSupportObject.System;
 
     [Fact]
     public void SymbolFilesLoadOnceAsTheirTablesKindFollowReloadsAndUnloadWithTheBridge()

@@ -1,71 +1,105 @@
 using System;
-using System.Windows.Forms;
+using System.Linq;
+using System.Reflection;
 using Xunit;
 using Zalrotor.LogicAnalyzer.Common;
 using Zalrotor.LogicAnalyzer.PlugIn;
 using Zalrotor.LogicAnalyzer.TpiNet;
 
+/// <summary>
+/// The bridge started as the host starts it, with a plug-in assembly built from the source into its
+/// plug-in folder and discovered (dwg); plug-ins are created by type name through dwo.
+/// </summary>
+unsafe sealed class PlugInHost : IDisposable
+{
+    readonly PlugInManagerJobTests m_host = new PlugInManagerJobTests();
+
+    public PlugInHost(string source)
+    {
+        typeof(PlugInManagerJobTests).GetMethod("Build", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(m_host, new object[] { source, new string[0] });
+        Module1.dwg(Module1.dvt());
+    }
+
+    public static PlugInManager Manager => NetRoot.PlugInManagerObject;
+
+    public Type Type(string name) => Manager.GetTypes().First(t => t.Name == name);
+
+    public dynamic Create(string type)
+    {
+        Assert.True(Module1.dwo(Module1.dvt(), Module1.NativeString(Type(type).AssemblyQualifiedName), false));
+        return Manager.GetAllPlugIns().Last(p => p.GetType().Name == type);
+    }
+
+    public static CnetmPlugInProxyCell* Cell(object plugIn) => Manager.GetProxyCell((IPlugIn)plugIn);
+
+    public void Dispose() => m_host.Dispose();
+}
+
+[Collection("NetRoot")]
 public unsafe class PlugInTests
 {
-    class FakeAcquisition : IAcquisitionPlugIn, ILDM, IValidity
-    {
-        public bool IsValid { get; set; } = true;
-        public bool IsGarbage { get; set; }
-        public event EventHandler ValidityChanged;
-        public void SetValidity(bool valid, bool garbage) { IsValid = valid; IsGarbage = garbage; ValidityChanged?.Invoke(this, EventArgs.Empty); }
-        public Form PrimaryForm => null;
-        public bool Initialize(ITlaPlugInSupport support, bool userInit) => true;
-        public UserControl SystemWindowControl => null;
-        string name = "src";
-        public string UserName { get => name; set { name = value ?? throw new ArgumentNullException(); UserNameChanged?.Invoke(this, EventArgs.Empty); } }
-        public string FilePath => "";
-        public string FileName => "";
-        public bool IsReference => false;
-        public bool IsReadOnlySetup => false;
-        public bool IsDataAvailable => false;
-        public event EventHandler UserNameChanged;
-        public bool StartBeforeMainframe => true;
-        public bool CanTriggerSystem => false;
-        public bool CanBeTriggered => false;
-        public PlugInTriggerMode TriggerMode { get; set; }
-        public Exception Failure;
-        public bool IsEnabled { get => true; set => throw Failure; }
-        public RunStateValue RunState => RunStateValue.Stopped;
-        public void SetupForStart() => throw Failure;
-        public void Start(DateTime t) => throw Failure;
-        public void Stop() => throw Failure;
-        public IDetailedStatus GetDetailedStatus() => null;
-        public event RunStateChangedHandler RunStateChanged;
-        public void Run(RunStateValue s) => RunStateChanged?.Invoke(this, new RunStateEventArgs(s));
-        public bool AddMeasurement(ILAMeasurement m) => throw Failure;
-        public Type[] GetSupportedMeasurements() => new[] { typeof(int) };
-        public bool RemoveMeasurement(ILAMeasurement m) => true;
-    }
+    const string Source = @"
+public class Acq : IAcquisitionPlugIn, IValidity, IDetailedStatus
+{
+    public Exception Failure;
+    void Fail() { if (Failure != null) throw Failure; }
+    bool valid = true;
+    public bool IsValid { get { return valid; } }
+    public bool IsGarbage { get { return !valid; } }
+    public event EventHandler ValidityChanged;
+    public void Invalidate() { valid = false; ValidityChanged(this, EventArgs.Empty); }
+    public Form PrimaryForm { get { return null; } }
+    public bool Initialize(ITlaPlugInSupport support, bool userInit) { return true; }
+    public UserControl SystemWindowControl { get { return null; } }
+    string name = ""src"";
+    public string UserName { get { return name; } set { if (value == null) throw new ArgumentNullException(); name = value; if (UserNameChanged != null) UserNameChanged(this, EventArgs.Empty); } }
+    public string FilePath { get { return """"; } }
+    public string FileName { get { return """"; } }
+    public bool IsReference { get { return false; } }
+    public bool IsReadOnlySetup { get { return false; } }
+    public bool IsDataAvailable { get { return false; } }
+    public event EventHandler UserNameChanged;
+    public bool StartBeforeMainframe { get { return true; } }
+    public bool CanTriggerSystem { get { return false; } }
+    public bool CanBeTriggered { get { return false; } }
+    public PlugInTriggerMode TriggerMode { get; set; }
+    public bool IsEnabled { get { return true; } set { Fail(); } }
+    public RunStateValue RunState { get { return RunStateValue.Stopped; } }
+    public void SetupForStart() { Fail(); }
+    public void Start(DateTime t) { Fail(); }
+    public void Stop() { Fail(); }
+    public IDetailedStatus GetDetailedStatus() { return this; }
+    public event RunStateChangedHandler RunStateChanged;
+    public void Run(RunStateValue s) { RunStateChanged(this, new RunStateEventArgs(s)); }
+    public bool TimebaseStatusSupported(DataSetValue d) { throw Failure; }
+    public RunStateValue TimebaseRunState(DataSetValue d) { throw Failure; }
+    public long TimebaseSampleDepth(DataSetValue d) { if (d != DataSetValue.Timing) Fail(); return 4096; }
+    public int TimebaseTriggerPercent(DataSetValue d) { return 50; }
+    public long TimebaseTriggerPrefill(DataSetValue d) { return 0; }
+    public long TimebaseTriggerPostfill(DataSetValue d) { return 0; }
+}
+public class Win : IDataWindowPlugIn
+{
+    public Form PrimaryForm { get { return null; } }
+    public bool Initialize(ITlaPlugInSupport support, bool userInit) { return true; }
+    public UserControl SystemWindowControl { get { return null; } }
+    public string UserName { get { return ""win""; } set { } }
+    public IDataSource[] GetDataSources() { return new IDataSource[0]; }
+    public event EventHandler UserNameChanged;
+    public void Rename() { UserNameChanged(this, EventArgs.Empty); }
+    public bool IsValid { get { return true; } }
+    public event EventHandler ValidityChanged { add { } remove { } }
+}
+public class Ldm : IPlugIn, ILDM
+{
+    public Form PrimaryForm { get { return null; } }
+    public bool Initialize(ITlaPlugInSupport support, bool userInit) { return true; }
+    public bool AddMeasurement(ILAMeasurement m) { throw new PlugInException(); }
+    public Type[] GetSupportedMeasurements() { return new[] { typeof(int) }; }
+    public bool RemoveMeasurement(ILAMeasurement m) { return true; }
+}";
 
-    class FakeWindow : IDataWindowPlugIn
-    {
-        public Form PrimaryForm => null;
-        public bool Initialize(ITlaPlugInSupport support, bool userInit) => true;
-        public UserControl SystemWindowControl => null;
-        public string UserName { get; set; } = "win";
-        public IDataSource[] GetDataSources() => new IDataSource[0];
-        public event EventHandler UserNameChanged;
-        public void Rename() => UserNameChanged?.Invoke(this, EventArgs.Empty);
-        public bool IsValid => true;
-        public event EventHandler ValidityChanged { add { } remove { } }
-    }
-
-    class FakeStatus : IDetailedStatus
-    {
-        public Exception Failure;
-        public bool TimebaseStatusSupported(DataSetValue d) => throw Failure;
-        public RunStateValue TimebaseRunState(DataSetValue d) => throw Failure;
-        public long TimebaseSampleDepth(DataSetValue d) => d == DataSetValue.Timing ? 4096 : throw Failure;
-        public int TimebaseTriggerPercent(DataSetValue d) => 50;
-        public long TimebaseTriggerPrefill(DataSetValue d) => 0;
-        public long TimebaseTriggerPostfill(DataSetValue d) => 0;
-    }
-
+    // Stands for the host's view of a plug-in's native cell: it counts the changes it is told of.
     class Watcher : TpiProxyCell
     {
         public int Updates;
@@ -74,111 +108,82 @@ public unsafe class PlugInTests
     }
 
     [Fact]
-    public void WrapperMapsItsNativeCellAndFollowsThePlugInsValidity()
+    public void PlugInChangesReachTheNativeCellAndTheWrapperUntilThePlugInGoesInvalid()
     {
-        var plugIn = new FakeAcquisition();
-        var proxy = new PlugIn(plugIn);
-        CafcCell* cell = (CafcCell*)proxy.GetPlugInProxyCell();
-        int changes = 0;
-        proxy.ValidityChanged += (s, e) => changes++;
+        using (var host = new PlugInHost(Source))
+        {
+            dynamic acq = host.Create("Acq"), win = host.Create("Win");
+            var proxy = (AcquisitionPlugIn)CellMapper.GetAssociatedObject((CafcCell*)PlugInHost.Cell((object)acq));
+            var windowProxy = (DataWindowPlugIn)CellMapper.GetAssociatedObject((CafcCell*)PlugInHost.Cell((object)win));
+            Watcher watcher = new Watcher(PlugInHost.Cell((object)acq)), windowWatcher = new Watcher(PlugInHost.Cell((object)win));
+            object nameSender = null, runSender = null, windowSender = null;
+            int validityChanges = 0;
+            proxy.UserNameChanged += (s, e) => nameSender = s;
+            proxy.RunStateChanged += (s, e) => runSender = s;
+            proxy.ValidityChanged += (s, e) => validityChanges++;
+            windowProxy.UserNameChanged += (s, e) => windowSender = s;
 
-        Assert.Same(proxy, CellMapper.GetAssociatedObject(cell));
-        Assert.True(proxy.IsValid);
+            Assert.True(proxy.GetAfcAcquisitionPlugIn() != null);
+            Assert.Equal(CnetmDataWindowPlugIn.Kind, ((CafcCell*)windowProxy.GetAfcDataWindowPlugIn())->m_kind);
+            acq.UserName = "renamed";
+            acq.Run(RunStateValue.PreTriggerState);
+            win.Rename();
+            Assert.Same(proxy, nameSender);
+            Assert.Same(proxy, runSender);
+            Assert.Same(windowProxy, windowSender);
+            Assert.Equal(2, watcher.Updates);
+            Assert.Equal(1, windowWatcher.Updates);
 
-        plugIn.SetValidity(false, true);
-        Assert.Equal(1, changes);
-        Assert.False(proxy.IsValid);
-        Assert.True(proxy.IsGarbage);
-
-        proxy.Dispose();
-        Assert.Null(CellMapper.GetAssociatedObject(cell));
-    }
-
-    [Fact]
-    public void RenameAndRunStateReachTheNativeCellAndTheWrapperUntilDisposed()
-    {
-        var plugIn = new FakeAcquisition();
-        var proxy = new AcquisitionPlugIn(plugIn);
-        var watcher = new Watcher(proxy.GetPlugInProxyCell());
-        object nameSender = null, runSender = null;
-        proxy.UserNameChanged += (s, e) => nameSender = s;
-        proxy.RunStateChanged += (s, e) => runSender = s;
-
-        Assert.True(proxy.GetAfcAcquisitionPlugIn() != null);
-        Assert.Same(proxy, CellMapper.GetAssociatedObject((CafcCell*)proxy.GetPlugInProxyCell()));
-        plugIn.UserName = "renamed";
-        plugIn.Run(RunStateValue.PreTriggerState);
-        Assert.Same(proxy, nameSender);
-        Assert.Same(proxy, runSender);
-        Assert.Equal(2, watcher.Updates);
-
-        proxy.Dispose();
-        nameSender = null;
-        plugIn.UserName = "again";
-        Assert.Null(nameSender);
-        Assert.True(proxy.IsGarbage);
-    }
-
-    [Fact]
-    public void DataWindowGetsItsOwnCellAndPassesRenamesOn()
-    {
-        var plugIn = new FakeWindow();
-        var proxy = new DataWindowPlugIn(plugIn);
-        var watcher = new Watcher(proxy.GetPlugInProxyCell());
-        object sender = null;
-        proxy.UserNameChanged += (s, e) => sender = s;
-
-        Assert.False(proxy.IsGarbage);
-        Assert.Equal(CnetmDataWindowPlugIn.Kind, ((CafcCell*)proxy.GetAfcDataWindowPlugIn())->m_kind);
-        plugIn.Rename();
-        Assert.Same(proxy, sender);
-        Assert.Equal(1, watcher.Updates);
+            // An invalid plug-in is deleted: its wrapper lets go of it and of its native cell.
+            acq.Invalidate();
+            Assert.Equal(1, validityChanges);
+            Assert.False(proxy.IsValid);
+            Assert.True(proxy.IsGarbage);
+            Assert.DoesNotContain((IPlugIn)acq, PlugInHost.Manager.GetAllPlugIns());
+            nameSender = null;
+            acq.UserName = "again";
+            Assert.Null(nameSender);
+        }
     }
 
     [Fact]
     public void SomePlugInFailuresAreLoggedAndOthersReachTheCaller()
     {
-        var plugIn = new FakeAcquisition { Failure = new NotSupportedException() };
-        var proxy = new AcquisitionPlugIn(plugIn);
+        using (var host = new PlugInHost(Source))
+        {
+            dynamic acq = host.Create("Acq"), ldm = host.Create("Ldm");
+            var proxy = (AcquisitionPlugIn)PlugInHost.Manager.GetManagedProxy((IPlugIn)acq);
+            acq.Failure = new NotSupportedException();
 
-        proxy.IsEnabled = false;
-        Assert.True(proxy.CaughtException());
-        Assert.Throws<NotSupportedException>(() => proxy.Stop());
-        Assert.Throws<NotSupportedException>(() => proxy.SetupForStart());
+            proxy.IsEnabled = false;
+            Assert.True(proxy.CaughtException());
+            Assert.Throws<NotSupportedException>(() => proxy.Stop());
+            Assert.Throws<NotSupportedException>(() => proxy.SetupForStart());
 
-        plugIn.Failure = new PlugInException();
-        proxy.Start(DateTime.Now);
-        Assert.True(proxy.CaughtException());
+            acq.Failure = new PlugInException();
+            proxy.Start(DateTime.Now);
+            Assert.True(proxy.CaughtException());
 
-        proxy.UserName = null;
-        Assert.True(proxy.CaughtException());
-        Assert.Equal("src", proxy.UserName);
-    }
+            proxy.UserName = null;
+            Assert.True(proxy.CaughtException());
+            Assert.Equal("src", proxy.UserName);
 
-    [Fact]
-    public void DetailedStatusLogsStateErrorsButSupportedLetsArgumentErrorsThrough()
-    {
-        var status = new PlugInDetailedStatus(new FakeStatus { Failure = new ArgumentException() });
+            // The detailed status logs state errors, but Supported lets argument errors through.
+            acq.Failure = new ArgumentException();
+            PlugInDetailedStatus status = proxy.GetPlugInDetailedStatus();
+            Assert.True(status.GetAfcPlugInDetailedStatus() != null);
+            Assert.Equal(4096, status.TimebaseSampleDepth(DataSetValue.Timing));
+            Assert.Equal(0, status.TimebaseSampleDepth(DataSetValue.State));
+            Assert.True(status.CaughtException());
+            Assert.Equal(RunStateValue.Stopped, status.TimebaseRunState(DataSetValue.State));
+            Assert.Throws<ArgumentException>(() => status.TimebaseStatusSupported(DataSetValue.State));
 
-        Assert.True(status.GetAfcPlugInDetailedStatus() != null);
-        Assert.Equal(4096, status.TimebaseSampleDepth(DataSetValue.Timing));
-        Assert.Equal(0, status.TimebaseSampleDepth(DataSetValue.State));
-        Assert.True(status.CaughtException());
-        Assert.Equal(RunStateValue.Stopped, status.TimebaseRunState(DataSetValue.State));
-        Assert.Throws<ArgumentException>(() => status.TimebaseStatusSupported(DataSetValue.State));
-    }
-
-    [Fact]
-    public void MeasurementPlugInGetsItsOwnCellAndLogsPlugInFailures()
-    {
-        var plugIn = new FakeAcquisition { Failure = new PlugInException() };
-        var proxy = new LADataMeasurementPlugin(plugIn);
-        CafcCell* cell = (CafcCell*)proxy.GetPlugInProxyCell();
-
-        Assert.True(proxy.IsValid);
-        Assert.Equal(CnetmLADataMeasurementPlugIn.Kind, cell->m_kind);
-        Assert.False(proxy.AddMeasurement(null));
-        Assert.True(proxy.CaughtException());
-        Assert.Equal(new[] { typeof(int) }, proxy.GetSupportedMeasurements());
+            // A measurement plug-in has its own kind of cell and logs the plug-in's failures.
+            var measurer = (LADataMeasurementPlugin)PlugInHost.Manager.GetManagedProxy((IPlugIn)ldm);
+            Assert.Equal(CnetmLADataMeasurementPlugIn.Kind, ((CafcCell*)PlugInHost.Cell((object)ldm))->m_kind);
+            Assert.False(measurer.AddMeasurement(null));
+            Assert.True(measurer.CaughtException());
+            Assert.Equal(new[] { typeof(int) }, measurer.GetSupportedMeasurements());
+        }
     }
 }

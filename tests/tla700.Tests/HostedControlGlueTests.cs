@@ -1,29 +1,27 @@
 using System;
-using System.Collections.Generic;
 using System.Windows.Forms;
 using Microsoft.VisualC.MFC;
 using Xunit;
 using Zalrotor.LogicAnalyzer.Controls;
-using Zalrotor.LogicAnalyzer.PlugIn;
 using Zalrotor.LogicAnalyzer.TpiNet;
 using CheckBox = System.Windows.Forms.CheckBox;
 
+[Collection("NetRoot")]
 public unsafe class HostedControlGlueTests
 {
-    [LAMeasurement(MeasuredElementsType = 0, NoOfChannelGroups = 1, NoOfChannels = 2)]
-    class Period : ILAMeasurement { }
-
-    class Unmarked : ILAMeasurement { }
-
-    class Measurer : IPlugIn, ILDM
-    {
-        public readonly List<ILAMeasurement> Added = new List<ILAMeasurement>();
-        public Form PrimaryForm => null;
-        public bool Initialize(ITlaPlugInSupport support, bool userInit) => true;
-        public bool AddMeasurement(ILAMeasurement m) { Added.Add(m); return true; }
-        public Type[] GetSupportedMeasurements() => new[] { typeof(Period) };
-        public bool RemoveMeasurement(ILAMeasurement m) => Added.Remove(m);
-    }
+    const string Source = @"
+[LAMeasurement(MeasuredElementsType = 0, NoOfChannelGroups = 1, NoOfChannels = 2)]
+public class Period : ILAMeasurement { }
+public class Unmarked : ILAMeasurement { }
+public class Measurer : IPlugIn, ILDM
+{
+    public List<ILAMeasurement> Added = new List<ILAMeasurement>();
+    public Form PrimaryForm { get { return null; } }
+    public bool Initialize(ITlaPlugInSupport support, bool userInit) { return true; }
+    public bool AddMeasurement(ILAMeasurement m) { Added.Add(m); return true; }
+    public Type[] GetSupportedMeasurements() { return new[] { typeof(Period) }; }
+    public bool RemoveMeasurement(ILAMeasurement m) { return Added.Remove(m); }
+}";
 
     static CWinFormsControlSite* Host(Control control)
     {
@@ -40,46 +38,47 @@ public unsafe class HostedControlGlueTests
     [Fact]
     public void MeasurementDraggedFromTheClipboardIsAddedOnlyOverAnLAElement()
     {
-        Measurer measurer = new Measurer();
-        LADataMeasurementPlugin proxy = new LADataMeasurementPlugin(measurer);
-        CcmMeasurementSetup* setup = Module1.NativeNew<CcmMeasurementSetup>();
-        Module1.CcmMeasurementSetup_SetPlugIn(setup, (CnetmLADataMeasurementPlugIn*)proxy.GetPlugInProxyCell());
-        CcmElement* laElement = ElementOfModule("CjmInstrument"), scopeElement = ElementOfModule("CsmScopeModule");
-        object[] clipboard = TpiNetClipboard.Data;
-        try
+        using (var host = new PlugInHost(Source))
         {
-            Period period = new Period();
-            TpiNetClipboard.Data = new object[] { period };
-            int groups, channels;
-            Module1.env(setup, &groups, &channels);
-            Assert.Equal((1, 2), (groups, channels));
-            Assert.Equal(1, Module1.enw(setup));
-            Assert.Equal(1, Module1.enu(setup));
-            Assert.Equal(0, Module1.eno(setup, scopeElement));
-            Assert.Equal(1, Module1.eno(setup, laElement));
-            Assert.Equal(1, Module1.enp(setup, laElement, null, 0, default));
-            Assert.Same(period, Assert.Single(measurer.Added));
-            // A selection of three elements with one value each (the host's element and byte arrays).
-            dy* selection = (dy*)Module1.@new(20u);
-            dx* values = (dx*)Module1.@new(20u);
-            for (int i = 0; i < 3; i++)
-                Module1.dfp(selection, laElement);
-            Module1.CArray_SetSize(values, 3, 1);
-            Assert.Equal(1, Module1.enq(setup, selection, values));
-            Assert.Equal(2, measurer.Added.Count);
+            dynamic measurer = host.Create("Measurer");
+            CcmMeasurementSetup* setup = Module1.NativeNew<CcmMeasurementSetup>();
+            Module1.CcmMeasurementSetup_SetPlugIn(setup, (CnetmLADataMeasurementPlugIn*)PlugInHost.Cell((object)measurer));
+            CcmElement* laElement = ElementOfModule("CjmInstrument"), scopeElement = ElementOfModule("CsmScopeModule");
+            object[] clipboard = TpiNetClipboard.Data;
+            try
+            {
+                object period = Activator.CreateInstance(host.Type("Measurer").Assembly.GetType("Period"));
+                TpiNetClipboard.Data = new[] { period };
+                int groups, channels;
+                Module1.env(setup, &groups, &channels);
+                Assert.Equal((1, 2), (groups, channels));
+                Assert.Equal(1, Module1.enw(setup));
+                Assert.Equal(1, Module1.enu(setup));
+                Assert.Equal(0, Module1.eno(setup, scopeElement));
+                Assert.Equal(1, Module1.eno(setup, laElement));
+                Assert.Equal(1, Module1.enp(setup, laElement, null, 0, default));
+                Assert.Same(period, Assert.Single(measurer.Added));
+                // A selection of three elements with one value each (the host's element and byte arrays).
+                dy* selection = (dy*)Module1.@new(20u);
+                dx* values = (dx*)Module1.@new(20u);
+                for (int i = 0; i < 3; i++)
+                    Module1.dfp(selection, laElement);
+                Module1.CArray_SetSize(values, 3, 1);
+                Assert.Equal(1, Module1.enq(setup, selection, values));
+                Assert.Equal(2, measurer.Added.Count);
 
-            TpiNetClipboard.Data = new object[] { new Unmarked() };
-            Assert.Equal(1, Module1.enw(setup));
-            Assert.Equal(0, Module1.enu(setup));
-            Assert.Equal(0, Module1.enp(setup, laElement, null, 0, default));
-            TpiNetClipboard.Data = new object[] { "text" };
-            Assert.Equal(0, Module1.enw(setup));
-            Assert.Equal(2, measurer.Added.Count);
-        }
-        finally
-        {
-            TpiNetClipboard.Data = clipboard;
-            proxy.Dispose();
+                TpiNetClipboard.Data = new[] { Activator.CreateInstance(host.Type("Measurer").Assembly.GetType("Unmarked")) };
+                Assert.Equal(1, Module1.enw(setup));
+                Assert.Equal(0, Module1.enu(setup));
+                Assert.Equal(0, Module1.enp(setup, laElement, null, 0, default));
+                TpiNetClipboard.Data = new object[] { "text" };
+                Assert.Equal(0, Module1.enw(setup));
+                Assert.Equal(2, measurer.Added.Count);
+            }
+            finally
+            {
+                TpiNetClipboard.Data = clipboard;
+            }
         }
     }
 

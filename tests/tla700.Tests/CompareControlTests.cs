@@ -1,7 +1,9 @@
 using System;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using Microsoft.VisualC.MFC;
+using msclr.delegate_map.@internal;
 using Xunit;
 using Zalrotor.LogicAnalyzer.NetComponents;
 
@@ -12,6 +14,14 @@ public unsafe class CompareControlTests
         return Module1.ConstructCWinFormsControlSite(Module1.NativeNew<CWinFormsControlSite>(), control);
     }
 
+    // An entry of the native side's delegate map: +4 the handle of the proxy it hands out, empty at first.
+    static int* MapEntry()
+    {
+        int* entry = (int*)Module1.@new(8u);
+        entry[1] = (int)GCHandle.ToIntPtr(GCHandle.Alloc(null));
+        return entry;
+    }
+
     [Fact]
     public void DataCompareControlEventsReachTheNativeOwner()
     {
@@ -20,7 +30,9 @@ public unsafe class CompareControlTests
         byte* native = (byte*)Module1.@new(100);
         *(int*)(native + 84) = (int)Host(control);
         *(int*)(native + 88) = (int)owner;
-        var proxy = new CWinDataCompareCtrl.delegate_proxy_type((CWinDataCompareCtrl*)native);
+        var entry = (DataCompareDelegateProxyFactory*)MapEntry();
+        var proxy = Module1.CnmCompareStatusChangeWrapper(entry, (CWinDataCompareCtrl*)native);
+        Assert.Same(proxy, Module1.CnmCompareStatusChangeWrapper(entry, (CWinDataCompareCtrl*)native));
         control.Controls.OfType<CheckBox>().First(c => c.Appearance == Appearance.Button).Checked = true;
 
         proxy.OnButtonClick(control, EventArgs.Empty);
@@ -38,7 +50,9 @@ public unsafe class CompareControlTests
         CheckBox compare = new CheckBox { Checked = true };
         byte* dialog = (byte*)Module1.@new(880);
         *(int*)(dialog + 844) = (int)Host(compare);
-        var proxy = new CnetvLACompareSetup.delegate_proxy_type((CnetvLACompareSetup*)dialog);
+        var entry = (gk*)MapEntry();
+        var proxy = Module1.emw(entry, (CnetvLACompareSetup*)dialog);
+        Assert.Same(proxy, Module1.emw(entry, (CnetvLACompareSetup*)dialog));
 
         proxy.OnCompareCheckBoxClick(compare, EventArgs.Empty);
         Assert.True(Module1.CnetvLACompareSetup_ControlsEnabled((CnetvLACompareSetup*)dialog));

@@ -19,6 +19,22 @@ internal unsafe partial class Module1
     // The views a drag is over.
     static readonly HashSet<IntPtr> s_viewDrags = new HashSet<IntPtr>();
 
+    /// <summary>The host's waveform view (416 bytes), with the clipboard format of the drags it takes at +408.</summary>
+    internal static CwvWaveformView* NewWaveformView(ushort dragFormat)
+    {
+        byte* view = (byte*)@new(416u);
+        *(ushort*)(view + 408) = dragFormat;
+        return (CwvWaveformView*)view;
+    }
+
+    /// <summary>The host's listing view (416 bytes), with the clipboard format of the drags it takes at +400.</summary>
+    internal static ClvListingView* NewListingView(ushort dragFormat)
+    {
+        byte* view = (byte*)@new(416u);
+        *(ushort*)(view + 400) = dragFormat;
+        return (ClvListingView*)view;
+    }
+
     /// <summary>Makes the data object offer the clipboard format.</summary>
     internal static void COleDataObject_AddFormat(COleDataObject* self, ushort cfFormat)
     {

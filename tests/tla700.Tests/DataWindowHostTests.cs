@@ -1,8 +1,4 @@
-using System;
-using System.Windows.Forms;
 using Xunit;
-using Zalrotor.LogicAnalyzer.Common;
-using Zalrotor.LogicAnalyzer.PlugIn;
 using Zalrotor.LogicAnalyzer.TpiNet;
 
 // J13: the host's own entries for data windows: a plug-in window's mark by the window's name,
@@ -10,26 +6,27 @@ using Zalrotor.LogicAnalyzer.TpiNet;
 [Collection("NetRoot")]
 public unsafe class DataWindowHostTests
 {
-    class MarkedWindow : IDataWindowPlugIn, IDataWindow, IDataWindowMarkAccess
-    {
-        public Form PrimaryForm => null;
-        public bool Initialize(ITlaPlugInSupport support, bool userInit) => true;
-        public UserControl SystemWindowControl => null;
-        public string UserName { get; set; } = "Bus view";
-        public IDataSource[] GetDataSources() => new IDataSource[0];
-        public event EventHandler UserNameChanged { add { } remove { } }
-        public bool IsValid => true;
-        public event EventHandler ValidityChanged { add { } remove { } }
-        public decimal MarkPosition(string markName) => markName == "M1" ? 1234m : 1e20m;
-        public void MarkPosition(string markName, decimal position) { }
-        public int NumberOfMarks => 2;
-        public void AddMark(string markName) { }
-        public void DeleteMark(string markName) { }
-        public bool AllowMarkDelete(string markName) => false;
-        public void MarkDescription(string markName, string description) { }
-        public void MarkColor(string markName, System.Drawing.Color color) { }
-        public event EventHandler NumberOfMarksChanged { add { } remove { } }
-    }
+    const string Source = @"
+public class MarkedWindow : IDataWindowPlugIn, IDataWindow, IDataWindowMarkAccess
+{
+    public Form PrimaryForm { get { return null; } }
+    public bool Initialize(ITlaPlugInSupport support, bool userInit) { return true; }
+    public UserControl SystemWindowControl { get { return null; } }
+    public string UserName { get { return ""Bus view""; } set { } }
+    public IDataSource[] GetDataSources() { return new IDataSource[0]; }
+    public event EventHandler UserNameChanged { add { } remove { } }
+    public bool IsValid { get { return true; } }
+    public event EventHandler ValidityChanged { add { } remove { } }
+    public decimal MarkPosition(string markName) { return markName == ""M1"" ? 1234m : 1e20m; }
+    public void MarkPosition(string markName, decimal position) { }
+    public int NumberOfMarks { get { return 2; } }
+    public void AddMark(string markName) { }
+    public void DeleteMark(string markName) { }
+    public bool AllowMarkDelete(string markName) { return false; }
+    public void MarkDescription(string markName, string description) { }
+    public void MarkColor(string markName, System.Drawing.Color color) { }
+    public event EventHandler NumberOfMarksChanged { add { } remove { } }
+}";
 
     static int Mark(string window, string mark)
     {
@@ -42,23 +39,19 @@ public unsafe class DataWindowHostTests
     [Fact]
     public void TheHostReadsAPlugInWindowsMarkAndPassesOnlyItsOwnDragsToTheViews()
     {
-        using (new InProcessHost())
+        using (var host = new PlugInHost(Source))
         {
-            NetRoot.PlugInManagerObject.CreatePlugIn(typeof(MarkedWindow), false);
+            host.Create("MarkedWindow");
             Assert.Equal(1, Mark("Bus view", "M1"));
             // No such window, or a mark beyond a 64-bit position: 0, and the position is 0.
             Assert.Equal(0, Mark("Other view", "M1"));
             Assert.Equal(0, Mark("Bus view", "Far"));
         }
 
-        // Each view keeps its clipboard format at its own offset (waveform 408, listing 400).
+        // Each view takes the drags of its own clipboard format.
         const ushort format = 0xC123;
-        var waveform = (CwvWaveformView*)Module1.@new(416);
-        var listing = (ClvListingView*)Module1.@new(416);
-        *(ushort*)((byte*)waveform + 408) = format;
-        *(ushort*)((byte*)waveform + 400) = 0xC001;
-        *(ushort*)((byte*)listing + 400) = format;
-        *(ushort*)((byte*)listing + 408) = 0xC001;
+        var waveform = Module1.NewWaveformView(format);
+        var listing = Module1.NewListingView(format);
         COleDataObject* ours = Module1.NativeNew<COleDataObject>();
         Module1.COleDataObject_AddFormat(ours, format);
         COleDataObject* foreign = Module1.NativeNew<COleDataObject>();

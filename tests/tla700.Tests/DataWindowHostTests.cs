@@ -9,20 +9,20 @@ public unsafe class DataWindowHostTests
     const string Source = @"
 public class MarkedWindow : IDataWindowPlugIn, IDataWindow, IDataWindowMarkAccess
 {
-    public Form PrimaryForm { get { return null; } }
-    public bool Initialize(ITlaPlugInSupport support, bool userInit) { return true; }
-    public UserControl SystemWindowControl { get { return null; } }
-    public string UserName { get { return ""Bus view""; } set { } }
-    public IDataSource[] GetDataSources() { return new IDataSource[0]; }
+    public Form PrimaryForm => null;
+    public bool Initialize(ITlaPlugInSupport support, bool userInit) => true;
+    public UserControl SystemWindowControl => null;
+    public string UserName { get => ""Bus view""; set { } }
+    public IDataSource[] GetDataSources() => new IDataSource[0];
     public event EventHandler UserNameChanged { add { } remove { } }
-    public bool IsValid { get { return true; } }
+    public bool IsValid => true;
     public event EventHandler ValidityChanged { add { } remove { } }
-    public decimal MarkPosition(string markName) { return markName == ""M1"" ? 1234m : 1e20m; }
+    public decimal MarkPosition(string markName) => markName == ""M1"" ? 1234m : 1e20m;
     public void MarkPosition(string markName, decimal position) { }
-    public int NumberOfMarks { get { return 2; } }
+    public int NumberOfMarks => 2;
     public void AddMark(string markName) { }
     public void DeleteMark(string markName) { }
-    public bool AllowMarkDelete(string markName) { return false; }
+    public bool AllowMarkDelete(string markName) => false;
     public void MarkDescription(string markName, string description) { }
     public void MarkColor(string markName, System.Drawing.Color color) { }
     public event EventHandler NumberOfMarksChanged { add { } remove { } }

@@ -16,11 +16,11 @@ public class Unmarked : ILAMeasurement { }
 public class Measurer : IPlugIn, ILDM
 {
     public List<ILAMeasurement> Added = new List<ILAMeasurement>();
-    public Form PrimaryForm { get { return null; } }
-    public bool Initialize(ITlaPlugInSupport support, bool userInit) { return true; }
+    public Form PrimaryForm => null;
+    public bool Initialize(ITlaPlugInSupport support, bool userInit) => true;
     public bool AddMeasurement(ILAMeasurement m) { Added.Add(m); return true; }
     public Type[] GetSupportedMeasurements() { return new[] { typeof(Period) }; }
-    public bool RemoveMeasurement(ILAMeasurement m) { return Added.Remove(m); }
+    public bool RemoveMeasurement(ILAMeasurement m) => Added.Remove(m);
 }";
 
     static CWinFormsControlSite* Host(Control control)
@@ -47,7 +47,8 @@ public class Measurer : IPlugIn, ILDM
             object[] clipboard = TpiNetClipboard.Data;
             try
             {
-                object period = Activator.CreateInstance(host.Type("Measurer").Assembly.GetType("Period"));
+                Func<string, object> make = name => Activator.CreateInstance(host.Type("Measurer").Assembly.GetType(name));
+                object period = make("Period");
                 TpiNetClipboard.Data = new[] { period };
                 int groups, channels;
                 Module1.env(setup, &groups, &channels);
@@ -67,7 +68,7 @@ public class Measurer : IPlugIn, ILDM
                 Assert.Equal(1, Module1.enq(setup, selection, values));
                 Assert.Equal(2, measurer.Added.Count);
 
-                TpiNetClipboard.Data = new[] { Activator.CreateInstance(host.Type("Measurer").Assembly.GetType("Unmarked")) };
+                TpiNetClipboard.Data = new[] { make("Unmarked") };
                 Assert.Equal(1, Module1.enw(setup));
                 Assert.Equal(0, Module1.enu(setup));
                 Assert.Equal(0, Module1.enp(setup, laElement, null, 0, default));

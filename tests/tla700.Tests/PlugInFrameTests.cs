@@ -7,34 +7,34 @@ public unsafe class PlugInFrameTests
 public class Src : IDataSourcePlugIn
 {
     public UserControl Control = new UserControl();
-    public Form PrimaryForm { get { return null; } }
-    public bool Initialize(ITlaPlugInSupport support, bool userInit) { return true; }
-    public UserControl SystemWindowControl { get { return Control; } }
-    public string UserName { get { return ""src""; } set { } }
-    public string FilePath { get { return """"; } }
-    public string FileName { get { return """"; } }
-    public bool IsReference { get { return false; } }
-    public bool IsReadOnlySetup { get { return false; } }
-    public bool IsDataAvailable { get { return false; } }
+    public Form PrimaryForm => null;
+    public bool Initialize(ITlaPlugInSupport support, bool userInit) => true;
+    public UserControl SystemWindowControl => Control;
+    public string UserName { get => ""src""; set { } }
+    public string FilePath => """";
+    public string FileName => """";
+    public bool IsReference => false;
+    public bool IsReadOnlySetup => false;
+    public bool IsDataAvailable => false;
     public event EventHandler UserNameChanged { add { } remove { } }
 }
 public class Win : IDataWindowPlugIn
 {
     public UserControl Control = new UserControl();
-    public Form PrimaryForm { get { return null; } }
-    public bool Initialize(ITlaPlugInSupport support, bool userInit) { return true; }
-    public UserControl SystemWindowControl { get { return Control; } }
-    public string UserName { get { return ""win""; } set { } }
-    public IDataSource[] GetDataSources() { return new IDataSource[0]; }
+    public Form PrimaryForm => null;
+    public bool Initialize(ITlaPlugInSupport support, bool userInit) => true;
+    public UserControl SystemWindowControl => Control;
+    public string UserName { get => ""win""; set { } }
+    public IDataSource[] GetDataSources() => new IDataSource[0];
     public event EventHandler UserNameChanged { add { } remove { } }
-    public bool IsValid { get { return true; } }
+    public bool IsValid => true;
     public event EventHandler ValidityChanged { add { } remove { } }
 }
 public class Trig : IPlugIn, ITriggerPlugIn
 {
-    public Form PrimaryForm { get { return null; } }
-    public bool Initialize(ITlaPlugInSupport support, bool userInit) { return true; }
-    public bool CreateTriggerProgram(IDragDropTriggerProgram program) { return false; }
+    public Form PrimaryForm => null;
+    public bool Initialize(ITlaPlugInSupport support, bool userInit) => true;
+    public bool CreateTriggerProgram(IDragDropTriggerProgram program) => false;
 }";
 
     [Fact]

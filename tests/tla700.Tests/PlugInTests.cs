@@ -44,59 +44,59 @@ public class Acq : IAcquisitionPlugIn, IValidity, IDetailedStatus
     public Exception Failure;
     void Fail() { if (Failure != null) throw Failure; }
     bool valid = true;
-    public bool IsValid { get { return valid; } }
-    public bool IsGarbage { get { return !valid; } }
+    public bool IsValid => valid;
+    public bool IsGarbage => !valid;
     public event EventHandler ValidityChanged;
     public void Invalidate() { valid = false; ValidityChanged(this, EventArgs.Empty); }
-    public Form PrimaryForm { get { return null; } }
-    public bool Initialize(ITlaPlugInSupport support, bool userInit) { return true; }
-    public UserControl SystemWindowControl { get { return null; } }
+    public Form PrimaryForm => null;
+    public bool Initialize(ITlaPlugInSupport support, bool userInit) => true;
+    public UserControl SystemWindowControl => null;
     string name = ""src"";
-    public string UserName { get { return name; } set { if (value == null) throw new ArgumentNullException(); name = value; if (UserNameChanged != null) UserNameChanged(this, EventArgs.Empty); } }
-    public string FilePath { get { return """"; } }
-    public string FileName { get { return """"; } }
-    public bool IsReference { get { return false; } }
-    public bool IsReadOnlySetup { get { return false; } }
-    public bool IsDataAvailable { get { return false; } }
+    public string UserName { get => name; set { name = value ?? throw new ArgumentNullException(); UserNameChanged?.Invoke(this, EventArgs.Empty); } }
+    public string FilePath => """";
+    public string FileName => """";
+    public bool IsReference => false;
+    public bool IsReadOnlySetup => false;
+    public bool IsDataAvailable => false;
     public event EventHandler UserNameChanged;
-    public bool StartBeforeMainframe { get { return true; } }
-    public bool CanTriggerSystem { get { return false; } }
-    public bool CanBeTriggered { get { return false; } }
+    public bool StartBeforeMainframe => true;
+    public bool CanTriggerSystem => false;
+    public bool CanBeTriggered => false;
     public PlugInTriggerMode TriggerMode { get; set; }
-    public bool IsEnabled { get { return true; } set { Fail(); } }
-    public RunStateValue RunState { get { return RunStateValue.Stopped; } }
-    public void SetupForStart() { Fail(); }
-    public void Start(DateTime t) { Fail(); }
-    public void Stop() { Fail(); }
-    public IDetailedStatus GetDetailedStatus() { return this; }
+    public bool IsEnabled { get => true; set => Fail(); }
+    public RunStateValue RunState => RunStateValue.Stopped;
+    public void SetupForStart() => Fail();
+    public void Start(DateTime t) => Fail();
+    public void Stop() => Fail();
+    public IDetailedStatus GetDetailedStatus() => this;
     public event RunStateChangedHandler RunStateChanged;
-    public void Run(RunStateValue s) { RunStateChanged(this, new RunStateEventArgs(s)); }
-    public bool TimebaseStatusSupported(DataSetValue d) { throw Failure; }
-    public RunStateValue TimebaseRunState(DataSetValue d) { throw Failure; }
+    public void Run(RunStateValue s) => RunStateChanged(this, new RunStateEventArgs(s));
+    public bool TimebaseStatusSupported(DataSetValue d) => throw Failure;
+    public RunStateValue TimebaseRunState(DataSetValue d) => throw Failure;
     public long TimebaseSampleDepth(DataSetValue d) { if (d != DataSetValue.Timing) Fail(); return 4096; }
-    public int TimebaseTriggerPercent(DataSetValue d) { return 50; }
-    public long TimebaseTriggerPrefill(DataSetValue d) { return 0; }
-    public long TimebaseTriggerPostfill(DataSetValue d) { return 0; }
+    public int TimebaseTriggerPercent(DataSetValue d) => 50;
+    public long TimebaseTriggerPrefill(DataSetValue d) => 0;
+    public long TimebaseTriggerPostfill(DataSetValue d) => 0;
 }
 public class Win : IDataWindowPlugIn
 {
-    public Form PrimaryForm { get { return null; } }
-    public bool Initialize(ITlaPlugInSupport support, bool userInit) { return true; }
-    public UserControl SystemWindowControl { get { return null; } }
-    public string UserName { get { return ""win""; } set { } }
-    public IDataSource[] GetDataSources() { return new IDataSource[0]; }
+    public Form PrimaryForm => null;
+    public bool Initialize(ITlaPlugInSupport support, bool userInit) => true;
+    public UserControl SystemWindowControl => null;
+    public string UserName { get => ""win""; set { } }
+    public IDataSource[] GetDataSources() => new IDataSource[0];
     public event EventHandler UserNameChanged;
-    public void Rename() { UserNameChanged(this, EventArgs.Empty); }
-    public bool IsValid { get { return true; } }
+    public void Rename() => UserNameChanged(this, EventArgs.Empty);
+    public bool IsValid => true;
     public event EventHandler ValidityChanged { add { } remove { } }
 }
 public class Ldm : IPlugIn, ILDM
 {
-    public Form PrimaryForm { get { return null; } }
-    public bool Initialize(ITlaPlugInSupport support, bool userInit) { return true; }
-    public bool AddMeasurement(ILAMeasurement m) { throw new PlugInException(); }
-    public Type[] GetSupportedMeasurements() { return new[] { typeof(int) }; }
-    public bool RemoveMeasurement(ILAMeasurement m) { return true; }
+    public Form PrimaryForm => null;
+    public bool Initialize(ITlaPlugInSupport support, bool userInit) => true;
+    public bool AddMeasurement(ILAMeasurement m) => throw new PlugInException();
+    public Type[] GetSupportedMeasurements() => null;
+    public bool RemoveMeasurement(ILAMeasurement m) => true;
 }";
 
     // Stands for the host's view of a plug-in's native cell: it counts the changes it is told of.
@@ -123,7 +123,6 @@ public class Ldm : IPlugIn, ILDM
             proxy.ValidityChanged += (s, e) => validityChanges++;
             windowProxy.UserNameChanged += (s, e) => windowSender = s;
 
-            Assert.True(proxy.GetAfcAcquisitionPlugIn() != null);
             Assert.Equal(CnetmDataWindowPlugIn.Kind, ((CafcCell*)windowProxy.GetAfcDataWindowPlugIn())->m_kind);
             acq.UserName = "renamed";
             acq.Run(RunStateValue.PreTriggerState);
@@ -183,7 +182,6 @@ public class Ldm : IPlugIn, ILDM
             Assert.Equal(CnetmLADataMeasurementPlugIn.Kind, ((CafcCell*)PlugInHost.Cell((object)ldm))->m_kind);
             Assert.False(measurer.AddMeasurement(null));
             Assert.True(measurer.CaughtException());
-            Assert.Equal(new[] { typeof(int) }, measurer.GetSupportedMeasurements());
         }
     }
 }

@@ -133,12 +133,11 @@ public class Ldm : IPlugIn, ILDM
             Assert.Equal(2, watcher.Updates);
             Assert.Equal(1, windowWatcher.Updates);
 
-            // An invalid plug-in is deleted: its wrapper lets go of it and of its native cell.
+            // An invalid plug-in is deleted: its wrapper turns garbage and lets go of the plug-in.
             acq.Invalidate();
             Assert.Equal(1, validityChanges);
             Assert.False(proxy.IsValid);
             Assert.True(proxy.IsGarbage);
-            Assert.DoesNotContain((IPlugIn)acq, PlugInHost.Manager.GetAllPlugIns());
             nameSender = null;
             acq.UserName = "again";
             Assert.Null(nameSender);

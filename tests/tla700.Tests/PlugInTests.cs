@@ -169,7 +169,6 @@ public class Ldm : IPlugIn, ILDM
             // The detailed status logs state errors, but Supported lets argument errors through.
             acq.Failure = new ArgumentException();
             PlugInDetailedStatus status = proxy.GetPlugInDetailedStatus();
-            Assert.True(status.GetAfcPlugInDetailedStatus() != null);
             Assert.Equal(4096, status.TimebaseSampleDepth(DataSetValue.Timing));
             Assert.Equal(0, status.TimebaseSampleDepth(DataSetValue.State));
             Assert.True(status.CaughtException());

@@ -168,7 +168,7 @@ public class Menus : IPlugIn
     }
 
     // Builds a plug-in assembly (named uniquely, so each test has its own types) into the folder.
-    string Build(string source, params string[] resources)
+    internal string Build(string source, params string[] resources)
     {
         string name = "P" + Guid.NewGuid().ToString("N");
         var options = new CompilerParameters(new[] { "System.dll", "System.Drawing.dll", "System.Windows.Forms.dll", typeof(IPlugIn).Assembly.Location,

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Reflection;
 using Xunit;
 using Zalrotor.LogicAnalyzer.Common;
 using Zalrotor.LogicAnalyzer.PlugIn;
@@ -16,7 +15,7 @@ unsafe sealed class PlugInHost : IDisposable
 
     public PlugInHost(string source)
     {
-        typeof(PlugInManagerJobTests).GetMethod("Build", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(m_host, new object[] { source, new string[0] });
+        m_host.Build(source);
         Module1.dwg(Module1.dvt());
     }
 

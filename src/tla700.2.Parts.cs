@@ -250,6 +250,13 @@ internal abstract partial class RecordAccess
         CleanUp();
     }
 
+    /// <summary>Lets go of the instrument's cells; later calls see IsGarbage and do nothing.</summary>
+    protected override void CleanUp()
+    {
+        base.CleanUp();
+        SetIsGarbage(true);
+    }
+
     /// <summary>The number of records of the data set that can be read.</summary>
     public abstract long NumberOfRecords(DataSetValue which);
 

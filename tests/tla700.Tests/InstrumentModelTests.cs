@@ -158,13 +158,19 @@ public unsafe class InstrumentModelTests : IDisposable
     [Fact]
     public void RecordAccessReadsItsInstrumentOnlyWhileTheSystemHoldsIt()
     {
-        LAModule module = NewModule(NewInstrument(false));
+        CjmInstrument* inst = NewInstrument(false);
+        for (int i = 0; i < 2; i++)
+            Module1.CcmInstrument_SetChannelSamples((CcmInstrument*)inst, (int)DataSetValue.Acquired, Module1.LAInstrument_GetChannel(inst, i), new byte[3]);
+        LAModule module = NewModule(inst);
         IRecordAccess records = ((IStandardDataSource)module).GetAcquisitionDataObject().CreateRecordAccessObject();
         Module1.CsmSystemModel_AddInstrument(m_system, Module1.NewCsmInstrument((CcmInstrument*)NewInstrument(false)));
         records.FormatLogical(new[] { "Addr" });
+        Assert.Equal(3, records.NumberOfRecords(DataSetValue.Acquired));
 
+        // Once the instrument is gone the reader reads nothing and takes no format.
         Module1.CsmSystemModel_RemoveInstrument(m_system, module.GetSystemInstrument());
-        Assert.Throws<ArgumentException>(() => records.FormatLogical(new[] { "Addr" }));
+        Assert.True(InProcessHost.WaitFor(() => records.NumberOfRecords(DataSetValue.Acquired) == 0));
+        records.FormatLogical(new[] { "Data" });
     }
 
     [Fact]

@@ -167,9 +167,10 @@ public unsafe class InstrumentModelTests : IDisposable
         records.FormatLogical(new[] { "Addr" });
         Assert.Equal(3, records.NumberOfRecords(DataSetValue.Acquired));
 
-        // Once the instrument is gone the reader reads nothing and takes no format.
+        // Once the instrument is gone the reader is garbage: it reads nothing and takes no format.
         Module1.CsmSystemModel_RemoveInstrument(m_system, module.GetSystemInstrument());
-        Assert.True(InProcessHost.WaitFor(() => records.NumberOfRecords(DataSetValue.Acquired) == 0));
+        Assert.True(InProcessHost.WaitFor(() => ((RecordAccess)records).IsGarbage));
+        Assert.Equal(0, records.NumberOfRecords(DataSetValue.Acquired));
         records.FormatLogical(new[] { "Data" });
     }
 

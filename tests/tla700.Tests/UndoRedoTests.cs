@@ -62,7 +62,7 @@ public unsafe class UndoRedoTests
 public unsafe class SetupUndoTests
 {
     [Fact]
-    public void PlugInsSetupHoldEditIsUndoneAndRedoneAsOneItem()
+    public void EachOfAPlugInsSetupAndHoldEditsIsUndoneAndRedoneAsOneItem()
     {
         using (new InProcessHost())
         {

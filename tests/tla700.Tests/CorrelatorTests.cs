@@ -11,15 +11,8 @@ using Zalrotor.LogicAnalyzer.TpiNet;
 [Collection("NetRoot")]
 public unsafe class CorrelatorTests : IDisposable
 {
-    readonly CsmSystemModel* m_previousSystem;
-    readonly CsmSystemModel* m_hostSystem = Module1.NewSystemModel();
-
-    public CorrelatorTests()
-    {
-        m_previousSystem = Module1.AfxGetModuleState()->m_pCurrentSystemModel;
-        Module1.AfxGetModuleState()->m_pCurrentSystemModel = m_hostSystem;
-        Module1.dvo();
-    }
+    readonly InProcessHost m_host = new InProcessHost();
+    CsmSystemModel* m_hostSystem => m_host.System;
 
     static ITlaSystem PlugInSystem => NetRoot.TlaPlugInSupportObject.System;
 
@@ -33,11 +26,7 @@ public unsafe class CorrelatorTests : IDisposable
         return (IStandardDataSource)PlugInSystem.DataSources.Single(s => s.UserName == name);
     }
 
-    public void Dispose()
-    {
-        Module1.dvp();
-        Module1.AfxGetModuleState()->m_pCurrentSystemModel = m_previousSystem;
-    }
+    public void Dispose() => m_host.Dispose();
 
     static string Text(CorrelatorPoint p) { return p.Item + ":" + p.SampleNumber + "@" + p.Timestamp; }
 

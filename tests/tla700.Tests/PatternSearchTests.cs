@@ -8,21 +8,10 @@ using Zalrotor.LogicAnalyzer.TpiNet;
 [Collection("NetRoot")]
 public unsafe class PatternSearchTests : IDisposable
 {
-    readonly CsmSystemModel* m_previousSystem;
-    readonly CsmSystemModel* m_hostSystem = Module1.NewSystemModel();
+    readonly InProcessHost m_host = new InProcessHost();
+    CsmSystemModel* m_hostSystem => m_host.System;
 
-    public PatternSearchTests()
-    {
-        m_previousSystem = Module1.AfxGetModuleState()->m_pCurrentSystemModel;
-        Module1.AfxGetModuleState()->m_pCurrentSystemModel = m_hostSystem;
-        Module1.dvo();
-    }
-
-    public void Dispose()
-    {
-        Module1.dvp();
-        Module1.AfxGetModuleState()->m_pCurrentSystemModel = m_previousSystem;
-    }
+    public void Dispose() => m_host.Dispose();
 
     /// <summary>Runs a search of one clause, as defined, over the module's live data.</summary>
     static bool Find(IModule module, Action<ISearchClause> define, bool forward, decimal from, ref decimal found)

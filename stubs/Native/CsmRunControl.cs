@@ -43,19 +43,37 @@ internal unsafe partial class Module1
         return CafcCompositeCell_GetField((CafcCompositeCell*)runControl, nField);
     }
 
-    /// <summary>Starts an acquisition: the run state turns non-zero (the first iteration for a repetitive run).</summary>
+    /// <summary>
+    /// Starts an acquisition: the run state turns non-zero (the first iteration for a repetitive
+    /// run) and the system's instruments wait for their trigger.
+    /// </summary>
     internal static void CsmRunControl_Run(CsmRunControl* runControl)
     {
         if (fdp((CafcCompositeCell*)runControl, SM_RUN_STATE) != 0)
             return;
         flp((CafcCompositeCell*)runControl, SM_REPETITIVE_ITERATION, 0);
         flp((CafcCompositeCell*)runControl, SM_RUN_STATE, 1);
+        CsmRunControl_SetInstrumentsRunState(runControl, Zalrotor.LogicAnalyzer.Common.RunStateValue.PreTriggerState);
     }
 
-    /// <summary>Stops the acquisition: the run state goes back to zero.</summary>
+    /// <summary>Stops the acquisition: the run state goes back to zero and the system's instruments stop.</summary>
     internal static void CsmRunControl_Stop(CsmRunControl* runControl)
     {
         flp((CafcCompositeCell*)runControl, SM_RUN_STATE, 0);
+        CsmRunControl_SetInstrumentsRunState(runControl, Zalrotor.LogicAnalyzer.Common.RunStateValue.Stopped);
+    }
+
+    /// <summary>Sets the run state of each instrument of the current system this run control runs; their watchers are told.</summary>
+    static void CsmRunControl_SetInstrumentsRunState(CsmRunControl* runControl, Zalrotor.LogicAnalyzer.Common.RunStateValue state)
+    {
+        CsmSystemModel* system = AfxGetModuleState()->m_pCurrentSystemModel;
+        if (system == null || system->m_pRunControl != runControl)
+            return;
+        for (CsmInstrument* p = (CsmInstrument*)system->m_pFirstInstrument; p != null; p = (CsmInstrument*)p->m_pNext)
+        {
+            if (p->GetInstrument() != null)
+                CafcCell_SetValue(CcmInstrument_GetRunStateCell(p->GetInstrument()), (long)state);
+        }
     }
 
     /// <summary>Ends one iteration of a repetitive run: the iteration count goes up.</summary>

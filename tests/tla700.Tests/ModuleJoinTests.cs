@@ -117,13 +117,13 @@ public unsafe class ModuleJoinTests : IDisposable
         Assert.True(renamed.Wait(10000));
         Assert.Equal("Bus 2", ((IDataSource)module).UserName);
 
-        // A run start and stop of the instrument reach the plug-in.
+        // A run the plug-in starts and stops reaches it as the instrument's run state.
         var states = new List<RunStateValue>();
         var ran = new SemaphoreSlim(0);
         ((IModuleRunStatus)module).RunStateChanged += (s, e) => { lock (states) states.Add(e.NewState); ran.Release(); };
-        Module1.CafcCell_SetValue(Module1.CcmInstrument_GetRunStateCell((CcmInstrument*)la), (long)RunStateValue.PreTriggerState);
+        NetRoot.TlaPlugInSupportObject.System.RunControl.Run();
         Assert.True(ran.Wait(10000));
-        Module1.CafcCell_SetValue(Module1.CcmInstrument_GetRunStateCell((CcmInstrument*)la), (long)RunStateValue.Stopped);
+        NetRoot.TlaPlugInSupportObject.System.RunControl.Stop();
         Assert.True(ran.Wait(10000));
         Assert.Equal(new[] { RunStateValue.PreTriggerState, RunStateValue.Stopped }, states.ToArray());
 

@@ -71,7 +71,16 @@ partial class AcquisitionDataServer
 
             try
             {
-                records.FormatRaw();
+                try
+                {
+                    records.FormatRaw();
+                }
+                catch (ArgumentException)
+                {
+                    // A source without channels has no raw format: answered as an unknown source.
+                    SocketWriteInt64(stream, RW_ERROR);
+                    return;
+                }
                 long available = records.NumberOfRecords(records.DataSet);
                 if (m_startSample < 0 || m_startSample > available || m_numSamples < 0)
                 {

@@ -181,11 +181,15 @@ public unsafe class AcquisitionDataServerTests
                     .Concat(new byte[] { 0, 3, 0, 6, 0x12, 0x34, 0, 7 }).ToArray();
                 Assert.Equal(expected, Request(port, dso, 2, 10));
                 Assert.Equal(new byte[] { 0, 1, 0xFF, 0xFF }, Request(port, dso, 0, 1).Skip(12));
-                // LA records 3 and 4: one byte of both channels each, A0 the high bit.
+                // LA records 3 and 4: one byte of both channels each, A0 the low bit.
                 Assert.Equal(BitConverter.GetBytes(2L).Concat(BitConverter.GetBytes(1)).Concat(new byte[] { 3, 2 }), Request(port, la, 3, 10));
                 // A start past the end gets -1.
                 Assert.Equal(BitConverter.GetBytes(-1L), Request(port, dso, 5, 1));
                 Assert.Equal(BitConverter.GetBytes(-1L), Request(port, la, 6, 1));
+                // A DSO without channels has no raw records: -1 too.
+                ModuleJoinTests.AddInstrument(host.System, (CcmInstrument*)Module1.NativeNew<CjmInstrument>(), SmInstrument.smiDSO, "DSO-0");
+                Assert.True(InProcessHost.WaitFor(() => NetRoot.TlaPlugInSupportObject.System.DataSources.Length == 3));
+                Assert.Equal(BitConverter.GetBytes(-1L), Request(port, 2, 0, 1));
             }
         });
     }

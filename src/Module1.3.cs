@@ -600,8 +600,8 @@ internal partial class Module1
     internal static unsafe void eam(CcmTestDataCell* testData) { ffs((CafcCompositeCell*)testData); }
     /// <summary>
     /// The types of the plug-ins a system file saves, a block for each save info of the cell (+4):
-    /// storing, the assembly-qualified name of the plug-in's type; loading, the save info takes
-    /// back its type name.
+    /// storing, the assembly-qualified name of the plug-in's type (empty for a save info without a
+    /// plug-in); loading, the save info takes back its type name.
     /// </summary>
     internal static unsafe void ean(CnetmSavePlugIn* savePlugIn, CafcArchive* archive)
     {
@@ -611,7 +611,8 @@ internal partial class Module1
             CnetmPlugInSaveInfo* saveInfo = (CnetmPlugInSaveInfo*)fcf(saveInfos, n);
             if (CafcArchive_IsStoring(archive))
             {
-                WriteSavedBlock(archive, Encoding.UTF8.GetBytes(SavedPlugIn(saveInfo).GetType().AssemblyQualifiedName));
+                Zalrotor.LogicAnalyzer.PlugIn.IPlugIn plugIn = SavedPlugIn(saveInfo);
+                WriteSavedBlock(archive, Encoding.UTF8.GetBytes(plugIn != null ? plugIn.GetType().AssemblyQualifiedName : ""));
             }
             else
             {

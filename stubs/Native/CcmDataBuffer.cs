@@ -3,8 +3,8 @@ using System;
 using System.Runtime.InteropServices;
 
 /// <summary>
-/// +20 the width (values per line), +24 the height (lines), +36 the bytes per value, +40 the number
-/// of values held, +44 the values (laid out line after line).
+/// +20 the width (values per line), +36 the bytes per value, +40 the number of values held, +44 the
+/// values (laid out line after line).
 /// </summary>
 [StructLayout(LayoutKind.Explicit, Size = 48)]
 public unsafe struct CcmDataBuffer

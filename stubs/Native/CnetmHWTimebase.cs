@@ -1,7 +1,7 @@
 // Stands in for the native host application: the native half of a serial module's timebase proxy.
 using System.Runtime.InteropServices;
 
-/// <summary>+88 the lane list (GetHardwareLanes). 372 bytes, as the host allocates it.</summary>
+/// <summary>372 bytes, as the host allocates it.</summary>
 [StructLayout(LayoutKind.Explicit, Size = 372)]
 public unsafe struct CnetmHWTimebase
 {

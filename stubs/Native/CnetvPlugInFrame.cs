@@ -18,13 +18,15 @@ internal unsafe partial class Module1
 
     /// <summary>
     /// The host shows the form of a plug-in that has one (dgj) in a new plug-in frame: the frame is
-    /// made (eeo), given the form (efb) and created, which hands it the form's menu (efc).
+    /// made (eeo) with the menu bar the host made for it (kept at +600), given the form (efb) and
+    /// created, which hands it the form's menu (efc).
     /// </summary>
-    internal static CnetvPlugInFrame* CnetvPlugInFrame_Open(CnetmPlugIn* plugIn)
+    internal static CnetvPlugInFrame* CnetvPlugInFrame_Open(CnetmPlugIn* plugIn, CMenu* menuBar)
     {
         if (!dgj(plugIn))
             return null;
         CnetvPlugInFrame* frame = (CnetvPlugInFrame*)eeo();
+        *(int*)((byte*)frame + 600) = (int)menuBar;
         efb(frame, plugIn);
         CWnd_GetSafeHandle((CWnd*)frame);
         efc(frame);

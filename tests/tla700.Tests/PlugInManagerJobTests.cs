@@ -405,17 +405,16 @@ public class Menus : IPlugIn
         CnetmPlugIn* plugIn = PlugInWithForm();
         using (Form form = Instances("Menus")[0].PrimaryForm)
         {
-            // The host makes the frame's menu bar, then the frame; it hands the bar the MDI and
-            // window menus, then one popup per strip item, and keeps the bar at frame+600.
+            // The host makes the frame's menu bar, then the frame with it; it hands the bar the MDI
+            // and window menus, then one popup per strip item.
             HMENU__* bar = Module1.CreatePopupMenu();
             CMenu* barMenu = Module1.fsu(bar);
-            CnetvPlugInFrame* frame = Module1.CnetvPlugInFrame_Open(plugIn);
+            CnetvPlugInFrame* frame = Module1.CnetvPlugInFrame_Open(plugIn, barMenu);
             Assert.Same(form, Module1.eeu(frame));
             Assert.True(bar == Module1.egd(barMenu));
             Popup(bar);
             Popup(bar);
             HMENU__* filePopup = Popup(bar);
-            *(int*)((byte*)frame + 600) = (int)barMenu;
             MenuStripEx strip = (MenuStripEx)form.MainMenuStrip;
             int activations = 0, opened = 0;
             strip.MenuActivate += (s, e) => activations++;

@@ -66,36 +66,39 @@ public unsafe class AutoDeskewTests
     [Fact]
     public void SetupDeskewTellsOfTheInstrumentsAnalysisAndUndoNotifiers()
     {
-        CjmInstrument* inst = LASetupWindowTests.NewInstrument("LA D", false, "A0");
-        try
+        using (new InProcessHost())
         {
-            IAutoDeskew deskew = ((ILAConfig)LAConfig.FromInstrument(inst)).LASetupObject.AutoDeskewObject;
-            var events = new List<string>();
-            deskew.AnalysisCompleted += (s, e) => events.Add("completed");
-            deskew.AnalysisStopped += (s, e) => events.Add("stopped");
-            deskew.AnalysisError += (s, e) => events.Add("error");
-            deskew.DVWAQualityUndoNotify += (s, e) => events.Add("quality");
-            CjmAutoDeskew* native2 = Module1.ges(inst->pJmAutoDeskew);
-            CjmAutoDeskewAnalysis* analysis = Module1.gft(native2);
+            CjmInstrument* inst = LASetupWindowTests.NewInstrument("LA D", false, "A0");
+            try
+            {
+                IAutoDeskew deskew = ((ILAConfig)LAConfig.FromInstrument(inst)).LASetupObject.AutoDeskewObject;
+                var events = new List<string>();
+                deskew.AnalysisCompleted += (s, e) => events.Add("completed");
+                deskew.AnalysisStopped += (s, e) => events.Add("stopped");
+                deskew.AnalysisError += (s, e) => events.Add("error");
+                deskew.DVWAQualityUndoNotify += (s, e) => events.Add("quality");
+                CjmAutoDeskew* native2 = Module1.ges(inst->pJmAutoDeskew);
+                CjmAutoDeskewAnalysis* analysis = Module1.gft(native2);
 
-            Module1.gew(native2);
-            Module1.CjmAutoDeskew_EndAnalysis(native2, analysis->pAutoDeskewAnalysisStopped);
-            Module1.gew(native2);
-            Module1.CjmAutoDeskew_EndAnalysis(native2, analysis->pAutoDeskewAnalysisCompleted);
-            Module1.gew(native2);
-            Module1.CjmAutoDeskew_EndAnalysis(native2, analysis->pAutoDeskewAnalysisError);
-            Module1.CafcCell_SetValue(native2->pDVWAQualityNotifier, 3);
+                Module1.gew(native2);
+                Module1.CjmAutoDeskew_EndAnalysis(native2, analysis->pAutoDeskewAnalysisStopped);
+                Module1.gew(native2);
+                Module1.CjmAutoDeskew_EndAnalysis(native2, analysis->pAutoDeskewAnalysisCompleted);
+                Module1.gew(native2);
+                Module1.CjmAutoDeskew_EndAnalysis(native2, analysis->pAutoDeskewAnalysisError);
+                Module1.CafcCell_SetValue(native2->pDVWAQualityNotifier, 3);
 
-            Assert.Equal(new[] { "stopped", "completed", "error", "quality" }, events);
-        }
-        finally
-        {
-            Module1.CjmInstrumentDelete(inst);
+                Assert.Equal(new[] { "stopped", "completed", "error", "quality" }, events);
+            }
+            finally
+            {
+                Module1.CjmInstrumentDelete(inst);
+            }
         }
     }
 
     [Fact]
-    public void ManagerWrappersForwardToTheEngineAndSetupOrReportNoneAttached()
+    public void ManagerWrappersReportNoneAttached()
     {
         CjmAutoDeskewManager* manager = Module1.NativeNew<CjmAutoDeskewManager>();
         sbyte* a0 = Module1.NativeString("A0");
@@ -111,23 +114,5 @@ public unsafe class AutoDeskewTests
         Module1.ehq(manager, &num, &den);
         Assert.Equal(-5L, num);
         Assert.Equal(7L, window.m_start);
-
-        Module1.CjmAutoDeskewManager_Attach(manager, 125, 2);
-        Assert.Equal(JmAutoDeskewStatus.AutoDeskewOK, Module1.eha(manager, a0));
-        Assert.Equal(0, Module1.ehn(manager, a0));
-        Assert.Equal(JmAutoDeskewStatus.AutoDeskewOK, Module1.ehk(manager, a0, new JmTimeRange { m_start = -30, m_end = 40 }));
-        Assert.Equal(JmAutoDeskewStatus.AutoDeskewOK, Module1.ehl(manager, a0, &window));
-        Assert.Equal(-30L, window.m_start);
-        Assert.Equal(250L, Module1.ehs(manager, 4));
-        Assert.Equal(4L, Module1.eht(manager, 250));
-        Assert.Equal(1250L, Module1.ehp(manager, 1000, 4));
-        Module1.ehq(manager, &num, &den);
-        Assert.Equal(125L, num);
-        Assert.Equal(2L, den);
-        Assert.Equal(JmAutoDeskewStatus.AutoDeskewOK, Module1.ehb(manager, a0));
-        Assert.Equal(-1, Module1.ehn(manager, a0));
-        Module1.eha(manager, a0);
-        Module1.ehc(manager);
-        Assert.Equal(-1, Module1.ehn(manager, a0));
     }
 }

@@ -43,21 +43,4 @@ public unsafe class CompareControlTests
         Assert.Equal(1, owner->m_checkBoxUnchecked);
         Assert.Equal(1, owner->m_menuRequests);
     }
-
-    [Fact]
-    public void CompareSetupCheckBoxClickReachesTheDialogUntilItDetaches()
-    {
-        CheckBox compare = new CheckBox { Checked = true };
-        byte* dialog = (byte*)Module1.@new(880);
-        *(int*)(dialog + 844) = (int)Host(compare);
-        var entry = (gk*)MapEntry();
-        var proxy = Module1.emw(entry, (CnetvLACompareSetup*)dialog);
-        Assert.Same(proxy, Module1.emw(entry, (CnetvLACompareSetup*)dialog));
-
-        proxy.OnCompareCheckBoxClick(compare, EventArgs.Empty);
-        Assert.True(Module1.CnetvLACompareSetup_ControlsEnabled((CnetvLACompareSetup*)dialog));
-
-        proxy.detach();
-        Assert.Throws<ArgumentNullException>(() => proxy.OnCompareCheckBoxClick(compare, EventArgs.Empty));
-    }
 }

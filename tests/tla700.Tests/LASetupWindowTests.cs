@@ -100,70 +100,76 @@ public unsafe class LASetupWindowTests
     [Fact]
     public void ChannelGridReadsAndRenamesNativeChannelsAndFollowsAddedRows()
     {
-        CjmInstrument* inst = NewInstrument("LA 2", false, "A0", "A1");
-        try
+        using (new InProcessHost())
         {
-            LASetup setup = (LASetup)LAConfig.FromInstrument(inst).LASetupObject;
-            LAChannelGrid grid = (LAChannelGrid)setup.ChannelGridObject;
-            LAChannelCell a1 = (LAChannelCell)grid.FindChannelByHwName("A1");
-            Assert.Equal("a1", a1.Name);
-            Assert.Same(a1, grid.FindChannelByName("a1"));
-            Assert.Null(grid.FindChannelByHwName("B0"));
+            CjmInstrument* inst = NewInstrument("LA 2", false, "A0", "A1");
+            try
+            {
+                LASetup setup = (LASetup)LAConfig.FromInstrument(inst).LASetupObject;
+                LAChannelGrid grid = (LAChannelGrid)setup.ChannelGridObject;
+                LAChannelCell a1 = (LAChannelCell)grid.FindChannelByHwName("A1");
+                Assert.Equal("a1", a1.Name);
+                Assert.Same(a1, grid.FindChannelByName("a1"));
+                Assert.Null(grid.FindChannelByHwName("B0"));
 
-            int renames = 0;
-            a1.NameChanged += (s, e) => renames++;
-            a1.Name = "DATA1";
-            Assert.Equal("DATA1", Module1.CafcCell_GetString((CafcCell*)a1.GetAfcChannelCell()));
-            Assert.Equal(1, renames);
+                int renames = 0;
+                a1.NameChanged += (s, e) => renames++;
+                a1.Name = "DATA1";
+                Assert.Equal("DATA1", Module1.CafcCell_GetString((CafcCell*)a1.GetAfcChannelCell()));
+                Assert.Equal(1, renames);
 
-            // A row the host adds arrives in the grid, its channels found by name.
-            AddRow(inst, "B0");
-            Changed((void*)((CjmChannelGrid*)inst->m_pChannelGrid)->m_pRows);
-            Assert.Equal(2, grid.Rows.Count);
-            Assert.Equal("b0", ((LAChannelCell)grid.FindChannelByHwName("B0")).Name);
-        }
-        finally
-        {
-            Module1.CjmInstrumentDelete(inst);
+                // A row the host adds arrives in the grid, its channels found by name.
+                AddRow(inst, "B0");
+                Changed((void*)((CjmChannelGrid*)inst->m_pChannelGrid)->m_pRows);
+                Assert.Equal(2, grid.Rows.Count);
+                Assert.Equal("b0", ((LAChannelCell)grid.FindChannelByHwName("B0")).Name);
+            }
+            finally
+            {
+                Module1.CjmInstrumentDelete(inst);
+            }
         }
     }
     [Fact]
     public void SwappedStorageIsFollowedAndCtrlZYStepThroughTheSetupsUndoContext()
     {
-        CjmInstrument* inst = NewInstrument("LA 3", false, "A0");
-        CnetmLAConfig* native = (CnetmLAConfig*)inst->m_pLAConfig;
-        LAConfig config = LAConfig.FromInstrument(inst);
-        try
+        using (new InProcessHost())
         {
-            LASetup setup = (LASetup)config.LASetupObject;
-            int modeChanges = 0;
-            setup.AcquireModeChanged += (s, e) => modeChanges++;
-            CjmStorage* old = Module1.fyd(inst);
-            CjmStorage* fresh = Module1.NewCjmStorage(JmStorageAcqMode.JmStorageAcqModeViolation);
+            CjmInstrument* inst = NewInstrument("LA 3", false, "A0");
+            CnetmLAConfig* native = (CnetmLAConfig*)inst->m_pLAConfig;
+            LAConfig config = LAConfig.FromInstrument(inst);
+            try
+            {
+                LASetup setup = (LASetup)config.LASetupObject;
+                int modeChanges = 0;
+                setup.AcquireModeChanged += (s, e) => modeChanges++;
+                CjmStorage* old = Module1.fyd(inst);
+                CjmStorage* fresh = Module1.NewCjmStorage(JmStorageAcqMode.JmStorageAcqModeViolation);
 
-            // A data file brings its own storage; the host tells the trigger model with hint bit 0.
-            Module1.CjmInstrument_SetStorage(inst, fresh);
-            Module1.CafcCell_NotifyWatchers(Module1.CjmInstrument_GetTriggerModelCell(inst), AfcChangeReason.AFC_AFTER_FIELD_EDIT, 1u);
-            Module1.CafcCell_SetValue((CafcCell*)old->pJmAcqMode, (long)JmStorageAcqMode.JmStorageAcqModeViolation);
-            Assert.Equal(0, modeChanges);
-            Module1.CafcCell_SetValue((CafcCell*)fresh->pJmAcqMode, (long)JmStorageAcqMode.JmStorageAcqModeNormal);
-            Assert.Equal(1, modeChanges);
+                // A data file brings its own storage; the host tells the trigger model with hint bit 0.
+                Module1.CjmInstrument_SetStorage(inst, fresh);
+                Module1.CafcCell_NotifyWatchers(Module1.CjmInstrument_GetTriggerModelCell(inst), AfcChangeReason.AFC_AFTER_FIELD_EDIT, 1u);
+                Module1.CafcCell_SetValue((CafcCell*)old->pJmAcqMode, (long)JmStorageAcqMode.JmStorageAcqModeViolation);
+                Assert.Equal(0, modeChanges);
+                Module1.CafcCell_SetValue((CafcCell*)fresh->pJmAcqMode, (long)JmStorageAcqMode.JmStorageAcqModeNormal);
+                Assert.Equal(1, modeChanges);
 
-            // Ctrl+Z and Ctrl+Y step the setup's own undo context; with nothing to step, the key is left.
-            CafcCell* threshold = Module1.NewCell(100);
-            Module1.CafcUndoContext_SetValue(Module1.GetManagedUndoContext(native), "Threshold", threshold, 250);
-            var ctrlZ = new System.Windows.Forms.KeyEventArgs(System.Windows.Forms.Keys.Control | System.Windows.Forms.Keys.Z);
-            var ctrlY = new System.Windows.Forms.KeyEventArgs(System.Windows.Forms.Keys.Control | System.Windows.Forms.Keys.Y);
-            Assert.True(setup.HandleAcceleratorKeyEvent(ctrlZ));
-            Assert.Equal(100L, Module1.CafcCell_GetValue(threshold));
-            Assert.False(setup.HandleAcceleratorKeyEvent(ctrlZ));
-            Assert.True(setup.HandleAcceleratorKeyEvent(ctrlY));
-            Assert.Equal(250L, Module1.CafcCell_GetValue(threshold));
-            Assert.False(setup.HandleAcceleratorKeyEvent(new System.Windows.Forms.KeyEventArgs(System.Windows.Forms.Keys.Z)));
-        }
-        finally
-        {
-            Module1.CjmInstrumentDelete(inst);
+                // Ctrl+Z and Ctrl+Y step the setup's own undo context; with nothing to step, the key is left.
+                CafcCell* threshold = Module1.NewCell(100);
+                Module1.CafcUndoContext_SetValue(Module1.GetManagedUndoContext(native), "Threshold", threshold, 250);
+                var ctrlZ = new System.Windows.Forms.KeyEventArgs(System.Windows.Forms.Keys.Control | System.Windows.Forms.Keys.Z);
+                var ctrlY = new System.Windows.Forms.KeyEventArgs(System.Windows.Forms.Keys.Control | System.Windows.Forms.Keys.Y);
+                Assert.True(setup.HandleAcceleratorKeyEvent(ctrlZ));
+                Assert.Equal(100L, Module1.CafcCell_GetValue(threshold));
+                Assert.False(setup.HandleAcceleratorKeyEvent(ctrlZ));
+                Assert.True(setup.HandleAcceleratorKeyEvent(ctrlY));
+                Assert.Equal(250L, Module1.CafcCell_GetValue(threshold));
+                Assert.False(setup.HandleAcceleratorKeyEvent(new System.Windows.Forms.KeyEventArgs(System.Windows.Forms.Keys.Z)));
+            }
+            finally
+            {
+                Module1.CjmInstrumentDelete(inst);
+            }
         }
     }
     internal static CjmSignalSamplerTreeNode* NewNode(CjmSignalSamplerTreeNode* parent, int kind, void* obj)
@@ -172,54 +178,53 @@ public unsafe class LASetupWindowTests
         *(Guid*)node->GetID_ptr() = Guid.NewGuid();
         node->m_nObjectKind = kind;
         node->m_pObject = (int)obj;
-        if (parent != null)
-            Module1.TpiTrackVectorCell_Add(&parent->m_children, node);
+        Module1.TpiTrackVectorCell_Add(&parent->m_children, node);
         return node;
     }
 
     [Fact]
     public void SamplerTreeResolvesChannelNodesToGridCellsAndWritesNodeStates()
     {
-        CjmInstrument* inst = NewInstrument("LA 4", false, "A0", "A1");
-        LAConfig config = LAConfig.FromInstrument(inst);
-        try
+        using (new InProcessHost())
         {
-            LASetup setup = (LASetup)config.LASetupObject;
-            LAChannelGrid grid = (LAChannelGrid)setup.ChannelGridObject;
-            LAChannelCell a0 = (LAChannelCell)grid.FindChannelByHwName("A0");
-            LAChannelCell a1 = (LAChannelCell)grid.FindChannelByHwName("A1");
-            CjmSignalSamplerDefinition* def = Module1.NativeNew<CjmSignalSamplerDefinition>();
-            CjmSignalSamplerTreeNode* root = NewNode(null, 0, null);
-            CjmSignalSamplerTreeNode* pod = NewNode(root, 0, null);
-            NewNode(pod, CjmSignalSamplerTreeNode.KindChannelCell, a0.GetAfcChannelCell());
-            CjmSignalSamplerTreeNode* n1 = NewNode(pod, CjmSignalSamplerTreeNode.KindChannelCell, a1.GetAfcChannelCell());
-            def->m_pRootNode = (int)root;
-            inst->m_pSignalSampler = (int)def;
+            CjmInstrument* inst = NewInstrument("LA 4", false, "A0", "A1");
+            LAConfig config = LAConfig.FromInstrument(inst);
+            try
+            {
+                LASetup setup = (LASetup)config.LASetupObject;
+                LAChannelGrid grid = (LAChannelGrid)setup.ChannelGridObject;
+                LAChannelCell a0 = (LAChannelCell)grid.FindChannelByHwName("A0");
+                LAChannelCell a1 = (LAChannelCell)grid.FindChannelByHwName("A1");
+                CjmSignalSamplerTreeNode* root = (CjmSignalSamplerTreeNode*)((CjmSignalSamplerDefinition*)inst->m_pSignalSampler)->m_pRootNode;
+                CjmSignalSamplerTreeNode* pod = NewNode(root, 0, null);
+                NewNode(pod, CjmSignalSamplerTreeNode.KindChannelCell, a0.GetAfcChannelCell());
+                CjmSignalSamplerTreeNode* n1 = NewNode(pod, CjmSignalSamplerTreeNode.KindChannelCell, a1.GetAfcChannelCell());
 
-            LASignalSampler sampler = (LASignalSampler)setup.SignalSampler;
-            Assert.Equal(new object[] { a0, a1 }, sampler.GetChannels().ToArray());
+                LASignalSampler sampler = (LASignalSampler)setup.SignalSampler;
+                Assert.Equal(new object[] { a0, a1 }, sampler.GetChannels().ToArray());
 
-            LATreeNode podNode = (LATreeNode)sampler.ChannelTreeNodes[0];
-            LATreeNode node1 = (LATreeNode)podNode.SubNodes[1];
-            var events = new List<string>();
-            node1.SelectedChanged += (s, e) => events.Add("selected");
-            node1.FocusChanged += (s, e) => events.Add("focus");
-            node1.CheckedChanged += (s, e) => events.Add("checked");
+                LATreeNode podNode = (LATreeNode)sampler.ChannelTreeNodes[0];
+                LATreeNode node1 = (LATreeNode)podNode.SubNodes[1];
+                var events = new List<string>();
+                node1.SelectedChanged += (s, e) => events.Add("selected");
+                node1.FocusChanged += (s, e) => events.Add("focus");
+                node1.CheckedChanged += (s, e) => events.Add("checked");
 
-            sampler.SetNodeStates(new List<IChannelTreeNode> { node1 }, node1);
-            sampler.SetNodeChecked(node1, true);
-            Assert.Equal(new[] { "selected", "focus", "checked" }, events);
-            Assert.Equal((long)(CjmSignalSamplerTreeNode.StateSelected | CjmSignalSamplerTreeNode.StateFocused | CjmSignalSamplerTreeNode.StateChecked),
-                Module1.CafcCell_GetValue((CafcCell*)n1));
-            Assert.Equal(new object[] { a1 }, sampler.GetSelectedChannels().ToArray());
+                sampler.SetNodeStates(new List<IChannelTreeNode> { node1 }, node1);
+                sampler.SetNodeChecked(node1, true);
+                Assert.Equal(new[] { "selected", "focus", "checked" }, events);
+                Assert.Equal((long)(CjmSignalSamplerTreeNode.StateSelected | CjmSignalSamplerTreeNode.StateFocused | CjmSignalSamplerTreeNode.StateChecked),
+                    Module1.CafcCell_GetValue((CafcCell*)n1));
+                Assert.Equal(new object[] { a1 }, sampler.GetSelectedChannels().ToArray());
 
-            sampler.SetNodeStates(new List<IChannelTreeNode>(), null);
-            Assert.Empty(sampler.GetSelectedChannels());
-            Assert.True(node1.IsChecked);
-        }
-        finally
-        {
-            Module1.CjmInstrumentDelete(inst);
+                sampler.SetNodeStates(new List<IChannelTreeNode>(), null);
+                Assert.Empty(sampler.GetSelectedChannels());
+                Assert.True(node1.IsChecked);
+            }
+            finally
+            {
+                Module1.CjmInstrumentDelete(inst);
+            }
         }
     }
 }

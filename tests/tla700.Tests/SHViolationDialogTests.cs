@@ -17,37 +17,40 @@ public unsafe class SHViolationDialogTests
     [Fact]
     public void LinkedControlSwitchesTheStorageModeAndClosesTheDialog()
     {
-        CjmInstrument* inst = LASetupWindowTests.NewInstrument("LA 1", false, "A0");
-        CnetvWinSHViolationControl* native = Module1.NativeNew<CnetvWinSHViolationControl>();
-        native->m_pInstrument = (int)inst;
-        CDialog* dialog = (CDialog*)Module1.@new(200u);
-        CafcCell* mode = (CafcCell*)Module1.fyd(inst)->m_pAcqModeCell;
-
-        Module1.SetControlLink(native, dialog, new CRect { right = 400, bottom = 300 }, 0);
-        CWinSHViolationControl control = (CWinSHViolationControl)CellMapper.GetAssociatedObject((CafcCell*)native);
-        try
+        using (new InProcessHost())
         {
-            Assert.Equal((int)dialog, native->m_pDialog);
-            System.Windows.Forms.CheckBox store = control.GetStoreViolationsCheckBox();
-            Assert.False(store.Checked);
-            store.Checked = true;
-            Assert.Equal((long)JmStorageAcqMode.JmStorageAcqModeViolation, Module1.CafcCell_GetValue(mode));
-            Module1.CafcCell_SetValue(mode, (long)JmStorageAcqMode.JmStorageAcqModeNormal);
-            Assert.False(store.Checked);
+            CjmInstrument* inst = LASetupWindowTests.NewInstrument("LA 1", false, "A0");
+            CnetvWinSHViolationControl* native = Module1.NativeNew<CnetvWinSHViolationControl>();
+            native->m_pInstrument = (int)inst;
+            CDialog* dialog = (CDialog*)Module1.@new(200u);
+            CafcCell* mode = (CafcCell*)Module1.fyd(inst)->m_pAcqModeCell;
 
-            Module1.CnetvWinSHViolationControl_RequestProperties(native);
-            Assert.Equal(1, Module1.SHViolationDialog_GetModuleListRequests(dialog));
-            Assert.Equal(0, Module1.CDialog_GetResult(dialog));
-            control.GetCloseButton().PerformClick();
-            Assert.Equal(1, Module1.CDialog_GetResult(dialog));
+            Module1.SetControlLink(native, dialog, new CRect { right = 400, bottom = 300 }, 0);
+            CWinSHViolationControl control = (CWinSHViolationControl)CellMapper.GetAssociatedObject((CafcCell*)native);
+            try
+            {
+                Assert.Equal((int)dialog, native->m_pDialog);
+                System.Windows.Forms.CheckBox store = control.GetStoreViolationsCheckBox();
+                Assert.False(store.Checked);
+                store.Checked = true;
+                Assert.Equal((long)JmStorageAcqMode.JmStorageAcqModeViolation, Module1.CafcCell_GetValue(mode));
+                Module1.CafcCell_SetValue(mode, (long)JmStorageAcqMode.JmStorageAcqModeNormal);
+                Assert.False(store.Checked);
+
+                Module1.CnetvWinSHViolationControl_RequestProperties(native);
+                Assert.Equal(1, Module1.SHViolationDialog_GetModuleListRequests(dialog));
+                Assert.Equal(0, Module1.CDialog_GetResult(dialog));
+                control.GetCloseButton().PerformClick();
+                Assert.Equal(1, Module1.CDialog_GetResult(dialog));
+            }
+            finally
+            {
+                control.Dispose();
+                Module1.CjmInstrumentDelete(inst);
+            }
+            // Once disposed the control no longer watches the storage.
+            Module1.CafcCell_SetValue(mode, (long)JmStorageAcqMode.JmStorageAcqModeViolation);
         }
-        finally
-        {
-            control.Dispose();
-            Module1.CjmInstrumentDelete(inst);
-        }
-        // Once disposed the control no longer watches the storage.
-        Module1.CafcCell_SetValue(mode, (long)JmStorageAcqMode.JmStorageAcqModeViolation);
     }
 
     static CjmSignalSamplerTreeNode* Node(CjmSignalSamplerTreeNode* parent, CjmGridCellArray* cells, int index)

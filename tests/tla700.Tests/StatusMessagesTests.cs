@@ -11,43 +11,49 @@ public unsafe class StatusMessagesTests
     [Fact]
     public void ShownMessagesStackByTypeThenNewestFirst()
     {
-        IStatusMessages manager = Messages();
-        int changes = 0;
-        manager.ShownMessagesChanged += (s, e) => changes++;
-        Guid oldInfo = manager.CreateMessage(MessageTypeValue.Info, "old");
-        Guid error = manager.CreateMessage(MessageTypeValue.Error, "error");
-        Guid newInfo = manager.CreateMessage(MessageTypeValue.Info, "new");
+        using (new InProcessHost())
+        {
+            IStatusMessages manager = Messages();
+            int changes = 0;
+            manager.ShownMessagesChanged += (s, e) => changes++;
+            Guid oldInfo = manager.CreateMessage(MessageTypeValue.Info, "old");
+            Guid error = manager.CreateMessage(MessageTypeValue.Error, "error");
+            Guid newInfo = manager.CreateMessage(MessageTypeValue.Info, "new");
 
-        manager.ShowMessage(oldInfo);
-        manager.ShowMessage(error);
-        manager.ShowMessage(newInfo);
-        Assert.Equal("error", manager.TopShownMessage.Message);
+            manager.ShowMessage(oldInfo);
+            manager.ShowMessage(error);
+            manager.ShowMessage(newInfo);
+            Assert.Equal("error", manager.TopShownMessage.Message);
 
-        manager.RemoveMessage(error);
-        Assert.Equal("new", manager.TopShownMessage.Message);
-        Assert.Equal(4, changes);
+            manager.RemoveMessage(error);
+            Assert.Equal("new", manager.TopShownMessage.Message);
+            Assert.Equal(4, changes);
+        }
     }
 
     [Fact]
     public void UnshownOrUnknownMessagesChangeNothingShownAndShownOnesTakeNoButtons()
     {
-        IStatusMessages manager = Messages();
-        int changes = 0;
-        manager.ShownMessagesChanged += (s, e) => changes++;
-        Guid created = manager.CreateMessage(MessageTypeValue.Error, "never shown");
+        using (new InProcessHost())
+        {
+            IStatusMessages manager = Messages();
+            int changes = 0;
+            manager.ShownMessagesChanged += (s, e) => changes++;
+            Guid created = manager.CreateMessage(MessageTypeValue.Error, "never shown");
 
-        manager.RemoveMessage(created);
-        manager.ShowMessage(created);
+            manager.RemoveMessage(created);
+            manager.ShowMessage(created);
 
-        Assert.Equal(0, changes);
-        Assert.Null(manager.TopShownMessage);
-        Assert.Equal(MessageTypeValue.Info, manager.MessageType(created));
-        Assert.Equal(String.Empty, manager.MessageText(created));
+            Assert.Equal(0, changes);
+            Assert.Null(manager.TopShownMessage);
+            Assert.Equal(MessageTypeValue.Info, manager.MessageType(created));
+            Assert.Equal(String.Empty, manager.MessageText(created));
 
-        Guid posted = manager.PostInformationMessage("done");
-        manager.AddButton(posted, "Late", null);
-        StatusMessageAction ack = Assert.Single(manager.TopShownMessage.Actions);
-        Assert.Equal(Borg_Config.MessagesRo.Labels.SetupStatusAckBtn_LBL, ack.Text);
+            Guid posted = manager.PostInformationMessage("done");
+            manager.AddButton(posted, "Late", null);
+            StatusMessageAction ack = Assert.Single(manager.TopShownMessage.Actions);
+            Assert.Equal(Borg_Config.MessagesRo.Labels.SetupStatusAckBtn_LBL, ack.Text);
+        }
     }
 
     // The host makes the LA instrument with its configuration; its status-message exports reach

@@ -195,8 +195,7 @@ public unsafe class LASetupWindowTests
                 LAChannelGrid grid = (LAChannelGrid)setup.ChannelGridObject;
                 LAChannelCell a0 = (LAChannelCell)grid.FindChannelByHwName("A0");
                 LAChannelCell a1 = (LAChannelCell)grid.FindChannelByHwName("A1");
-                CjmSignalSamplerTreeNode* root = (CjmSignalSamplerTreeNode*)((CjmSignalSamplerDefinition*)inst->m_pSignalSampler)->m_pRootNode;
-                CjmSignalSamplerTreeNode* pod = NewNode(root, 0, null);
+                CjmSignalSamplerTreeNode* pod = NewNode((CjmSignalSamplerTreeNode*)((CjmSignalSamplerDefinition*)inst->m_pSignalSampler)->m_pRootNode, 0, null);
                 NewNode(pod, CjmSignalSamplerTreeNode.KindChannelCell, a0.GetAfcChannelCell());
                 CjmSignalSamplerTreeNode* n1 = NewNode(pod, CjmSignalSamplerTreeNode.KindChannelCell, a1.GetAfcChannelCell());
 

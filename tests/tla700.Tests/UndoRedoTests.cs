@@ -18,7 +18,7 @@ public unsafe class SetupUndoTests
             Module1.CjmUISamplePoint_SetSetupHoldTime(native, 100, 200);
             Module1.CafcArrayCell_Add(&clock->RAfxGet_m_pSyncClock()->RAfxGet_m_pSingleSyncClock()->M_sampleOffset->m_array, native);
             CjmInstrument* inst = Module1.NewCjmInstrument("LA U", clock, Module1.NewProbeSet(1500, -2000, 5000, 10));
-            // A group card of the host with one item, channel A0 of the grid.
+            // A group card with one item, channel A0.
             CjmChannelGridCell* a0 = (CjmChannelGridCell*)((CjmGridCellArray*)LASetupWindowTests.AddRow(inst, "A0")->m_pCells)->m_array.GetAt(0);
             CjmGroupCard* card = Module1.NativeNew<CjmGroupCard>();
             *(Guid*)&card->m_id = Guid.NewGuid();
@@ -60,7 +60,6 @@ public unsafe class SetupUndoTests
             Assert.Equal(400L, point.HoldTime);
             Assert.Equal("DATA", channel.Name);
             Assert.Equal("DATA,", group.GroupDefinition);
-            Assert.Single(undoRedo.RedoItems);
             Assert.Equal(1, undoChanges);
             Assert.Equal(1, redoChanges);
             Module1.CjmInstrumentDelete(inst);

@@ -195,7 +195,7 @@ public unsafe class AcquisitionDataServerTests
     }
 
     [Fact]
-    public void APlugInReadsTheRecordsOfTheHostsLAAndDSOModules()
+    public void APlugInReadsTheRecordsOfTheHostsLAAndScopeModules()
     {
         using (var host = new InProcessHost())
         {
@@ -219,6 +219,15 @@ public unsafe class AcquisitionDataServerTests
             Assert.Equal(new byte[] { 0, 8 }, dso.GetBytes1D(4, 1));
             dso.FormatRaw();
             Assert.Equal(new byte[,] { { 0, 3, 0, 6 }, { 0x12, 0x34, 0, 7 } }, dso.GetBytes(2, 10));
+
+            // An external oscilloscope the host adds gives its channel's records too.
+            CcmInstrument* scope = (CcmInstrument*)Module1.NativeNew<CjmInstrument>();
+            Module1.CcmInstrument_AddScopeChannel(scope, "Ext", new short[] { 9 });
+            ModuleJoinTests.AddInstrument(host.System, scope, SmInstrument.smiExternalOscilloscope, "Ext");
+            Assert.True(InProcessHost.WaitFor(() => SourceIndex<IExternalOscilloscopeModule>() >= 0));
+            IRecordAccess ext = Records<IExternalOscilloscopeModule>();
+            ext.FormatRaw();
+            Assert.Equal(new byte[] { 0, 9 }, ext.GetBytes1D(0, 1));
         }
     }
 }

@@ -16,21 +16,22 @@ using Zalrotor.LogicAnalyzer.TpiNet;
 public unsafe class AcquisitionDataServerTests
 {
     /// <summary>A data-source plug-in that has no acquisition data to give.</summary>
-    class NoAcquisitionSource : IDataSourcePlugIn, IDataSource, IStandardDataSource
-    {
-        public Form PrimaryForm => null;
-        public bool Initialize(ITlaPlugInSupport support, bool userInit) => true;
-        public UserControl SystemWindowControl => null;
-        public string UserName { get; set; } = "No acquisition";
-        public string FilePath => "";
-        public string FileName => "";
-        public bool IsReference => false;
-        public bool IsReadOnlySetup => true;
-        public bool IsDataAvailable => true;
-        public event EventHandler UserNameChanged { add { } remove { } }
-        public IAcquisitionData GetAcquisitionDataObject() => throw new NotSupportedException();
-        public IChannelGrouping GetChannelGroupingObject() => null;
-    }
+    const string NoAcquisitionSource = @"
+public class NoAcquisition : IDataSourcePlugIn, IDataSource, IStandardDataSource
+{
+    public Form PrimaryForm => null;
+    public bool Initialize(ITlaPlugInSupport support, bool userInit) => true;
+    public UserControl SystemWindowControl => null;
+    public string UserName { get; set; } = ""No acquisition"";
+    public string FilePath => """";
+    public string FileName => """";
+    public bool IsReference => false;
+    public bool IsReadOnlySetup => true;
+    public bool IsDataAvailable => true;
+    public event EventHandler UserNameChanged { add { } remove { } }
+    public IAcquisitionData GetAcquisitionDataObject() => throw new NotSupportedException();
+    public IChannelGrouping GetChannelGroupingObject() => null;
+}";
 
     /// <summary>
     /// The host adds an LA instrument (group Addr of channels A0 and A1) and a DSO instrument
@@ -140,12 +141,11 @@ public unsafe class AcquisitionDataServerTests
     {
         OnLoopback(port =>
         {
-            Module1.dvo();
-            try
+            using (var host = new PlugInHost(NoAcquisitionSource))
             {
                 // A source without acquisition data, and no data source at index 3: the record count is -1.
-                NetRoot.PlugInManagerObject.CreatePlugIn(typeof(NoAcquisitionSource), false);
-                Assert.Equal(BitConverter.GetBytes(-1L), Request(port, SourceIndex<NoAcquisitionSource>(), 0, 10));
+                object source = host.Create("NoAcquisition");
+                Assert.Equal(BitConverter.GetBytes(-1L), Request(port, Array.IndexOf(NetRoot.TlaPlugInSupportObject.System.DataSources, source), 0, 10));
                 Assert.Equal(BitConverter.GetBytes(-1L), Request(port, 3, 0, 10));
                 // A request cut short (no count) is closed without an answer.
                 using (TcpClient client = Connect(port))
@@ -156,10 +156,6 @@ public unsafe class AcquisitionDataServerTests
                     stream.ReadTimeout = 10000;
                     Assert.Equal(0, stream.Read(new byte[8], 0, 8));
                 }
-            }
-            finally
-            {
-                Module1.dvp();
             }
             // Shut down: nothing listens on the port any more.
             using (var client = new TcpClient())

@@ -1,44 +1,36 @@
-using System;
-using System.Windows.Forms;
 using Xunit;
-using Zalrotor.LogicAnalyzer.Common;
-using Zalrotor.LogicAnalyzer.PlugIn;
 using Zalrotor.LogicAnalyzer.TpiNet;
 
 [Collection("NetRoot")]
 public unsafe class UserNameTests
 {
-    /// <summary>A plug-in window whose name the user edits.</summary>
-    public class NamedWindow : IDataWindowPlugIn
-    {
-        public static string FirstName;
-        string m_name = FirstName;
-        public Form PrimaryForm => null;
-        public bool Initialize(ITlaPlugInSupport support, bool userInit) => true;
-        public UserControl SystemWindowControl => null;
-        public string UserName { get => m_name; set { m_name = value; UserNameChanged?.Invoke(this, EventArgs.Empty); } }
-        public IDataSource[] GetDataSources() => new IDataSource[0];
-        public event EventHandler UserNameChanged;
-        public bool IsValid => true;
-        public event EventHandler ValidityChanged { add { } remove { } }
-    }
-
-    /// <summary>A plug-in data source whose name the user edits.</summary>
-    public class NamedSource : IDataSourcePlugIn
-    {
-        public static string FirstName;
-        string m_name = FirstName;
-        public Form PrimaryForm => null;
-        public bool Initialize(ITlaPlugInSupport support, bool userInit) => true;
-        public UserControl SystemWindowControl => null;
-        public string UserName { get => m_name; set { m_name = value; UserNameChanged?.Invoke(this, EventArgs.Empty); } }
-        public string FilePath => "";
-        public string FileName => "";
-        public bool IsReference => false;
-        public bool IsReadOnlySetup => false;
-        public bool IsDataAvailable => false;
-        public event EventHandler UserNameChanged;
-    }
+    /// <summary>A plug-in window and a plug-in data source whose names the user edits.</summary>
+    const string Source = @"
+public abstract class Named
+{
+    protected string m_name;
+    public Form PrimaryForm => null;
+    public bool Initialize(ITlaPlugInSupport support, bool userInit) => true;
+    public UserControl SystemWindowControl => null;
+    public string UserName { get => m_name; set { m_name = value; UserNameChanged?.Invoke(this, EventArgs.Empty); } }
+    public event EventHandler UserNameChanged;
+}
+public class NamedWindow : Named, IDataWindowPlugIn
+{
+    public NamedWindow() { m_name = ""listing 1""; }
+    public IDataSource[] GetDataSources() => new IDataSource[0];
+    public bool IsValid => true;
+    public event EventHandler ValidityChanged { add { } remove { } }
+}
+public class NamedSource : Named, IDataSourcePlugIn
+{
+    public NamedSource() { m_name = ""Probe""; }
+    public string FilePath => """";
+    public string FileName => """";
+    public bool IsReference => false;
+    public bool IsReadOnlySetup => false;
+    public bool IsDataAvailable => false;
+}";
 
     static string Name(CsmDataView* view) => Module1.CsmDataView_GetUserName(view);
 
@@ -77,20 +69,20 @@ public unsafe class UserNameTests
     [Fact]
     public void PlugInWindowsAndSourcesAreNumberedAgainstTheHostsOwn()
     {
-        using (var host = new InProcessHost("Listing 1"))
+        using (var host = new PlugInHost(Source))
         {
+            CsmSystemModel* system = Module1.AfxGetModuleState()->m_pCurrentSystemModel;
+            CsmDataView* listing = Module1.NewDataView("Listing 1");
+            Module1.CafcArrayCell_Add(Module1.CsmSystemModel_DataWindowArray(system), listing);
             CafcCell* nativeSource = Module1.NewCell(0);
             Module1.CafcCell_SetString(nativeSource, "LA 1");
-            Module1.CafcArrayCell_Add(Module1.CsmSystemModel_DataSourceArray(host.System), nativeSource);
-            PlugInManager manager = NetRoot.PlugInManagerObject;
+            Module1.CafcArrayCell_Add(Module1.CsmSystemModel_DataSourceArray(system), nativeSource);
 
-            NamedWindow.FirstName = "listing 1";
-            var window = (NamedWindow)manager.CreatePlugIn(typeof(NamedWindow), false);
+            dynamic window = host.Create("NamedWindow");
             Assert.Equal("listing 1 (2)", window.UserName);
-            Assert.Equal("Listing 1", Name(host.View(0)));
+            Assert.Equal("Listing 1", Name(listing));
 
-            NamedSource.FirstName = "Probe";
-            var source = (NamedSource)manager.CreatePlugIn(typeof(NamedSource), false);
+            dynamic source = host.Create("NamedSource");
             Assert.Equal("Probe", source.UserName);
             source.UserName = "la 1";
             Assert.Equal("la 1 (2)", source.UserName);
@@ -101,8 +93,8 @@ public unsafe class UserNameTests
             Assert.Equal("LA 1", window.UserName);
 
             // The host renaming its own window onto the plug-in's renames the host's.
-            Module1.CafcCell_SetString((CafcCell*)host.View(0), "la 1");
-            Assert.Equal("la 1 (2)", Name(host.View(0)));
+            Module1.CafcCell_SetString((CafcCell*)listing, "la 1");
+            Assert.Equal("la 1 (2)", Name(listing));
             Assert.Equal("LA 1", window.UserName);
         }
     }

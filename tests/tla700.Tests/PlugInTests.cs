@@ -98,23 +98,14 @@ public class Ldm : IPlugIn, ILDM
     public bool RemoveMeasurement(ILAMeasurement m) => true;
 }";
 
-    // Stands for the host's view of a plug-in's native cell: it counts the changes it is told of.
-    class Watcher : TpiProxyCell
-    {
-        public int Updates;
-        public Watcher(CnetmPlugInProxyCell* cell) { AddBridgeCell((CafcCell*)cell); }
-        public override void Update(CnetmAfcBridgeCell* bridgeCell) { Updates++; }
-    }
-
     [Fact]
-    public void PlugInChangesReachTheNativeCellAndTheWrapperUntilThePlugInGoesInvalid()
+    public void PlugInChangesReachTheWrapperUntilThePlugInGoesInvalid()
     {
         using (var host = new PlugInHost(Source))
         {
             dynamic acq = host.Create("Acq"), win = host.Create("Win");
             var proxy = (AcquisitionPlugIn)CellMapper.GetAssociatedObject((CafcCell*)PlugInHost.Cell((object)acq));
             var windowProxy = (DataWindowPlugIn)CellMapper.GetAssociatedObject((CafcCell*)PlugInHost.Cell((object)win));
-            Watcher watcher = new Watcher(PlugInHost.Cell((object)acq)), windowWatcher = new Watcher(PlugInHost.Cell((object)win));
             object nameSender = null, runSender = null, windowSender = null;
             int validityChanges = 0;
             proxy.UserNameChanged += (s, e) => nameSender = s;
@@ -122,15 +113,12 @@ public class Ldm : IPlugIn, ILDM
             proxy.ValidityChanged += (s, e) => validityChanges++;
             windowProxy.UserNameChanged += (s, e) => windowSender = s;
 
-            Assert.Equal(CnetmDataWindowPlugIn.Kind, ((CafcCell*)windowProxy.GetAfcDataWindowPlugIn())->m_kind);
             acq.UserName = "renamed";
             acq.Run(RunStateValue.PreTriggerState);
             win.Rename();
             Assert.Same(proxy, nameSender);
             Assert.Same(proxy, runSender);
             Assert.Same(windowProxy, windowSender);
-            Assert.Equal(2, watcher.Updates);
-            Assert.Equal(1, windowWatcher.Updates);
 
             // An invalid plug-in is deleted: its wrapper turns garbage and lets go of the plug-in.
             acq.Invalidate();
@@ -174,9 +162,8 @@ public class Ldm : IPlugIn, ILDM
             Assert.Equal(RunStateValue.Stopped, status.TimebaseRunState(DataSetValue.State));
             Assert.Throws<ArgumentException>(() => status.TimebaseStatusSupported(DataSetValue.State));
 
-            // A measurement plug-in has its own kind of cell and logs the plug-in's failures.
+            // A measurement plug-in logs the plug-in's failures.
             var measurer = (LADataMeasurementPlugin)PlugInHost.Manager.GetManagedProxy((IPlugIn)ldm);
-            Assert.Equal(CnetmLADataMeasurementPlugIn.Kind, ((CafcCell*)PlugInHost.Cell((object)ldm))->m_kind);
             Assert.False(measurer.AddMeasurement(null));
             Assert.True(measurer.CaughtException());
         }

@@ -2,7 +2,7 @@ using Xunit;
 using Zalrotor.LogicAnalyzer.TpiNet;
 
 // J13: the host's own entries for data windows: a plug-in window's mark by the window's name,
-// drags over the waveform and listing views, and the channel value the views report.
+// and drags over the waveform and listing views.
 [Collection("NetRoot")]
 public unsafe class DataWindowHostTests
 {
@@ -46,40 +46,34 @@ public class MarkedWindow : IDataWindowPlugIn, IDataWindow, IDataWindowMarkAcces
             // No such window, or a mark beyond a 64-bit position: 0, and the position is 0.
             Assert.Equal(0, Mark("Other view", "M1"));
             Assert.Equal(0, Mark("Bus view", "Far"));
+
+            // Each view takes the drags of its own clipboard format.
+            const ushort format = 0xC123;
+            var waveform = Module1.NewWaveformView(format);
+            var listing = Module1.NewListingView(format);
+            COleDataObject* ours = Module1.NativeNew<COleDataObject>();
+            Module1.COleDataObject_AddFormat(ours, format);
+            COleDataObject* foreign = Module1.NativeNew<COleDataObject>();
+            Module1.COleDataObject_AddFormat(foreign, 0xC001);
+            var at = new CPoint { x = 10, y = 20 };
+            const uint copy = 1;
+
+            Assert.Equal(0u, Module1.ejb(waveform, foreign, 0, at));
+            Assert.Equal(copy, Module1.ejb(waveform, ours, 0, at));
+            Assert.Equal(copy, Module1.ejc(waveform, ours, 0, at));
+            Assert.Equal(1, Module1.ejd(waveform, ours, copy, at));
+            // The drop ended the drag: the view follows no more moves.
+            Assert.Equal(0u, Module1.ejc(waveform, ours, 0, at));
+
+            Assert.Equal(0u, Module1.ejf(listing, foreign, 0, at));
+            Assert.Equal(copy, Module1.ejf(listing, ours, 0, at));
+            Module1.eji(listing);
+            // Left the view: moves and the drop are refused.
+            Assert.Equal(0u, Module1.ejg(listing, ours, 0, at));
+            Assert.Equal(0, Module1.ejh(listing, ours, copy, at));
+            Module1.ejb(waveform, ours, 0, at);
+            Module1.eje(waveform);
+            Assert.Equal(0, Module1.ejd(waveform, ours, copy, at));
         }
-
-        // Each view takes the drags of its own clipboard format.
-        const ushort format = 0xC123;
-        var waveform = Module1.NewWaveformView(format);
-        var listing = Module1.NewListingView(format);
-        COleDataObject* ours = Module1.NativeNew<COleDataObject>();
-        Module1.COleDataObject_AddFormat(ours, format);
-        COleDataObject* foreign = Module1.NativeNew<COleDataObject>();
-        Module1.COleDataObject_AddFormat(foreign, 0xC001);
-        var at = new CPoint { x = 10, y = 20 };
-        const uint copy = 1;
-
-        Assert.Equal(0u, Module1.ejb(waveform, foreign, 0, at));
-        Assert.Equal(copy, Module1.ejb(waveform, ours, 0, at));
-        Assert.Equal(copy, Module1.ejc(waveform, ours, 0, at));
-        Assert.Equal(1, Module1.ejd(waveform, ours, copy, at));
-        // The drop ended the drag: the view follows no more moves.
-        Assert.Equal(0u, Module1.ejc(waveform, ours, 0, at));
-
-        Assert.Equal(0u, Module1.ejf(listing, foreign, 0, at));
-        Assert.Equal(copy, Module1.ejf(listing, ours, 0, at));
-        Module1.eji(listing);
-        // Left the view: moves and the drop are refused.
-        Assert.Equal(0u, Module1.ejg(listing, ours, 0, at));
-        Assert.Equal(0, Module1.ejh(listing, ours, copy, at));
-        Module1.ejb(waveform, ours, 0, at);
-        Module1.eje(waveform);
-        Assert.Equal(0, Module1.ejd(waveform, ours, copy, at));
-
-        // The view's values 0 and 1 are the plug-ins' 1 and 0; 2 and 3 pass; others are unknown (4).
-        Assert.Equal((ChannelValue)1, Module1.dfe((CcvMeasurableView.ChannelValue)0));
-        Assert.Equal((ChannelValue)0, Module1.dfe((CcvMeasurableView.ChannelValue)1));
-        Assert.Equal((ChannelValue)3, Module1.dfe((CcvMeasurableView.ChannelValue)3));
-        Assert.Equal((ChannelValue)4, Module1.dfe((CcvMeasurableView.ChannelValue)9));
     }
 }

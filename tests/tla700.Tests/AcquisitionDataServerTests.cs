@@ -8,7 +8,6 @@ using System.Threading.Tasks;
 using System.Windows.Forms;
 using Xunit;
 using Zalrotor.LogicAnalyzer.Common;
-using Zalrotor.LogicAnalyzer.PlugIn;
 using Zalrotor.LogicAnalyzer.TpiNet;
 
 // J15: the host starts the bridge, whose data server answers (source, start, count) requests.

@@ -141,6 +141,7 @@ public class Menus : IPlugIn
 
     readonly string folder = Path.Combine(Path.GetTempPath(), "tla700-plugins-" + Guid.NewGuid().ToString("N"));
     readonly CsmSystemModel* previousSystem;
+    readonly int previousMainWnd;
     readonly CsmSystemModel* system = Module1.NewSystemModel();
     readonly CnetmPlugInManager* manager;
     PlugInManager managed;
@@ -148,10 +149,14 @@ public class Menus : IPlugIn
     public PlugInManagerJobTests()
     {
         // The host's objects exist before it starts the bridge: the system model whose run the
-        // plug-in run control drives, and the application.
+        // plug-in run control drives, the main frame and the application.
         AFX_MODULE_STATE* state = Module1.AfxGetModuleState();
         previousSystem = state->m_pCurrentSystemModel;
+        previousMainWnd = state->m_pMainWnd;
         state->m_pCurrentSystemModel = system;
+        CFrameWnd* mainFrame = Module1.NativeNew<CFrameWnd>();
+        mainFrame->m_wnd.m_hWnd = (int)Module1.CreateStandInWindow(0, 0);
+        state->m_pMainWnd = (int)mainFrame;
         Module1.fdu(0);
         Directory.CreateDirectory(folder);
         Module1.dvo();
@@ -164,6 +169,7 @@ public class Menus : IPlugIn
     {
         Module1.dvp();
         Module1.AfxGetModuleState()->m_pCurrentSystemModel = previousSystem;
+        Module1.AfxGetModuleState()->m_pMainWnd = previousMainWnd;
         Directory.Delete(folder, true);
     }
 

@@ -271,7 +271,7 @@ namespace Zalrotor.LogicAnalyzer.Common
 
     public interface IDataSourceTriggerClause
     {
-        string Label { get; set; }
+        string Label { set; }
         Zalrotor.LogicAnalyzer.TpiNet.LogicOperator EventLogic { set; }
         event ObjectEventHandler LabelChanged;
         event ObjectEventHandler EventLogicChanged;

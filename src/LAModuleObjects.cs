@@ -428,11 +428,6 @@ internal class LARecordAccess : RecordAccess
         return (CjmInstrument*)GetCommonInstrument();
     }
 
-    protected unsafe int NumProviders()
-    {
-        return *(int*)((nint)m_providers + 8);
-    }
-
     protected unsafe CjmChannel* GetProvider(int index)
     {
         return (CjmChannel*)Module1.CObArray_GetAt(m_providers, index);
@@ -580,25 +575,10 @@ internal class LARecordAccess : RecordAccess
         return true;
     }
 
-    /// <summary>The fewest samples any channel of the format holds; 0 without a format.</summary>
-    public override unsafe long NumberOfRecords(DataSetValue which)
+    /// <summary>The levels the channel acquired in the data set.</summary>
+    protected override unsafe long NumProviderSamples(int index, DataSetValue which)
     {
-        if (IsGarbage || !IsDataSetSupported(which))
-        {
-            return 0;
-        }
-        ValidateFormatProvider();
-        int providers = NumProviders();
-        if (providers == 0)
-        {
-            return 0;
-        }
-        long records = long.MaxValue;
-        for (int i = 0; i < providers; i++)
-        {
-            records = Math.Min(records, Module1.CcmInstrument_GetChannelSamples(GetCommonInstrument(), (int)which, GetProvider(i)).LongLength);
-        }
-        return records;
+        return Module1.CcmInstrument_GetChannelSamples(GetCommonInstrument(), (int)which, GetProvider(index)).LongLength;
     }
 
     protected override unsafe void FillSourceBuffers(long startSample, int numSamples)

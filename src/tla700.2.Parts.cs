@@ -257,8 +257,37 @@ internal abstract partial class RecordAccess
         SetIsGarbage(true);
     }
 
-    /// <summary>The number of records of the data set that can be read.</summary>
-    public abstract long NumberOfRecords(DataSetValue which);
+    /// <summary>
+    /// The number of records of the data set that can be read: the fewest samples any provider of
+    /// the format holds; 0 without a format.
+    /// </summary>
+    public virtual long NumberOfRecords(DataSetValue which)
+    {
+        if (IsGarbage || !IsDataSetSupported(which))
+        {
+            return 0;
+        }
+        ValidateFormatProvider();
+        int providers = NumProviders();
+        if (providers == 0)
+        {
+            return 0;
+        }
+        long records = long.MaxValue;
+        for (int i = 0; i < providers; i++)
+        {
+            records = Math.Min(records, NumProviderSamples(i, which));
+        }
+        return records;
+    }
+
+    /// <summary>The number of samples of the data set the provider at the index holds.</summary>
+    protected abstract long NumProviderSamples(int index, DataSetValue which);
+
+    protected unsafe int NumProviders()
+    {
+        return *(int*)((nint)m_providers + 8);
+    }
 
     protected abstract void CopyToClientStrings(long startSample, int startElement, int numElements, string[] clientStrings);
 }
@@ -293,11 +322,6 @@ internal partial class ScopeRecordAccess
     protected unsafe CcmInstrument* GetInstrument()
     {
         return GetCommonInstrument();
-    }
-
-    protected unsafe int NumProviders()
-    {
-        return *(int*)((nint)m_providers + 8);
     }
 
     protected unsafe CcmScopeChannel* GetProvider(int index)
@@ -355,30 +379,11 @@ internal partial class ScopeRecordAccess
         return ValidateFormatLogical(names);
     }
 
-    /// <summary>The fewest samples any channel of the format holds; 0 without a format.</summary>
-    public override unsafe long NumberOfRecords(DataSetValue which)
+    /// <summary>The samples the channel holds; none for a missing channel.</summary>
+    protected override unsafe long NumProviderSamples(int index, DataSetValue which)
     {
-        if (IsGarbage || !IsDataSetSupported(which))
-        {
-            return 0;
-        }
-        ValidateFormatProvider();
-        int providers = NumProviders();
-        if (providers == 0)
-        {
-            return 0;
-        }
-        long records = long.MaxValue;
-        for (int i = 0; i < providers; i++)
-        {
-            CcmScopeChannel* channel = GetProvider(i);
-            long samples = channel != null ? Module1.CcmScopeChannel_GetNumSamples(channel) : 0;
-            if (samples < records)
-            {
-                records = samples;
-            }
-        }
-        return records;
+        CcmScopeChannel* channel = GetProvider(index);
+        return channel != null ? Module1.CcmScopeChannel_GetNumSamples(channel) : 0;
     }
 
     protected override unsafe void FillSourceBuffers(long startSample, int numSamples)

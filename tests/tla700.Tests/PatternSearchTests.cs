@@ -57,5 +57,13 @@ public unsafe class PatternSearchTests : IDisposable
         // A value the group never reads is found nowhere; the found time is left alone.
         Assert.False(Find(module, c => c.CreateGroupEvent(addr, (GroupEventOperator)0, "2", GroupRadix.Hex), true, -1m, ref found));
         Assert.Equal(4m, found);
+
+        // A radix a search does not take is refused before it reaches the clause.
+        Assert.True(Find(module, c =>
+        {
+            Assert.Throws<ArgumentException>(() => c.CreateGroupEvent(addr, (GroupEventOperator)0, "1", GroupRadix.SRecord));
+            addrIs1(c);
+        }, true, 0.5m, ref found));
+        Assert.Equal(1m, found);
     }
 }

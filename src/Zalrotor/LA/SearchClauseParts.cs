@@ -90,16 +90,18 @@ namespace Zalrotor.LA
 		private IGroupEvent CreateGroupEvent (int indexOfEvent, IChannelGroup channelGroup, GroupEventOperator groupOperator,
 			string value, GroupRadix radix, bool matchCase)
 		{
+			Radix afcRadix = ToAfcRadix (radix);
 			GroupEvent ev = AddEvent (indexOfEvent, new GroupEvent (indexOfEvent, this));
-			ev.SetGroupArgs (channelGroup, (int)groupOperator, value, null, ToAfcRadix (radix), matchCase);
+			ev.SetGroupArgs (channelGroup, (int)groupOperator, value, null, afcRadix, matchCase);
 			return ev;
 		}
 
 		private IGroupEvent CreateGroupEvent (int indexOfEvent, IChannelGroup channelGroup, GroupEventOperator groupOperator,
 			string value1, string value2, GroupRadix radix)
 		{
+			Radix afcRadix = ToAfcRadix (radix);
 			GroupEvent ev = AddEvent (indexOfEvent, new GroupEvent (indexOfEvent, this));
-			ev.SetGroupArgs (channelGroup, (int)groupOperator, value1, value2, ToAfcRadix (radix), false);
+			ev.SetGroupArgs (channelGroup, (int)groupOperator, value1, value2, afcRadix, false);
 			return ev;
 		}
 

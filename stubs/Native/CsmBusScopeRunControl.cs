@@ -104,6 +104,26 @@ internal static unsafe partial class BusScopeService
         Module1.CafcCell_NotifyWatchers(&runControl->pAFCBusScopeSetupParams->m_cell, AfcChangeReason.AFC_AFTER_LIST_ADD_ITEM);
         return channel;
     }
+
+    /// <summary>
+    /// Completes the acquisition: its time, seconds per sample, trigger position (samples from the
+    /// memory's start), volts per row and offset (top) voltage are kept, its state and results are
+    /// set, and the setup's watchers are told.
+    /// </summary>
+    internal static void CompleteAcquisition(CsmBusScopeRunControl* runControl, DateTime time, decimal secondsPerSample, long triggerPosition, long voltsPerRow, long offset)
+    {
+        runControl->acqTime = time.ToOADate();
+        runControl->nSecondsPerSample = secondsPerSample;
+        runControl->nTriggerPosOffsetFromMemStart = triggerPosition;
+        runControl->nVoltsPerRow = voltsPerRow;
+        runControl->nOffset = offset;
+        if (runControl->m_psmAcqState == null)
+        {
+            runControl->m_psmAcqState = Module1.NewCell(0);
+            runControl->m_psmAcqResults = Module1.NewCell(0);
+        }
+        Module1.CafcCell_NotifyWatchers(&runControl->pAFCBusScopeSetupParams->m_cell, AfcChangeReason.AFC_AFTER_FIELD_EDIT);
+    }
 }
 
 internal unsafe partial class Module1

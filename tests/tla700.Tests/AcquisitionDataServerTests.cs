@@ -227,7 +227,7 @@ public class NoAcquisition : IDataSourcePlugIn, IDataSource, IStandardDataSource
     }
 }
 
-// J15: plug-ins find the bus-scope acquisition among the system's services and read its channels.
+// J15: plug-ins find the bus-scope acquisition among the system's services and read its channels and results.
 [Collection("NetRoot")]
 public unsafe class BusScopeAcquisitionTests
 {
@@ -243,6 +243,17 @@ public unsafe class BusScopeAcquisitionTests
             Assert.Equal(-2, record.Triggers);
             Assert.Equal(new[] { 5, 6 }, record.GetRowData(1, 1, 2));
             Assert.Equal(new[] { 3, 6 }, record.GetColData(2, 0, 2));
+
+            // A completed acquisition's results, as the first commit's formulas give them.
+            var time = new DateTime(2026, 12, 14, 9, 30, 0);
+            BusScopeService.CompleteAcquisition(BusScopeService.GetBusScopeRunControl(), time, 0.000000002m, 100, 10, 1000);
+            Assert.Equal(time, acquisition.AcquisitionTime);
+            Assert.Equal(0.000000002m, acquisition.HorizontalResolution);
+            Assert.Equal(0.000000006m, acquisition.HorizontalRange);
+            Assert.Equal(100m, acquisition.TriggerPosition);
+            Assert.Equal(10m, acquisition.VerticalResolution);
+            Assert.Equal(new[] { 1000m, 980m }, new[] { acquisition.VerticalRange.Volts1, acquisition.VerticalRange.Volts2 });
+            Assert.Equal(new[] { 3, 2 }, new[] { acquisition.SamplesPerRow, acquisition.SamplesPerCol });
         }
     }
 }

@@ -97,16 +97,19 @@ public unsafe struct CjmSingleSyncSamplePts
 internal unsafe partial class Module1
 {
     /// <summary>
-    /// A clock with its cells: the given clocking style, custom clocking offered or not, an
+    /// A clock with its cells: the given clocking style, custom clocking offered or not, the custom
+    /// clock of that name the support package defines (none when null; see NewCjmCustomClock), an
     /// asynchronous clock, and a synchronous clock whose single clock may clock on the given channels.
     /// </summary>
-    internal static CjmClock* NewCjmClock(int clockingStyle, bool customOffered, CjmCustomClock* customClock, string[] clockChannels)
+    internal static CjmClock* NewCjmClock(int clockingStyle, bool customOffered, string customClock, string[] clockChannels,
+        int customFeatures = 0, params (string name, string[] selections)[] customOptions)
     {
         CjmClock* c = NativeNew<CjmClock>();
         c->m_pClockingStyle = (int)NewCell(clockingStyle);
         c->m_pClockingStyleInfo = (int)NewCell(customOffered ? 1 : 0);
         c->m_pAsyncClock = (int)NativeNew<CjmAsyncClock>();
-        c->m_pCustomClockPtr = (int)customClock;
+        if (customClock != null)
+            c->m_pCustomClockPtr = (int)NewCjmCustomClock(customClock, customFeatures, customOptions);
 
         CjmSingleSyncClock* single = NativeNew<CjmSingleSyncClock>();
         single->m_pSUTClockRate = (int)NewCell(0);

@@ -33,6 +33,7 @@ public unsafe struct CjmCustomClock
     [FieldOffset(32)] internal int m_pStateSpeed;
     [FieldOffset(36)] internal int m_nFeatures;
     [FieldOffset(0x78)] public CjmCustomOptions* m_pCustomOptions;
+    [FieldOffset(0x88)] internal CafcCell* m_pMaxClockRate;
 
     internal const int FeatureDataExpansion = 1;
     internal const int FeatureAsync = 2;
@@ -127,6 +128,41 @@ public unsafe struct CjmCustomOptions
 
 internal unsafe partial class Module1
 {
+    /// <summary>
+    /// The custom clock a support package defines: its name, the features it offers (the Feature
+    /// bits), its cells, and its options, each with the names of its selections (the first selected).
+    /// </summary>
+    internal static CjmCustomClock* NewCjmCustomClock(string name, int features, (string name, string[] selections)[] options)
+    {
+        CjmCustomClock* clock = NativeNew<CjmCustomClock>();
+        CafcCell_SetString(&clock->m_cell, name);
+        clock->m_pDataExpansionOffset = (int)NewCell(0);
+        clock->m_pAsyncSamplePeriod = (int)NewCell(0);
+        clock->m_pStateSpeed = (int)NewCell(JM_DEFAULT_MAX_SYNC_SPEED);
+        clock->m_nFeatures = features;
+        clock->m_pMaxClockRate = NewCell(0);
+
+        CjmCustomOptions* customOptions = NativeNew<CjmCustomOptions>();
+        customOptions->m_key = (int)customOptions;
+        var list = new List<CjmCustomOptions.Option>();
+        foreach ((string optionName, string[] selections) in options)
+        {
+            var option = new CjmCustomOptions.Option { Actual = optionName, Name = optionName };
+            foreach (string selection in selections)
+            {
+                int slot = (int)NewCString(selection);
+                option.SelectionNames.Add(selection);
+                option.SelectionSlots.Add(slot);
+                option.SelectionSlots.Add(slot);
+            }
+            list.Add(option);
+        }
+        lock (CjmCustomOptions.s_options)
+            CjmCustomOptions.s_options[customOptions->m_key] = list;
+        clock->m_pCustomOptions = customOptions;
+        return clock;
+    }
+
     /// <summary>A CString slot in the arena holding a copy of the string.</summary>
     internal static ATL.CString* NewCString(string value)
     {

@@ -123,7 +123,9 @@ internal unsafe partial class Module1
     /// <summary>
     /// A new LA instrument as the host builds one: its storage, the given clock and probe set, its
     /// cells, deskew object, group card manager, channel grid and signal sampler definition (a root
-    /// node), the module cells, and last its configuration, which the bridge links to an LAConfig.
+    /// node), the module cells (its sampling cell is the clock's clocking style), its clock manager
+    /// (naming the support package the module cells hold), and last its configuration, which the
+    /// bridge links to an LAConfig.
     /// </summary>
     internal static CjmInstrument* NewCjmInstrument(string userName, CjmClock* clock, ProbeSet* probeSet)
     {
@@ -145,7 +147,11 @@ internal unsafe partial class Module1
         CjmSignalSamplerDefinition* sampler = NativeNew<CjmSignalSamplerDefinition>();
         sampler->m_pRootNode = (int)NativeNew<CjmSignalSamplerTreeNode>();
         self->m_pSignalSampler = (int)sampler;
+        self->m_pSampling = (int)clock->RAfxGet_m_pClockingStyle();
         CjmInstrument_InitModuleCells(self);
+        ClockManager* clockManager = NativeNew<ClockManager>();
+        clockManager->m_clockModule.m_supportPkgName = (CafcStringCell*)self->m_pSupportPackageCell;
+        self->m_pClockManager = (int)clockManager;
         CnetmLAConfig* config = NativeNew<CnetmLAConfig>();
         LAConfig.Create(config, self);
         self->m_pLAConfig = (int)config;

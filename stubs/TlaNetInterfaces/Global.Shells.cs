@@ -10,9 +10,10 @@ public enum AnalysisStopReason
     UserStopped,
 }
 
+/// <summary>How an LA clock clocks; its clocking-style cell holds the value (the sampling mode's numbering).</summary>
 public enum ClockType
 {
-    Custom,
+    Custom = 2,
 }
 
 public enum OptionOrSelectionType

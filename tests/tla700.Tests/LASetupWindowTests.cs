@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using Xunit;
 using Zalrotor.LogicAnalyzer;
+using Zalrotor.LogicAnalyzer.Common;
 using Zalrotor.LogicAnalyzer.TpiNet;
 using Zalrotor.WinMEF;
 using Zalrotor.Gpib.Interop.Tla.Core.ISignalSampler_Interface;
@@ -94,6 +96,60 @@ public unsafe class LASetupWindowTests
             }
             Assert.True(Module1.GetManagedUndoContext(native) == null);
             Assert.Null(config.LASetupObject);
+        }
+    }
+
+    // Custom clocking from the start: the support package of the host's LA instrument defines a
+    // custom clock; a plug-in clocks the module by it, reads it and picks one of its options.
+    [Fact]
+    public void PlugInClocksTheModuleByTheSupportPackagesCustomClockAndPicksAnOption()
+    {
+        using (var host = new InProcessHost())
+        {
+            CjmClock* clock = Module1.NewCjmClock(0, true, "Bus Clock", new[] { "CK0" }, CjmCustomClock.FeatureStateSpeed,
+                ("Edge", new[] { "Rising", "Falling" }), ("Width", new[] { "8", "16" }));
+            CjmInstrument* inst = Module1.NewCjmInstrument("LA C", clock, Module1.NewProbeSet(1500, -2000, 5000, 10));
+            ModuleJoinTests.AddInstrument(host.System, (CcmInstrument*)inst, SmInstrument.smiLA, "LA-136");
+            var module = (ILAModule)NetRoot.TlaPlugInSupportObject.System.DataSources.Single();
+            try
+            {
+                IClocking clocking = LAConfig.FromInstrument(inst).LASetupObject.ClockingObject;
+                var clockedBy = new ManualResetEventSlim();
+                clocking.ClockingTypeChanged += (s, e) => clockedBy.Set();
+                Assert.Equal(0, module.SupportPackageClockOptCount);
+                module.GetClockModeObject().ClockMode = ClockModeValue.cmCustom;
+                Assert.True(clockedBy.Wait(10000));
+                Assert.Equal((long)ClockType.Custom, Module1.CafcCell_GetValue(clock->RAfxGet_m_pClockingStyle()));
+
+                ICustomClocking custom = clocking.CustomClockingObject;
+                Assert.Equal("Bus Clock", custom.Name);
+                Assert.Equal(new[] { false, false, true }, new[] { custom.IsDataExpansionSupported, custom.IsAsyncSupported, custom.IsStateSpeedSupported });
+                Assert.Equal("Max", custom.StateSpeed);
+                Module1.CafcCell_SetValue(clock->m_pCustomClock->GetStateSpeedCell(), 133333333);
+                Assert.Equal("133 MHz", custom.StateSpeed);
+                Assert.Equal(new[] { "Edge", "Width" }, custom.CustomOptionStrings);
+                Assert.Equal(new[] { "8", "16" }, custom.GetCustomOptionValues("Width"));
+                Assert.Throws<ArgumentException>(() => custom.GetCustomOption("Depth"));
+
+                var optionsChanged = new ManualResetEventSlim();
+                custom.CustomOptionsChanged += (s, e) => optionsChanged.Set();
+                module.SetSupportPackageClockOptSel(1, 1);
+                Assert.True(optionsChanged.Wait(10000));
+                Assert.Equal(1, clock->m_pCustomClock->m_pCustomOptions->GetSelectedIndex(1));
+                Assert.Equal(2, custom.CustomOptionStrings.Count);
+                Assert.Equal("16", custom.GetCustomOption("Width"));
+
+                // Another support package drops what the custom clocking read of the last one.
+                var asyncChanged = new ManualResetEventSlim();
+                custom.AsyncChanged += (s, e) => asyncChanged.Set();
+                module.LoadSupportPackage("PCI");
+                Assert.True(asyncChanged.Wait(10000));
+                Assert.Null(custom.GetCustomOption("Width"));
+            }
+            finally
+            {
+                Module1.CjmInstrumentDelete(inst);
+            }
         }
     }
 

@@ -8,7 +8,7 @@ abstract partial class AcquisitionData : TpiProxyCell, IAcquisitionData
     protected unsafe CnetmAfcBridgeCell* m_coherentBridge;
     protected unsafe CnetmAfcBridgeCell* m_instTimeskewBridge;
     protected unsafe CnetmAfcBridgeCell* m_suppressionBridge;
-    protected OrphanDisposer m_RecordAccessDisposer;
+    protected OrphanDisposer m_RecordAccessDisposer = new OrphanDisposer();
     protected readonly object m_recordAccessLock = new object();
     private Zalrotor.LogicAnalyzer.Common.ObjectEventHandler _TimeOffsetChanged;
 

@@ -28,6 +28,23 @@ abstract partial class AcquisitionData
     }
 
     /// <summary>
+    /// Gives a new reader the instrument and keeps it with the readers handed out, which are
+    /// disposed with this object.
+    /// </summary>
+    protected unsafe IRecordAccess AdoptRecordAccess(RecordAccess recordAccess)
+    {
+        recordAccess.SetInstrument(m_instRef != null ? m_instRef.GetInstrument() : null);
+        lock (m_recordAccessLock)
+        {
+            if (m_RecordAccessDisposer != null)
+            {
+                m_RecordAccessDisposer.Add(recordAccess);
+            }
+        }
+        return recordAccess;
+    }
+
+    /// <summary>
     /// Runs on the main thread: writes the offset to the instrument under a transaction.
     /// </summary>
     protected unsafe void OnSetTimeOffset(decimal time)

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Runtime.InteropServices;
 using System.Text;
 using Zalrotor.LogicAnalyzer;
 using Zalrotor.LogicAnalyzer.TpiNet;
@@ -402,11 +403,9 @@ internal partial class LAAcquisitionData : AcquisitionData
     }
 
     /// <summary>A reader of the records of the module's instrument.</summary>
-    public override unsafe IRecordAccess CreateRecordAccessObject()
+    public override IRecordAccess CreateRecordAccessObject()
     {
-        LARecordAccess recordAccess = new LARecordAccess();
-        recordAccess.SetInstrument(m_instRef != null ? m_instRef.GetInstrument() : null);
-        return recordAccess;
+        return AdoptRecordAccess(new LARecordAccess());
     }
 }
 
@@ -489,6 +488,7 @@ internal class LARecordAccess : RecordAccess
     }
 
     /// <summary>The raw format: one field of every channel of the instrument, in channel order.</summary>
+    [return: MarshalAs(UnmanagedType.U1)]
     protected override unsafe bool ValidateFormatRaw()
     {
         CjmInstrument* instrument = GetInstrument();
@@ -511,6 +511,7 @@ internal class LARecordAccess : RecordAccess
     }
 
     /// <summary>The logical format: one field per named group; an unknown name rejects the whole format.</summary>
+    [return: MarshalAs(UnmanagedType.U1)]
     protected override unsafe bool ValidateFormatLogical(string[] groupings)
     {
         if (GetInstrument() == null)
@@ -539,6 +540,7 @@ internal class LARecordAccess : RecordAccess
     /// The objects format: one field per channel group (its channels) or channel bit (that
     /// channel), found by name; any other entry or an unknown name rejects the whole format.
     /// </summary>
+    [return: MarshalAs(UnmanagedType.U1)]
     protected override unsafe bool ValidateFormatObjects(object[] objects)
     {
         if (GetInstrument() == null)

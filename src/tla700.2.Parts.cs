@@ -305,11 +305,9 @@ internal partial class ScopeAcquisitionData
     }
 
     /// <summary>A reader of the scope records of the module's instrument.</summary>
-    public override unsafe IRecordAccess CreateRecordAccessObject()
+    public override IRecordAccess CreateRecordAccessObject()
     {
-        ScopeRecordAccess recordAccess = new ScopeRecordAccess();
-        recordAccess.SetInstrument(m_instRef != null ? m_instRef.GetInstrument() : null);
-        return recordAccess;
+        return AdoptRecordAccess(new ScopeRecordAccess());
     }
 }
 

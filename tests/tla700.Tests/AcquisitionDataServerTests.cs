@@ -192,11 +192,12 @@ public class NoAcquisition : IDataSourcePlugIn, IDataSource, IStandardDataSource
     [Fact]
     public void APlugInReadsTheRecordsOfTheHostsLAAndScopeModules()
     {
+        IRecordAccess la, dso;
         using (var host = new InProcessHost())
         {
             AddInstruments(host.System);
             // Raw: one field of every channel, A0 the low bit; a count past the end is clamped.
-            IRecordAccess la = Records<ILAModule>();
+            la = Records<ILAModule>();
             la.FormatRaw();
             Assert.Equal(5, la.NumberOfRecords(DataSetValue.Acquired));
             Assert.Equal(new byte[,] { { 0 }, { 3 }, { 3 }, { 2 } }, la.GetBytes(1, 10));
@@ -209,7 +210,7 @@ public class NoAcquisition : IDataSourcePlugIn, IDataSource, IStandardDataSource
             Assert.Throws<ArgumentException>(() => la.FormatLogical(new[] { "Data" }));
             Assert.Throws<ArgumentOutOfRangeException>(() => la.GetBytes1D(5, 1));
 
-            IRecordAccess dso = Records<IDSOModule>();
+            dso = Records<IDSOModule>();
             dso.FormatLogical(new[] { "Ch2" });
             Assert.Equal(new byte[] { 0, 8 }, dso.GetBytes1D(4, 1));
             dso.FormatRaw();
@@ -224,6 +225,8 @@ public class NoAcquisition : IDataSourcePlugIn, IDataSource, IStandardDataSource
             ext.FormatRaw();
             Assert.Equal(new byte[] { 0, 9 }, ext.GetBytes1D(0, 1));
         }
+        // The readers go with their modules' acquisition data when the bridge shuts down.
+        Assert.True(((IValidity)la).IsGarbage && ((IValidity)dso).IsGarbage);
     }
 }
 

@@ -45,7 +45,8 @@ internal unsafe partial class Module1
 
     /// <summary>
     /// Copies the trigger program of one LA instrument onto another: the destination trigger's
-    /// states give way to copies of the source's, with copies of their clauses, events and actions.
+    /// states give way to copies of the source's, with copies of their clauses, events and actions;
+    /// a program copied onto itself stays as it is.
     /// </summary>
     internal static void CsmInstrument_CopyTriggerProgram(CsmInstrument* source, CsmInstrument* destination)
     {
@@ -53,7 +54,7 @@ internal unsafe partial class Module1
             return;
         CjmTrigger* from = LAInstrument_GetTrigger((CjmInstrument*)source->m_pInstrument);
         CjmTrigger* to = LAInstrument_GetTrigger((CjmInstrument*)destination->m_pInstrument);
-        if (from == null || to == null)
+        if (from == null || to == null || from == to)
             return;
         int* old = (int*)to->m_pStates;
         int oldCount = to->m_nStates;
@@ -61,6 +62,7 @@ internal unsafe partial class Module1
         to->m_nStates = 0;
         for (int i = 0; i < oldCount; i++)
             CafcCell_NotifyWatchers(&((CjmTriggerState*)old[i])->m_cell, AfcChangeReason.AFC_AFTER_LIST_DELETE_ITEM);
+        CafcCell_NotifyWatchers(&to->m_cell, AfcChangeReason.AFC_AFTER_LIST_DELETE_ITEM);
         for (int i = 0; i < from->m_nStates; i++)
         {
             CjmTriggerState* state = (CjmTriggerState*)((int*)from->m_pStates)[i];

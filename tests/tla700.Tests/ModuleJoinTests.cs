@@ -212,6 +212,12 @@ public unsafe class ModuleJoinTests : IDisposable
         Assert.True(copy != clause && copy->m_pTrigger == copied);
         Assert.Equal("A0 = 1", Module1.CjmTriggerResource_GetDefinition((CjmTriggerResource*)copy->m_pEventArray->m_rgpArrayCell[0]));
         Assert.Equal("Trigger", Module1.CjmTriggerResource_GetDefinition((CjmTriggerResource*)copy->m_pActionArray->m_rgpArrayCell[0]));
+
+        // A copy onto the same module leaves its program as it is.
+        Module1.dwg(Module1.dvt());
+        var service = (ICopySetupService)NetRoot.TlaPlugInSupportObject.GetService(typeof(ICopySetupService));
+        service.CopySettings(Source<IModule>("To"), Source<IModule>("To"), new[] { CopyOption.TriggerProgram });
+        Assert.Equal(1, Source<ILAModule>("To").GetTriggerObject().NumberOfStates);
     }
 
     // A support package whose module configuration tells what data source it was given.

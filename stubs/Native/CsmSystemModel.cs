@@ -46,13 +46,12 @@ public unsafe struct CsmSystemModel
 internal unsafe partial class Module1
 {
     /// <summary>
-    /// Defaults the system: the run control goes back to stopped and the system model's watchers
-    /// are told.
+    /// Defaults the system: a run ends as a stop ends it, and the system model's watchers are told.
     /// </summary>
     internal static void CsmSystemModel_Default(CsmSystemModel* system)
     {
         if (system->m_pRunControl != null)
-            flp((CafcCompositeCell*)system->m_pRunControl, SM_RUN_STATE, 0);
+            CsmRunControl_Stop(system->m_pRunControl);
         CafcCell_NotifyWatchers(&system->m_cell, AfcChangeReason.AFC_AFTER_FIELD_EDIT);
     }
 

@@ -111,6 +111,7 @@ public unsafe class InstrumentModelTests : IDisposable
     [Fact]
     public void RunControlReportsRunsAndRepetitiveStopsButNotDefaulting()
     {
+        var module = (IModuleRunStatus)NewModule(NewInstrument(false));
         var run = (ZalrotorLogicAnalyzer.TlaRunControl)NetRoot.TlaPlugInSupportObject.System.RunControl;
         var started = new SemaphoreSlim(0);
         var completed = new SemaphoreSlim(0);
@@ -150,9 +151,12 @@ public unsafe class InstrumentModelTests : IDisposable
         Assert.Equal(0, started.CurrentCount);
         Assert.Equal(0, completed.CurrentCount);
 
-        // A system Default stops the run.
+        // A system Default stops the run, and the instruments' run with it.
+        var moduleStopped = new ManualResetEventSlim();
+        module.RunStateChanged += (s, e) => { if (e.NewState == RunStateValue.Stopped) moduleStopped.Set(); };
         ((IDefault)NetRoot.TlaPlugInSupportObject.System).Default();
         Assert.False(run.IsRunning);
+        Assert.True(moduleStopped.Wait(10000));
     }
 
     [Fact]

@@ -33,9 +33,10 @@ internal unsafe partial class Module1
 {
     static readonly Dictionary<uint, StandInDeskewState> s_deskewStates = new Dictionary<uint, StandInDeskewState>();
 
-    /// <summary>Gives the manager a deskew engine and a data-valid-window setup; the engine steps in picosecondsPerStep / stepsPerUnit.</summary>
-    internal static void CjmAutoDeskewManager_Attach(CjmAutoDeskewManager* self, long picosecondsPerStep, long stepsPerUnit)
+    /// <summary>A deskew manager as the host makes one, with a deskew engine (stepping in picosecondsPerStep / stepsPerUnit) and a data-valid-window setup.</summary>
+    internal static CjmAutoDeskewManager* NewCjmAutoDeskewManager(long picosecondsPerStep, long stepsPerUnit)
     {
+        CjmAutoDeskewManager* self = NativeNew<CjmAutoDeskewManager>();
         void* engine = @new(4);
         void* setup = @new(4);
         lock (s_deskewStates)
@@ -45,6 +46,7 @@ internal unsafe partial class Module1
         }
         self->m_pManager = (int)engine;
         self->m_pDPSetup = (int)setup;
+        return self;
     }
 
     static StandInDeskewState DeskewStateOf(uint handle)

@@ -97,22 +97,26 @@ public unsafe class AutoDeskewTests
         }
     }
 
+    // The host's deskew manager: each wrapper the host calls reaches the manager's engine or its
+    // data-valid-window setup.
     [Fact]
-    public void ManagerWrappersReportNoneAttached()
+    public void ManagerWrappersReachTheHostsDeskewEngine()
     {
-        CjmAutoDeskewManager* manager = Module1.NativeNew<CjmAutoDeskewManager>();
+        CjmAutoDeskewManager* manager = Module1.NewCjmAutoDeskewManager(10, 4);
         sbyte* a0 = Module1.NativeString("A0");
-        JmTimeRange range = new JmTimeRange { m_start = 100, m_end = 900 };
-        JmTimeRange window = new JmTimeRange { m_start = 7, m_end = 7 };
-        long num = -5, den = -5;
+        JmTimeRange window = new JmTimeRange { m_start = 100, m_end = 900 };
+        JmTimeRange read = default(JmTimeRange);
+        long num = 0, den = 0;
 
-        Assert.Equal((JmAutoDeskewStatus)22, Module1.egz(manager, &range));
-        Assert.Equal((JmAutoDeskewStatus)22, Module1.eha(manager, a0));
-        Assert.Equal((JmAutoDeskewStatus)22, Module1.ehl(manager, a0, &window));
-        Assert.Equal(-1, Module1.ehn(manager, a0));
-        Assert.Equal(0L, Module1.ehs(manager, 4));
+        Assert.Equal(JmAutoDeskewStatus.AutoDeskewOK, Module1.eha(manager, a0));
+        Assert.Equal(0, Module1.ehn(manager, a0));
+        Module1.ehk(manager, a0, window);
+        Module1.ehl(manager, a0, &read);
+        Assert.Equal(900L, read.m_end);
+        Assert.Equal(new[] { 10L, 4L, 110L }, new[] { Module1.ehs(manager, 4), Module1.eht(manager, 10), Module1.ehp(manager, 100, 4) });
         Module1.ehq(manager, &num, &den);
-        Assert.Equal(-5L, num);
-        Assert.Equal(7L, window.m_start);
+        Assert.Equal((10L, 4L), (num, den));
+        Module1.ehc(manager);
+        Assert.Equal(-1, Module1.ehn(manager, a0));
     }
 }

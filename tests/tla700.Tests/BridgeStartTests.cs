@@ -1,11 +1,9 @@
 using System;
-using System.CodeDom.Compiler;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using Microsoft.CSharp;
 using Xunit;
 using Zalrotor.LogicAnalyzer.PlugIn;
 using Zalrotor.LogicAnalyzer.TpiNet;
@@ -34,10 +32,7 @@ public class HostStartProbe : Zalrotor.LogicAnalyzer.PlugIn.IPlugIn
         Directory.CreateDirectory(folder);
         try
         {
-            var options = new CompilerParameters(new[] { "System.dll", "System.Windows.Forms.dll", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "TlaNetInterfaces.dll") },
-                Path.Combine(folder, "HostStartProbe.dll"));
-            CompilerResults built = new CSharpCodeProvider().CompileAssemblyFromSource(options, PlugInSource);
-            Assert.False(built.Errors.HasErrors, string.Join("\n", built.Output.Cast<string>()));
+            PlugInManagerJobTests.Build(folder, PlugInSource);
 
             string host = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "TlaHost.exe");
             var start = new ProcessStartInfo(MonoExecutable(), "\"" + host + "\" \"" + folder + "\"")

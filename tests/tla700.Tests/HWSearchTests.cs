@@ -1,9 +1,7 @@
 using System;
-using System.CodeDom.Compiler;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using Microsoft.CSharp;
 using Xunit;
 using Zalrotor.LogicAnalyzer.Common;
 using Zalrotor.LogicAnalyzer.Serial;
@@ -95,10 +93,7 @@ public class SearchConfig : IModuleConfigPlugIn {
     public HWSearchTests()
     {
         Directory.CreateDirectory(m_folder);
-        var options = new CompilerParameters(new[] { "System.dll", "System.Windows.Forms.dll", typeof(IHWSetup).Assembly.Location,
-            typeof(HWSearchTests).Assembly.Location }, Path.Combine(m_folder, "SearchPkg.dll"));
-        CompilerResults built = new CSharpCodeProvider().CompileAssemblyFromSource(options, PackageSource);
-        Assert.False(built.Errors.HasErrors);
+        PlugInManagerJobTests.Build(m_folder, PackageSource);
         m_host = new InProcessHost();
         NetRoot.PlugInManagerObject.PlugInDirectory = m_folder;
         m_native = Module1.CreateHWSetupObjects(Module1.NativeString("FW-SEARCH"), null, Module1.NewCcymConfig("Serial 1", new[] { 34 }));

@@ -1,9 +1,7 @@
 using System;
-using System.CodeDom.Compiler;
 using System.IO;
 using System.Linq;
 using System.Threading;
-using Microsoft.CSharp;
 using Xunit;
 using Zalrotor.LogicAnalyzer.Common;
 using Zalrotor.LogicAnalyzer.PlugIn;
@@ -157,10 +155,7 @@ public class DropTarget : Zalrotor.LogicAnalyzer.PlugIn.IPlugIn, Zalrotor.LogicA
     {
         string folder = Path.Combine(Path.GetTempPath(), "tla700-trigger-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(folder);
-        var options = new CompilerParameters(new[] { "System.dll", "System.Windows.Forms.dll", typeof(IPlugIn).Assembly.Location },
-            Path.Combine(folder, "DropTarget.dll"));
-        CompilerResults built = new CSharpCodeProvider().CompileAssemblyFromSource(options, TriggerPlugInSource);
-        Assert.False(built.Errors.HasErrors);
+        PlugInManagerJobTests.Build(folder, TriggerPlugInSource);
         AppDomain.CurrentDomain.SetData("dropped", null);
         object[] previous = TpiNetClipboard.Data;
         try

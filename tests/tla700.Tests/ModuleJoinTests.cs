@@ -1,11 +1,9 @@
 using System;
-using System.CodeDom.Compiler;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
-using Microsoft.CSharp;
 using Xunit;
 using Zalrotor.LogicAnalyzer;
 using Zalrotor.LogicAnalyzer.Common;
@@ -271,10 +269,7 @@ namespace ModuleJoinPkg {
     {
         string dir = Path.Combine(m_plugIns, "package");
         Directory.CreateDirectory(dir);
-        var options = new CompilerParameters(new[] { "System.dll", "System.Windows.Forms.dll", typeof(IHWSetup).Assembly.Location },
-                Path.Combine(dir, "ModuleJoinPkg.dll"));
-        CompilerResults results = new CSharpCodeProvider().CompileAssemblyFromSource(options, PackageSource);
-        Assert.False(results.Errors.HasErrors, results.Errors.Count > 0 ? results.Errors[0].ToString() : "");
+        PlugInManagerJobTests.Build(dir, PackageSource);
         AppDomain.CurrentDomain.SetData("join.source", null);
 
         CcmInstrument* instrument = (CcmInstrument*)Module1.NativeNew<CjmInstrument>();

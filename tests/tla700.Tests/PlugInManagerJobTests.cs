@@ -139,7 +139,7 @@ public class Menus : IPlugIn
     public bool Initialize(ITlaPlugInSupport support, bool userInit) { return true; }
 }";
 
-    readonly string folder = Path.Combine(Path.GetTempPath(), "tla700-plugins-" + Guid.NewGuid().ToString("N"));
+    internal readonly string folder = Path.Combine(Path.GetTempPath(), "tla700-plugins-" + Guid.NewGuid().ToString("N"));
     readonly CsmSystemModel* previousSystem;
     readonly int previousMainWnd;
     readonly CsmSystemModel* system = Module1.NewSystemModel();
@@ -174,11 +174,11 @@ public class Menus : IPlugIn
     }
 
     // Builds a plug-in assembly (named uniquely, so each test has its own types) into the folder.
-    internal string Build(string source, params string[] resources)
+    internal static string Build(string folder, string source, params string[] resources)
     {
         string name = "P" + Guid.NewGuid().ToString("N");
         var options = new CompilerParameters(new[] { "System.dll", "System.Drawing.dll", "System.Windows.Forms.dll", typeof(IPlugIn).Assembly.Location,
-            typeof(MenuStripEx).Assembly.Location },
+            typeof(MenuStripEx).Assembly.Location, typeof(PlugInManagerJobTests).Assembly.Location },
             Path.Combine(folder, name + ".dll"));
         options.EmbeddedResources.AddRange(resources);
         CompilerResults built = new CSharpCodeProvider().CompileAssemblyFromSource(options, Usings + source);
@@ -217,7 +217,7 @@ public class Menus : IPlugIn
         string icon = Path.Combine(folder, "Win.bmp");
         using (var bitmap = new System.Drawing.Bitmap(4, 4))
             bitmap.Save(icon, System.Drawing.Imaging.ImageFormat.Bmp);
-        Build(DiscoverySource, icon);
+        Build(folder, DiscoverySource, icon);
 
         Module1.dwg(manager);
 
@@ -279,7 +279,7 @@ public class Menus : IPlugIn
     [Fact]
     public void SavedPlugInsComeBackWithTheirStateAndDataInAFreshBridge()
     {
-        Build(SaverSource);
+        Build(folder, SaverSource);
         Module1.dwg(manager);
         // Lost is not serializable, so it does not come back; its data is passed over.
         foreach (string type in new[] { "Lost", "Data", "State", "Plain" })
@@ -339,7 +339,7 @@ public class Menus : IPlugIn
     [Fact]
     public void AcquisitionPlugInsRunAlongsideTheSystem()
     {
-        Build(AcquisitionSource);
+        Build(folder, AcquisitionSource);
         Module1.dwg(manager);
         CnetmPlugInRunControl* run = Module1.dxi(manager);
         Assert.True(CellMapper.GetAssociatedObject((CafcCell*)run) is PlugInRunControl);
@@ -399,7 +399,7 @@ public class Menus : IPlugIn
 
     CnetmPlugIn* PlugInWithForm()
     {
-        Build(FormSource);
+        Build(folder, FormSource);
         Module1.dwg(manager);
         Assert.True(CreateByName("Menus"));
         return (CnetmPlugIn*)managed.GetProxyCell(Instances("Menus")[0]);

@@ -15,7 +15,7 @@ unsafe sealed class PlugInHost : IDisposable
 
     public PlugInHost(string source)
     {
-        m_host.Build(source);
+        PlugInManagerJobTests.Build(m_host.folder, source);
         Module1.dwg(Module1.dvt());
     }
 

@@ -1,7 +1,5 @@
 using System;
-using System.CodeDom.Compiler;
 using System.IO;
-using Microsoft.CSharp;
 using Xunit;
 using Zalrotor.LogicAnalyzer.Common;
 using Zalrotor.LogicAnalyzer.Serial;
@@ -77,10 +75,7 @@ namespace SerialPkg {
         // The serial manager looks for packages below the plug-in directory.
         string dir = Path.Combine(m_plugIns, "package");
         Directory.CreateDirectory(dir);
-        var options = new CompilerParameters(new[] { "System.dll", "System.Windows.Forms.dll", typeof(IHWSetup).Assembly.Location },
-                Path.Combine(dir, "SerialPkg.dll"));
-        CompilerResults results = new CSharpCodeProvider().CompileAssemblyFromSource(options, PackageSource);
-        Assert.False(results.Errors.HasErrors, results.Errors.Count > 0 ? results.Errors[0].ToString() : "");
+        PlugInManagerJobTests.Build(dir, PackageSource);
         NetRoot.PlugInManagerObject.PlugInDirectory = m_plugIns;
     }
 

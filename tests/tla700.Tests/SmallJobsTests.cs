@@ -1,9 +1,7 @@
 using System;
-using System.CodeDom.Compiler;
 using System.IO;
 using System.Collections.Generic;
 using System.Linq;
-using Microsoft.CSharp;
 using Xunit;
 using Zalrotor.LogicAnalyzer.Common;
 using Zalrotor.LogicAnalyzer.PlugIn;
@@ -77,9 +75,7 @@ public class ExplorerWindow : IDataWindowPlugIn, IDataSourceChangeNotifier
     {
         string folder = Path.Combine(Path.GetTempPath(), "tla700-explorer-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(folder);
-        var options = new CompilerParameters(new[] { "System.dll", "System.Windows.Forms.dll", typeof(IPlugIn).Assembly.Location }, Path.Combine(folder, "ExplorerProbe.dll"));
-        CompilerResults built = new CSharpCodeProvider().CompileAssemblyFromSource(options, PlugInSource);
-        Assert.False(built.Errors.HasErrors, string.Join("\n", built.Output.Cast<string>()));
+        PlugInManagerJobTests.Build(folder, PlugInSource);
         using (new InProcessHost())
         {
             // The host discovers the plug-ins and creates them by name.

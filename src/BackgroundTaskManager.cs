@@ -13,6 +13,7 @@ class BackgroundTaskManager :IDisposable
 
     public void Add(IBackgroundTask task)
     {
+        if (m_aBackgroundTasks == null) return;
         lock (m_aBackgroundTasks)
         {
             if (m_aBackgroundTasks == null) return;
@@ -23,6 +24,7 @@ class BackgroundTaskManager :IDisposable
 
     public void Remove(IBackgroundTask task)
     {
+        if (m_aBackgroundTasks == null) return;
         lock (m_aBackgroundTasks)
         {
             if (m_aBackgroundTasks == null) return;

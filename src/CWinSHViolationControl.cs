@@ -264,8 +264,7 @@ internal partial class CWinSHViolationControl : TpiProxyCell
 	{
 		DropOpen undoButton = GetUndoButton();
 		undoButton.Items.Clear();
-		// Adds the UndoItems object as a single entry after clearing, not its elements one by one.
-		undoButton.Items.Add(m_pUndoRedoObject.UndoItems);
+		undoButton.Items.AddRange(m_pUndoRedoObject.UndoItems);
 	}
 
 	private unsafe void CloseDialog(object sender, EventArgs e)

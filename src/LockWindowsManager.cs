@@ -720,7 +720,7 @@ internal partial class LockWindowsManager
                 lockWindowObj = sender as ILockingWindow;
                 lockWindowObj2 = sender as ILockingWindow2;
 
-                if ((object)lockWindowObj != null || (object)lockWindowObj2 != null) {
+                if (lockInfo != null && ((object)lockWindowObj != null || (object)lockWindowObj2 != null)) {
                   int numScreens;
                     if ((object)lockWindowObj2 != null) {
                         numScreens = lockWindowObj2.NumberOfScreens;

@@ -233,9 +233,12 @@ internal partial class ManagedContextMenuHolder : IDisposable
     {
         if (disposing)
         {
-            // Only m_contextMenu is released here; the strip built in InitializeTreeContextMenu is
-            // kept in m_contextMenuStrip.
+            // The strip built in InitializeTreeContextMenu is kept in m_contextMenuStrip.
             m_contextMenu.Dispose();
+            if (m_contextMenuStrip != null)
+            {
+                m_contextMenuStrip.Dispose();
+            }
         }
     }
     #endregion

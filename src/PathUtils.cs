@@ -696,7 +696,9 @@ internal class PathUtils : IDisposable
 
         // A missing value, or one that is not a string, becomes null here, and CleanPath turns
         // null into an empty string.
-        return CleanPath(key.GetValue(valueName) as string);
+        string value = key.GetValue(valueName) as string;
+        key.Close();
+        return CleanPath(value);
     }
 
     private XmlNode GetPathConfigNode(bool createNode)
@@ -855,15 +857,15 @@ internal class PathUtils : IDisposable
     {
         if (m_xmlDocModified && false == m_delayXMLWrite)
         {
-            XmlTextWriter writer;
             try
             {
                 // Passing null as the encoding makes the writer use UTF-8 with no declared
                 // encoding change. Indentation keeps the file readable by hand.
-                writer = new XmlTextWriter(m_xmlDocPath, null);
-                writer.Formatting = Formatting.Indented;
-                m_pathDocument.Save(writer);
-                writer.Close();
+                using (XmlTextWriter writer = new XmlTextWriter(m_xmlDocPath, null))
+                {
+                    writer.Formatting = Formatting.Indented;
+                    m_pathDocument.Save(writer);
+                }
             }
             catch (Exception)
             {
@@ -1046,9 +1048,8 @@ internal class PathUtils : IDisposable
     /// </returns>
     private string AddTrailingBackslash(string path)
     {
-        // The path must not be null, because EndsWith on null throws. An empty string becomes a
-        // single backslash.
-        if (false == path.EndsWith(@"\"))
+        // A null path (no stored value) stays null. An empty string becomes a single backslash.
+        if (path != null && false == path.EndsWith(@"\"))
         {
             return path + @"\";
         }
@@ -1092,13 +1093,16 @@ internal class PathUtils : IDisposable
             int i = nextChar + 1;
             while (i < path.Length)
             {
-                // After the prefix, a pair of backslashes loses its first one. For example,
-                // \\srv\\dir becomes \\srv\dir.
+                // After the prefix, a run of backslashes is cut to one. For example,
+                // \\srv\\\dir becomes \\srv\dir.
                 if (path[i - 1] == '\\' && '\\' == path[i])
                 {
                     path = path.Remove(i - 1, 1);
                 }
-                ++i;
+                else
+                {
+                    ++i;
+                }
             }
         }
 

@@ -100,6 +100,7 @@ internal partial class PlugInManager: IDisposable, IValidity
 			m_typeArray = null;
 			m_serviceObjects = null;
 		}	
+		m_isGarbage = true;
 	}
 	
 	/// <summary>

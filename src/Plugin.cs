@@ -63,6 +63,14 @@ abstract partial class PlugInProxy : IValidity, IDisposable
 
     public virtual void SetPlugInInstance(object plugIn)
     {
+        // The handler moves to the new instance: CreateIValidityConnections attaches one only
+        // when none is held.
+        IValidity iValidity = GetIValidity();
+        if (null != iValidity && null != m_pValidityChangedEventDelegate)
+        {
+            iValidity.ValidityChanged -= m_pValidityChangedEventDelegate;
+            m_pValidityChangedEventDelegate = null;
+        }
         m_pPlugInInstance = plugIn;
         Initialize();
     }

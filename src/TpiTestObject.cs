@@ -5,7 +5,7 @@ using System.IO;
 class TpiTestObject : IDisposable, ICloneable
 {
     protected Stream m_pOut;
-    protected StreamWriter m_pSyncStreamWriter;
+    protected TextWriter m_pSyncStreamWriter;
     protected Type m_pTargetType;
     protected int m_Test;
     private bool m_IsClonedStreamRef=false;
@@ -57,6 +57,8 @@ class TpiTestObject : IDisposable, ICloneable
     #endregion
 	
 	~TpiTestObject() {
+        // The writer and its stream may be finalized already: the writer is dropped, not flushed.
+        m_pSyncStreamWriter = null;
         Cleanup();
     }
 
@@ -102,9 +104,8 @@ class TpiTestObject : IDisposable, ICloneable
             m_pOut=pOut;
             pStreamWriter = new StreamWriter(pOut);
             if (pStreamWriter != null) {
-                // Synchronized returns a TextWriter; when that is not a StreamWriter the plain
-                // writer is stored, so the field always holds a StreamWriter.
-                m_pSyncStreamWriter = TextWriter.Synchronized(pStreamWriter) as StreamWriter ?? pStreamWriter;
+                // The synchronized wrapper serializes the writes of this object and its clones.
+                m_pSyncStreamWriter = TextWriter.Synchronized(pStreamWriter);
             }
             // A clone given its own stream becomes the owner of the new writer.
             m_IsClonedStreamRef = false;
@@ -159,7 +160,7 @@ class TpiTestObject : IDisposable, ICloneable
     }
     public void Message(string pMessage) {
         // The field is read once, so the null check and the write use the same writer.
-        StreamWriter pStreamWriter = m_pSyncStreamWriter;
+        TextWriter pStreamWriter = m_pSyncStreamWriter;
         if (pStreamWriter != null && pMessage != null) {
             pStreamWriter.WriteLine(pMessage);
         } else {

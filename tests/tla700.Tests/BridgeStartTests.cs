@@ -68,8 +68,10 @@ public class HostStartProbe : Zalrotor.LogicAnalyzer.PlugIn.IPlugIn
     {
         int hostThread = Thread.CurrentThread.ManagedThreadId;
         var failure = new InvalidOperationException("plug-in call failed");
+        PlugInManager manager;
         using (new InProcessHost())
         {
+            manager = NetRoot.PlugInManagerObject;
             // On the host's thread the call runs inline and its own exception comes out.
             Assert.Equal(8, NetRoot.Dispatch(new Func<int, int>(x => 2 * x), 4));
             Assert.Same(failure, Assert.Throws<InvalidOperationException>(() => NetRoot.Dispatch(new Action(() => throw failure))));
@@ -86,6 +88,8 @@ public class HostStartProbe : Zalrotor.LogicAnalyzer.PlugIn.IPlugIn
         Assert.True(late.Wait(10000));
         Assert.Null(late.Result);
         Assert.False(ran);
+        // The plug-in manager tells its peers it is gone.
+        Assert.True(manager.IsGarbage && manager.IsDisposed());
     }
 
     [Fact]

@@ -37,6 +37,17 @@ public unsafe class SHViolationDialogTests
                 Module1.CafcCell_SetValue(mode, (long)JmStorageAcqMode.JmStorageAcqModeNormal);
                 Assert.False(store.Checked);
 
+                // The dialog's undo list holds each item of its undo context, newest first;
+                // picking the second takes back both.
+                CafcUndoContext* undo = Module1.CafcUndoContext_Get("Setup Hold Violation Dialog");
+                Module1.CafcUndoContext_SetValue(undo, "store", mode, (long)JmStorageAcqMode.JmStorageAcqModeViolation);
+                Module1.CafcUndoContext_SetValue(undo, "normal", mode, (long)JmStorageAcqMode.JmStorageAcqModeNormal);
+                DropOpen undoList = control.GetUndoButton();
+                Assert.Equal(new object[] { "normal", "store" }, undoList.Items.Cast<object>());
+                undoList.SelectedIndex = 1;
+                Assert.Empty(undoList.Items);
+                Module1.CafcUndoContext_Release(undo);
+
                 Module1.CnetvWinSHViolationControl_RequestProperties(native);
                 Assert.Equal(1, Module1.SHViolationDialog_GetModuleListRequests(dialog));
                 Assert.Equal(0, Module1.CDialog_GetResult(dialog));

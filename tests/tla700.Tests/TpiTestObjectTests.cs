@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Text;
+using System.Threading.Tasks;
 using Xunit;
 
 public class TpiTestObjectTests
@@ -42,5 +44,22 @@ public class TpiTestObjectTests
 
         owner.Dispose();
         Assert.False(stream.CanWrite);
+    }
+
+    [Fact]
+    public void AnOwnerAndItsCloneReportFromTwoThreadsALineAtATime()
+    {
+        var stream = new MemoryStream();
+        var owner = new TpiTestObject(stream, null);
+        var clone = (TpiTestObject)owner.Clone();
+
+        Parallel.Invoke(
+            () => { for (int i = 0; i < 100000; i++) owner.Message("owner", "a"); },
+            () => { for (int i = 0; i < 100000; i++) clone.Message("clone", "b"); });
+        owner.Dispose();
+
+        string[] lines = Encoding.UTF8.GetString(stream.ToArray()).Split(new[] { Environment.NewLine }, StringSplitOptions.None);
+        Assert.Equal(100000, lines.Count(l => l == "MESSAGE: owner: a"));
+        Assert.Equal(100000, lines.Count(l => l == "MESSAGE: clone: b"));
     }
 }

@@ -194,7 +194,7 @@ partial class AcquisitionDataServer : IDisposable
             return (int)0;
         }
 
-        return (int)0;
+        return (int)RW_ERROR;
     }
 
     #region IDisposable Members

@@ -1118,7 +1118,7 @@ internal partial class Module1
 
     internal static unsafe int efw(CnetvPlugInFrame* frame, tagCREATESTRUCTA* cs)
     {
-        *(int*)((byte*)cs + 32) &= ~0x10000000; // avoid addition of document title
+        *(int*)((byte*)cs + 32) &= ~0x8000; // avoid addition of document title (FWS_ADDTOTITLE)
         return fsr((CMDIChildWnd*)frame, cs);
     }
 

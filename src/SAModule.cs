@@ -143,11 +143,10 @@ internal partial class SAModule : Module, ISAModule
     public void CleanUp()
     {
         // Clean up AcquisitionData array
-        if (null != m_acquisitionDataObjects)
+        lock (m_acqDataLock)
         {
-            // The null test above runs outside the lock, so two CleanUp calls can both enter here;
-            // the second then reads a null array.
-            lock (m_acqDataLock)
+            // The null test runs under the lock, so of two CleanUp calls only the first disposes.
+            if (null != m_acquisitionDataObjects)
             {
                 int arrayLen = m_acquisitionDataObjects.Length;
                 for (int i = 0; i < arrayLen; ++i)
@@ -165,9 +164,9 @@ internal partial class SAModule : Module, ISAModule
         }
 
         // Clean up ChannelGrouping array
-        if (null != m_channelGroupingObjects)
+        lock (m_chanGroupLock)
         {
-            lock (m_chanGroupLock)
+            if (null != m_channelGroupingObjects)
             {
                 int arrayLen = m_channelGroupingObjects.Length;
                 for (int i = 0; i < arrayLen; ++i)

@@ -60,7 +60,7 @@ partial class LAFilter : TpiProxyCell, IFilter
         switch (filterClauseType)
         {
         case FilterClauseType.FCC_SHOW:
-        case FilterClauseType.FCC_CLEAR:
+        case FilterClauseType.FCC_HIDE:
           flag = true;
           break;
         }

@@ -696,8 +696,7 @@ internal partial class Module1 {
   }
 
   internal static unsafe void CnetmLockWindowsManager_UnlockAllWindows (CnetmLockWindowsManager* pNativeTarget) {
-    // Unlike the getters and setters above, this does not check for a missing manager.
-    NetRoot.LockWindowsManagerObject.UnlockAllWindows();
+    NetRoot.LockWindowsManagerObject?.UnlockAllWindows();
   }
 
   [return: MarshalAs(UnmanagedType.U1)]

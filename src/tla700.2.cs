@@ -679,14 +679,13 @@ internal abstract partial class RecordAccess : TpiProxyCell, IRecordAccess
             {
                 throw new ArgumentOutOfRangeException("count");
             }
-            // This is safe to narrow to int here because the result is capped by count, which is
-            // an int.
-            int num2 = (int)(num - start);
+            // Narrowed to int only once capped by count, which is an int.
+            long num2 = num - start;
             if (count < num2)
             {
                 num2 = count;
             }
-            return num2;
+            return (int)num2;
         }
         throw new ArgumentOutOfRangeException("start");
     }

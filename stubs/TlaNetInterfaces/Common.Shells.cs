@@ -133,6 +133,7 @@ namespace Zalrotor.LogicAnalyzer.Common
     {
         FCC_CLEAR,
         FCC_SHOW,
+        FCC_HIDE,
     }
 
     /// <summary>A support package's rule for which other firmware IDs its setups can be used with.</summary>

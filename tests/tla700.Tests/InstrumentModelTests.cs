@@ -190,10 +190,11 @@ public unsafe class InstrumentModelTests : IDisposable
         var listed = new SemaphoreSlim(0);
         filters.ListChanged += (s, e) => listed.Release();
 
-        Module1.CcmFilters_AddFilter(afcFilters, Module1.NewCcmFilter("Writes", "", new FilterClauseType[0]));
+        Module1.CcmFilters_AddFilter(afcFilters, Module1.NewCcmFilter("Writes", "", new[] { FilterClauseType.FCC_HIDE }));
         Assert.True(listed.Wait(10000));
         Assert.Equal(2, filters.List.Count);
         var added = (LAFilter)filters.List[1];
+        Assert.True(added.ContainsShowOrHide());
         Module1.CcmFilters_RemoveLast(afcFilters);
         Assert.True(listed.Wait(10000));
         Assert.Single(filters.List);

@@ -247,7 +247,7 @@ public unsafe class BusScopeAcquisitionTests
             Assert.Equal(new[] { 5, 6 }, record.GetRowData(1, 1, 2));
             Assert.Equal(new[] { 3, 6 }, record.GetColData(2, 0, 2));
 
-            // A completed acquisition's results, as the first commit's formulas give them.
+            // A completed acquisition's results; the vertical range runs up from the offset.
             var time = new DateTime(2026, 12, 14, 9, 30, 0);
             BusScopeService.CompleteAcquisition(BusScopeService.GetBusScopeRunControl(), time, 0.000000002m, 100, 10, 1000);
             Assert.Equal(time, acquisition.AcquisitionTime);
@@ -255,7 +255,7 @@ public unsafe class BusScopeAcquisitionTests
             Assert.Equal(0.000000006m, acquisition.HorizontalRange);
             Assert.Equal(100m, acquisition.TriggerPosition);
             Assert.Equal(10m, acquisition.VerticalResolution);
-            Assert.Equal(new[] { 1000m, 980m }, new[] { acquisition.VerticalRange.Volts1, acquisition.VerticalRange.Volts2 });
+            Assert.Equal(new[] { 1020m, 1000m }, new[] { acquisition.VerticalRange.Volts1, acquisition.VerticalRange.Volts2 });
             Assert.Equal(new[] { 3, 2 }, new[] { acquisition.SamplesPerRow, acquisition.SamplesPerCol });
         }
     }

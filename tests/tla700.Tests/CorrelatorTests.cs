@@ -75,6 +75,7 @@ public unsafe class CorrelatorTests : IDisposable
         correlator.AddItem(a, DataSetValue.TimeBase, null);
         correlator.AddItem(b, DataSetValue.TimeBase, null);
         Assert.Equal("1:0@5", Text(correlator.AtOrAfterTime(1m)));
+        Assert.Equal("1:0@5", Text(correlator.NextSample(0, 0)));
 
         using (var changed = new ManualResetEventSlim())
         {
@@ -84,6 +85,8 @@ public unsafe class CorrelatorTests : IDisposable
         }
         Assert.Equal("0:1@10", Text(correlator.AtOrAfterTime(1m)));
         Assert.Equal("1:0@25", Text(correlator.EndPoint()));
+        // Stepping on from the point returned before the change goes by the new times.
+        Assert.Equal(-1, correlator.NextSample(1, 0).Item);
 
         // A disposed correlator no longer answers, and a later offset change does not reach it.
         ((IDisposable)correlator).Dispose();

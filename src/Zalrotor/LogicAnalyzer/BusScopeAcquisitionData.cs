@@ -154,15 +154,15 @@ namespace Zalrotor.LogicAnalyzer
                     long nBottomVoltage = pAFCRunControl->nOffset;
                     int nRows = pAFCRunControl->nRowsPerChannel;
 
-                    // The offset is used as the top of the range and rows step downward from it.
-                    // Example: offset 1000, 200 rows, 10 per row gives Volts1 1000 and Volts2
-                    // -1000.
-                    long top = nBottomVoltage;
+                    // The offset is the bottom of the range and rows step upward from it.
+                    // Example: offset 1000, 200 rows, 10 per row gives Volts1 3000 and Volts2
+                    // 1000.
+                    // nRows * nVoltsPerRow is promoted to long before the addition because
+                    // nVoltsPerRow is long.
+                    long top = nBottomVoltage + (nRows * nVoltsPerRow);
                     range.Volts1 = top;
 
-                    // nRows * nVoltsPerRow is promoted to long before the subtraction because
-                    // nVoltsPerRow is long.
-                    long bottom = top - (nRows * nVoltsPerRow);
+                    long bottom = nBottomVoltage;
                     range.Volts2 = bottom;
                 }
 

@@ -219,11 +219,11 @@ namespace Zalrotor.LogicAnalyzer
                 if (GetUnmanagedItemIndex(ref itemID) == -1)
                 {
                     // Removal before Dispose means observers never see a disposed card still in
-                    // the list.
+                    // the list. As in Reset, only an owned card is disposed.
                     m_pManagedCollection.RemoveAt(index);
 
                     IDisposable iDispose = iGroupCard as IDisposable;
-                    if (iDispose != null)
+                    if (m_ownsChildren && iDispose != null)
                     {
                         iDispose.Dispose();
                     }

@@ -140,6 +140,10 @@ namespace Zalrotor.LogicAnalyzer.TLAApplication
               {
                 // Blank the element
                 pInfo.acqData = null;
+                if(pInfo.group != null)
+                {
+                  pInfo.group.TimeOffsetChanged -= m_pTimeOffsetChangedEventDelegate;
+                }
                 pInfo.group = null;
                 pInfo.isStale = true;
                 pInfo.numSamples = 0;
@@ -880,6 +884,11 @@ namespace Zalrotor.LogicAnalyzer.TLAApplication
             // the updated numSamples is added.
             m_numSequences = pInfo.numSamples + m_numSequences;
           }
+
+          // The composite caches hold the old timestamps and sample numbers
+          m_priorSampleContext.valid = false;
+          m_nextSampleContext.valid = false;
+          m_tempSampleContext.valid = false;
 
           m_isDirty = false;
         }

@@ -71,9 +71,8 @@ namespace Zalrotor.LogicAnalyzer.TpiNet
 			{
 				if (!bSuccess)
 				{
-					// This calls the base Dispose directly, not this class's override, so CleanUp
-					// is skipped on the failure path.
-					base.Dispose(true);
+					// The override runs CleanUp, so a setup already created is disposed too.
+					Dispose(true);
 				}
 			}
 		}

@@ -62,9 +62,9 @@ unsafe internal partial class SearchEngine : TpiProxyCell, ISearchEngine
         }
         catch
         {
-            // Only the base part is disposed here, not CleanUp, because Initialize may have thrown
-            // before the native engine or module search list existed.
-            base.Dispose( true ) ;
+            // The override runs CleanUp, which passes over a native engine or module search list
+            // that Initialize did not get to create.
+            Dispose( true ) ;
             throw ;
         }
     }

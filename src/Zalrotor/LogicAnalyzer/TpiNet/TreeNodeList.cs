@@ -213,11 +213,11 @@ namespace Zalrotor.LogicAnalyzer.TpiNet
 				ref Guid itemID = ref GetManagedID(item);
 				if (GetUnmanagedItemIndex(ref itemID) == -1)
 				{
-					// Removal comes before disposal, as in RemoveAndDestroyAll. This method always
-					// disposes, whether or not m_ownsChildren is set.
+					// Removal comes before disposal, as in RemoveAndDestroyAll. As in Reset, only
+					// an owned item is disposed.
 					m_pManagedCollection.RemoveAt(i);
 					IDisposable pItem = item as IDisposable;
-					if (pItem != null)
+					if (m_ownsChildren && pItem != null)
 					{
 						pItem.Dispose();
 					}

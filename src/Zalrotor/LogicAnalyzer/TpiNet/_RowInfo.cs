@@ -150,7 +150,7 @@ namespace Zalrotor.LogicAnalyzer.TpiNet
                 {
                     m_pManagedCollection.RemoveAt(i);
                     IDisposable disposableItem = managedItem as IDisposable;
-                    if (disposableItem != null)
+                    if (m_ownsChildren && disposableItem != null)
                         disposableItem.Dispose();
                 }
             }

@@ -326,7 +326,11 @@ namespace Zalrotor.Gpib.Interop.Tla
 					List<IChannelCell> cells = new List<IChannelCell>();
 					TraverseTree( m_managedRootNode, IsSelectedChannelCell, treeNodes );
 					for ( int i = 0; i < treeNodes.Count; ++i )
-						cells.Add( treeNodes[i].NodeObject as IChannelCell );
+					{
+						IChannelCell pCell = treeNodes[i].NodeObject as IChannelCell;
+						if( pCell != null )
+							cells.Add( pCell );
+					}
 
 					return cells;
 				}

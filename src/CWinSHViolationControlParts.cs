@@ -92,8 +92,10 @@ internal partial class CWinSHViolationControl
 		ISamplePoint samplePoint = m_pSignalSampler.FindSamplePoint(e.SamplePoint.ClockEdge, e.SamplePoint.ClockEdgePosition);
 		if (samplePoint != null)
 		{
+			// Both are read first: the setup write redraws the diagram point from the model.
+			long holdTime = e.SamplePoint.HoldTime;
 			samplePoint.SetupTime = e.SamplePoint.SetupTime;
-			samplePoint.HoldTime = e.SamplePoint.HoldTime;
+			samplePoint.HoldTime = holdTime;
 		}
 	}
 

@@ -8,6 +8,20 @@ using Tpi = Zalrotor.LogicAnalyzer.Serial;
 internal partial class SAModule
 {
     /// <summary>
+    /// A new instrument drops the acquisition data and channel groupings built on the old one;
+    /// they are rebuilt on demand.
+    /// </summary>
+    protected override unsafe void ResetInstRefs()
+    {
+        CcmInstrument* previous = GetCommonInstrument();
+        base.ResetInstRefs();
+        if (previous != GetCommonInstrument())
+        {
+            CleanUp();
+        }
+    }
+
+    /// <summary>
     /// One channel grouping per physical module (at least one), each over the module's
     /// instrument.
     /// </summary>

@@ -73,20 +73,26 @@ public unsafe class CorrelatorTests : IDisposable
         IStandardDataSource b = AddLAModule("B", new[] { 5m }, 0m);
         ICorrelator correlator = PlugInSystem.CreateCorrelator();
         correlator.AddItem(a, DataSetValue.TimeBase, null);
-        correlator.AddItem(b, DataSetValue.TimeBase, null);
+        var group = (IChannelGroup)b.GetChannelGroupingObject().Groups[0];
+        correlator.AddItem(b, DataSetValue.TimeBase, group);
         Assert.Equal("1:0@5", Text(correlator.AtOrAfterTime(1m)));
         Assert.Equal("1:0@5", Text(correlator.NextSample(0, 0)));
 
-        using (var changed = new ManualResetEventSlim())
-        {
-            correlator.SequencingChanged += (s, e) => changed.Set();
-            Module1.CcmInstrument_SetTimeOffset(((LAModule)b).GetCommonInstrument(), 20m);
-            Assert.True(changed.Wait(5000), "SequencingChanged was not raised");
-        }
+        var changed = new SemaphoreSlim(0);
+        correlator.SequencingChanged += (s, e) => changed.Release();
+        Module1.CcmInstrument_SetTimeOffset(((LAModule)b).GetCommonInstrument(), 20m);
+        Assert.True(changed.Wait(5000), "SequencingChanged was not raised");
         Assert.Equal("0:1@10", Text(correlator.AtOrAfterTime(1m)));
         Assert.Equal("1:0@25", Text(correlator.EndPoint()));
         // Stepping on from the point returned before the change goes by the new times.
         Assert.Equal(-1, correlator.NextSample(1, 0).Item);
+
+        // The plug-in's own offset for B's group puts B's sample at A's last time: stepping
+        // backwards from that time meets both.
+        group.TimeOffset = -15m;
+        Assert.True(changed.Wait(5000), "SequencingChanged was not raised");
+        Assert.Equal("1:0@10", Text(correlator.AtOrBeforeTime(10m)));
+        Assert.Equal("0:1@10", Text(correlator.PriorSample(1, 0)));
 
         // A disposed correlator no longer answers, and a later offset change does not reach it.
         ((IDisposable)correlator).Dispose();

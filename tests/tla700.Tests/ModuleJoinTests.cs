@@ -287,6 +287,12 @@ namespace ModuleJoinPkg {
         Assert.IsType<SAModule>(source);
         Assert.True(((SAModule)source).GetSystemInstrument() == inst);
         Assert.Equal("Serial 1", source.UserName);
+
+        // A new instrument lets go of the acquisition data made on the old one.
+        IAcquisitionData acquisition = ((SAModule)source).GetAcquisitionDataObject();
+        Module1.CsmInstrument_SetInstrument(inst, (CcmInstrument*)Module1.NativeNew<CjmInstrument>());
+        Assert.True(acquisition.IsGarbage);
+        Assert.NotSame(acquisition, ((SAModule)source).GetAcquisitionDataObject());
         Module1.DeleteAllSerialObjects();
     }
 }

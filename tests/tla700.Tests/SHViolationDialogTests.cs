@@ -20,6 +20,14 @@ public unsafe class SHViolationDialogTests
         using (new InProcessHost())
         {
             CjmInstrument* inst = LASetupWindowTests.NewInstrument("LA 1", false, "A0");
+            // The sampler's one sample point.
+            CjmSignalSamplerChannelSampling* sampling = Module1.NativeNew<CjmSignalSamplerChannelSampling>();
+            CjmSignalSamplerSamplePoints* points = Module1.NativeNew<CjmSignalSamplerSamplePoints>();
+            CjmUISamplePoint* point = Module1.NativeNew<CjmUISamplePoint>();
+            Module1.CjmUISamplePoint_SetSetupHoldTime(point, 100, 200);
+            Module1.CafcArrayCell_Add(&points->m_array, point);
+            sampling->m_pSamplePoints = (int)points;
+            ((CjmSignalSamplerDefinition*)inst->m_pSignalSampler)->m_pChannelSampling = (int)sampling;
             CnetvWinSHViolationControl* native = Module1.NativeNew<CnetvWinSHViolationControl>();
             native->m_pInstrument = (int)inst;
             CDialog* dialog = (CDialog*)Module1.@new(200u);
@@ -30,6 +38,9 @@ public unsafe class SHViolationDialogTests
             try
             {
                 Assert.Equal((int)dialog, native->m_pDialog);
+                // A window edited on the diagram lands on the sample point, setup and hold both.
+                control.GetSHDiagram().ChangeSamplePoint(control.GetSHDiagram().FindSamplePoint(default, default), 300, 400);
+                Assert.Equal(new[] { 300L, 400L }, new[] { Module1.CjmUISamplePoint_GetSetupTime(point), Module1.CjmUISamplePoint_GetHoldTime(point) });
                 System.Windows.Forms.CheckBox store = control.GetStoreViolationsCheckBox();
                 Assert.False(store.Checked);
                 store.Checked = true;

@@ -573,7 +573,9 @@ namespace Zalrotor.LogicAnalyzer.TLAApplication
         sampleInfo = new TlaCorrelator.SampleInfo();
 
         count = m_sourceInfo.Count;
-        for (index = 0; index < count; ++ index)
+        // From the highest index down: of several sources at the time, the one stepping backwards
+        // meets first is returned.
+        for (index = count - 1; index >= 0; -- index)
         {
           sampleInfo = m_tempSampleContext.sampleInfo[index];
           GetPriorSampleInfo(index, time, ref sampleInfo);

@@ -135,12 +135,13 @@ namespace Zalrotor.LogicAnalyzer.TpiNet
 			}
 			set {
 				// Unlike Name and BitsAssigned, this value is stored on the caller's thread and is
-				// not dispatched.
+				// not dispatched; its watchers (a correlator) are told.
 				if (this.m_readOnlySetup == true)
 				{
 					throw new InvalidOperationException("Instrument Setup is Read-only");
 				}
 				m_timeOffset = value;
+				NetRoot.RaiseEvent(TimeOffsetChanged, this, new Common.ObjectEventArgs(this));
 			} }
 
 		public virtual string BitsAssigned { set {

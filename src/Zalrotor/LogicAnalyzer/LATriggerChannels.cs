@@ -84,7 +84,7 @@ namespace Zalrotor.LogicAnalyzer
         {
             // When flag bit 16 is set on the unmanaged collection, the incremental diff is skipped
             // and the managed list is rebuilt from scratch through Reset.
-            if ((m_pUnmanagedCollection->m_nFlags & 16) != 0)
+            if ((m_pUnmanagedCollection->m_nFlags & (uint)CafcArrayCell.Flags.AFC_ARY_RESET) != 0)
             {
                 this.Reset();
             }

@@ -74,7 +74,7 @@ namespace Zalrotor.LogicAnalyzer.TpiNet
 		public virtual unsafe void UpdateManaged()
 		{
 			// a complete reset was signalled by the unmanaged collection
-			if ((m_pUnmanagedCollection->m_nUpdateFlags & 16) != 0)
+			if ((m_pUnmanagedCollection->m_nUpdateFlags & TpiTrackVectorCell.UpdateReset) != 0)
 			{
 				// Bit 16 of the update flags means the unmanaged side asks for a full rebuild.
 				// This takes precedence over any diffing.

@@ -18,7 +18,7 @@ namespace Zalrotor.LogicAnalyzer
 		/// </summary>
 		public unsafe BusScopeChannelRecord(BusScopeAcquisitionData acqData, CsmBusScopeLAChannel* pChannel) : base(AFC_STATE_PRIORITY)
 		{
-			Boolean parameterValidity = false;
+			Boolean initialized = false;
 
 			try
 			{
@@ -30,19 +30,19 @@ namespace Zalrotor.LogicAnalyzer
 				m_RunControlBridgeCell = AddBridgeCell((CafcCell*)pSetupParams, AFC_STATE_PRIORITY);
 				if (pChannel == null)
 				{
-					parameterValidity = true;
+					initialized = true;
 					return;
 				}
 				// Marks the channel as in use; the data accessors only return data while
 				// protListUsage is non-zero.
 				pChannel->protListUsage = 1;
-				parameterValidity = true;
+				initialized = true;
 			}
 			finally
 			{
 				// On any exception the finally block disposes the partly built record, releasing a
 				// bridge cell that was already added.
-				if (parameterValidity == false)
+				if (initialized == false)
 					Dispose(true);
 			}
 		}

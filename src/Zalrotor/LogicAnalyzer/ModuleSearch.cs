@@ -30,7 +30,7 @@ namespace Zalrotor.LogicAnalyzer
 
             m_searchEngine = p_pSearchEngine;
 
-            Boolean parameterValidity = false;
+            Boolean initialized = false;
             try
             {
                 m_Module = p_pModule as Module;
@@ -41,11 +41,11 @@ namespace Zalrotor.LogicAnalyzer
 
                 Initialize(l_nIndex, p_eDataSet, p_pFilter);
 
-                parameterValidity = true;
+                initialized = true;
             }
             finally
             {
-                if (parameterValidity == false)
+                if (initialized == false)
                 {
                     Dispose(true);
                 }

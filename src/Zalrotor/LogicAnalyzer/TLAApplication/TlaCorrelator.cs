@@ -88,7 +88,7 @@ namespace Zalrotor.LogicAnalyzer.TLAApplication
 
       // The flag is set only once all the delegates exist. If a constructor step throws, the
       // finally block disposes the base so the half-built cell is not left live.
-      bool disposing = false;
+      bool initialized = false;
 
       try
       {
@@ -97,11 +97,11 @@ namespace Zalrotor.LogicAnalyzer.TLAApplication
           // Event handler to watch validity Changed
         m_pTimeOffsetChangedEventDelegate = new Zalrotor.LogicAnalyzer.Common.ObjectEventHandler(this.OnTimeOffsetChanged);
           // Event handler to watch time offset Changed
-        disposing = true;
+        initialized = true;
       }
       finally
       {
-        if(disposing == false)
+        if(initialized == false)
         {
           base.Dispose(true);
         }

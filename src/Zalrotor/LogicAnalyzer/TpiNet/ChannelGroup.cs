@@ -155,7 +155,7 @@ namespace Zalrotor.LogicAnalyzer.TpiNet
 		{
 			// Set true only as the last step of the try. If anything earlier throws, the finally
 			// disposes the base and the exception still propagates.
-			bool throwOnFailure = false;
+			bool initialized = false;
 			try
 			{
 				m_AllChannelBits = chanBitArray;
@@ -167,11 +167,11 @@ namespace Zalrotor.LogicAnalyzer.TpiNet
 				// Created once and kept so that the exact same delegates can be removed later.
 				m_polarityRefHandler = new Common.ObjectEventHandler(this.PolarityRefHandler);
 				m_compareEnableRefHandler = new Common.ObjectEventHandler(this.CompareEnableRefHandler);
-				throwOnFailure = true; // ok for dispose to actually die, we don't need to be "garbage"
+				initialized = true; // ok for dispose to actually die, we don't need to be "garbage"
 			}
 			finally
 			{
-				if (throwOnFailure == false)
+				if (initialized == false)
 				{ 
 					base.Dispose(true);
 				}

@@ -48,7 +48,7 @@ namespace Zalrotor.LogicAnalyzer.TpiNet
 		/// </summary>
 		public DataWindowPlugIn(Object pPlugInInstance): base(pPlugInInstance)
 		{
-			bool throwOnFailure = false;
+			bool initialized = false;
 			try
 			{
 				//Get a IDataWindowPlugIn instance assuming the user has implemented the
@@ -83,11 +83,11 @@ namespace Zalrotor.LogicAnalyzer.TpiNet
 				{
 					SetIsGarbage(true);
 				}
-				throwOnFailure = true;
+				initialized = true;
 			}
 			finally
 			{
-				if (throwOnFailure == false)
+				if (initialized == false)
 				{ 
 					base.Dispose(true);
 				}

@@ -18,7 +18,7 @@ namespace Zalrotor.LogicAnalyzer.TpiNet
 		/// </summary>
 		public LADataMeasurementPlugin(Object pPlugInInstance): base(pPlugInInstance)
 		{
-			bool throwOnFailure = false;
+			bool initialized = false;
 			try
 			{
 				if (GetILDMPlugin() != null)
@@ -49,11 +49,11 @@ namespace Zalrotor.LogicAnalyzer.TpiNet
 					this.SetIsValid(true);
 				}
 
-				throwOnFailure = true;
+				initialized = true;
 			}
 			finally
 			{
-				if (throwOnFailure == false)
+				if (initialized == false)
 				{ 
 					base.Dispose(true);
 				}

@@ -255,7 +255,7 @@ namespace Zalrotor.LogicAnalyzer
         /// Method called when row info objects are added or removed from 
         /// the grid.
         /// </summary>
-        protected void OnGridChangedChanged(Object sender, NotifyCollectionChangedEventArgs<IRowInfo> args)
+        protected void OnGridChanged(Object sender, NotifyCollectionChangedEventArgs<IRowInfo> args)
         {
             // A change to grid rows also rebuilds the clock definition and raises
             // DefinitionChanged.

@@ -563,7 +563,7 @@ namespace Zalrotor.LogicAnalyzer.TLAApplication
         int index, count;
 
         // need it, as not everything does next-sample at a time
-        bool needItemAtOrAfter = false;
+        bool needItemAtOrBefore = false;
 
         // If everyone had this point then we have our "next sample"
         m_tempSampleContext.valid = false;
@@ -591,12 +591,12 @@ namespace Zalrotor.LogicAnalyzer.TLAApplication
             }
             else
             {
-              needItemAtOrAfter = true;
+              needItemAtOrBefore = true;
             }
           }
         }
 
-        if (needItemAtOrAfter)
+        if (needItemAtOrBefore)
         {
           // No exact hit, so the latest candidate before the time wins. On ties the highest source
           // index is chosen.

@@ -184,10 +184,10 @@ namespace Zalrotor.LogicAnalyzer.TpiNet
 			if (m_pGroup != null)
 			{
 				//Verify valid bit id
-				int nom = (int)m_pGroup->xSignalInfo.uiNumChans;
+				int numBits = (int)m_pGroup->xSignalInfo.uiNumChans;
 				// Valid bits run from 0 to uiNumChans - 1. With no group attached, the method
 				// always throws.
-				if(bitNumber >= 0 && bitNumber < (short)nom)
+				if(bitNumber >= 0 && bitNumber < (short)numBits)
 				{
 					CjmChannel* pBit = (CjmChannel*)Module1.GetChannelGroupBit((CcmChannelGroup*)m_pGroup, bitNumber);
 					// Can be null when no proxy in the all-bits list matches the native bit.

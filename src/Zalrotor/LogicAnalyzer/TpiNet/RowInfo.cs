@@ -251,9 +251,9 @@ namespace Zalrotor.LogicAnalyzer.TpiNet
             for (int chanNum = 0; chanNum < numChannels; chanNum++)
             {
                 IGridCell pChannelCell = m_pManagedCollection[chanNum];
-                IChannelCell pChannelAsBlah = pChannelCell as IChannelCell;
-                if (pChannelAsBlah != null && pChannelAsBlah.Name == pChanName)
-                    return pChannelAsBlah;
+                IChannelCell pChannel = pChannelCell as IChannelCell;
+                if (pChannel != null && pChannel.Name == pChanName)
+                    return pChannel;
             }
 
             return null;

@@ -168,8 +168,7 @@ namespace Zalrotor.LogicAnalyzer
         {
             get
             {
-                string returnString = new string(((ATL.CString*)m_pCustomClock->GetName())->GetString());
-                return returnString;
+                return new string(m_pCustomClock->GetName()->GetString());
             }
         }
 

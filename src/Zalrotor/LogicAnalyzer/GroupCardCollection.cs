@@ -467,9 +467,7 @@ namespace Zalrotor.LogicAnalyzer
             // The cast requires every card passed in to be an LAGroupCard and throws otherwise.
             CjmGroupCard* pUnmanagedGroup = ((LAGroupCard) baseGroup).GetAfcGroupCard();
 
-            bool ret = AFCAPICLR.CanCreatePrimeGroups(GetAfcGroupCardManager(), pUnmanagedGroup) != 0;
-
-            return ret;
+            return AFCAPICLR.CanCreatePrimeGroups(GetAfcGroupCardManager(), pUnmanagedGroup) != 0;
         }
 
         /// <summary>

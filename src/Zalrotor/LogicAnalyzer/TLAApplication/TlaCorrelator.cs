@@ -132,7 +132,7 @@ namespace Zalrotor.LogicAnalyzer.TLAApplication
             pInfo = this.SourceInfoPtr(index);
             if(pInfo != null)
             {
-              IAcquisitionData pAcqData = (pInfo.acqData as IAcquisitionData);
+              IAcquisitionData pAcqData = pInfo.acqData;
               // Garbage acquisitions are detached completely, while group and data set are cleared
               // so no later lookup reaches them. The entry itself is kept so that item indices
               // stay stable.
@@ -342,9 +342,7 @@ namespace Zalrotor.LogicAnalyzer.TLAApplication
       public virtual CorrelatorPoint ItemBeginPoint(int item)
       {
 
-        CorrelatorPoint p = ItemSample(item, 0);
-
-        return p;
+        return ItemSample(item, 0);
       }
 
       public virtual CorrelatorPoint ItemEndPoint(int item)
@@ -352,9 +350,7 @@ namespace Zalrotor.LogicAnalyzer.TLAApplication
         if(this.ValidItem(item) && this.MakeUsable())
         {
           // For an empty source this asks for sample -1, which ItemSample rejects.
-          CorrelatorPoint p = ItemSample(item, ((long)SourceInfoPtr(item).numSamples-1));
-
-          return p;
+          return ItemSample(item, SourceInfoPtr(item).numSamples-1);
         }
 
         return CorrelatorPoint.NoCorrelatorPoint;

@@ -370,10 +370,7 @@ namespace Zalrotor.LogicAnalyzer.TlaPlugInInfra
 			{
 				if(value != null)
 				{
-					// The current delegate is copied before combining so the length test below
-					// sees the result that includes the new handler.
-					System.Delegate c_tempIdle = m_idleDelegate;
-					m_idleDelegate = (System.EventHandler)global::System.Delegate.Combine(c_tempIdle, value);
+					m_idleDelegate = (System.EventHandler)global::System.Delegate.Combine(m_idleDelegate, value);
 					// Only the first subscriber attaches the native idle hook; later ones are
 					// combined into the existing delegate and get no new attachment, so the hook
 					// is never attached twice.

@@ -191,8 +191,7 @@ namespace Zalrotor.LogicAnalyzer.TpiNet
 				{
 					CjmChannel* pBit = (CjmChannel*)Module1.GetChannelGroupBit((CcmChannelGroup*)m_pGroup, bitNumber);
 					// Can be null when no proxy in the all-bits list matches the native bit.
-					LAChannelBit nativeBit = GetChannelBit(pBit);
-					return nativeBit;
+					return GetChannelBit(pBit);
 				}
 			}
 			throw new ArgumentOutOfRangeException("Unrecognized Bit Number specified");

@@ -158,12 +158,11 @@ namespace Zalrotor.LogicAnalyzer.TpiNet
 				
 				if (localIDataWindowTPI != null)
 				{
-					String valueString= (String) value;
 					// Argument errors from the plug-in are logged and swallowed, so the caller
 					// sees no failure. Other exception types propagate.
 					try
 					{	
-						localIDataWindowTPI.UserName = valueString;
+						localIDataWindowTPI.UserName = value;
 					}
 					catch(System.ArgumentNullException e)
 					{

@@ -63,8 +63,7 @@ namespace Zalrotor.LogicAnalyzer.TpiNet
                 // The as cast leaves m_undoRedo null if the setup's object is not an UndoRedo.
                 m_undoRedo = m_pLASetup.UndoRedoObject as UndoRedo;
 
-                Guid cellID = ManagedInterop.ManagedGuid(&GetAfcGridCell()->__id);
-                m_cellID = cellID;
+                m_cellID = ManagedInterop.ManagedGuid(&GetAfcGridCell()->__id);
                 initialized = true;
             }
             finally
@@ -216,8 +215,7 @@ namespace Zalrotor.LogicAnalyzer.TpiNet
                 if (pGridCell == null)
                     return true;
 
-                bool bRes = (pGridCell->storeSetupHoldWithChannel == 0) ;
-                return bRes;
+                return pGridCell->storeSetupHoldWithChannel == 0;
             }
         }
 
@@ -261,8 +259,7 @@ namespace Zalrotor.LogicAnalyzer.TpiNet
                 if (pGridCell == null)
                     return false;
 
-                bool bRes = (pGridCell->bCanStorePipeline != 0) ;
-                return bRes;
+                return pGridCell->bCanStorePipeline != 0;
             }
         }
 
@@ -279,8 +276,7 @@ namespace Zalrotor.LogicAnalyzer.TpiNet
                 if (pGridCell == null)
                     return true;
 
-                bool bRes = (pGridCell->storePipelineDelayWithGivenStartClock == 0) ;
-                return bRes ;
+                return pGridCell->storePipelineDelayWithGivenStartClock == 0;
             }
         }
 
@@ -297,8 +293,7 @@ namespace Zalrotor.LogicAnalyzer.TpiNet
                 if (pGridCell == null)
                     return 0;
 
-                long value = (long)pGridCell->pipelineDelayPs;
-                return value;
+                return pGridCell->pipelineDelayPs;
             }
         }
 

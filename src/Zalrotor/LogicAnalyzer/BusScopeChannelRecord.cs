@@ -82,7 +82,7 @@ namespace Zalrotor.LogicAnalyzer
 				// with a non-null channel.
 				if ((pChannel->protListUsage != 0) && (pPatternData->m_nSizeInvalues != 0))
 				{
-					return (Int32)pChannel->m_signedTriggerCount;
+					return pChannel->m_signedTriggerCount;
 				}
 				throw new BusServiceException("Acquired data invalid", BusServiceExceptionReason.NoAcqData);
 			}
@@ -120,7 +120,7 @@ namespace Zalrotor.LogicAnalyzer
                             for (Int32 i = 0; i < count; i++)
                             {
                                 data[i] = *pData;                                
-                                pData += ((Int32) rowsPerChannel);
+                                pData += rowsPerChannel;
                             }
                             return data;
                         }

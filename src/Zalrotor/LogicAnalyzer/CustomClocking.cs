@@ -319,7 +319,7 @@ namespace Zalrotor.LogicAnalyzer
             int numCustomOptions = pCustomOptions->GetNoOfSelections(optionIndex);
             for (int i = 0; i < numCustomOptions; ++i)
             {
-                string nextSelection = new string(((ATL.CString*)pCustomOptions->GetSelectionByIndex(optionIndex, i, OptionOrSelectionType.Actual))->GetString());
+                string nextSelection = new string(pCustomOptions->GetSelectionByIndex(optionIndex, i, OptionOrSelectionType.Actual)->GetString());
                 returnList.Add(nextSelection);
             }
 
@@ -351,7 +351,7 @@ namespace Zalrotor.LogicAnalyzer
             // using the Actual selection type.
             int selectorIndex = pCustomOptions->GetSelectedIndex(optionIndex);
 
-            return new string(((ATL.CString*)pCustomOptions->GetSelectionByIndex(optionIndex, selectorIndex, OptionOrSelectionType.Actual))->GetString());
+            return new string(pCustomOptions->GetSelectionByIndex(optionIndex, selectorIndex, OptionOrSelectionType.Actual)->GetString());
         }
 
         /// <summary>

@@ -107,7 +107,7 @@ namespace Zalrotor.LogicAnalyzer
         {
             // Reads the engine pointer without a null check, so this needs Initialize to have set
             // it.
-            return (Int32) m_pAFCModuleSearchEngine->nPercentProgress;
+            return m_pAFCModuleSearchEngine->nPercentProgress;
         }
 
         public Module GetModule()

@@ -173,8 +173,7 @@ namespace Zalrotor.LogicAnalyzer
                     // count.
                     return -1;
                 }
-                return (int)
-                    m_afcPhysicalModule->intItemValue(CsmModule.SM_MODULE_CHAN_WIDTH);
+                return m_afcPhysicalModule->intItemValue(CsmModule.SM_MODULE_CHAN_WIDTH);
             }
         }
         #endregion //NumChannelsAttribute

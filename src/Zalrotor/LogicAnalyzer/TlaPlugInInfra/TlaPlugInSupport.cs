@@ -391,7 +391,7 @@ namespace Zalrotor.LogicAnalyzer.TlaPlugInInfra
 			// the call cannot make it null.
 			System.EventHandler h = this.m_idleDelegate;
 			if(h != null)
-				h((object)sender, args);
+				h(sender, args);
 		}
 
 		#endregion

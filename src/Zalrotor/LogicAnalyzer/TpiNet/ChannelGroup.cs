@@ -203,7 +203,7 @@ namespace Zalrotor.LogicAnalyzer.TpiNet
 			// Pointer and bridge are set before the bit events are hooked, matching CleanUp, which
 			// unhooks only when the bridge exists.
 			m_pGroup = pGroup;				 
-			this.m_pGroupBridge = (CnetmAfcBridgeCell*)base.AddBridgeCell((CafcCell*)pGroup, Module1.AFC_STATE_PRIORITY);
+			this.m_pGroupBridge = base.AddBridgeCell((CafcCell*)pGroup, Module1.AFC_STATE_PRIORITY);
 			SetChannelBitEvents();
 		}
 

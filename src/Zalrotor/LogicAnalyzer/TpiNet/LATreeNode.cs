@@ -213,7 +213,7 @@ namespace Zalrotor.LogicAnalyzer.TpiNet
 			// calls match this node.
 			if (m_pBridgeCell != null)
 			{
-				RemoveBridgeCell((CnetmAfcBridgeCell*)m_pBridgeCell);
+				RemoveBridgeCell(m_pBridgeCell);
 				m_pBridgeCell = null;
 			}
 

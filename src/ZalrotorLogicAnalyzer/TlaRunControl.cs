@@ -123,8 +123,7 @@ namespace ZalrotorLogicAnalyzer
             {
                 // Reads the run state straight from the system model rather than through the
                 // registered cell. Any nonzero value counts as running.
-                bool runState = CnetmSys.GetSystemModel().Bridge( SM_RUN_STATE ) != 0;
-                return runState;
+                return CnetmSys.GetSystemModel().Bridge( SM_RUN_STATE ) != 0;
             }
         }
 

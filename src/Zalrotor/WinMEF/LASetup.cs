@@ -189,21 +189,13 @@ namespace Zalrotor.WinMEF
                         RemoveBridgeCell(m_pSupportedAcquireModesBridge);
                         RemoveBridgeCell(m_pSupportedSamplesPerChannelBridge);
 
-                        CafcCell* supportedSPCList;
-                        CafcCell* supportedModesList;
-                        CafcCell* modeEnum;
-                        CafcLongLongCell* numSPCEnumeration;
                         // Each of the four bridges rebuilt here must also appear in the else-if
                         // chain below, or its notification is silently dropped.
-                        numSPCEnumeration = (CafcLongLongCell*)m_pStorage->pNumSamplesPerChannelAFCCell;
-                        m_pSamplesPerChannelBridge = AddBridgeCell((CafcCell*)numSPCEnumeration);
+                        m_pSamplesPerChannelBridge = AddBridgeCell(m_pStorage->pNumSamplesPerChannelAFCCell);
 
-                        modeEnum = (CafcCell*)m_pStorage->pJmAcqMode;
-                        m_pAcquireModeBridge = AddBridgeCell(modeEnum);
-                        supportedModesList = m_pStorage->pJm_AcquisitionSupportedModesList;
-                        m_pSupportedAcquireModesBridge = AddBridgeCell(supportedModesList);
-                        supportedSPCList = m_pStorage->pJm_AcquisitionSamplesPerChannelList;
-                        m_pSupportedSamplesPerChannelBridge = AddBridgeCell(supportedSPCList);
+                        m_pAcquireModeBridge = AddBridgeCell((CafcCell*)m_pStorage->pJmAcqMode);
+                        m_pSupportedAcquireModesBridge = AddBridgeCell(m_pStorage->pJm_AcquisitionSupportedModesList);
+                        m_pSupportedSamplesPerChannelBridge = AddBridgeCell(m_pStorage->pJm_AcquisitionSamplesPerChannelList);
                     }                
                 }
             }

@@ -128,7 +128,7 @@ namespace Zalrotor.LA
             {
                 // Case matching counts only when data compare is on; otherwise false is returned
                 // whatever the limit setting says.
-                CcmFSEventProperties* pAFCgroupEvent = (CcmFSEventProperties*)GetAfcEvent();
+                CcmFSEventProperties* pAFCgroupEvent = GetAfcEvent();
 
                 // Check the Data Compare state
                 if (AfcGetAttribCompareState(pAFCgroupEvent) == DataCompare.DATACOMPARE_ENABLED)

@@ -127,17 +127,17 @@ namespace Zalrotor.WinMEF
         /// <returns></returns>
         unsafe private JmAutoDeskewStatus IsValidAutoDeskewChannel(sbyte* hwName)
         {
-            int ret;
-            // A non-zero result marks the hardware channel as usable and gives status 0. Otherwise
+            JmAutoDeskewStatus ret;
+            // A non-zero result marks the hardware channel as usable and gives AutoDeskewOK. Otherwise
             // the hardware-problem status is returned.
             if (Module1.gel(hwName) != 0)
             {
-                ret = 0;
+                ret = JmAutoDeskewStatus.AutoDeskewOK;
             }
             else {
-                ret = (int)JmAutoDeskewStatus.AutoDeskewProblemWithHardware;
+                ret = JmAutoDeskewStatus.AutoDeskewProblemWithHardware;
             }
-            return (JmAutoDeskewStatus)ret;
+            return ret;
         }
         
         /// <summary>

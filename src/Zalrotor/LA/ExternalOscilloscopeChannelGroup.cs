@@ -203,13 +203,13 @@ namespace Zalrotor.LA
 			{
 				throw new System.InvalidOperationException("Instrument Setup is Read-only");      
 			}
-			GroupName(name);
+			SetAfcName(name);
 		}
 
 		public void OnSetTimeOffset(decimal timeOffset)
 		{
 			if(m_readOnlySetup == true)	throw new System.InvalidOperationException("Instrument Setup is Read-only");      
-			Offset(timeOffset);
+			SetAfcTimeOffset(timeOffset);
 		}
 
 		public void CleanUp()

@@ -8,7 +8,7 @@ namespace Zalrotor.LA
 		/// <summary>
 		/// Writes the group name to the native channel under a transaction.
 		/// </summary>
-		private void GroupName(string name)
+		private void SetAfcName(string name)
 		{
 			if (m_pGroup == null)
 			{
@@ -31,7 +31,7 @@ namespace Zalrotor.LA
 			set { Name = value; }
 		}
 
-		private void Offset(decimal timeOffset)
+		private void SetAfcTimeOffset(decimal timeOffset)
 		{
 			if (m_pGroup == null)
 			{

@@ -7,7 +7,7 @@ using System;
 namespace ZalrotorLogicAnalyzer
 {
     /// <summary>
-    /// Stands in for one mainframe; it derives from MarshalByRefObject so remoting clients reach
+    /// Represents one mainframe; it derives from MarshalByRefObject so remoting clients reach
     /// this instance through a proxy rather than a copy.
     /// </summary>
     public class TlaMainframe : MarshalByRefObject, Zalrotor.LogicAnalyzer.TpiNet.ITlaMainframe, IDisposable
@@ -40,7 +40,7 @@ namespace ZalrotorLogicAnalyzer
         /// <summary>
         /// Nothing to release here; subclasses override to add cleanup.
         /// </summary>
-        protected virtual void Dispose(bool e)
+        protected virtual void Dispose(bool explicitFlag)
         {
         }
 

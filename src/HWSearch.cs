@@ -46,7 +46,7 @@ unsafe internal partial class HWSearch : IDisposable
         }
 
         // create the zalrotor hw specific structures
-        return CreatHWSearchDef();
+        return CreateHWSearchDef();
     }
 
     public void SetIHWSetup(IHWSetup hwSetup)
@@ -118,7 +118,7 @@ unsafe internal partial class HWSearch : IDisposable
         return true;
     }
 
-    protected bool CreatHWSearchDef()
+    protected bool CreateHWSearchDef()
     {
         // create a sample search engine
         IHWSampleSearchEngine searchEngine = null;

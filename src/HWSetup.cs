@@ -47,7 +47,7 @@ partial class HWSetup : IDisposable
 
     ///////////////////////////////////////////////////////////
 
-    private void DestructHWHWSetup()
+    private void DestructHWSetup()
     {
         CleanUp();
     }
@@ -344,7 +344,7 @@ partial class HWSetup : IDisposable
     protected virtual void Dispose(bool disposing) {
 		// Only explicit disposal cleans up; the finalizer path does nothing here.
 		if (disposing) {
-			DestructHWHWSetup();
+			DestructHWSetup();
 		}
 	}
     public void Dispose() {

@@ -19,7 +19,7 @@ internal partial class Clocking : TpiProxyCell, IClocking
     protected CustomClocking m_pCustomClocking = null;
     protected LASetup m_pLASetup = null;
     protected unsafe CafcUndoContext* m_pAFCUndoContext = null;
-    protected unsafe CnetmAfcBridgeCell* m_pSupportPkgNameBridge = null;
+    protected unsafe CnetmAfcBridgeCell* m_pClockingStyleInfoBridge = null;
     protected unsafe CnetmAfcBridgeCell* m_pClockingStyleBridge = null;
 
     // -----------------------------------------------------------------------
@@ -34,7 +34,7 @@ internal partial class Clocking : TpiProxyCell, IClocking
         m_pCustomClocking = null;
         m_pSyncClocking = null;
         m_pAFCUndoContext = null;
-        m_pSupportPkgNameBridge = null;
+        m_pClockingStyleInfoBridge = null;
         m_pClockingStyleBridge = null;
         
         // If any step below throws, CleanUp removes whichever bridge cells were already added, so
@@ -46,9 +46,9 @@ internal partial class Clocking : TpiProxyCell, IClocking
             UndoRedo pUndoRedo = m_pLASetup.UndoRedoObject as UndoRedo;
             m_pAFCUndoContext = pUndoRedo.UndoContext;
             
-            // The field is named for the support package, but it bridges the clocking style info
-            // cell, the same cell that decides whether custom clocking is offered.
-            m_pSupportPkgNameBridge = AddBridgeCell((CafcCell*)m_pClock->RAfxGet_m_pClockingStyleInfo());
+            // The clocking style info cell is the one that decides whether custom clocking is
+            // offered.
+            m_pClockingStyleInfoBridge = AddBridgeCell((CafcCell*)m_pClock->RAfxGet_m_pClockingStyleInfo());
             m_pClockingStyleBridge = AddBridgeCell((CafcCell*)m_pClock->RAfxGet_m_pClockingStyle());
         }
         catch (Exception)
@@ -126,7 +126,7 @@ internal partial class Clocking : TpiProxyCell, IClocking
     public override unsafe void Update(CnetmAfcBridgeCell* bridgeCell)
     {
         // Bridge cells are matched by pointer identity. An unknown cell raises nothing.
-        if (bridgeCell == m_pSupportPkgNameBridge)
+        if (bridgeCell == m_pClockingStyleInfoBridge)
         {
             raise_SupportedClockingTypesChanged(this, null);
         }
@@ -157,10 +157,10 @@ internal partial class Clocking : TpiProxyCell, IClocking
     {
         // Bridges are removed before the sub-objects are disposed, so no update can arrive for a
         // half-torn-down object.
-        if (m_pSupportPkgNameBridge != null)
+        if (m_pClockingStyleInfoBridge != null)
         {
-            RemoveBridgeCell(m_pSupportPkgNameBridge);
-            m_pSupportPkgNameBridge = null;
+            RemoveBridgeCell(m_pClockingStyleInfoBridge);
+            m_pClockingStyleInfoBridge = null;
         }
         if (m_pClockingStyleBridge != null)
         {

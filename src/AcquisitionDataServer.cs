@@ -10,7 +10,7 @@ partial class AcquisitionDataServer : IDisposable
 {
     public delegate void TransferClientSocketData();
     public TransferClientSocketData m_TransferClientSocketData = null;
-    static public int RW_ERROR = (int)-1;
+    static public int RW_ERROR = -1;
 
     int m_dataSourceIndex;
     long m_startSample;
@@ -109,7 +109,7 @@ partial class AcquisitionDataServer : IDisposable
         Byte[] byteBuffer = new Byte[4];
         if (SocketReadBuffer(stream, byteBuffer) == RW_ERROR)
         {
-            return (int)RW_ERROR;
+            return RW_ERROR;
         }
 
         return BitConverter.ToInt32(byteBuffer, 0);
@@ -120,7 +120,7 @@ partial class AcquisitionDataServer : IDisposable
         Byte[] byteBuffer = new Byte[8];
         if (SocketReadBuffer(stream, byteBuffer) == RW_ERROR)
         {
-            return (long)RW_ERROR;
+            return RW_ERROR;
         }
 
         return BitConverter.ToInt64(byteBuffer, 0);
@@ -129,7 +129,7 @@ partial class AcquisitionDataServer : IDisposable
     private int SocketWriteInt32(System.Net.Sockets.NetworkStream stream, int val)
     {
         Byte[] byteBuffer = BitConverter.GetBytes(val);
-        int errorcode = (int)RW_ERROR;
+        int errorcode = RW_ERROR;
         if (SocketWriteBuffer(stream, byteBuffer, byteBuffer.Length) != RW_ERROR)
         {
             errorcode = ~errorcode;
@@ -140,7 +140,7 @@ partial class AcquisitionDataServer : IDisposable
     private int SocketWriteInt64(System.Net.Sockets.NetworkStream stream, long val)
     {
         Byte[] byteBuffer = BitConverter.GetBytes(val);
-        int errorcode = (int)RW_ERROR;
+        int errorcode = RW_ERROR;
         if (SocketWriteBuffer(stream, byteBuffer, byteBuffer.Length) != RW_ERROR)
         {
             errorcode = ~errorcode;
@@ -162,19 +162,19 @@ partial class AcquisitionDataServer : IDisposable
 	            }
 	            catch (System.Exception)
 	            {
-                    return (int)RW_ERROR;
+                    return RW_ERROR;
 	            }
 
                 if (numBytesRead == 0)
                 {
-                    return (int)RW_ERROR;
+                    return RW_ERROR;
                 }
                 sizeRead = numBytesRead + sizeRead; 
             }
-            return (int)0;
+            return 0;
         }
 
-        return (int)RW_ERROR;
+        return RW_ERROR;
     }
 
     private int SocketWriteBuffer(System.Net.Sockets.NetworkStream stream, 
@@ -189,12 +189,12 @@ partial class AcquisitionDataServer : IDisposable
             catch (Exception e)
             {
                 MessageBox.Show(e.Message);
-                return (int)RW_ERROR;
+                return RW_ERROR;
             }
-            return (int)0;
+            return 0;
         }
 
-        return (int)RW_ERROR;
+        return RW_ERROR;
     }
 
     #region IDisposable Members

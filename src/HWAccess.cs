@@ -35,7 +35,7 @@ internal partial class HWAccess : TpiProxyCell, Zalrotor.LogicAnalyzer.Serial.IH
             }
             catch
             {
-                Module1.dbf((void*)memory);
+                Module1.dbf(memory);
                 throw;
             }
             m_chanPerMod = copy;
@@ -88,7 +88,7 @@ internal partial class HWAccess : TpiProxyCell, Zalrotor.LogicAnalyzer.Serial.IH
             return false;
         }
         CcmInstrument* instrument;
-        Module module = (object)target as Module;
+        Module module = target as Module;
         if (module == null) {
             return false;
         }
@@ -153,12 +153,12 @@ internal partial class HWAccess : TpiProxyCell, Zalrotor.LogicAnalyzer.Serial.IH
     
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
     public virtual unsafe bool CanReserveSignal(Zalrotor.LogicAnalyzer.Serial.InternalSignals sig, Zalrotor.LogicAnalyzer.TpiNet.IModule source, Zalrotor.LogicAnalyzer.TpiNet.IModule dest) {
-        if ((object)source != null && (object)dest != null && Zalrotor.LogicAnalyzer.Serial.InternalSignals.NucleusBusData != sig) {
+        if (source != null && dest != null && Zalrotor.LogicAnalyzer.Serial.InternalSignals.NucleusBusData != sig) {
             int system = *(int*)((nint)Module1.fdu(*(int*)((nint)Module1.AfxGetModuleState() + 4)) + 456);
             CcmInstrument* destInstrument, sourceInstrument;
             Module destModule;
-            Module sourceModule = (object)source as Module;
-            destModule = (object)dest as Module;
+            Module sourceModule = source as Module;
+            destModule = dest as Module;
             if (sourceModule != null) {
                 sourceInstrument = sourceModule.GetCommonInstrument();
             }
@@ -186,12 +186,12 @@ internal partial class HWAccess : TpiProxyCell, Zalrotor.LogicAnalyzer.Serial.IH
     
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
     public virtual unsafe bool ReserveSignal(Zalrotor.LogicAnalyzer.Serial.InternalSignals sig, Zalrotor.LogicAnalyzer.TpiNet.IModule source, Zalrotor.LogicAnalyzer.TpiNet.IModule dest) {
-        if ((object)source != null && (object)dest != null && Zalrotor.LogicAnalyzer.Serial.InternalSignals.NucleusBusData != sig) {
+        if (source != null && dest != null && Zalrotor.LogicAnalyzer.Serial.InternalSignals.NucleusBusData != sig) {
             int system = *(int*)((nint)Module1.fdu(*(int*)((nint)Module1.AfxGetModuleState() + 4)) + 456);
             CcmInstrument* destInstrument, sourceInstrument;
             Module destModule;
-            Module sourceModule = (object)source as Module;
-            destModule = (object)dest as Module;
+            Module sourceModule = source as Module;
+            destModule = dest as Module;
             if (sourceModule != null) {
                 sourceInstrument = sourceModule.GetCommonInstrument();
             }

@@ -26,12 +26,12 @@ partial class HWLane : IDisposable
 				m_unmanagedProxy = (CnetmHWLane *) 0;
 			}
 		} catch {
-			Module1.delete((void *) tmp);
+			Module1.delete(tmp);
 			throw;
 		}
 
 		if (m_unmanagedProxy != null) {
-			CellMapper.AddAssociation((CafcCell *) m_unmanagedProxy, (object) this);
+			CellMapper.AddAssociation((CafcCell *) m_unmanagedProxy, this);
 		}
     }
 

@@ -30,7 +30,7 @@ partial class HWSetup : IDisposable
 				m_unmanagedProxy = (CnetmHWSetup *) 0;
 			}
 		} catch {
-			Module1.delete((void *) tmp);
+			Module1.delete(tmp);
 			throw;
 		}
 		
@@ -38,7 +38,7 @@ partial class HWSetup : IDisposable
 
 		// Registered before the timebase proxies and binding so the native cell can be mapped back
 		// to this object.
-		CellMapper.AddAssociation((CafcCell *) m_unmanagedProxy, (object) this);
+		CellMapper.AddAssociation((CafcCell *) m_unmanagedProxy, this);
 		CreateTimebaseProxies();
 		Module1.bind_ccm_module_setup(m_unmanagedProxy);
 		m_hwSearch = new HWSearch(m_hwSetupObject);
@@ -223,7 +223,7 @@ partial class HWSetup : IDisposable
 			{
 				if (m_timebaseProxies[proxyCounter] != null)
 				{
-					((IDisposable) m_timebaseProxies[proxyCounter]).Dispose();
+					m_timebaseProxies[proxyCounter].Dispose();
 				}
 			}
 			m_timebaseProxies = null;
@@ -269,7 +269,7 @@ partial class HWSetup : IDisposable
 				else
 				{
 					if (tbProxy != null) {
-						((IDisposable) tbProxy).Dispose();
+						tbProxy.Dispose();
 					}
 					timebaseProxies.RemoveAt(i);
 				}

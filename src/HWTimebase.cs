@@ -30,7 +30,7 @@ partial class HWTimebase : IDisposable
 				m_unmanagedProxy = (CnetmHWTimebase *) 0;
 			}
 		} catch {
-			Module1.delete((void *) tmp);
+			Module1.delete(tmp);
 			throw;
 		}
 
@@ -38,7 +38,7 @@ partial class HWTimebase : IDisposable
 
 		// Registered first so the host can find this object from the native timebase.
 		if (m_unmanagedProxy != null) {
-			CellMapper.AddAssociation((CafcCell *) m_unmanagedProxy, (object) this);
+			CellMapper.AddAssociation((CafcCell *) m_unmanagedProxy, this);
 		}
 		CreateLaneProxies();
     }
@@ -104,7 +104,7 @@ partial class HWTimebase : IDisposable
 			{
 				if (m_laneProxies[i] != null)
 				{
-					((IDisposable) m_laneProxies[i]).Dispose();
+					m_laneProxies[i].Dispose();
 				}
 			}
 			m_laneProxies = null;
@@ -156,7 +156,7 @@ partial class HWTimebase : IDisposable
 			}
 			else
 			{
-				((IDisposable) laneProxy).Dispose();
+				laneProxy.Dispose();
 				laneProxies.RemoveAt(i);
 			}
 		}

@@ -30,12 +30,10 @@ internal partial class ListingWindow : DataWindowExtension, Zalrotor.LogicAnalyz
     /// freeing twice.
     /// </summary>
     public unsafe void CleanUp() {
-        ATL.i* caption;
-        ATL.i* current = m_displayUpdateProgressCaption;
-        if (current != null) {
-            caption = current;
+        ATL.i* caption = m_displayUpdateProgressCaption;
+        if (caption != null) {
             Module1.faw(caption);
-            Module1.delete((void*)caption);
+            Module1.delete(caption);
             m_displayUpdateProgressCaption = null;
         }
     }

@@ -108,7 +108,7 @@ internal partial class CWinSHViolationControl : TpiProxyCell
 		{
 			// The box is checked only when fbg returns 3 for the value at offset 128; any other
 			// value clears it.
-			GetStoreViolationsCheckBox().Checked = Module1.fbg(*(int*)((IntPtr)Module1.fyd(m_pInstrument) + 128)) == 3;
+			GetStoreViolationsCheckBox().Checked = Module1.fbg(*(int*)((IntPtr)Module1.fyd(m_pInstrument) + 128)) == (int)JmStorageAcqMode.JmStorageAcqModeViolation;
 		}
 	}
 
@@ -159,23 +159,23 @@ internal partial class CWinSHViolationControl : TpiProxyCell
 			return;
 		}
 		List<IChannelTreeNode> list = new List<IChannelTreeNode>();
-		IChannelTreeNode iChannelTreeNode = null;
+		IChannelTreeNode currentNode = null;
 		foreach (TreeNodeTek allNode in channelTree.AllNodes)
 		{
 			if (allNode.IsSelected)
 			{
-				IChannelTreeNode iChannelTreeNode2 = allNode.Tag as IChannelTreeNode;
-				if (iChannelTreeNode2 != null)
+				IChannelTreeNode selectedNode = allNode.Tag as IChannelTreeNode;
+				if (selectedNode != null)
 				{
-					list.Add(iChannelTreeNode2);
+					list.Add(selectedNode);
 				}
 			}
 			if (allNode.IsCurrent)
 			{
-				iChannelTreeNode = allNode.Tag as IChannelTreeNode;
+				currentNode = allNode.Tag as IChannelTreeNode;
 			}
 		}
-		m_pSignalSampler.SetNodeStates(list, iChannelTreeNode);
+		m_pSignalSampler.SetNodeStates(list, currentNode);
 	}
 
 	private void IChannelTreeNode_SelectedChanged(object sender, EventArgs e)
@@ -369,10 +369,9 @@ internal partial class CWinSHViolationControl : TpiProxyCell
 
 	private void UnsubscribeFromModelEvents()
 	{
-		LASignalSampler lASignalSampler = m_pSignalSampler;
-		if (lASignalSampler != null)
+		if (m_pSignalSampler != null)
 		{
-			foreach (ISamplePoint samplePoint in lASignalSampler.SamplePoints)
+			foreach (ISamplePoint samplePoint in m_pSignalSampler.SamplePoints)
 			{
 				if (samplePoint != null)
 				{
@@ -440,8 +439,8 @@ internal partial class CWinSHViolationControl : TpiProxyCell
 		LASetup lASetup = pLAConfig.LASetupObject as LASetup;
 		if (lASetup != null)
 		{
-			LASignalSampler lASignalSampler = (m_pSignalSampler = new LASignalSampler(lASetup));
-			lASignalSampler.SetContextTrigGroups();
+			m_pSignalSampler = new LASignalSampler(lASetup);
+			m_pSignalSampler.SetContextTrigGroups();
 			InitializeChannelTree();
 			InitializeDiagram();
 			InitializeStoreViolationCheckBox();
@@ -498,9 +497,9 @@ internal partial class CWinSHViolationControl : TpiProxyCell
 				continue;
 			}
 			bool hasSelectedChild = false;
-			foreach (TreeNodeTek treeNodeTek2 in treeNodeTek.Nodes)
+			foreach (TreeNodeTek childNode in treeNodeTek.Nodes)
 			{
-				if (treeNodeTek2 != null && treeNodeTek2.IsSelected)
+				if (childNode != null && childNode.IsSelected)
 				{
 					hasSelectedChild = true;
 					break;
@@ -521,7 +520,7 @@ internal partial class CWinSHViolationControl : TpiProxyCell
 	private unsafe void InitializeStoreViolationCheckBox()
 	{
 		CheckBox storeViolationsCheckBox = GetStoreViolationsCheckBox();
-		storeViolationsCheckBox.Checked = Module1.fbg(*(int*)((IntPtr)Module1.fyd(m_pInstrument) + 128)) == 3;
+		storeViolationsCheckBox.Checked = Module1.fbg(*(int*)((IntPtr)Module1.fyd(m_pInstrument) + 128)) == (int)JmStorageAcqMode.JmStorageAcqModeViolation;
 		bool enabled;
 		// The box is enabled only when the tree has nodes and gia reports violation storage mode
 		// as available for this instrument.
@@ -641,10 +640,9 @@ internal partial class CWinSHViolationControl : TpiProxyCell
 	/// </summary>
 	private void SetFuzzbandData()
 	{
-		LASignalSampler lASignalSampler = m_pSignalSampler;
-		if (lASignalSampler != null)
+		if (m_pSignalSampler != null)
 		{
-			foreach (ISamplePoint samplePoint in lASignalSampler.SamplePoints)
+			foreach (ISamplePoint samplePoint in m_pSignalSampler.SamplePoints)
 			{
 				if (samplePoint.State != SamplePointState.HOLD && samplePoint.State != SamplePointState.SETUP)
 				{

@@ -194,12 +194,12 @@ internal partial class CopySetupService : MarshalByRefObject, ICopySetupService,
 						if (sourceModule != null && destinationModule != null)
 						{
 							string modelName = sourceModule.ModelName;
-							string modelName2 = destinationModule.ModelName;
-							if (modelName != null && modelName2 != null)
+							string destinationModelName = destinationModule.ModelName;
+							if (modelName != null && destinationModelName != null)
 							{
 								// CompareTo uses culture-sensitive comparison, so equality here
 								// follows the current culture rather than ordinal equality.
-								if (modelName.CompareTo(modelName2) != 0)
+								if (modelName.CompareTo(destinationModelName) != 0)
 								{
 									return false;
 								}
@@ -227,12 +227,12 @@ internal partial class CopySetupService : MarshalByRefObject, ICopySetupService,
 		if (sourceModule != null && destinationModule != null)
 		{
 			IMemoryDepth memoryDepthObject = sourceModule.GetMemoryDepthObject();
-			IMemoryDepth memoryDepthObject2 = destinationModule.GetMemoryDepthObject();
-			if (memoryDepthObject != null && memoryDepthObject2 != null)
+			IMemoryDepth destinationMemoryDepthObject = destinationModule.GetMemoryDepthObject();
+			if (memoryDepthObject != null && destinationMemoryDepthObject != null)
 			{
 				// Only the maximum depth must match. The selected depth is what CloneMemoryDepth
 				// copies.
-				if (memoryDepthObject.MaximumMemoryDepth != memoryDepthObject2.MaximumMemoryDepth)
+				if (memoryDepthObject.MaximumMemoryDepth != destinationMemoryDepthObject.MaximumMemoryDepth)
 				{
 					return false;
 				}
@@ -255,17 +255,17 @@ internal partial class CopySetupService : MarshalByRefObject, ICopySetupService,
 		if (sourceModule != null && destinationModule != null)
 		{
 			string supportPackageName = sourceModule.GetSupportPackageName();
-			string supportPackageName2 = destinationModule.GetSupportPackageName();
+			string destinationSupportPackageName = destinationModule.GetSupportPackageName();
 			// Two modules with no support package count as matching, but one null and one named
 			// package do not.
-			if (supportPackageName == null && supportPackageName2 == null)
+			if (supportPackageName == null && destinationSupportPackageName == null)
 			{
 				return true;
 			}
-			if (supportPackageName != null && supportPackageName2 != null)
+			if (supportPackageName != null && destinationSupportPackageName != null)
 			{
 				int result;
-				if (supportPackageName.CompareTo(supportPackageName2) == 0)
+				if (supportPackageName.CompareTo(destinationSupportPackageName) == 0)
 				{
 					result = 1;
 				}
@@ -292,11 +292,11 @@ internal partial class CopySetupService : MarshalByRefObject, ICopySetupService,
 		if (sourceModule != null && destinationModule != null)
 		{
 			IClockMode clockModeObject = sourceModule.GetClockModeObject();
-			IClockMode clockModeObject2 = destinationModule.GetClockModeObject();
-			if (clockModeObject != null && clockModeObject2 != null)
+			IClockMode destinationClockModeObject = destinationModule.GetClockModeObject();
+			if (clockModeObject != null && destinationClockModeObject != null)
 			{
 				int result;
-				if (clockModeObject.ClockMode == clockModeObject2.ClockMode)
+				if (clockModeObject.ClockMode == destinationClockModeObject.ClockMode)
 				{
 					result = 1;
 				}
@@ -319,32 +319,32 @@ internal partial class CopySetupService : MarshalByRefObject, ICopySetupService,
 			return true;
 		}
 		IChannelGrouping channelGroupingObject = ((IStandardDataSource)source).GetChannelGroupingObject();
-		IChannelGrouping channelGroupingObject2 = ((IStandardDataSource)destination).GetChannelGroupingObject();
-		if (channelGroupingObject != null && channelGroupingObject2 != null)
+		IChannelGrouping destinationGroupingObject = ((IStandardDataSource)destination).GetChannelGroupingObject();
+		if (channelGroupingObject != null && destinationGroupingObject != null)
 		{
 			ArrayList groups = channelGroupingObject.Groups;
-			ArrayList groups2 = channelGroupingObject2.Groups;
+			ArrayList destinationGroups = destinationGroupingObject.Groups;
 			ArrayList bits = channelGroupingObject.Bits;
-			ArrayList bits2 = channelGroupingObject2.Bits;
-			if (groups != null && groups2 != null && bits != null && bits2 != null)
+			ArrayList destinationBits = destinationGroupingObject.Bits;
+			if (groups != null && destinationGroups != null && bits != null && destinationBits != null)
 			{
 				// The destination may have more groups and bits than the source, but never fewer.
-				if (groups.Count <= groups2.Count && bits.Count <= bits2.Count)
+				if (groups.Count <= destinationGroups.Count && bits.Count <= destinationBits.Count)
 				{
 					Hashtable groupTable = new Hashtable();
 					int i;
-					for (i = 0; i < groups2.Count; i++)
+					for (i = 0; i < destinationGroups.Count; i++)
 					{
-						if (!(groups2[i] is IChannelGroup destinationGroup))
+						if (!(destinationGroups[i] is IChannelGroup destinationGroup))
 						{
 							continue;
 						}
-						string name = destinationGroup.Name;
-						if (!String.IsNullOrEmpty(name))
+						string destinationGroupName = destinationGroup.Name;
+						if (!String.IsNullOrEmpty(destinationGroupName))
 						{
 							// Hashtable.Add throws on a duplicate key, so two destination groups
 							// sharing a name raise ArgumentException rather than returning false.
-							groupTable.Add(name, destinationGroup);
+							groupTable.Add(destinationGroupName, destinationGroup);
 						}
 					}
 					for (i = 0; i < groups.Count; i++)
@@ -353,50 +353,50 @@ internal partial class CopySetupService : MarshalByRefObject, ICopySetupService,
 						{
 							continue;
 						}
-						string name2 = sourceGroup.Name;
-						if (String.IsNullOrEmpty(name2))
+						string sourceGroupName = sourceGroup.Name;
+						if (String.IsNullOrEmpty(sourceGroupName))
 						{
 							continue;
 						}
 						// Every named source group must exist in the destination with the same bit
 						// assignment. An empty assignment matches only another empty assignment.
 						// Unnamed source groups are ignored.
-						if (!(groupTable[name2] is IChannelGroup matchingGroup))
+						if (!(groupTable[sourceGroupName] is IChannelGroup matchingGroup))
 						{
 							return false;
 						}
 						string bitsAssigned = sourceGroup.BitsAssigned;
-						string bitsAssigned2 = matchingGroup.BitsAssigned;
+						string matchingBitsAssigned = matchingGroup.BitsAssigned;
 						if (String.IsNullOrEmpty(bitsAssigned))
 						{
-							if (!String.IsNullOrEmpty(bitsAssigned2))
+							if (!String.IsNullOrEmpty(matchingBitsAssigned))
 							{
 								return false;
 							}
 						}
 						else
 						{
-							if (String.IsNullOrEmpty(bitsAssigned2))
+							if (String.IsNullOrEmpty(matchingBitsAssigned))
 							{
 								return false;
 							}
-							if (bitsAssigned.CompareTo(bitsAssigned2) != 0)
+							if (bitsAssigned.CompareTo(matchingBitsAssigned) != 0)
 							{
 								return false;
 							}
 						}
 					}
 					Hashtable bitTable = new Hashtable();
-					for (i = 0; i < bits2.Count; i++)
+					for (i = 0; i < destinationBits.Count; i++)
 					{
-						if (bits2[i] is IChannelBit destinationBit)
+						if (destinationBits[i] is IChannelBit destinationBit)
 						{
-							string name3 = destinationBit.Name;
-							if (!String.IsNullOrEmpty(name3))
+							string destinationBitName = destinationBit.Name;
+							if (!String.IsNullOrEmpty(destinationBitName))
 							{
 								// A duplicate destination bit name throws here, the same as for
 								// groups.
-								bitTable.Add(name3, destinationBit);
+								bitTable.Add(destinationBitName, destinationBit);
 							}
 						}
 					}
@@ -406,10 +406,10 @@ internal partial class CopySetupService : MarshalByRefObject, ICopySetupService,
 						{
 							continue;
 						}
-						string name4 = sourceBit.Name;
+						string sourceBitName = sourceBit.Name;
 						// For bits, only the names must be present in the destination. Their other
 						// properties are not compared.
-						if (!String.IsNullOrEmpty(name4) && !(bitTable[name4] is IChannelBit))
+						if (!String.IsNullOrEmpty(sourceBitName) && !(bitTable[sourceBitName] is IChannelBit))
 						{
 							return false;
 						}
@@ -430,12 +430,12 @@ internal partial class CopySetupService : MarshalByRefObject, ICopySetupService,
 		if (sourceModule != null && destinationModule != null)
 		{
 			IMemoryDepth memoryDepthObject = sourceModule.GetMemoryDepthObject();
-			IMemoryDepth memoryDepthObject2 = destinationModule.GetMemoryDepthObject();
-			if (memoryDepthObject != null && memoryDepthObject2 != null)
+			IMemoryDepth destinationMemoryDepthObject = destinationModule.GetMemoryDepthObject();
+			if (memoryDepthObject != null && destinationMemoryDepthObject != null)
 			{
 				// This only assigns the depth. Compatibility was established earlier by the
 				// matching maximum depth.
-				memoryDepthObject2.MemoryDepth = memoryDepthObject.MemoryDepth;
+				destinationMemoryDepthObject.MemoryDepth = memoryDepthObject.MemoryDepth;
 			}
 		}
 	}
@@ -447,10 +447,10 @@ internal partial class CopySetupService : MarshalByRefObject, ICopySetupService,
 		if (sourceModule != null && destinationModule != null)
 		{
 			ILATrigger triggerObject = sourceModule.GetTriggerObject();
-			ILATrigger triggerObject2 = destinationModule.GetTriggerObject();
-			if (triggerObject != null && triggerObject2 != null)
+			ILATrigger destinationTriggerObject = destinationModule.GetTriggerObject();
+			if (triggerObject != null && destinationTriggerObject != null)
 			{
-				((IDataSourceTrigger)triggerObject2).Position = ((IDataSourceTrigger)triggerObject).Position;
+				((IDataSourceTrigger)destinationTriggerObject).Position = ((IDataSourceTrigger)triggerObject).Position;
 			}
 		}
 	}

@@ -122,10 +122,10 @@ internal partial class LockWindowsManager
         ITlaPlugInSupport tlaPlugInSupportObject;
 
         tlaPlugInSupportObject = NetRoot.TlaPlugInSupportObject;
-        if ((object)tlaPlugInSupportObject != null)
+        if (tlaPlugInSupportObject != null)
         {
             tlaSystemObject = tlaPlugInSupportObject.System;
-            if ((object)tlaSystemObject != null)
+            if (tlaSystemObject != null)
             {
                 // A window qualifies if it implements either the single-set ILockingWindow or the
                 // multi-cursor ILockingWindow2. Windows implementing neither are left out.
@@ -134,7 +134,7 @@ internal partial class LockWindowsManager
                     window = iterator_0;
                     ILockingWindow lockWindowObj = window as ILockingWindow;
                     ILockingWindow2 lockWindow2Obj = window as ILockingWindow2;
-                    if ((object)lockWindowObj != null || (object)lockWindow2Obj != null)
+                    if (lockWindowObj != null || lockWindow2Obj != null)
                     {
                         windows.Add(window);
                     }
@@ -162,7 +162,7 @@ internal partial class LockWindowsManager
                 if (lockInfo != null)
                 {
                     window = lockInfo.Window;
-                    if ((object)window != null)
+                    if (window != null)
                     {
                         windows.Add(window);
                     }
@@ -295,20 +295,20 @@ internal partial class LockWindowsManager
             if (lockInfo != null)
             {
                 IDataWindow window = lockInfo.Window;
-                if ((object)window != null)
+                if (window != null)
                 {
                     try
                     {
                         // Subscribe to item changed on locking windows
                         ILockingWindow lockWindowObj = window as ILockingWindow;
-                        if ((object)lockWindowObj != null)
+                        if (lockWindowObj != null)
                         {
                             lockWindowObj.ItemChanged += m_itemChangedHandler;
                         }
 
                         // Subscribe to cursor-related events on multi-cursor locking windows
                         ILockingWindow2 lockWindowObj2 = window as ILockingWindow2;
-                        if ((object)lockWindowObj2 != null)
+                        if (lockWindowObj2 != null)
                         {
                             lockWindowObj2.CursorTimestampChanged += m_cursorChangedHandler;
                             // The center event is wired only while centers are locked.
@@ -349,20 +349,20 @@ internal partial class LockWindowsManager
             if (lockInfo != null)
             {
                 IDataWindow window = lockInfo.Window;
-                if ((object)window != null)
+                if (window != null)
                 {
                     try
                     {
                         // Unsubscribe from item changed on locking windows
                         ILockingWindow lockWindowObj = window as ILockingWindow;
-                        if ((object)lockWindowObj != null)
+                        if (lockWindowObj != null)
                         {
                             lockWindowObj.ItemChanged -= m_itemChangedHandler;
                         }
 
                         // Unsubscribe from cursor-related events on multi-cursor locking windows
                         ILockingWindow2 lockWindowObj2 = window as ILockingWindow2;
-                        if ((object)lockWindowObj2 != null)
+                        if (lockWindowObj2 != null)
                         {
                             lockWindowObj2.CursorTimestampChanged -= m_cursorChangedHandler;
                             // Removed even if m_lockCenters changed since subscribing, so no
@@ -405,7 +405,7 @@ internal partial class LockWindowsManager
     }
 
     protected TimeLockInfo FindLockInfo(IDataWindow window) {
-        if ((object)window == null)
+        if (window == null)
         {
             return null;
         }
@@ -415,7 +415,7 @@ internal partial class LockWindowsManager
         {
             TimeLockInfo lockInfo = tempEnumerator.Current;
             // This matches by reference identity, not by equality.
-            if (lockInfo != null && (object)window == (object)lockInfo.Window)
+            if (lockInfo != null && window == lockInfo.Window)
             {
                 return lockInfo;
             }
@@ -425,7 +425,7 @@ internal partial class LockWindowsManager
     }
 
    protected void SetWindowToReferenceTimes(IDataWindow window, IDataWindow reference) {
-        if ((((object)window != null)) && (((object)reference != null)))
+        if (((window != null)) && ((reference != null)))
         {
          ILockingWindow2 referenceLockWindow2Obj;
          ILockingWindow2 windowLockWindow2Obj;
@@ -435,9 +435,9 @@ internal partial class LockWindowsManager
          referenceLockWindowObj = reference as ILockingWindow;
          referenceLockWindow2Obj = reference as ILockingWindow2;
 
-            if ((object)windowLockWindow2Obj != null)
+            if (windowLockWindow2Obj != null)
             {
-                if ((object)referenceLockWindow2Obj != null)
+                if (referenceLockWindow2Obj != null)
                 {
                     int y;
                     // The loop copies only the cursors both windows have. For example, a window
@@ -491,7 +491,7 @@ internal partial class LockWindowsManager
                         }
                     }
                 }
-                else if ((object)referenceLockWindowObj != null)
+                else if (referenceLockWindowObj != null)
                 {
                     // A single-set reference exposes only Cursor0, Cursor1 and Screen0, so at most
                     // two cursors and one screen center are copied, each only if the target has
@@ -515,9 +515,9 @@ internal partial class LockWindowsManager
                     }
                 }
             }
-            else if ((object)windowLockWindowObj != null)
+            else if (windowLockWindowObj != null)
             {
-                if ((object)referenceLockWindow2Obj != null)
+                if (referenceLockWindow2Obj != null)
                 {
                     // The reverse case: a multi-cursor reference feeds only the fixed items a
                     // single-set window has, each guarded by the reference's own counts.
@@ -539,7 +539,7 @@ internal partial class LockWindowsManager
                         windowLockWindowObj.SetTimestamp(LockingWindowItem.LockingWindowScreen0TimeRef, tStamp);
                     }
                 }
-                else if ((object)referenceLockWindowObj != null)
+                else if (referenceLockWindowObj != null)
                 {
                     // Both windows use the fixed item set, so the copy is made without count
                     // checks.
@@ -576,14 +576,14 @@ internal partial class LockWindowsManager
             TimeLockInfo lockInfo;
 
             tlaPlugInSupportObject = NetRoot.TlaPlugInSupportObject;
-            if ((object)tlaPlugInSupportObject != null) {
+            if (tlaPlugInSupportObject != null) {
                 tlaSystemObject = tlaPlugInSupportObject.System;
-                if ((object)tlaSystemObject != null) {
+                if (tlaSystemObject != null) {
                     windows = tlaSystemObject.DataWindows;
                     if ((windows != null) && (windows.Count >= 2)) {
                         // A reference that is not a current system window is replaced by the
                         // system's first window.
-                        if ((object)reference != null && !windows.Contains(reference)) {
+                        if (reference != null && !windows.Contains(reference)) {
                             reference = windows[0] as IDataWindow;
                         }
 
@@ -593,7 +593,7 @@ internal partial class LockWindowsManager
                          do
                         {
                             window = lockedSet[i];
-                            if ((object)window != null)
+                            if (window != null)
                             {
                                 // Requested windows that are no longer in the system are dropped
                                 // silently. Duplicate requested windows are added once per
@@ -614,7 +614,7 @@ internal partial class LockWindowsManager
                         if (m_lockedSet.Count < 2) {
                             UnlockAll();
                         } else {
-                            if ((object)reference != null) {
+                            if (reference != null) {
                                 // A reference outside the requested set falls back to the first
                                 // requested entry. If that entry is null, there is no reference
                                 // and the first locked window becomes the base instead.
@@ -622,7 +622,7 @@ internal partial class LockWindowsManager
                                     reference = lockedSet[0];
                                 }
 
-                                if ((object)reference != null) {
+                                if (reference != null) {
                                     m_reference = reference;
                                 } else {
                                     m_reference = null;
@@ -638,8 +638,8 @@ internal partial class LockWindowsManager
                                 lockInfo = lockUpEnumerator.Current;
                                 window = lockInfo.Window;
 
-                                if ((object)window != null) {
-                                    if ((object)m_reference != null) {
+                                if (window != null) {
+                                    if (m_reference != null) {
                                         // Each window is synchronized inside its own transaction.
                                         // The transaction is closed even if synchronizing throws,
                                         // because the exception is caught before
@@ -712,7 +712,7 @@ internal partial class LockWindowsManager
     protected unsafe void OnHandleCenterChanged(object sender, LockingWindowEventArgs2 args) {
         if (m_lockCenters) {
             IDataWindow window = sender as IDataWindow;
-            if ((object)window != null && (object)args != null) {
+            if (window != null && args != null) {
                 TimeLockInfo lockInfo = FindLockInfo(window);
 
                ILockingWindow lockWindowObj;
@@ -720,11 +720,11 @@ internal partial class LockWindowsManager
                 lockWindowObj = sender as ILockingWindow;
                 lockWindowObj2 = sender as ILockingWindow2;
 
-                if (lockInfo != null && ((object)lockWindowObj != null || (object)lockWindowObj2 != null)) {
+                if (lockInfo != null && (lockWindowObj != null || lockWindowObj2 != null)) {
                   int numScreens;
-                    if ((object)lockWindowObj2 != null) {
+                    if (lockWindowObj2 != null) {
                         numScreens = lockWindowObj2.NumberOfScreens;
-                    } else if ((object)lockWindowObj != null) {
+                    } else if (lockWindowObj != null) {
                         // A single-set window has exactly one screen center, Screen0.
                         numScreens = 1;
                     } else {
@@ -737,10 +737,10 @@ internal partial class LockWindowsManager
                     if (lockedItem < numScreens) {
                         decimal zero = lockInfo.GetCenterOffset(lockedItem);
                         decimal tStamp = zero;
-                        if ((object)lockWindowObj2 != null) {
+                        if (lockWindowObj2 != null) {
                            decimal result = lockWindowObj2.GetCenterScreenTimestamp(lockedItem);
                             tStamp = zero + result;
-                        } else if ((object)lockWindowObj != null) {
+                        } else if (lockWindowObj != null) {
                            decimal result = lockWindowObj.GetTimestamp(LockingWindowItem.LockingWindowScreen0TimeRef);
                             tStamp = zero + result;
                         }
@@ -777,7 +777,7 @@ internal partial class LockWindowsManager
 
                             try {
                                 // A single-set window only follows changes to screen 0.
-                                if (((object)lockWindowObj != null) && (lockedItem == 0))
+                                if ((lockWindowObj != null) && (lockedItem == 0))
                                 {
                                     decimal offset = lockInfo.GetCenterOffset(0);
                                     decimal val = tStamp - offset;
@@ -786,7 +786,7 @@ internal partial class LockWindowsManager
                                 // A multi-cursor window follows only if it has the changed screen
                                 // index, so windows with fewer screens keep their extra-index
                                 // centers.
-                                if (((object)tempObj!= null) && (lockedItem < tempObj.NumberOfScreens))
+                                if ((tempObj!= null) && (lockedItem < tempObj.NumberOfScreens))
                                 {
                                     decimal offset = lockInfo.GetCenterOffset(lockedItem);
                                     decimal val = tStamp - offset;

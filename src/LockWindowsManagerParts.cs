@@ -23,7 +23,7 @@ internal partial class LockWindowsManager
     protected void OnHandleLockedItemChanged(object sender, LockingWindowEventArgs args) {
         ILockingWindow senderWindow = sender as ILockingWindow;
         IDataWindow window = sender as IDataWindow;
-        if ((object)senderWindow == null || (object)window == null || args == null || sender is ILockingWindow2) {
+        if (senderWindow == null || window == null || args == null || sender is ILockingWindow2) {
             return;
         }
         TimeLockInfo senderInfo = FindLockInfo(window);
@@ -50,7 +50,7 @@ internal partial class LockWindowsManager
     protected void OnHandleCursorChanged(object sender, LockingWindowEventArgs2 args) {
         ILockingWindow2 senderWindow = sender as ILockingWindow2;
         IDataWindow window = sender as IDataWindow;
-        if ((object)senderWindow == null || (object)window == null || args == null) {
+        if (senderWindow == null || window == null || args == null) {
             return;
         }
         TimeLockInfo senderInfo = FindLockInfo(window);
@@ -133,7 +133,7 @@ internal partial class LockWindowsManager
 
         UnsubscribeFromLockedSet();
         m_lockedSet.Remove(lockInfo);
-        if ((object)m_reference == (object)removed) {
+        if (m_reference == removed) {
             m_reference = null;
         }
         if (m_lockedSet.Count < 2) {
@@ -172,7 +172,7 @@ internal partial class LockWindowsManager
     /// Items the base window does not have get no offset.
     /// </summary>
     protected void SetInfoToBaseWindow(TimeLockInfo lockInfo, IDataWindow baseWindow) {
-        if (lockInfo == null || (object)lockInfo.Window == null || (object)baseWindow == null) {
+        if (lockInfo == null || lockInfo.Window == null || baseWindow == null) {
             return;
         }
         int cursors = NumberOfCursors(lockInfo.Window);
@@ -220,7 +220,7 @@ internal partial class LockWindowsManager
     /// with the window it concerns.
     /// </summary>
     protected void LogException(Exception ex, IDataWindow window, string title) {
-        string name = (object)window != null ? window.UserName : null;
+        string name = window != null ? window.UserName : null;
         Trace.WriteLine(title + (name != null ? " (" + name + ")" : "") + ": " + ex.Message, "LockWindowsManager");
         Zalrotor.LogicAnalyzer.NetSystem.Log.LogException(ex);
     }
@@ -242,7 +242,7 @@ internal partial class LockWindowsManager
 
         foreach (TimeLockInfo lockInfo in m_lockedSet) {
             IDataWindow window = lockInfo != null ? lockInfo.Window : null;
-            if ((object)window == null || (object)window == (object)sender) {
+            if (window == null || window == sender) {
                 continue;
             }
             try {
@@ -250,20 +250,20 @@ internal partial class LockWindowsManager
                 ILockingWindow2 lockWindowObj2 = window as ILockingWindow2;
                 if (isCenter) {
                     decimal val = baseTime - lockInfo.GetCenterOffset(index);
-                    if ((object)lockWindowObj2 != null) {
+                    if (lockWindowObj2 != null) {
                         if (index < lockWindowObj2.NumberOfScreens) {
                             lockWindowObj2.SetCenterScreenTimestamp(index, val);
                         }
-                    } else if ((object)lockWindowObj != null && index == 0) {
+                    } else if (lockWindowObj != null && index == 0) {
                         lockWindowObj.SetTimestamp(LockingWindowItem.LockingWindowScreen0TimeRef, val);
                     }
                 } else {
                     decimal val = baseTime - lockInfo.GetCursorOffset(index);
-                    if ((object)lockWindowObj2 != null) {
+                    if (lockWindowObj2 != null) {
                         if (index < lockWindowObj2.NumberOfCursors) {
                             lockWindowObj2.SetCursorTimestamp(index, val);
                         }
-                    } else if ((object)lockWindowObj != null && index < 2) {
+                    } else if (lockWindowObj != null && index < 2) {
                         lockWindowObj.SetTimestamp(index == 0 ? LockingWindowItem.LockingWindowCursor0 : LockingWindowItem.LockingWindowCursor1, val);
                     }
                 }
@@ -284,7 +284,7 @@ internal partial class LockWindowsManager
 
     /// <summary>The window the offsets are taken against: the reference, else the first locked window.</summary>
     private IDataWindow BaseWindow() {
-        if ((object)m_reference != null) {
+        if (m_reference != null) {
             return m_reference;
         }
         return m_lockedSet.Count > 0 ? m_lockedSet[0].Window : null;
@@ -300,7 +300,7 @@ internal partial class LockWindowsManager
             return;
         }
         IDataWindow baseWindow = BaseWindow();
-        if ((object)baseWindow == (object)window) {
+        if (baseWindow == window) {
             foreach (TimeLockInfo other in m_lockedSet) {
                 try {
                     SetInfoToBaseWindow(other, baseWindow);
@@ -321,7 +321,7 @@ internal partial class LockWindowsManager
 
     private static int NumberOfCursors(IDataWindow window) {
         ILockingWindow2 lockWindowObj2 = window as ILockingWindow2;
-        if ((object)lockWindowObj2 != null) {
+        if (lockWindowObj2 != null) {
             return lockWindowObj2.NumberOfCursors;
         }
         return (window is ILockingWindow) ? 2 : 0;
@@ -329,7 +329,7 @@ internal partial class LockWindowsManager
 
     private static int NumberOfScreens(IDataWindow window) {
         ILockingWindow2 lockWindowObj2 = window as ILockingWindow2;
-        if ((object)lockWindowObj2 != null) {
+        if (lockWindowObj2 != null) {
             return lockWindowObj2.NumberOfScreens;
         }
         return (window is ILockingWindow) ? 1 : 0;
@@ -337,7 +337,7 @@ internal partial class LockWindowsManager
 
     private static decimal GetCursorTime(IDataWindow window, int cursor) {
         ILockingWindow2 lockWindowObj2 = window as ILockingWindow2;
-        if ((object)lockWindowObj2 != null) {
+        if (lockWindowObj2 != null) {
             return lockWindowObj2.GetCursorTimestamp(cursor);
         }
         return ((ILockingWindow)window).GetTimestamp(cursor == 0 ? LockingWindowItem.LockingWindowCursor0 : LockingWindowItem.LockingWindowCursor1);
@@ -345,7 +345,7 @@ internal partial class LockWindowsManager
 
     private static decimal GetCenterTime(IDataWindow window, int screen) {
         ILockingWindow2 lockWindowObj2 = window as ILockingWindow2;
-        if ((object)lockWindowObj2 != null) {
+        if (lockWindowObj2 != null) {
             return lockWindowObj2.GetCenterScreenTimestamp(screen);
         }
         return ((ILockingWindow)window).GetTimestamp(LockingWindowItem.LockingWindowScreen0TimeRef);

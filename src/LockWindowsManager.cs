@@ -114,7 +114,6 @@ internal partial class LockWindowsManager
    // together
    // 
     public IDataWindow[] GetLockingWindows() {
-        IDataWindow window;
         List<IDataWindow> windows;
       
         windows = new List<IDataWindow>();
@@ -129,9 +128,8 @@ internal partial class LockWindowsManager
             {
                 // A window qualifies if it implements either the single-set ILockingWindow or the
                 // multi-cursor ILockingWindow2. Windows implementing neither are left out.
-                foreach (IDataWindow iterator_0 in tlaSystemObject.DataWindows)
+                foreach (IDataWindow window in tlaSystemObject.DataWindows)
                 {
-                    window = iterator_0;
                     ILockingWindow lockWindowObj = window as ILockingWindow;
                     ILockingWindow2 lockWindow2Obj = window as ILockingWindow2;
                     if (lockWindowObj != null || lockWindow2Obj != null)
@@ -439,21 +437,21 @@ internal partial class LockWindowsManager
             {
                 if (referenceLockWindow2Obj != null)
                 {
-                    int y;
+                    int cursorCount;
                     // The loop copies only the cursors both windows have. For example, a window
                     // with 4 cursors and a reference with 2 gets cursors 0 and 1 copied, and
                     // cursors 2 and 3 stay unchanged.
                     if (windowLockWindow2Obj.NumberOfCursors < referenceLockWindow2Obj.NumberOfCursors)
                     {
-                        y = windowLockWindow2Obj.NumberOfCursors;
+                        cursorCount = windowLockWindow2Obj.NumberOfCursors;
                     }
                     else
                     {
-                        y = referenceLockWindow2Obj.NumberOfCursors;
+                        cursorCount = referenceLockWindow2Obj.NumberOfCursors;
                     }
 
                   int t = 0;
-                   if (0< y)
+                   if (0< cursorCount)
                     {
                      do
                         {
@@ -461,33 +459,33 @@ internal partial class LockWindowsManager
                             windowLockWindow2Obj.SetCursorTimestamp(t, result);
                         t = t + 1;
                         }
-                        while (t < y);
+                        while (t < cursorCount);
                     }
 
                     // Screen centers follow the same smaller-count rule, and only while centers
                     // are locked.
                     if (m_lockCenters)
                     {
-                        int x;
+                        int screenCount;
                         if (windowLockWindow2Obj.NumberOfScreens < referenceLockWindow2Obj.NumberOfScreens)
                         {
-                            x = windowLockWindow2Obj.NumberOfScreens;
+                            screenCount = windowLockWindow2Obj.NumberOfScreens;
                         }
                         else
                         {
-                            x = referenceLockWindow2Obj.NumberOfScreens;
+                            screenCount = referenceLockWindow2Obj.NumberOfScreens;
                         }
                      
                         int i = 0;
 
-                        if (0 < x)
+                        if (0 < screenCount)
                         {
                             do
                             {
                                decimal result = referenceLockWindow2Obj.GetCenterScreenTimestamp(i);
                                 windowLockWindow2Obj.SetCenterScreenTimestamp(i, result);
                                 ++i;
-                            } while (i < x);
+                            } while (i < screenCount);
                         }
                     }
                 }
@@ -735,14 +733,14 @@ internal partial class LockWindowsManager
 
                     // Changes to screen indexes the sender does not have are ignored.
                     if (lockedItem < numScreens) {
-                        decimal zero = lockInfo.GetCenterOffset(lockedItem);
-                        decimal tStamp = zero;
+                        decimal senderOffset = lockInfo.GetCenterOffset(lockedItem);
+                        decimal tStamp = senderOffset;
                         if (lockWindowObj2 != null) {
                            decimal result = lockWindowObj2.GetCenterScreenTimestamp(lockedItem);
-                            tStamp = zero + result;
+                            tStamp = senderOffset + result;
                         } else if (lockWindowObj != null) {
                            decimal result = lockWindowObj.GetTimestamp(LockingWindowItem.LockingWindowScreen0TimeRef);
-                            tStamp = zero + result;
+                            tStamp = senderOffset + result;
                         }
 
                         // Handlers are detached while the centers are written, so each write does
@@ -764,15 +762,15 @@ internal partial class LockWindowsManager
                         while (lockedEnumerator.MoveNext()) {
                             lockInfo = lockedEnumerator.Current;
                     
-                           ILockingWindow2 tempObj;
+                           ILockingWindow2 windowLockWindow2Obj;
                          window = null;
                             lockWindowObj = null;
-                            tempObj = null;
+                            windowLockWindow2Obj = null;
                             if (lockInfo != null)
                             {
                                 window = lockInfo.Window;
                                 lockWindowObj = window as ILockingWindow;
-                                tempObj = window as ILockingWindow2;
+                                windowLockWindow2Obj = window as ILockingWindow2;
                             }
 
                             try {
@@ -786,11 +784,11 @@ internal partial class LockWindowsManager
                                 // A multi-cursor window follows only if it has the changed screen
                                 // index, so windows with fewer screens keep their extra-index
                                 // centers.
-                                if ((tempObj!= null) && (lockedItem < tempObj.NumberOfScreens))
+                                if ((windowLockWindow2Obj!= null) && (lockedItem < windowLockWindow2Obj.NumberOfScreens))
                                 {
                                     decimal offset = lockInfo.GetCenterOffset(lockedItem);
                                     decimal val = tStamp - offset;
-                                    tempObj.SetCenterScreenTimestamp(lockedItem, val);
+                                    windowLockWindow2Obj.SetCenterScreenTimestamp(lockedItem, val);
                                 }
                             } catch (Exception ex) {
                                 // A failure on one window is logged and the others still receive

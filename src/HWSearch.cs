@@ -95,25 +95,23 @@ unsafe internal partial class HWSearch : IDisposable
             evalNode.SearchNodeType = HWSearchDefNode.NodeType.Eval;
             newAndOrNode.AddChild(evalNode);
 
-            HWSearchDefNode node = m_searchTree;
-            if (node != null)
+            if (m_searchTree != null)
             {
-                newAndOrNode.AddChild(node);
+                newAndOrNode.AddChild(m_searchTree);
             }
 
             // the next node is the new search tree
             m_searchTree = newAndOrNode;
         }
 
-        HWSearchDefNode node2 = m_searchTree;
-        if (node2 == null)
+        if (m_searchTree == null)
         {
             // A clause with no events yields no tree and the setup fails.
             return false;
         }
 
         // optimize the search tree
-        node2.OptimizeTree();
+        m_searchTree.OptimizeTree();
 
         return true;
     }

@@ -51,21 +51,21 @@ partial class LAFilter : TpiProxyCell, IFilter
 
     public virtual unsafe bool ContainsShowOrHide()
     {
-      bool flag = false;
+      bool found = false;
 
       FilterClauseType filterClauseType;
-      for (int n1 = 0; n1 < m_AfcFilter->GetCount(); n1++)
+      for (int index = 0; index < m_AfcFilter->GetCount(); index++)
       {
-        filterClauseType = m_AfcFilter->GetClause(n1)->GetType();
+        filterClauseType = m_AfcFilter->GetClause(index)->GetType();
         switch (filterClauseType)
         {
         case FilterClauseType.FCC_SHOW:
         case FilterClauseType.FCC_HIDE:
-          flag = true;
+          found = true;
           break;
         }
       }
-      return flag;
+      return found;
     }
 
     public virtual event ObjectEventHandler NameChanged

@@ -21,17 +21,17 @@ abstract partial class AcquisitionData : TpiProxyCell, IAcquisitionData
     {
         // Set only once the constructor body has run to the end; if anything before that throws,
         // the finally block disposes the base so a half-built cell does not stay registered.
-        bool b = false;
+        bool constructed = false;
         try
         {
             // The object starts invalid and becomes valid only when an update from the coherent
             // bridge reports a usable module status.
             SetIsValid(false);
-            b = true;
+            constructed = true;
         }
         finally
         {
-            if (!b)
+            if (!constructed)
                 base.Dispose(true);
         }
     }
@@ -166,10 +166,10 @@ abstract partial class AcquisitionData : TpiProxyCell, IAcquisitionData
         // reference cannot call back into this object.
         if (null != m_instRef)
         {
-            EventHandler def = m_instRefHandler;
-            if (null != def)
+            EventHandler handler = m_instRefHandler;
+            if (null != handler)
             {
-                m_instRef.Removed -= def;
+                m_instRef.Removed -= handler;
                 m_instRefHandler = null;
             }
 

@@ -38,8 +38,8 @@ internal partial class CWinSHViolationControl : TpiProxyCell
 	private unsafe CnetmAfcBridgeCell* m_pStorageModeBridge;
 
 	/// <summary>
-	/// If creating the undo object or the bridge cell throws, flag stays false and the finally
-	/// block disposes the base before the exception leaves the constructor.
+	/// If creating the undo object or the bridge cell throws, constructed stays false and the
+	/// finally block disposes the base before the exception leaves the constructor.
 	/// </summary>
 	public unsafe CWinSHViolationControl(CnetvWinSHViolationControl* pControl, CjmInstrument* pInstrument)
 	{
@@ -50,18 +50,18 @@ internal partial class CWinSHViolationControl : TpiProxyCell
 		m_pSHViolationControl = null;
 		m_pUnmanagedProxy = pControl;
 		m_pInstrument = pInstrument;
-		bool flag = false;
+		bool constructed = false;
 		try
 		{
 			m_pUndoRedoObject = new UndoRedo("Setup Hold Violation Dialog");
 			// Registers a bridge cell on the cell found at offset 128 of the fyd result; Update
 			// compares against this pointer to tell its notifications from others.
 			m_pStorageModeBridge = AddBridgeCell((CafcCell*)(*(int*)((IntPtr)Module1.fyd(m_pInstrument) + 128)));
-			flag = true;
+			constructed = true;
 		}
 		finally
 		{
-			if (!flag)
+			if (!constructed)
 			{
 				base.Dispose(true);
 			}

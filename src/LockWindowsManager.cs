@@ -212,11 +212,11 @@ internal partial class LockWindowsManager
     public void UnlockAllWindows() {
         // Sampled before UnlockAll empties the list. The event is raised only if something was
         // actually locked.
-        bool needOn = m_lockedSet.Count > 0;
+        bool wasLocked = m_lockedSet.Count > 0;
 
         UnlockAll();
 
-        if(needOn)
+        if(wasLocked)
         {
             EventArgs args = EventArgs.Empty;
             if (LockedSetChanged != null)

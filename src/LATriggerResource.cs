@@ -2,7 +2,6 @@
 
 using System;
 
-using NetRoot2 = Zalrotor.LogicAnalyzer;
 using Zalrotor.LogicAnalyzer.Common;
 
 using Zalrotor.LogicAnalyzer.TpiNet;

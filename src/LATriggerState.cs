@@ -3,7 +3,6 @@
 using System;
 using System.Collections;
 
-using NetRoot2 = Zalrotor.LogicAnalyzer;
 using Zalrotor.LogicAnalyzer.Common;
 
 using Zalrotor.LogicAnalyzer.TpiNet;

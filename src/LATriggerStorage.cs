@@ -1,6 +1,5 @@
 using System;
 
-using NetRoot2 = Zalrotor.LogicAnalyzer;
 using Zalrotor.LogicAnalyzer.Common;
 
 using Zalrotor.LogicAnalyzer.TpiNet;

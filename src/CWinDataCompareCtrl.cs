@@ -40,7 +40,7 @@ internal struct CWinDataCompareCtrl
 			m_p_native_target = null;
 		}
 
-		public unsafe void OnButtonClick(object arg0, EventArgs arg1)
+		public unsafe void OnButtonClick(object sender, EventArgs e)
 		{
 			CWinDataCompareCtrl* target = m_p_native_target;
 			if (target == null)
@@ -61,7 +61,7 @@ internal struct CWinDataCompareCtrl
 			Module1.dml(*(int*)((byte*)target + OwnerOffset), buttonState);
 		}
 
-		public unsafe void OnRightButtonClick(object arg0, EventArgs arg1)
+		public unsafe void OnRightButtonClick(object sender, EventArgs e)
 		{
 			CWinDataCompareCtrl* target = m_p_native_target;
 			if (target == null)
@@ -72,7 +72,7 @@ internal struct CWinDataCompareCtrl
 			Module1.dmm(*(int*)((byte*)target + OwnerOffset));
 		}
 
-		public unsafe void OnCheckBoxClick(object arg0, EventArgs arg1)
+		public unsafe void OnCheckBoxClick(object sender, EventArgs e)
 		{
 			CWinDataCompareCtrl* target = m_p_native_target;
 			if (target == null)

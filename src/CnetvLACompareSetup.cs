@@ -30,7 +30,7 @@ internal struct CnetvLACompareSetup
             m_p_native_target = null;
         }
 
-        public unsafe void OnCompareCheckBoxClick(object arg0, EventArgs arg1)
+        public unsafe void OnCompareCheckBoxClick(object sender, EventArgs e)
         {
             CnetvLACompareSetup* target = m_p_native_target;
             if (target == null)
@@ -39,7 +39,7 @@ internal struct CnetvLACompareSetup
             }
 
             // The sender and event arguments are passed unchanged to the native handler.
-            Module1.ema(target, arg0, arg1);
+            Module1.ema(target, sender, e);
         }
     }
 }

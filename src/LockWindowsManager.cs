@@ -114,7 +114,6 @@ internal partial class LockWindowsManager
    // together
    // 
     public IDataWindow[] GetLockingWindows() {
-        IDataWindow window;
         List<IDataWindow> windows;
       
         windows = new List<IDataWindow>();
@@ -122,19 +121,18 @@ internal partial class LockWindowsManager
         ITlaPlugInSupport tlaPlugInSupportObject;
 
         tlaPlugInSupportObject = NetRoot.TlaPlugInSupportObject;
-        if ((object)tlaPlugInSupportObject != null)
+        if (tlaPlugInSupportObject != null)
         {
             tlaSystemObject = tlaPlugInSupportObject.System;
-            if ((object)tlaSystemObject != null)
+            if (tlaSystemObject != null)
             {
                 // A window qualifies if it implements either the single-set ILockingWindow or the
                 // multi-cursor ILockingWindow2. Windows implementing neither are left out.
-                foreach (IDataWindow iterator_0 in tlaSystemObject.DataWindows)
+                foreach (IDataWindow window in tlaSystemObject.DataWindows)
                 {
-                    window = iterator_0;
                     ILockingWindow lockWindowObj = window as ILockingWindow;
                     ILockingWindow2 lockWindow2Obj = window as ILockingWindow2;
-                    if ((object)lockWindowObj != null || (object)lockWindow2Obj != null)
+                    if (lockWindowObj != null || lockWindow2Obj != null)
                     {
                         windows.Add(window);
                     }
@@ -162,7 +160,7 @@ internal partial class LockWindowsManager
                 if (lockInfo != null)
                 {
                     window = lockInfo.Window;
-                    if ((object)window != null)
+                    if (window != null)
                     {
                         windows.Add(window);
                     }
@@ -214,11 +212,11 @@ internal partial class LockWindowsManager
     public void UnlockAllWindows() {
         // Sampled before UnlockAll empties the list. The event is raised only if something was
         // actually locked.
-        bool needOn = m_lockedSet.Count > 0;
+        bool wasLocked = m_lockedSet.Count > 0;
 
         UnlockAll();
 
-        if(needOn)
+        if(wasLocked)
         {
             EventArgs args = EventArgs.Empty;
             if (LockedSetChanged != null)
@@ -295,20 +293,20 @@ internal partial class LockWindowsManager
             if (lockInfo != null)
             {
                 IDataWindow window = lockInfo.Window;
-                if ((object)window != null)
+                if (window != null)
                 {
                     try
                     {
                         // Subscribe to item changed on locking windows
                         ILockingWindow lockWindowObj = window as ILockingWindow;
-                        if ((object)lockWindowObj != null)
+                        if (lockWindowObj != null)
                         {
                             lockWindowObj.ItemChanged += m_itemChangedHandler;
                         }
 
                         // Subscribe to cursor-related events on multi-cursor locking windows
                         ILockingWindow2 lockWindowObj2 = window as ILockingWindow2;
-                        if ((object)lockWindowObj2 != null)
+                        if (lockWindowObj2 != null)
                         {
                             lockWindowObj2.CursorTimestampChanged += m_cursorChangedHandler;
                             // The center event is wired only while centers are locked.
@@ -349,20 +347,20 @@ internal partial class LockWindowsManager
             if (lockInfo != null)
             {
                 IDataWindow window = lockInfo.Window;
-                if ((object)window != null)
+                if (window != null)
                 {
                     try
                     {
                         // Unsubscribe from item changed on locking windows
                         ILockingWindow lockWindowObj = window as ILockingWindow;
-                        if ((object)lockWindowObj != null)
+                        if (lockWindowObj != null)
                         {
                             lockWindowObj.ItemChanged -= m_itemChangedHandler;
                         }
 
                         // Unsubscribe from cursor-related events on multi-cursor locking windows
                         ILockingWindow2 lockWindowObj2 = window as ILockingWindow2;
-                        if ((object)lockWindowObj2 != null)
+                        if (lockWindowObj2 != null)
                         {
                             lockWindowObj2.CursorTimestampChanged -= m_cursorChangedHandler;
                             // Removed even if m_lockCenters changed since subscribing, so no
@@ -405,7 +403,7 @@ internal partial class LockWindowsManager
     }
 
     protected TimeLockInfo FindLockInfo(IDataWindow window) {
-        if ((object)window == null)
+        if (window == null)
         {
             return null;
         }
@@ -415,7 +413,7 @@ internal partial class LockWindowsManager
         {
             TimeLockInfo lockInfo = tempEnumerator.Current;
             // This matches by reference identity, not by equality.
-            if (lockInfo != null && (object)window == (object)lockInfo.Window)
+            if (lockInfo != null && window == lockInfo.Window)
             {
                 return lockInfo;
             }
@@ -425,7 +423,7 @@ internal partial class LockWindowsManager
     }
 
    protected void SetWindowToReferenceTimes(IDataWindow window, IDataWindow reference) {
-        if ((((object)window != null)) && (((object)reference != null)))
+        if (((window != null)) && ((reference != null)))
         {
          ILockingWindow2 referenceLockWindow2Obj;
          ILockingWindow2 windowLockWindow2Obj;
@@ -435,25 +433,25 @@ internal partial class LockWindowsManager
          referenceLockWindowObj = reference as ILockingWindow;
          referenceLockWindow2Obj = reference as ILockingWindow2;
 
-            if ((object)windowLockWindow2Obj != null)
+            if (windowLockWindow2Obj != null)
             {
-                if ((object)referenceLockWindow2Obj != null)
+                if (referenceLockWindow2Obj != null)
                 {
-                    int y;
+                    int cursorCount;
                     // The loop copies only the cursors both windows have. For example, a window
                     // with 4 cursors and a reference with 2 gets cursors 0 and 1 copied, and
                     // cursors 2 and 3 stay unchanged.
                     if (windowLockWindow2Obj.NumberOfCursors < referenceLockWindow2Obj.NumberOfCursors)
                     {
-                        y = windowLockWindow2Obj.NumberOfCursors;
+                        cursorCount = windowLockWindow2Obj.NumberOfCursors;
                     }
                     else
                     {
-                        y = referenceLockWindow2Obj.NumberOfCursors;
+                        cursorCount = referenceLockWindow2Obj.NumberOfCursors;
                     }
 
                   int t = 0;
-                   if (0< y)
+                   if (0< cursorCount)
                     {
                      do
                         {
@@ -461,37 +459,37 @@ internal partial class LockWindowsManager
                             windowLockWindow2Obj.SetCursorTimestamp(t, result);
                         t = t + 1;
                         }
-                        while (t < y);
+                        while (t < cursorCount);
                     }
 
                     // Screen centers follow the same smaller-count rule, and only while centers
                     // are locked.
                     if (m_lockCenters)
                     {
-                        int x;
+                        int screenCount;
                         if (windowLockWindow2Obj.NumberOfScreens < referenceLockWindow2Obj.NumberOfScreens)
                         {
-                            x = windowLockWindow2Obj.NumberOfScreens;
+                            screenCount = windowLockWindow2Obj.NumberOfScreens;
                         }
                         else
                         {
-                            x = referenceLockWindow2Obj.NumberOfScreens;
+                            screenCount = referenceLockWindow2Obj.NumberOfScreens;
                         }
                      
                         int i = 0;
 
-                        if (0 < x)
+                        if (0 < screenCount)
                         {
                             do
                             {
                                decimal result = referenceLockWindow2Obj.GetCenterScreenTimestamp(i);
                                 windowLockWindow2Obj.SetCenterScreenTimestamp(i, result);
                                 ++i;
-                            } while (i < x);
+                            } while (i < screenCount);
                         }
                     }
                 }
-                else if ((object)referenceLockWindowObj != null)
+                else if (referenceLockWindowObj != null)
                 {
                     // A single-set reference exposes only Cursor0, Cursor1 and Screen0, so at most
                     // two cursors and one screen center are copied, each only if the target has
@@ -515,9 +513,9 @@ internal partial class LockWindowsManager
                     }
                 }
             }
-            else if ((object)windowLockWindowObj != null)
+            else if (windowLockWindowObj != null)
             {
-                if ((object)referenceLockWindow2Obj != null)
+                if (referenceLockWindow2Obj != null)
                 {
                     // The reverse case: a multi-cursor reference feeds only the fixed items a
                     // single-set window has, each guarded by the reference's own counts.
@@ -539,7 +537,7 @@ internal partial class LockWindowsManager
                         windowLockWindowObj.SetTimestamp(LockingWindowItem.LockingWindowScreen0TimeRef, tStamp);
                     }
                 }
-                else if ((object)referenceLockWindowObj != null)
+                else if (referenceLockWindowObj != null)
                 {
                     // Both windows use the fixed item set, so the copy is made without count
                     // checks.
@@ -576,14 +574,14 @@ internal partial class LockWindowsManager
             TimeLockInfo lockInfo;
 
             tlaPlugInSupportObject = NetRoot.TlaPlugInSupportObject;
-            if ((object)tlaPlugInSupportObject != null) {
+            if (tlaPlugInSupportObject != null) {
                 tlaSystemObject = tlaPlugInSupportObject.System;
-                if ((object)tlaSystemObject != null) {
+                if (tlaSystemObject != null) {
                     windows = tlaSystemObject.DataWindows;
                     if ((windows != null) && (windows.Count >= 2)) {
                         // A reference that is not a current system window is replaced by the
                         // system's first window.
-                        if ((object)reference != null && !windows.Contains(reference)) {
+                        if (reference != null && !windows.Contains(reference)) {
                             reference = windows[0] as IDataWindow;
                         }
 
@@ -593,7 +591,7 @@ internal partial class LockWindowsManager
                          do
                         {
                             window = lockedSet[i];
-                            if ((object)window != null)
+                            if (window != null)
                             {
                                 // Requested windows that are no longer in the system are dropped
                                 // silently. Duplicate requested windows are added once per
@@ -614,7 +612,7 @@ internal partial class LockWindowsManager
                         if (m_lockedSet.Count < 2) {
                             UnlockAll();
                         } else {
-                            if ((object)reference != null) {
+                            if (reference != null) {
                                 // A reference outside the requested set falls back to the first
                                 // requested entry. If that entry is null, there is no reference
                                 // and the first locked window becomes the base instead.
@@ -622,7 +620,7 @@ internal partial class LockWindowsManager
                                     reference = lockedSet[0];
                                 }
 
-                                if ((object)reference != null) {
+                                if (reference != null) {
                                     m_reference = reference;
                                 } else {
                                     m_reference = null;
@@ -638,8 +636,8 @@ internal partial class LockWindowsManager
                                 lockInfo = lockUpEnumerator.Current;
                                 window = lockInfo.Window;
 
-                                if ((object)window != null) {
-                                    if ((object)m_reference != null) {
+                                if (window != null) {
+                                    if (m_reference != null) {
                                         // Each window is synchronized inside its own transaction.
                                         // The transaction is closed even if synchronizing throws,
                                         // because the exception is caught before
@@ -712,7 +710,7 @@ internal partial class LockWindowsManager
     protected unsafe void OnHandleCenterChanged(object sender, LockingWindowEventArgs2 args) {
         if (m_lockCenters) {
             IDataWindow window = sender as IDataWindow;
-            if ((object)window != null && (object)args != null) {
+            if (window != null && args != null) {
                 TimeLockInfo lockInfo = FindLockInfo(window);
 
                ILockingWindow lockWindowObj;
@@ -720,11 +718,11 @@ internal partial class LockWindowsManager
                 lockWindowObj = sender as ILockingWindow;
                 lockWindowObj2 = sender as ILockingWindow2;
 
-                if (lockInfo != null && ((object)lockWindowObj != null || (object)lockWindowObj2 != null)) {
+                if (lockInfo != null && (lockWindowObj != null || lockWindowObj2 != null)) {
                   int numScreens;
-                    if ((object)lockWindowObj2 != null) {
+                    if (lockWindowObj2 != null) {
                         numScreens = lockWindowObj2.NumberOfScreens;
-                    } else if ((object)lockWindowObj != null) {
+                    } else if (lockWindowObj != null) {
                         // A single-set window has exactly one screen center, Screen0.
                         numScreens = 1;
                     } else {
@@ -735,14 +733,14 @@ internal partial class LockWindowsManager
 
                     // Changes to screen indexes the sender does not have are ignored.
                     if (lockedItem < numScreens) {
-                        decimal zero = lockInfo.GetCenterOffset(lockedItem);
-                        decimal tStamp = zero;
-                        if ((object)lockWindowObj2 != null) {
+                        decimal senderOffset = lockInfo.GetCenterOffset(lockedItem);
+                        decimal tStamp = senderOffset;
+                        if (lockWindowObj2 != null) {
                            decimal result = lockWindowObj2.GetCenterScreenTimestamp(lockedItem);
-                            tStamp = zero + result;
-                        } else if ((object)lockWindowObj != null) {
+                            tStamp = senderOffset + result;
+                        } else if (lockWindowObj != null) {
                            decimal result = lockWindowObj.GetTimestamp(LockingWindowItem.LockingWindowScreen0TimeRef);
-                            tStamp = zero + result;
+                            tStamp = senderOffset + result;
                         }
 
                         // Handlers are detached while the centers are written, so each write does
@@ -764,20 +762,20 @@ internal partial class LockWindowsManager
                         while (lockedEnumerator.MoveNext()) {
                             lockInfo = lockedEnumerator.Current;
                     
-                           ILockingWindow2 tempObj;
+                           ILockingWindow2 windowLockWindow2Obj;
                          window = null;
                             lockWindowObj = null;
-                            tempObj = null;
+                            windowLockWindow2Obj = null;
                             if (lockInfo != null)
                             {
                                 window = lockInfo.Window;
                                 lockWindowObj = window as ILockingWindow;
-                                tempObj = window as ILockingWindow2;
+                                windowLockWindow2Obj = window as ILockingWindow2;
                             }
 
                             try {
                                 // A single-set window only follows changes to screen 0.
-                                if (((object)lockWindowObj != null) && (lockedItem == 0))
+                                if ((lockWindowObj != null) && (lockedItem == 0))
                                 {
                                     decimal offset = lockInfo.GetCenterOffset(0);
                                     decimal val = tStamp - offset;
@@ -786,11 +784,11 @@ internal partial class LockWindowsManager
                                 // A multi-cursor window follows only if it has the changed screen
                                 // index, so windows with fewer screens keep their extra-index
                                 // centers.
-                                if (((object)tempObj!= null) && (lockedItem < tempObj.NumberOfScreens))
+                                if ((windowLockWindow2Obj!= null) && (lockedItem < windowLockWindow2Obj.NumberOfScreens))
                                 {
                                     decimal offset = lockInfo.GetCenterOffset(lockedItem);
                                     decimal val = tStamp - offset;
-                                    tempObj.SetCenterScreenTimestamp(lockedItem, val);
+                                    windowLockWindow2Obj.SetCenterScreenTimestamp(lockedItem, val);
                                 }
                             } catch (Exception ex) {
                                 // A failure on one window is logged and the others still receive

@@ -39,16 +39,16 @@ internal partial class Module1
     /* Helper functions */
     internal static void duc([MarshalAs(UnmanagedType.U1)] bool isBlocked)
     {
-        TlaSystem lowlevelapi = TlaSystem.GetGCSystem();
-        if (lowlevelapi != null)
-            lowlevelapi.BlockDataSourcesChanged(isBlocked);
+        TlaSystem tlaSystem = TlaSystem.GetGCSystem();
+        if (tlaSystem != null)
+            tlaSystem.BlockDataSourcesChanged(isBlocked);
     }
 
     internal static void due([MarshalAs(UnmanagedType.U1)] bool inProgress)
     {
-        TlaSystem lowlevelapi = TlaSystem.GetGCSystem();
-        if (lowlevelapi != null)
-            lowlevelapi.SaveSystemInProgress(inProgress);
+        TlaSystem tlaSystem = TlaSystem.GetGCSystem();
+        if (tlaSystem != null)
+            tlaSystem.SaveSystemInProgress(inProgress);
     }
     
     /* Plug-in manager methods */
@@ -155,8 +155,8 @@ internal partial class Module1
         global::PlugInManager mgr = NetRoot.PlugInManagerObject;
         if (mgr != null)
         {
-            Type[] dwTypes = mgr.GetDataSourceTypes();
-            count = dwTypes.GetLength(0);
+            Type[] dsTypes = mgr.GetDataSourceTypes();
+            count = dsTypes.GetLength(0);
         }
         return count;
     }
@@ -165,16 +165,16 @@ internal partial class Module1
     internal static unsafe bool dwo(CnetmPlugInManager* manager, sbyte* assemblyQualifiedPlugInName, [MarshalAs(UnmanagedType.U1)] bool initFromUI)
     {
         global::PlugInManager mgr = NetRoot.PlugInManagerObject;
-        bool b = false;
+        bool created = false;
         if (mgr != null && assemblyQualifiedPlugInName != null)
         {
             string name = djj(assemblyQualifiedPlugInName);
             if (null != mgr.CreatePlugIn(name, initFromUI))
             {
-                b = true;
+                created = true;
             }
         }
-        return b;
+        return created;
     }
     
     [return: MarshalAs(UnmanagedType.U1)]
@@ -357,11 +357,11 @@ internal partial class Module1
      /// </summary>
      internal static unsafe CnetmPlugInRunControl* dxi(CnetmPlugInManager* manager)
      {
-        global::PlugInManager plugIn = NetRoot.PlugInManagerObject;
+        global::PlugInManager mgr = NetRoot.PlugInManagerObject;
         global::PlugInRunControl runCtrl =  null;
         CnetmPlugInRunControl* run = null;
-        if (plugIn != null)
-            runCtrl = plugIn.PlugInRunController;
+        if (mgr != null)
+            runCtrl = mgr.PlugInRunController;
         if(runCtrl != null)
             run = runCtrl.PlugInRunControlCell;
         return run;
@@ -435,11 +435,11 @@ internal partial class Module1
      internal static unsafe void dys(CnetmPlugInRunControl* runControl, int date)
      {
          global::PlugInRunControl runCtrl = CellMapper.GetAssociatedObject((CafcCell*)runControl) as global::PlugInRunControl;
-         DateTime xa = new DateTime(1970,1,1);
+         DateTime epoch = new DateTime(1970,1,1);
          // One second is 10,000,000 ticks, so this adds date seconds to the epoch's ticks. The
          // epoch's Kind is Unspecified, but only its tick count is used here.
-         long l = xa.Ticks + date*10000000L;
-         DateTime acqStartTime = new DateTime(l, DateTimeKind.Utc);
+         long ticks = epoch.Ticks + date*10000000L;
+         DateTime acqStartTime = new DateTime(ticks, DateTimeKind.Utc);
 
          if (runCtrl != null)
          {
@@ -939,7 +939,7 @@ internal partial class Module1
                 // standard behavior: we ignore form.MainMenuStrip
                 CellMapper.AddAssociation((CafcCell*)((byte*)frame + 424), menu);
                 // the framework will update this menu, we should retain ownership of it.
-                form.Menu = (MainMenu)null;
+                form.Menu = null;
             }
             else
             {
@@ -981,16 +981,16 @@ internal partial class Module1
         // use 55001 - 55100 range for visualized menus
         const uint CommandMin = 55001u;
         const uint CommandMax = 55100u; // no matter what, don't use more than 100 ids
-        uint commandEnd = CommandMin;
+        uint commandId = CommandMin;
         do
         {
-            if (!table.ContainsKey((object)commandEnd))
+            if (!table.ContainsKey((object)commandId))
             {
-                return commandEnd;
+                return commandId;
             }
-            commandEnd++;
+            commandId++;
         }
-        while (commandEnd <= CommandMax);
+        while (commandId <= CommandMax);
         return 0u;
     }
 
@@ -1041,7 +1041,7 @@ internal partial class Module1
             // items left.
             for (; olditemIndex >= 0; --olditemIndex)
             {
-                DeleteMenu((HMENU__*)*(int*)((byte*)pMenu + 4), (uint)olditemIndex, 0x400u); // MF_BYPOSITION
+                DeleteMenu((HMENU__*)*(int*)((byte*)pMenu + 4), (uint)olditemIndex, MF_BYPOSITION);
             }
             // add back new ids that are needed
             efm(pMenu, item.DropDownItems, table);

@@ -470,8 +470,8 @@ unsafe partial class Module1
         // Combo selections other than 0, 1 or 2 (for example none selected) fall back to compare
         // point 3.
         var comparePoint = (CcmCompareData.ComparePoint)3;
-        // Message 327 reads the current selection of the combo box whose handle is at offset 668.
-        switch (SendMessageA(*(int*)((nint)self + 668), 327u, 0u, 0))
+        // Reads the current selection of the combo box whose handle is at offset 668.
+        switch (SendMessageA(*(int*)((nint)self + 668), CB_GETCURSEL, 0u, 0))
         {
             case 0:
                 comparePoint = (CcmCompareData.ComparePoint)2;
@@ -508,7 +508,7 @@ unsafe partial class Module1
         }
         // An unknown value leaves num at -1, which clears the selection. This writes to the handle
         // at offset 584 while the reader uses 668.
-        SendMessageA(*(int*)((nint)self + 584), 334u, (uint)num, 0);
+        SendMessageA(*(int*)((nint)self + 584), CB_SETCURSEL, (uint)num, 0);
     }
 
     internal static void elq(CnetvLACompareSetup* self)
@@ -525,7 +525,7 @@ unsafe partial class Module1
         foh(fhz((CWnd*)self, 5134), num);
         // The second group of controls is enabled only when the checkbox is on and the combo at
         // offset 500 has a non-zero selection.
-        if (SendMessageA(*(int*)((nint)self + 500), 327u, 0u, 0) != 0 && num != 0)
+        if (SendMessageA(*(int*)((nint)self + 500), CB_GETCURSEL, 0u, 0) != 0 && num != 0)
         {
             foh((CWnd*)((nint)self + 636), 1);
             // Control 5125 is set in both blocks, and this second setting overrides the one made
@@ -650,8 +650,7 @@ unsafe partial class Module1
         GCHandle handle = (GCHandle)new IntPtr(*(int*)((nint)self + 4));
         if (handle.Target == null)
         {
-            var value = new CnetvLACompareSetup.delegate_proxy_type(pNativeTarget);
-            handle.Target = value;
+            handle.Target = new CnetvLACompareSetup.delegate_proxy_type(pNativeTarget);
         }
         return (CnetvLACompareSetup.delegate_proxy_type)handle.Target;
     }
@@ -742,7 +741,6 @@ unsafe partial class Module1
     internal static int enu(CcmMeasurementSetup* self)
     {
         var lAMeasurementAttribute = dkq();
-        var num = 0;
         if (lAMeasurementAttribute is not null)
         {
             // Reports 1 only for element type 0 with at least one group or channel; any other type
@@ -753,7 +751,7 @@ unsafe partial class Module1
             }
             return 0;
         }
-        return num;
+        return 0;
     }
 
     internal static void env(CcmMeasurementSetup* self, int* nGroups, int* nChannels)
@@ -805,9 +803,9 @@ unsafe partial class Module1
             return 0;
         }
         Zalrotor.LogicAnalyzer.TpiNet.ISymbolFile symbolFile = null;
-        // Radix 5 needs a symbol table; without one the call fails with 0 and the radix stays as
-        // it was.
-        if (nRadix == (Radix)5)
+        // The symbol radix needs a symbol table; without one the call fails with 0 and the radix
+        // stays as it was.
+        if (nRadix == Radix.SYMBOL_RADIX)
         {
             if (pSymTab == null)
             {
@@ -913,14 +911,13 @@ unsafe partial class Module1
                 if (graphics is not null)
                 {
                     System.Drawing.Size size = graphics.MeasureString(new string(fax((ATL.bb*)strText)), ((Control)groupValueControlEx).Font).ToSize();
-                    var height = size.Height;
-                    *(int*)result = (int)size.Width;
-                    *(int*)((nint)result + 4) = height;
+                    *(int*)result = size.Width;
+                    *(int*)((nint)result + 4) = size.Height;
                 }
             }
             finally
             {
-                ((IDisposable)(object)graphics)?.Dispose();
+                graphics?.Dispose();
             }
         }
         return result;
@@ -934,17 +931,7 @@ unsafe partial class Module1
         var groupValueControlEx = enx((IUnknown*)(*(int*)((nint)self + 92)));
         if (groupValueControlEx is not null)
         {
-            int num;
-            if (bEnable != 0)
-            {
-                num = 1;
-            }
-            else
-            {
-                num = 0;
-            }
-            var enabled = num != 0;
-            ((Control)groupValueControlEx).Enabled = enabled;
+            ((Control)groupValueControlEx).Enabled = bEnable != 0;
         }
     }
 
@@ -964,16 +951,16 @@ unsafe partial class Module1
 
     internal static CObject* epb()
     {
-        CnetmHWLane* val = (CnetmHWLane*)@new(352u);
-        if (val != null)
+        CnetmHWLane* lane = (CnetmHWLane*)@new(352u);
+        if (lane != null)
         {
             try
             {
-                return (CObject*)epg(val);
+                return (CObject*)epg(lane);
             }
             catch
             {
-                dbf(val);
+                dbf(lane);
                 throw;
             }
         }
@@ -997,22 +984,22 @@ unsafe partial class Module1
 
     internal static CnetmHWLane.LaneStatus epl(CnetmHWLane* self)
     {
-        IHWLane obj = epf(self);
-        if (obj is not null)
+        IHWLane lane = epf(self);
+        if (lane is not null)
         {
-            var ihWChannel = obj.PhysicalChannel;
-            if (ihWChannel is not null)
+            var channel = lane.PhysicalChannel;
+            if (channel is not null)
             {
-                switch (ihWChannel.Status)
+                switch (channel.Status)
                 {
                     // Channel statuses 2 and 4 both map to lane status 2; unknown statuses, a
                     // missing lane or a missing channel all give 3.
-                    case 0:
+                    case ChannelStatus.Good:
                         return (CnetmHWLane.LaneStatus)0;
                     case (ChannelStatus)1:
                         return (CnetmHWLane.LaneStatus)1;
                     case (ChannelStatus)2:
-                    case (ChannelStatus)4:
+                    case ChannelStatus.NotConnected:
                         return (CnetmHWLane.LaneStatus)2;
                     case (ChannelStatus)3:
                         return (CnetmHWLane.LaneStatus)3;
@@ -1024,16 +1011,16 @@ unsafe partial class Module1
 
     internal static CObject* epm()
     {
-        CnetmHWSetup* val = (CnetmHWSetup*)@new(724u);
-        if (val != null)
+        CnetmHWSetup* setup = (CnetmHWSetup*)@new(724u);
+        if (setup != null)
         {
             try
             {
-                return (CObject*)epr(val);
+                return (CObject*)epr(setup);
             }
             catch
             {
-                dbf(val);
+                dbf(setup);
                 throw;
             }
         }

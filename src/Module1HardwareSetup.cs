@@ -38,14 +38,14 @@ internal partial class Module1
                 }
             }
             Zalrotor.LogicAnalyzer.Serial.IHWSetup iHWSetup = hardwareSetup.GetIHWSetup();
-            if ((object)iHWSetup != null)
+            if (iHWSetup != null)
             {
                 // The cell 88 bytes into the setup is mapped to the managed IHWSetup. Any old
                 // association is removed before the new one is added, so calling this again does
                 // not leave two mappings.
-                CnetmHWSetup* cell = (CnetmHWSetup*)((nint)pThisHW + 88);
-                CellMapper.RemoveAssociation((CafcCell*)cell);
-                CellMapper.AddAssociation((CafcCell*)cell, iHWSetup);
+                CafcCell* cell = (CafcCell*)((nint)pThisHW + 88);
+                CellMapper.RemoveAssociation(cell);
+                CellMapper.AddAssociation(cell, iHWSetup);
             }
         }
     }
@@ -53,15 +53,15 @@ internal partial class Module1
     internal unsafe static void EnableExternalReset(CnetmHWSetup* pThisHW)
     {
         Zalrotor.LogicAnalyzer.Serial.IHWSetup hardwareSetup = epq(pThisHW);
-        if ((object)hardwareSetup != null)
+        if (hardwareSetup != null)
         {
             // Only the first timebase's trigger is reset to its defaults. This assumes Timebases
             // holds at least one entry.
             Zalrotor.LogicAnalyzer.Serial.IHWTimebase iHWTimebase = hardwareSetup.Timebases[0];
-            if ((object)iHWTimebase != null)
+            if (iHWTimebase != null)
             {
                 Zalrotor.LogicAnalyzer.Common.IDataSourceTrigger trigger = iHWTimebase.Trigger;
-                if ((object)trigger != null)
+                if (trigger != null)
                 {
                     ((Zalrotor.LogicAnalyzer.Common.IDefault)trigger).Default();
                 }
@@ -77,7 +77,7 @@ internal partial class Module1
     internal unsafe static CcmInstrument* GetInstrument(CnetmHWSetup* pThisHW)
     {
         Zalrotor.LogicAnalyzer.Serial.IHWSetup hardwareSetup = epq(pThisHW);
-        if ((object)hardwareSetup != null)
+        if (hardwareSetup != null)
         {
             Module module = hardwareSetup.ArmTarget as Module;
             if (module != null)
@@ -108,7 +108,7 @@ internal partial class Module1
     internal unsafe static void ClearSignalIn(CnetmHWSetup* pThisHW, int signalNum)
     {
         Zalrotor.LogicAnalyzer.Serial.IHWSetup hardwareSetup = epq(pThisHW);
-        if ((object)hardwareSetup != null)
+        if (hardwareSetup != null)
         {
             // signalNum is cut to its low byte before the cast to InternalSignals, so values above
             // 255 wrap around; 257, for example, becomes 1.
@@ -119,7 +119,7 @@ internal partial class Module1
     internal unsafe static void ClearSignalOut(CnetmHWSetup* pThisHW, int signalNum)
     {
         Zalrotor.LogicAnalyzer.Serial.IHWSetup hardwareSetup = epq(pThisHW);
-        if ((object)hardwareSetup != null)
+        if (hardwareSetup != null)
         {
             hardwareSetup.ClearSignalOut((Zalrotor.LogicAnalyzer.Serial.InternalSignals)((byte)signalNum));
         }
@@ -145,7 +145,7 @@ internal partial class Module1
         {
             // This is the reverse of IsProgrammed: any non-zero value clears the dirty flag, and 0
             // marks the setup dirty.
-            bool hardwareSetupDirty = (programmed == 0) ? true : false;
+            bool hardwareSetupDirty = programmed == 0;
             ((Zalrotor.LogicAnalyzer.TpiNet.IHWSetupDirty)iAppComm).HardwareSetupDirty = hardwareSetupDirty;
         }
     }
@@ -177,7 +177,7 @@ internal partial class Module1
     internal unsafe static void Default(CnetmHWSetup* pThisHW)
     {
         Zalrotor.LogicAnalyzer.Serial.IHWSetup hardwareSetup = epq(pThisHW);
-        if ((object)hardwareSetup != null)
+        if (hardwareSetup != null)
         {
             ((Zalrotor.LogicAnalyzer.Common.IDefault)hardwareSetup).Default();
         }
@@ -187,7 +187,7 @@ internal partial class Module1
     internal unsafe static bool UsesExternalReset(CnetmHWSetup* pThisHW)
     {
         // Returns true whenever a managed IHWSetup is linked, whatever its setup holds.
-        return (object)epq(pThisHW) != null;
+        return epq(pThisHW) != null;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
@@ -214,8 +214,7 @@ internal partial class Module1
         if (hardwareSetup != null)
         {
             // Native code passes the direction as an int; any non-zero value means forward.
-            bool searchForward2 = (searchForward != 0) ? true : false;
-            if (hardwareSetup.SetupSearch(pSearchDef, searchForward2, blockSize))
+            if (hardwareSetup.SetupSearch(pSearchDef, searchForward != 0, blockSize))
             {
                 return 1;
             }
@@ -259,19 +258,19 @@ internal partial class Module1
     {
         // The object takes 372 bytes. If the constructor throws, the finally block frees that
         // memory through the unwind helper, so a failed construction does not leak it.
-        CnetmHWTimebase* ptr = (CnetmHWTimebase*)@new(372u);
-        bool flag = false;
+        CnetmHWTimebase* timebase = (CnetmHWTimebase*)@new(372u);
+        bool constructed = false;
         CnetmHWTimebase* result;
         try
         {
-            result = (ptr != null) ? CnetmHWTimebase_CnetmHWTimebase(ptr) : null;
-            flag = true;
+            result = (timebase != null) ? CnetmHWTimebase_CnetmHWTimebase(timebase) : null;
+            constructed = true;
         }
         finally
         {
-            if (!flag)
+            if (!constructed)
             {
-                ___CxxCallUnwindDelDtor((delegate*<void*, void>)(&dbf), ptr);
+                ___CxxCallUnwindDelDtor((delegate*<void*, void>)(&dbf), timebase);
             }
         }
         return (CObject*)result;
@@ -343,7 +342,7 @@ internal partial class Module1
     internal unsafe static long GetMemoryDepth(CnetmHWTimebase* pThisTimebase)
     {
         Zalrotor.LogicAnalyzer.Serial.IHWTimebase iHWTimebase = GetIHWTimebase(pThisTimebase);
-        if ((object)iHWTimebase != null)
+        if (iHWTimebase != null)
         {
             // The memory depth is read through IMemoryDepth, so the timebase object must also
             // implement that interface. With no timebase linked the depth is 0.
@@ -544,39 +543,39 @@ internal partial class Module1
         }
         if ((*(int*)((nint)ar + 24) & 1) == 0)
         {
-            uint num = (uint)nCount;
-            JmStorageAcqMode* ptr = pElements;
-            while (num > 0)
+            uint remaining = (uint)nCount;
+            JmStorageAcqMode* elements = pElements;
+            while (remaining > 0)
             {
                 // Each chunk is capped at 536870911 elements so the byte count, elements times 4,
                 // stays within a 32-bit uint (536870911 * 4 = 2147483644).
-                uint num2 = ((536870911u > num) ? num : 536870911u);
-                CArchive_WriteHuge(ar, ptr, num2 * 4u);
-                num -= num2;
+                uint chunk = ((536870911u > remaining) ? remaining : 536870911u);
+                CArchive_WriteHuge(ar, elements, chunk * 4u);
+                remaining -= chunk;
                 // Advances the pointer by the bytes just written; with 10 elements and one chunk
                 // this moves 40 bytes and the loop ends.
-                ptr = (JmStorageAcqMode*)((int)(num2 * 4u) + (nint)ptr);
+                elements = (JmStorageAcqMode*)((int)(chunk * 4u) + (nint)elements);
             }
         }
         else
         {
-            uint num3 = (uint)nCount;
-            JmStorageAcqMode* ptr2 = pElements;
-            while (num3 > 0)
+            uint remaining = (uint)nCount;
+            JmStorageAcqMode* elements = pElements;
+            while (remaining > 0)
             {
-                uint num4 = ((536870911u > num3) ? num3 : 536870911u);
-                uint num5 = num4 * 4u;
+                uint chunk = ((536870911u > remaining) ? remaining : 536870911u);
+                uint chunkBytes = chunk * 4u;
                 // A short read means the archive ended early; it is reported as an archive
                 // exception with cause 3 instead of leaving part of the array unfilled.
-                if (CArchive_ReadHuge(ar, ptr2, num5) != num5)
+                if (CArchive_ReadHuge(ar, elements, chunkBytes) != chunkBytes)
                 {
                     AfxThrowArchiveException(3, 0);
                     // Stops the loop in case the throw helper returns, so the loop cannot keep
                     // reading past a short read.
                     break;
                 }
-                num3 -= num4;
-                ptr2 = (JmStorageAcqMode*)((int)(num4 * 4u) + (nint)ptr2);
+                remaining -= chunk;
+                elements = (JmStorageAcqMode*)((int)(chunk * 4u) + (nint)elements);
             }
         }
     }
@@ -724,10 +723,10 @@ internal partial class Module1
         Zalrotor.LogicAnalyzer.TpiNet.ILASetup iLASetup = null;
         // Each step can yield null: no linked LAConfig, no LA setup, or an undo object that is not
         // an UndoRedo. Any of these gives a null context.
-        LAConfig cell = CellMapper.GetAssociatedObject((CafcCell*)lAConfig) as LAConfig;
-        if (cell != null)
+        LAConfig laConfig = CellMapper.GetAssociatedObject((CafcCell*)lAConfig) as LAConfig;
+        if (laConfig != null)
         {
-            iLASetup = cell.LASetupObject;
+            iLASetup = laConfig.LASetupObject;
         }
         if (iLASetup != null)
         {
@@ -746,7 +745,7 @@ internal partial class Module1
         Zalrotor.LogicAnalyzer.TpiNet.IStatusMessages iStatusMessages = GetStatusMessages(pInst);
         // With no status-message service, GUID_NULL is returned instead of a message ID. The other
         // message calls do nothing, and IsMessageShown returns 0.
-        if ((object)iStatusMessages == null)
+        if (iStatusMessages == null)
         {
             return GUID_NULL;
         }
@@ -760,20 +759,20 @@ internal partial class Module1
     internal unsafe static _GUID CnetmStatusMessages_CreateMessage(CjmInstrument* pInst, CnetmStatusMessages.StatusMessageType type, sbyte* text)
     {
         Zalrotor.LogicAnalyzer.TpiNet.IStatusMessages iStatusMessages = GetStatusMessages(pInst);
-        if ((object)iStatusMessages == null)
+        if (iStatusMessages == null)
         {
             return GUID_NULL;
         }
-        Zalrotor.LogicAnalyzer.TpiNet.MessageTypeValue type2 = GetMessageTypeValue(type);
+        Zalrotor.LogicAnalyzer.TpiNet.MessageTypeValue messageType = GetMessageTypeValue(type);
         string message = new string(text);
-        Guid value = iStatusMessages.CreateMessage(type2, message);
+        Guid value = iStatusMessages.CreateMessage(messageType, message);
         return ToNativeGuid(ref value);
     }
 
     internal unsafe static void CnetmStatusMessages_AddAckButton(CjmInstrument* pInst, _GUID* msgID)
     {
         Zalrotor.LogicAnalyzer.TpiNet.IStatusMessages iStatusMessages = GetStatusMessages(pInst);
-        if ((object)iStatusMessages != null)
+        if (iStatusMessages != null)
         {
             Guid messageID = ConvertGuid(msgID);
             iStatusMessages.AddAckButton(messageID);
@@ -783,7 +782,7 @@ internal partial class Module1
     internal unsafe static void CnetmStatusMessages_AddButton(CjmInstrument* pInst, _GUID* msgID, sbyte* text, CnetmStatusCallback* pCallback)
     {
         Zalrotor.LogicAnalyzer.TpiNet.IStatusMessages iStatusMessages = GetStatusMessages(pInst);
-        if ((object)iStatusMessages != null)
+        if (iStatusMessages != null)
         {
             Guid messageID = ConvertGuid(msgID);
             string buttonLabel = new string(text);
@@ -801,7 +800,7 @@ internal partial class Module1
     internal unsafe static void CnetmStatusMessages_AddProgressBar(CjmInstrument* pInst, _GUID* msgID, CnetmStatusCallback* pCallback)
     {
         Zalrotor.LogicAnalyzer.TpiNet.IStatusMessages iStatusMessages = GetStatusMessages(pInst);
-        if ((object)iStatusMessages != null)
+        if (iStatusMessages != null)
         {
             Guid messageID = ConvertGuid(msgID);
             Zalrotor.LogicAnalyzer.TpiNet.ProgressBarCallbackDelegate progressCallback = null;
@@ -816,7 +815,7 @@ internal partial class Module1
     internal unsafe static void CnetmStatusMessages_ShowMessage(CjmInstrument* pInst, _GUID* msgID)
     {
         Zalrotor.LogicAnalyzer.TpiNet.IStatusMessages iStatusMessages = GetStatusMessages(pInst);
-        if ((object)iStatusMessages != null)
+        if (iStatusMessages != null)
         {
             Guid messageID = ConvertGuid(msgID);
             iStatusMessages.ShowMessage(messageID);
@@ -826,7 +825,7 @@ internal partial class Module1
     internal unsafe static void CnetmStatusMessages_RemoveMessage(CjmInstrument* pInst, _GUID* msgID)
     {
         Zalrotor.LogicAnalyzer.TpiNet.IStatusMessages iStatusMessages = GetStatusMessages(pInst);
-        if ((object)iStatusMessages != null)
+        if (iStatusMessages != null)
         {
             Guid messageID = ConvertGuid(msgID);
             iStatusMessages.RemoveMessage(messageID);
@@ -836,7 +835,7 @@ internal partial class Module1
     internal unsafe static int CnetmStatusMessages_IsMessageShown(CjmInstrument* pInst, _GUID* msgID)
     {
         Zalrotor.LogicAnalyzer.TpiNet.IStatusMessages iStatusMessages = GetStatusMessages(pInst);
-        if ((object)iStatusMessages == null)
+        if (iStatusMessages == null)
         {
             return 0;
         }
@@ -861,19 +860,19 @@ internal partial class Module1
     {
         // Same pattern as the timebase factory: 616 bytes are allocated, and they are freed if the
         // constructor throws.
-        CnetvLASetupFrame* ptr = (CnetvLASetupFrame*)@new(616u);
-        bool flag = false;
+        CnetvLASetupFrame* frame = (CnetvLASetupFrame*)@new(616u);
+        bool constructed = false;
         CnetvLASetupFrame* result;
         try
         {
-            result = (ptr != null) ? CnetvLASetupFrame_CnetvLASetupFrame(ptr) : null;
-            flag = true;
+            result = (frame != null) ? CnetvLASetupFrame_CnetvLASetupFrame(frame) : null;
+            constructed = true;
         }
         finally
         {
-            if (!flag)
+            if (!constructed)
             {
-                ___CxxCallUnwindDelDtor((delegate*<void*, void>)(&dbf), ptr);
+                ___CxxCallUnwindDelDtor((delegate*<void*, void>)(&dbf), frame);
             }
         }
         return (CObject*)result;
@@ -914,11 +913,11 @@ internal partial class Module1
     internal unsafe static void SetControlLink(CnetvWinSHViolationControl* pThis, CDialog* pWnd, CRect rect, int nCtrlType)
     {
         *(int*)((nint)pThis + 88) = (int)pWnd;
-        CWinSHViolationControl cell = new CWinSHViolationControl(pThis, *(int*)((nint)pThis + 92));
-        cell.CreateControl((CWnd*)pWnd, rect, nCtrlType);
+        CWinSHViolationControl control = new CWinSHViolationControl(pThis, *(int*)((nint)pThis + 92));
+        control.CreateControl((CWnd*)pWnd, rect, nCtrlType);
         // The association is added only after the control is created, so a lookup never finds a
         // control that does not exist yet.
-        CellMapper.AddAssociation((CafcCell*)pThis, cell);
+        CellMapper.AddAssociation((CafcCell*)pThis, control);
     }
 
     internal unsafe static void CnetvWinSHViolationControl_RequestProperties(CnetvWinSHViolationControl* pThis)

@@ -107,13 +107,13 @@ internal partial class Module1 {
     if (ImModuleTrigger.stopModuleTrigger == trigger) {
       return Zalrotor.LogicAnalyzer.Serial.InstrumentTriggerValue.triggerDisabled;
     }
-    Zalrotor.LogicAnalyzer.Serial.InstrumentTriggerValue presenter;
+    Zalrotor.LogicAnalyzer.Serial.InstrumentTriggerValue triggerValue;
     if (ImModuleTrigger.startModuleTrigger != trigger) {
-      presenter = Zalrotor.LogicAnalyzer.Serial.InstrumentTriggerValue.triggerOff;
+      triggerValue = Zalrotor.LogicAnalyzer.Serial.InstrumentTriggerValue.triggerOff;
     } else {
-      presenter = Zalrotor.LogicAnalyzer.Serial.InstrumentTriggerValue.triggerEnabled;
+      triggerValue = Zalrotor.LogicAnalyzer.Serial.InstrumentTriggerValue.triggerEnabled;
     }
-    return presenter;
+    return triggerValue;
   }
 
   internal static ImModuleTrigger AfxModuleTrigToTA (Zalrotor.LogicAnalyzer.Serial.InstrumentTriggerValue trigger) {
@@ -320,7 +320,7 @@ internal partial class Module1 {
     }
     // If the associated object is not a PlugInProxy, or not a DataSourcePlugIn, the dialog is left
     // without a hosted control.
-    plugIn = (object)(CellMapper.GetAssociatedObject((CafcCell*)systemId) as PlugInProxy) as DataSourcePlugIn;
+    plugIn = (CellMapper.GetAssociatedObject((CafcCell*)systemId) as PlugInProxy) as DataSourcePlugIn;
     if (plugIn != null) {
       userControl = plugIn.SystemWindowControl;
       if (userControl != null) {
@@ -359,7 +359,7 @@ internal partial class Module1 {
     if (systemId == 0u) {
       return 1;
     }
-    plugIn = (object)(CellMapper.GetAssociatedObject((CafcCell*)systemId) as PlugInProxy) as DataWindowPlugIn;
+    plugIn = (CellMapper.GetAssociatedObject((CafcCell*)systemId) as PlugInProxy) as DataWindowPlugIn;
     if (plugIn != null) {
       userControl = plugIn.SystemWindowControl;
       if (userControl != null) {
@@ -435,9 +435,9 @@ internal partial class Module1 {
   internal static unsafe int ModuleNameArrayAppend (IntArray* @this, int* newElement) {
     // Offset 8 is the element count. The new element goes at index count, which grows the array by
     // one. The return value is that index.
-    int num3 = *(int*)((byte*)@this + 8);
-    ModuleNameArray_SetAtGrow(@this, num3, newElement);
-    return num3;
+    int index = *(int*)((byte*)@this + 8);
+    ModuleNameArray_SetAtGrow(@this, index, newElement);
+    return index;
   }
 
   internal static unsafe int ModuleNameArrayAppend (IntArray* @this, IntArray* src) {
@@ -451,19 +451,19 @@ internal partial class Module1 {
     // give a size of 5, and the copy starts at index 3.
     ModuleNameArray_SetSize(@this, oldSize + *(int*)((byte*)src + 8), -1);
     int count = *(int*)((byte*)src + 8);
-    int* item = (int*)*(int*)((byte*)src + 4);
-    int* item2 = (int*)*(int*)((byte*)@this + 4) + oldSize;
+    int* source = (int*)*(int*)((byte*)src + 4);
+    int* target = (int*)*(int*)((byte*)@this + 4) + oldSize;
     if (count != 0) {
       // With a nonzero count, both data pointers at offset 4 must be set. Otherwise an
       // invalid-argument exception is thrown before any copy.
-      if (item2 == null || item == null) {
+      if (target == null || source == null) {
         AfxThrowInvalidArgException();
       }
       do {
         count = count - 1;
-        *item2 = *item;
-        item2++;
-        item++;
+        *target = *source;
+        target++;
+        source++;
       } while (count != 0);
     }
     // Returns the index where the first appended element landed, which is the old size.
@@ -476,9 +476,9 @@ internal partial class Module1 {
     if ((*(int*)((byte*)ar + 24) & 1) == 0) {
       CArchive_WriteCount(ar, (uint)*(int*)((byte*)@this + 8));
     } else {
-      uint num3 = CArchive_ReadCount(ar);
+      uint count = CArchive_ReadCount(ar);
       // On load, the array is sized to the stored count before the raw read fills it.
-      RegisterBlockArray_SetSize(@this, (int)num3, -1);
+      RegisterBlockArray_SetSize(@this, (int)count, -1);
     }
     ModuleNameArrayReadWriteCCymDriver_RegisterBlock(ar, (CcymModuleDriver.RegisterBlock*)*(int*)((byte*)@this + 4), *(int*)((byte*)@this + 8));
   }
@@ -553,9 +553,9 @@ internal partial class Module1 {
   }
 
   internal static unsafe int ModuleArrayAppend (ModuleArray* @this, CsmModule* newElement) {
-    int num2 = *(int*)((byte*)@this + 8);
-    CfaCObArray_SetAtGrow((CObArray*)@this, num2, (CObject*)newElement);
-    return num2;
+    int index = *(int*)((byte*)@this + 8);
+    CfaCObArray_SetAtGrow((CObArray*)@this, index, (CObject*)newElement);
+    return index;
   }
 
   internal static unsafe ATL.CAtlString* CccStringArrayOperatorIndex (CStringArray* @this, int nIndex) {
@@ -628,9 +628,8 @@ internal partial class Module1 {
   }
 
   internal static unsafe int CcwComboBoxSetCurSel (CComboBox* comboBox, int nSelect) {
-    // Message 334 is CB_SETCURSEL. The return value is the selected index, or an error value when
-    // nSelect is out of range.
-    return SendMessageA((HWND__*)*(int*)((byte*)comboBox + 32), 334u, (uint)nSelect, 0);
+    // The return value is the selected index, or an error value when nSelect is out of range.
+    return SendMessageA((HWND__*)*(int*)((byte*)comboBox + 32), CB_SETCURSEL, (uint)nSelect, 0);
   }
 
   internal static unsafe AFX_MSGMAP* CnetdWindowNameCheck_GetMessageMap (CnetdWindowNameCheck* pNativeTarget) {
@@ -656,7 +655,7 @@ internal partial class Module1 {
     TlaSystem tla;
     TlaPlugInSupport tlaPlugInObject = NetRoot.TlaPlugInSupportObject;
     if (tlaPlugInObject != null) {
-      tla = (object)tlaPlugInObject.System as TlaSystem;
+      tla = tlaPlugInObject.System as TlaSystem;
       if (tla != null) {
         return tla.BgTaskManager;
       }
@@ -677,22 +676,22 @@ internal partial class Module1 {
 
   internal static unsafe int CnetmLockWindowsManager_GetLockCenterPositions (CnetmLockWindowsManager* pNativeTarget) {
     // When no lock manager exists, center positions are reported as locked.
-    bool xBool = true;
+    bool lockCenters = true;
     LockWindowsManager lockWindowsManagerObject = NetRoot.LockWindowsManagerObject;
     if (lockWindowsManagerObject != null) {
-      xBool = lockWindowsManagerObject.LockCenterPositions;
+      lockCenters = lockWindowsManagerObject.LockCenterPositions;
     }
-    return xBool ? 1 : 0;
+    return lockCenters ? 1 : 0;
   }
 
   internal static unsafe void CnetmLockWindowsManager_SetLockCenterPositions (CnetmLockWindowsManager* pNativeTarget, int lockCenters) {
-    bool boolVal;
+    bool lockCenterPositions;
     LockWindowsManager lockWindowsManagerObject = NetRoot.LockWindowsManagerObject;
-    boolVal = true;
+    lockCenterPositions = true;
     // Any nonzero lockCenters counts as true. The setting is dropped silently when no manager
     // exists.
-    if (lockCenters == 0) boolVal = false;
-    if (lockWindowsManagerObject != null) lockWindowsManagerObject.LockCenterPositions = boolVal;
+    if (lockCenters == 0) lockCenterPositions = false;
+    if (lockWindowsManagerObject != null) lockWindowsManagerObject.LockCenterPositions = lockCenterPositions;
   }
 
   internal static unsafe void CnetmLockWindowsManager_UnlockAllWindows (CnetmLockWindowsManager* pNativeTarget) {
@@ -827,15 +826,15 @@ internal partial class Module1 {
   internal static unsafe CnetmPlugIn* CreateModuleConfigObjects (sbyte* firmwareID, CsmInstrument* systemInst, CnetmHWSetup* hwSetup) {
     // A null setup, a setup with no managed counterpart, or a missing manager all lead to null.
     if (hwSetup != null) {
-      PlugIn plugIn1;
+      PlugIn plugIn;
       SerialManager serialManagerObject;
-      HWSetup hwSetup1 = CellMapper.GetAssociatedObject((CafcCell*)hwSetup) as HWSetup;
-      if (hwSetup1 != null) {
+      HWSetup managedSetup = CellMapper.GetAssociatedObject((CafcCell*)hwSetup) as HWSetup;
+      if (managedSetup != null) {
         serialManagerObject = NetRoot.SerialManagerObject;
         if (serialManagerObject != null) {
-          plugIn1 = serialManagerObject.CreateModuleConfigObjects(new string(firmwareID), systemInst, hwSetup1);
-          if (plugIn1 != null) {
-            return plugIn1.GetAfcPlugIn();
+          plugIn = serialManagerObject.CreateModuleConfigObjects(new string(firmwareID), systemInst, managedSetup);
+          if (plugIn != null) {
+            return plugIn.GetAfcPlugIn();
           }
         }
       }
@@ -844,34 +843,34 @@ internal partial class Module1 {
   }
 
   internal static void DeleteAllSerialObjects () {
-    SerialManager s = NetRoot.SerialManagerObject;
-    if (s != null) {
-      s.DeleteAllSerialObjects();
+    SerialManager serialManagerObject = NetRoot.SerialManagerObject;
+    if (serialManagerObject != null) {
+      serialManagerObject.DeleteAllSerialObjects();
     }
   }
 
   [return: MarshalAs(UnmanagedType.U1)]
   internal static unsafe bool IsLoadCompatibleFwID (sbyte* firmwareID1, sbyte* firmwareID2) {
     SerialManager serialManagerObject;
-    bool xBool = false;
+    bool compatible = false;
     serialManagerObject = NetRoot.SerialManagerObject;
     // Null firmware ids or a missing manager give false. No comparison is done.
     if (serialManagerObject != null && firmwareID1 != null && firmwareID2 != null) {
-      xBool = serialManagerObject.IsLoadCompatibleFwID(new string(firmwareID1), new string(firmwareID2));
+      compatible = serialManagerObject.IsLoadCompatibleFwID(new string(firmwareID1), new string(firmwareID2));
     }
-    return xBool;
+    return compatible;
   }
 
   [return: MarshalAs(UnmanagedType.U1)]
   internal static unsafe bool CompatibleModules (CsmModule* module1, CsmModule* module2) {
     SerialManager serialManagerObject;
-    bool xBool = false;
+    bool compatible = false;
     serialManagerObject = NetRoot.SerialManagerObject;
     // Either module being null, or no manager, counts as not compatible.
     if (serialManagerObject != null && module1 != null && module2 != null) {
-      xBool = serialManagerObject.CompatibleModules(module1, module2);
+      compatible = serialManagerObject.CompatibleModules(module1, module2);
     }
-    return xBool;
+    return compatible;
   }
 
   internal static void BlockDataWindowsChanged ([MarshalAs(UnmanagedType.U1)] bool isBlocked) {

@@ -351,10 +351,10 @@ internal partial class Module1
     internal static unsafe void ddj(CnetmAcquisitionPlugIn* _this, CafcChangedList* changedList)
     {
         den((CnetmDataSourcePlugIn*)_this, changedList);
-        CnetmAcquisitionPlugIn* ptr = (CnetmAcquisitionPlugIn*)((nint)_this + 384);
-        if (fem(changedList, (CafcCell*)ptr) != null)
+        CafcCell* cell = (CafcCell*)((nint)_this + 384);
+        if (fem(changedList, cell) != null)
         {
-            dhb((CnetmPlugInProxyCell*)_this, (CafcCell*)ptr);
+            dhb((CnetmPlugInProxyCell*)_this, cell);
         }
     }
 
@@ -499,10 +499,10 @@ internal partial class Module1
     internal static unsafe void den(CnetmDataSourcePlugIn* _this, CafcChangedList* changedList)
     {
         dha((CnetmPlugInProxyCell*)_this, changedList);
-        CnetmDataSourcePlugIn* ptr = (CnetmDataSourcePlugIn*)((nint)_this + 292);
-        if (fem(changedList, (CafcCell*)ptr) != null)
+        CafcCell* cell = (CafcCell*)((nint)_this + 292);
+        if (fem(changedList, cell) != null)
         {
-            dhb((CnetmPlugInProxyCell*)_this, (CafcCell*)ptr);
+            dhb((CnetmPlugInProxyCell*)_this, cell);
         }
     }
 
@@ -523,10 +523,10 @@ internal partial class Module1
     internal static unsafe void dex(CnetmDataWindowPlugIn* _this, CafcChangedList* changedList)
     {
         dha((CnetmPlugInProxyCell*)_this, changedList);
-        CnetmDataWindowPlugIn* ptr = (CnetmDataWindowPlugIn*)((nint)_this + 292);
-        if (fem(changedList, (CafcCell*)ptr) != null)
+        CafcCell* cell = (CafcCell*)((nint)_this + 292);
+        if (fem(changedList, cell) != null)
         {
-            dhb((CnetmPlugInProxyCell*)_this, (CafcCell*)ptr);
+            dhb((CnetmPlugInProxyCell*)_this, cell);
         }
     }
 
@@ -656,7 +656,7 @@ internal partial class Module1
             {
                 hasPrimaryForm = 1;
             }
-            return (byte)hasPrimaryForm != 0;
+            return hasPrimaryForm != 0;
         }
         return false;
     }
@@ -679,7 +679,7 @@ internal partial class Module1
             {
                 isPlugIn = 1;
             }
-            return (byte)isPlugIn != 0;
+            return isPlugIn != 0;
         }
         return false;
     }
@@ -773,7 +773,7 @@ internal partial class Module1
                 break;
 
             case 2:
-                result = (SmSaveContent)0;
+                result = SmSaveContent.sm_savecontent_none;
                 break;
         }
         return result;

@@ -199,8 +199,8 @@ internal partial class Module1
                 AfxThrowInvalidArgException();
                 break;
 
-            case 22:
-            case 34:
+            case EINVAL:
+            case ERANGE:
                 AfxThrowInvalidArgException();
                 break;
         }

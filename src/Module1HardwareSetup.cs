@@ -628,9 +628,9 @@ internal partial class Module1
     /// </summary>
     internal unsafe static int CnetmHWTimebaseArray_Add(mg* pThis, CjmSignalSamplerTreeNode* newElement)
     {
-        int num = *(int*)((nint)pThis + 8);
-        CcmHardwareArray_SetAtGrow(pThis, num, newElement);
-        return num;
+        int index = *(int*)((nint)pThis + 8);
+        CcmHardwareArray_SetAtGrow(pThis, index, newElement);
+        return index;
     }
 
     internal unsafe static void ListCleanupProcHWMask(me* pSender)

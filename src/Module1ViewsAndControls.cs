@@ -184,9 +184,9 @@ unsafe partial class Module1
     {
         // Taking the current count first makes the returned value the index of the new element,
         // for example 5 when 5 elements already exist.
-        int num = *(int*)((nint)self + 8);
-        eid(self, num, newElement);
-        return num;
+        int index = *(int*)((nint)self + 8);
+        eid(self, index, newElement);
+        return index;
     }
 
     internal static int eie(CcmDataBuffer* self)
@@ -254,36 +254,36 @@ unsafe partial class Module1
     internal static uint ejb(CwvWaveformView* self, COleDataObject* dataObject, uint keyState, CPoint point)
     {
         nint ptr = (nint)self;
-        int num = 0;
+        int effect = 0;
         // Each drag handler first checks that the data object offers the view's own clipboard
         // format, stored at offset 408; other payloads get 0, meaning no drop effect.
         if (fyb(dataObject, *(ushort*)(ptr + 408), 0) != 0)
         {
-            num = (int)fya((CcvMeasurableView*)self, dataObject, keyState, point);
+            effect = (int)fya((CcvMeasurableView*)self, dataObject, keyState, point);
         }
-        return (uint)num;
+        return (uint)effect;
     }
 
     internal static uint ejc(CwvWaveformView* self, COleDataObject* pDataObject, uint dwKeyState, CPoint point)
     {
         nint ptr = (nint)self;
-        int num = 0;
+        int effect = 0;
         if (fyb(pDataObject, *(ushort*)(ptr + 408), 0) != 0)
         {
-            num = (int)fxz((CcvMeasurableView*)self, pDataObject, dwKeyState, point);
+            effect = (int)fxz((CcvMeasurableView*)self, pDataObject, dwKeyState, point);
         }
-        return (uint)num;
+        return (uint)effect;
     }
 
     internal static int ejd(CwvWaveformView* self, COleDataObject* pDataObject, uint dropEffect, CPoint point)
     {
         nint ptr = (nint)self;
-        int num = 0;
+        int effect = 0;
         if (fyb(pDataObject, *(ushort*)(ptr + 408), 0) != 0)
         {
-            num = fxy((CcvMeasurableView*)self, pDataObject, dropEffect, point);
+            effect = fxy((CcvMeasurableView*)self, pDataObject, dropEffect, point);
         }
-        return num;
+        return effect;
     }
 
     internal static void eje(CwvWaveformView* self)
@@ -294,36 +294,36 @@ unsafe partial class Module1
     internal static uint ejf(ClvListingView* self, COleDataObject* dataObject, uint keyState, CPoint point)
     {
         nint ptr = (nint)self;
-        int num = 0;
+        int effect = 0;
         // The listing view keeps its clipboard format at offset 400, not 408 as in the waveform
         // view, so these handlers cannot share the offset.
         if (fyb(dataObject, *(ushort*)(ptr + 400), 0) != 0)
         {
-            num = (int)fya((CcvMeasurableView*)self, dataObject, keyState, point);
+            effect = (int)fya((CcvMeasurableView*)self, dataObject, keyState, point);
         }
-        return (uint)num;
+        return (uint)effect;
     }
 
     internal static uint ejg(ClvListingView* self, COleDataObject* pDataObject, uint dwKeyState, CPoint point)
     {
         nint ptr = (nint)self;
-        int num = 0;
+        int effect = 0;
         if (fyb(pDataObject, *(ushort*)(ptr + 400), 0) != 0)
         {
-            num = (int)fxz((CcvMeasurableView*)self, pDataObject, dwKeyState, point);
+            effect = (int)fxz((CcvMeasurableView*)self, pDataObject, dwKeyState, point);
         }
-        return (uint)num;
+        return (uint)effect;
     }
 
     internal static int ejh(ClvListingView* self, COleDataObject* pDataObject, uint dropEffect, CPoint point)
     {
         nint ptr = (nint)self;
-        int num = 0;
+        int effect = 0;
         if (fyb(pDataObject, *(ushort*)(ptr + 400), 0) != 0)
         {
-            num = fxy((CcvMeasurableView*)self, pDataObject, dropEffect, point);
+            effect = fxy((CcvMeasurableView*)self, pDataObject, dropEffect, point);
         }
-        return num;
+        return effect;
     }
 
     internal static void eji(ClvListingView* self)
@@ -417,9 +417,9 @@ unsafe partial class Module1
 
     internal static int eki(ji* self, long newElement)
     {
-        int num = *(int*)((nint)self + 8);
-        ekn(self, num, newElement);
-        return num;
+        int index = *(int*)((nint)self + 8);
+        ekn(self, index, newElement);
+        return index;
     }
 
     internal static long* ekj(ji* self, int nIndex)
@@ -490,42 +490,42 @@ unsafe partial class Module1
     {
         // The combo order is the reverse of the mapping in the reader above: point 0 selects row
         // 3, and point 2 selects row 0.
-        var num = -1;
+        var row = -1;
         switch (val)
         {
             case 0:
-                num = 3;
+                row = 3;
                 break;
             case (CcmCompareData.ComparePoint)1:
-                num = 2;
+                row = 2;
                 break;
             case (CcmCompareData.ComparePoint)2:
-                num = 0;
+                row = 0;
                 break;
             case (CcmCompareData.ComparePoint)3:
-                num = 1;
+                row = 1;
                 break;
         }
-        // An unknown value leaves num at -1, which clears the selection. This writes to the handle
+        // An unknown value leaves row at -1, which clears the selection. This writes to the handle
         // at offset 584 while the reader uses 668.
-        SendMessageA(*(int*)((nint)self + 584), CB_SETCURSEL, (uint)num, 0);
+        SendMessageA(*(int*)((nint)self + 584), CB_SETCURSEL, (uint)row, 0);
     }
 
     internal static void elq(CnetvLACompareSetup* self)
     {
         Microsoft.VisualC.MFC.CWinFormsControlSite* site = (Microsoft.VisualC.MFC.CWinFormsControlSite*)(*(int*)((nint)self + 844));
-        int num = (((System.Windows.Forms.CheckBox)(site != null ? dky(site) : null)).Checked ? 1 : 0);
-        foh(fhz((CWnd*)self, 5130), num);
-        foh(fhz((CWnd*)self, 5131), num);
-        foh(fhz((CWnd*)self, 5122), num);
-        foh(fhz((CWnd*)self, 5132), num);
-        foh(fhz((CWnd*)self, 5125), num);
-        foh(fhz((CWnd*)self, 5133), num);
-        foh(fhz((CWnd*)self, 5142), num);
-        foh(fhz((CWnd*)self, 5134), num);
+        int enable = (((System.Windows.Forms.CheckBox)(site != null ? dky(site) : null)).Checked ? 1 : 0);
+        foh(fhz((CWnd*)self, 5130), enable);
+        foh(fhz((CWnd*)self, 5131), enable);
+        foh(fhz((CWnd*)self, 5122), enable);
+        foh(fhz((CWnd*)self, 5132), enable);
+        foh(fhz((CWnd*)self, 5125), enable);
+        foh(fhz((CWnd*)self, 5133), enable);
+        foh(fhz((CWnd*)self, 5142), enable);
+        foh(fhz((CWnd*)self, 5134), enable);
         // The second group of controls is enabled only when the checkbox is on and the combo at
         // offset 500 has a non-zero selection.
-        if (SendMessageA(*(int*)((nint)self + 500), CB_GETCURSEL, 0u, 0) != 0 && num != 0)
+        if (SendMessageA(*(int*)((nint)self + 500), CB_GETCURSEL, 0u, 0) != 0 && enable != 0)
         {
             foh((CWnd*)((nint)self + 636), 1);
             // Control 5125 is set in both blocks, and this second setting overrides the one made
@@ -663,35 +663,35 @@ unsafe partial class Module1
 
     internal static int eng(CcmDragDropTriggerSetup* self, CcmElement* pElement, ATL.i* sReason)
     {
-        var num = 0;
-        CnetmTriggerPlugIn* obj = enj(self);
-        if (obj != null)
+        var result = 0;
+        CnetmTriggerPlugIn* plugIn = enj(self);
+        if (plugIn != null)
         {
-            num = diw(obj, pElement, sReason);
+            result = diw(plugIn, pElement, sReason);
         }
-        return num;
+        return result;
     }
 
     internal static int enh(CcmDragDropTriggerSetup* self, CcmElement* pElement, CcvMeasurableView.ChannelValue nChannelValue, CcmTimestamp* timestamp)
     {
-        var num = 0;
-        CnetmTriggerPlugIn* obj = enj(self);
-        if (obj != null)
+        var result = 0;
+        CnetmTriggerPlugIn* plugIn = enj(self);
+        if (plugIn != null)
         {
-            num = diy(obj, pElement, nChannelValue, timestamp);
+            result = diy(plugIn, pElement, nChannelValue, timestamp);
         }
-        return num;
+        return result;
     }
 
     internal static int eni(CcmDragDropTriggerSetup* self, CcmElement* pElement, CcvMeasurableView.ChannelValue nChannelValue, ATL.i* sToolTip, CcmTimestamp* timestamp)
     {
-        var num = 0;
-        CnetmTriggerPlugIn* obj = enj(self);
-        if (obj != null)
+        var result = 0;
+        CnetmTriggerPlugIn* plugIn = enj(self);
+        if (plugIn != null)
         {
-            num = diz(obj, pElement, nChannelValue, sToolTip, timestamp);
+            result = diz(plugIn, pElement, nChannelValue, sToolTip, timestamp);
         }
-        return num;
+        return result;
     }
 
     internal static int enk(CcmDragDropTriggerSetup* self)
@@ -707,35 +707,35 @@ unsafe partial class Module1
 
     internal static int eno(CcmMeasurementSetup* self, CcmElement* pElement)
     {
-        var num = 0;
-        CnetmLADataMeasurementPlugIn* obj = ens(self);
-        if (obj != null)
+        var result = 0;
+        CnetmLADataMeasurementPlugIn* plugIn = ens(self);
+        if (plugIn != null)
         {
-            num = dff(obj, pElement);
+            result = dff(plugIn, pElement);
         }
-        return num;
+        return result;
     }
 
     internal static int enp(CcmMeasurementSetup* self, CcmElement* pElement, CcmTimestamp* timestamp, int bIsTimestampValid, CcvMeasurableView.ChannelValue nChannelValue)
     {
-        var num = 0;
-        CnetmLADataMeasurementPlugIn* obj = ens(self);
-        if (obj != null)
+        var result = 0;
+        CnetmLADataMeasurementPlugIn* plugIn = ens(self);
+        if (plugIn != null)
         {
-            num = dfg(obj, pElement, timestamp, bIsTimestampValid, nChannelValue);
+            result = dfg(plugIn, pElement, timestamp, bIsTimestampValid, nChannelValue);
         }
-        return num;
+        return result;
     }
 
     internal static int enq(CcmMeasurementSetup* self, dy* aSelectedElements, dx* aElementValues)
     {
-        var num = 0;
-        CnetmLADataMeasurementPlugIn* obj = ens(self);
-        if (obj != null)
+        var result = 0;
+        CnetmLADataMeasurementPlugIn* plugIn = ens(self);
+        if (plugIn != null)
         {
-            num = dfk(obj, aSelectedElements, aElementValues);
+            result = dfk(plugIn, aSelectedElements, aElementValues);
         }
-        return num;
+        return result;
     }
 
     internal static int enu(CcmMeasurementSetup* self)

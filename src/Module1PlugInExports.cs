@@ -428,9 +428,9 @@ internal partial class Module1
 
      /// <summary>
      /// The native side passes seconds since 1970-01-01 as a 32-bit int, and this turns it into a
-     /// UTC DateTime. Multiplying by 10000000L first widens the value to long, so the tick
-     /// arithmetic cannot overflow. For example, date = 86400 gives 1970-01-02 00:00 UTC, and a
-     /// negative value gives a time before 1970.
+     /// UTC DateTime. Multiplying by TimeSpan.TicksPerSecond first widens the value to long, so
+     /// the tick arithmetic cannot overflow. For example, date = 86400 gives 1970-01-02 00:00 UTC,
+     /// and a negative value gives a time before 1970.
      /// </summary>
      internal static unsafe void dys(CnetmPlugInRunControl* runControl, int date)
      {
@@ -438,7 +438,7 @@ internal partial class Module1
          DateTime epoch = new DateTime(1970,1,1);
          // One second is 10,000,000 ticks, so this adds date seconds to the epoch's ticks. The
          // epoch's Kind is Unspecified, but only its tick count is used here.
-         long ticks = epoch.Ticks + date*10000000L;
+         long ticks = epoch.Ticks + date*TimeSpan.TicksPerSecond;
          DateTime acqStartTime = new DateTime(ticks, DateTimeKind.Utc);
 
          if (runCtrl != null)

@@ -250,7 +250,7 @@ internal partial class Module1 {
     CWndDelete((CWnd*)@this);
   }
 
-  internal static unsafe int CnetvDataCompareCtrl_CsmDataCompareState (CnetvDataCompareCtrl* @__NIsThis, CompareStatus eCompareStatus) {
+  internal static unsafe int CnetvDataCompareCtrl_CsmDataCompareState (CnetvDataCompareCtrl* pNativeTarget, CompareStatus eCompareStatus) {
     // noMatch maps to bitmap 1 and match maps to 2. Every other status maps to 0.
     int bitmapMapping = 0;
     switch (eCompareStatus) {

@@ -253,11 +253,10 @@ unsafe partial class Module1
 
     internal static uint ejb(CwvWaveformView* self, COleDataObject* dataObject, uint keyState, CPoint point)
     {
-        nint ptr = (nint)self;
         int effect = 0;
         // Each drag handler first checks that the data object offers the view's own clipboard
         // format, stored at offset 408; other payloads get 0, meaning no drop effect.
-        if (fyb(dataObject, *(ushort*)(ptr + 408), 0) != 0)
+        if (fyb(dataObject, *(ushort*)((nint)self + 408), 0) != 0)
         {
             effect = (int)fya((CcvMeasurableView*)self, dataObject, keyState, point);
         }
@@ -266,9 +265,8 @@ unsafe partial class Module1
 
     internal static uint ejc(CwvWaveformView* self, COleDataObject* pDataObject, uint dwKeyState, CPoint point)
     {
-        nint ptr = (nint)self;
         int effect = 0;
-        if (fyb(pDataObject, *(ushort*)(ptr + 408), 0) != 0)
+        if (fyb(pDataObject, *(ushort*)((nint)self + 408), 0) != 0)
         {
             effect = (int)fxz((CcvMeasurableView*)self, pDataObject, dwKeyState, point);
         }
@@ -277,9 +275,8 @@ unsafe partial class Module1
 
     internal static int ejd(CwvWaveformView* self, COleDataObject* pDataObject, uint dropEffect, CPoint point)
     {
-        nint ptr = (nint)self;
         int effect = 0;
-        if (fyb(pDataObject, *(ushort*)(ptr + 408), 0) != 0)
+        if (fyb(pDataObject, *(ushort*)((nint)self + 408), 0) != 0)
         {
             effect = fxy((CcvMeasurableView*)self, pDataObject, dropEffect, point);
         }
@@ -293,11 +290,10 @@ unsafe partial class Module1
 
     internal static uint ejf(ClvListingView* self, COleDataObject* dataObject, uint keyState, CPoint point)
     {
-        nint ptr = (nint)self;
         int effect = 0;
         // The listing view keeps its clipboard format at offset 400, not 408 as in the waveform
         // view, so these handlers cannot share the offset.
-        if (fyb(dataObject, *(ushort*)(ptr + 400), 0) != 0)
+        if (fyb(dataObject, *(ushort*)((nint)self + 400), 0) != 0)
         {
             effect = (int)fya((CcvMeasurableView*)self, dataObject, keyState, point);
         }
@@ -306,9 +302,8 @@ unsafe partial class Module1
 
     internal static uint ejg(ClvListingView* self, COleDataObject* pDataObject, uint dwKeyState, CPoint point)
     {
-        nint ptr = (nint)self;
         int effect = 0;
-        if (fyb(pDataObject, *(ushort*)(ptr + 400), 0) != 0)
+        if (fyb(pDataObject, *(ushort*)((nint)self + 400), 0) != 0)
         {
             effect = (int)fxz((CcvMeasurableView*)self, pDataObject, dwKeyState, point);
         }
@@ -317,9 +312,8 @@ unsafe partial class Module1
 
     internal static int ejh(ClvListingView* self, COleDataObject* pDataObject, uint dropEffect, CPoint point)
     {
-        nint ptr = (nint)self;
         int effect = 0;
-        if (fyb(pDataObject, *(ushort*)(ptr + 400), 0) != 0)
+        if (fyb(pDataObject, *(ushort*)((nint)self + 400), 0) != 0)
         {
             effect = fxy((CcvMeasurableView*)self, pDataObject, dropEffect, point);
         }
@@ -336,18 +330,18 @@ unsafe partial class Module1
         // The managed wrapper is created before the null check, so a null self is still
         // registered, under cell address 0.
         NetTlaExplorer association = new NetTlaExplorer(self);
-        nint ptr;
+        nint cell;
         if (self != null)
         {
             // Offset 116 is the embedded cell used as the lookup key; registration and removal
             // must use the same address or the entry is never found.
-            ptr = (nint)self + 116;
+            cell = (nint)self + 116;
         }
         else
         {
-            ptr = 0;
+            cell = 0;
         }
-        CellMapper.AddAssociation((CafcCell*)ptr, association);
+        CellMapper.AddAssociation((CafcCell*)cell, association);
     }
 
     internal static void ejk(CsdTlaExplorer* self)

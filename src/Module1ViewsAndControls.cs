@@ -184,9 +184,9 @@ unsafe partial class Module1
     {
         // Taking the current count first makes the returned value the index of the new element,
         // for example 5 when 5 elements already exist.
-        int num = *(int*)((nint)self + 8);
-        eid(self, num, newElement);
-        return num;
+        int index = *(int*)((nint)self + 8);
+        eid(self, index, newElement);
+        return index;
     }
 
     internal static int eie(CcmDataBuffer* self)
@@ -253,37 +253,34 @@ unsafe partial class Module1
 
     internal static uint ejb(CwvWaveformView* self, COleDataObject* dataObject, uint keyState, CPoint point)
     {
-        nint ptr = (nint)self;
-        int num = 0;
+        int effect = 0;
         // Each drag handler first checks that the data object offers the view's own clipboard
         // format, stored at offset 408; other payloads get 0, meaning no drop effect.
-        if (fyb(dataObject, *(ushort*)(ptr + 408), 0) != 0)
+        if (fyb(dataObject, *(ushort*)((nint)self + 408), 0) != 0)
         {
-            num = (int)fya((CcvMeasurableView*)self, dataObject, keyState, point);
+            effect = (int)fya((CcvMeasurableView*)self, dataObject, keyState, point);
         }
-        return (uint)num;
+        return (uint)effect;
     }
 
     internal static uint ejc(CwvWaveformView* self, COleDataObject* pDataObject, uint dwKeyState, CPoint point)
     {
-        nint ptr = (nint)self;
-        int num = 0;
-        if (fyb(pDataObject, *(ushort*)(ptr + 408), 0) != 0)
+        int effect = 0;
+        if (fyb(pDataObject, *(ushort*)((nint)self + 408), 0) != 0)
         {
-            num = (int)fxz((CcvMeasurableView*)self, pDataObject, dwKeyState, point);
+            effect = (int)fxz((CcvMeasurableView*)self, pDataObject, dwKeyState, point);
         }
-        return (uint)num;
+        return (uint)effect;
     }
 
     internal static int ejd(CwvWaveformView* self, COleDataObject* pDataObject, uint dropEffect, CPoint point)
     {
-        nint ptr = (nint)self;
-        int num = 0;
-        if (fyb(pDataObject, *(ushort*)(ptr + 408), 0) != 0)
+        int effect = 0;
+        if (fyb(pDataObject, *(ushort*)((nint)self + 408), 0) != 0)
         {
-            num = fxy((CcvMeasurableView*)self, pDataObject, dropEffect, point);
+            effect = fxy((CcvMeasurableView*)self, pDataObject, dropEffect, point);
         }
-        return num;
+        return effect;
     }
 
     internal static void eje(CwvWaveformView* self)
@@ -293,37 +290,34 @@ unsafe partial class Module1
 
     internal static uint ejf(ClvListingView* self, COleDataObject* dataObject, uint keyState, CPoint point)
     {
-        nint ptr = (nint)self;
-        int num = 0;
+        int effect = 0;
         // The listing view keeps its clipboard format at offset 400, not 408 as in the waveform
         // view, so these handlers cannot share the offset.
-        if (fyb(dataObject, *(ushort*)(ptr + 400), 0) != 0)
+        if (fyb(dataObject, *(ushort*)((nint)self + 400), 0) != 0)
         {
-            num = (int)fya((CcvMeasurableView*)self, dataObject, keyState, point);
+            effect = (int)fya((CcvMeasurableView*)self, dataObject, keyState, point);
         }
-        return (uint)num;
+        return (uint)effect;
     }
 
     internal static uint ejg(ClvListingView* self, COleDataObject* pDataObject, uint dwKeyState, CPoint point)
     {
-        nint ptr = (nint)self;
-        int num = 0;
-        if (fyb(pDataObject, *(ushort*)(ptr + 400), 0) != 0)
+        int effect = 0;
+        if (fyb(pDataObject, *(ushort*)((nint)self + 400), 0) != 0)
         {
-            num = (int)fxz((CcvMeasurableView*)self, pDataObject, dwKeyState, point);
+            effect = (int)fxz((CcvMeasurableView*)self, pDataObject, dwKeyState, point);
         }
-        return (uint)num;
+        return (uint)effect;
     }
 
     internal static int ejh(ClvListingView* self, COleDataObject* pDataObject, uint dropEffect, CPoint point)
     {
-        nint ptr = (nint)self;
-        int num = 0;
-        if (fyb(pDataObject, *(ushort*)(ptr + 400), 0) != 0)
+        int effect = 0;
+        if (fyb(pDataObject, *(ushort*)((nint)self + 400), 0) != 0)
         {
-            num = fxy((CcvMeasurableView*)self, pDataObject, dropEffect, point);
+            effect = fxy((CcvMeasurableView*)self, pDataObject, dropEffect, point);
         }
-        return num;
+        return effect;
     }
 
     internal static void eji(ClvListingView* self)
@@ -336,18 +330,18 @@ unsafe partial class Module1
         // The managed wrapper is created before the null check, so a null self is still
         // registered, under cell address 0.
         NetTlaExplorer association = new NetTlaExplorer(self);
-        nint ptr;
+        nint cell;
         if (self != null)
         {
             // Offset 116 is the embedded cell used as the lookup key; registration and removal
             // must use the same address or the entry is never found.
-            ptr = (nint)self + 116;
+            cell = (nint)self + 116;
         }
         else
         {
-            ptr = 0;
+            cell = 0;
         }
-        CellMapper.AddAssociation((CafcCell*)ptr, association);
+        CellMapper.AddAssociation((CafcCell*)cell, association);
     }
 
     internal static void ejk(CsdTlaExplorer* self)
@@ -417,9 +411,9 @@ unsafe partial class Module1
 
     internal static int eki(ji* self, long newElement)
     {
-        int num = *(int*)((nint)self + 8);
-        ekn(self, num, newElement);
-        return num;
+        int index = *(int*)((nint)self + 8);
+        ekn(self, index, newElement);
+        return index;
     }
 
     internal static long* ekj(ji* self, int nIndex)
@@ -470,8 +464,8 @@ unsafe partial class Module1
         // Combo selections other than 0, 1 or 2 (for example none selected) fall back to compare
         // point 3.
         var comparePoint = (CcmCompareData.ComparePoint)3;
-        // Message 327 reads the current selection of the combo box whose handle is at offset 668.
-        switch (SendMessageA(*(int*)((nint)self + 668), 327u, 0u, 0))
+        // Reads the current selection of the combo box whose handle is at offset 668.
+        switch (SendMessageA(*(int*)((nint)self + 668), CB_GETCURSEL, 0u, 0))
         {
             case 0:
                 comparePoint = (CcmCompareData.ComparePoint)2;
@@ -490,42 +484,42 @@ unsafe partial class Module1
     {
         // The combo order is the reverse of the mapping in the reader above: point 0 selects row
         // 3, and point 2 selects row 0.
-        var num = -1;
+        var row = -1;
         switch (val)
         {
             case 0:
-                num = 3;
+                row = 3;
                 break;
             case (CcmCompareData.ComparePoint)1:
-                num = 2;
+                row = 2;
                 break;
             case (CcmCompareData.ComparePoint)2:
-                num = 0;
+                row = 0;
                 break;
             case (CcmCompareData.ComparePoint)3:
-                num = 1;
+                row = 1;
                 break;
         }
-        // An unknown value leaves num at -1, which clears the selection. This writes to the handle
+        // An unknown value leaves row at -1, which clears the selection. This writes to the handle
         // at offset 584 while the reader uses 668.
-        SendMessageA(*(int*)((nint)self + 584), 334u, (uint)num, 0);
+        SendMessageA(*(int*)((nint)self + 584), CB_SETCURSEL, (uint)row, 0);
     }
 
     internal static void elq(CnetvLACompareSetup* self)
     {
         Microsoft.VisualC.MFC.CWinFormsControlSite* site = (Microsoft.VisualC.MFC.CWinFormsControlSite*)(*(int*)((nint)self + 844));
-        int num = (((System.Windows.Forms.CheckBox)(site != null ? dky(site) : null)).Checked ? 1 : 0);
-        foh(fhz((CWnd*)self, 5130), num);
-        foh(fhz((CWnd*)self, 5131), num);
-        foh(fhz((CWnd*)self, 5122), num);
-        foh(fhz((CWnd*)self, 5132), num);
-        foh(fhz((CWnd*)self, 5125), num);
-        foh(fhz((CWnd*)self, 5133), num);
-        foh(fhz((CWnd*)self, 5142), num);
-        foh(fhz((CWnd*)self, 5134), num);
+        int enable = (((System.Windows.Forms.CheckBox)(site != null ? dky(site) : null)).Checked ? 1 : 0);
+        foh(fhz((CWnd*)self, 5130), enable);
+        foh(fhz((CWnd*)self, 5131), enable);
+        foh(fhz((CWnd*)self, 5122), enable);
+        foh(fhz((CWnd*)self, 5132), enable);
+        foh(fhz((CWnd*)self, 5125), enable);
+        foh(fhz((CWnd*)self, 5133), enable);
+        foh(fhz((CWnd*)self, 5142), enable);
+        foh(fhz((CWnd*)self, 5134), enable);
         // The second group of controls is enabled only when the checkbox is on and the combo at
         // offset 500 has a non-zero selection.
-        if (SendMessageA(*(int*)((nint)self + 500), 327u, 0u, 0) != 0 && num != 0)
+        if (SendMessageA(*(int*)((nint)self + 500), CB_GETCURSEL, 0u, 0) != 0 && enable != 0)
         {
             foh((CWnd*)((nint)self + 636), 1);
             // Control 5125 is set in both blocks, and this second setting overrides the one made
@@ -650,8 +644,7 @@ unsafe partial class Module1
         GCHandle handle = (GCHandle)new IntPtr(*(int*)((nint)self + 4));
         if (handle.Target == null)
         {
-            var value = new CnetvLACompareSetup.delegate_proxy_type(pNativeTarget);
-            handle.Target = value;
+            handle.Target = new CnetvLACompareSetup.delegate_proxy_type(pNativeTarget);
         }
         return (CnetvLACompareSetup.delegate_proxy_type)handle.Target;
     }
@@ -664,35 +657,35 @@ unsafe partial class Module1
 
     internal static int eng(CcmDragDropTriggerSetup* self, CcmElement* pElement, ATL.i* sReason)
     {
-        var num = 0;
-        CnetmTriggerPlugIn* obj = enj(self);
-        if (obj != null)
+        var result = 0;
+        CnetmTriggerPlugIn* plugIn = enj(self);
+        if (plugIn != null)
         {
-            num = diw(obj, pElement, sReason);
+            result = diw(plugIn, pElement, sReason);
         }
-        return num;
+        return result;
     }
 
     internal static int enh(CcmDragDropTriggerSetup* self, CcmElement* pElement, CcvMeasurableView.ChannelValue nChannelValue, CcmTimestamp* timestamp)
     {
-        var num = 0;
-        CnetmTriggerPlugIn* obj = enj(self);
-        if (obj != null)
+        var result = 0;
+        CnetmTriggerPlugIn* plugIn = enj(self);
+        if (plugIn != null)
         {
-            num = diy(obj, pElement, nChannelValue, timestamp);
+            result = diy(plugIn, pElement, nChannelValue, timestamp);
         }
-        return num;
+        return result;
     }
 
     internal static int eni(CcmDragDropTriggerSetup* self, CcmElement* pElement, CcvMeasurableView.ChannelValue nChannelValue, ATL.i* sToolTip, CcmTimestamp* timestamp)
     {
-        var num = 0;
-        CnetmTriggerPlugIn* obj = enj(self);
-        if (obj != null)
+        var result = 0;
+        CnetmTriggerPlugIn* plugIn = enj(self);
+        if (plugIn != null)
         {
-            num = diz(obj, pElement, nChannelValue, sToolTip, timestamp);
+            result = diz(plugIn, pElement, nChannelValue, sToolTip, timestamp);
         }
-        return num;
+        return result;
     }
 
     internal static int enk(CcmDragDropTriggerSetup* self)
@@ -708,41 +701,40 @@ unsafe partial class Module1
 
     internal static int eno(CcmMeasurementSetup* self, CcmElement* pElement)
     {
-        var num = 0;
-        CnetmLADataMeasurementPlugIn* obj = ens(self);
-        if (obj != null)
+        var result = 0;
+        CnetmLADataMeasurementPlugIn* plugIn = ens(self);
+        if (plugIn != null)
         {
-            num = dff(obj, pElement);
+            result = dff(plugIn, pElement);
         }
-        return num;
+        return result;
     }
 
     internal static int enp(CcmMeasurementSetup* self, CcmElement* pElement, CcmTimestamp* timestamp, int bIsTimestampValid, CcvMeasurableView.ChannelValue nChannelValue)
     {
-        var num = 0;
-        CnetmLADataMeasurementPlugIn* obj = ens(self);
-        if (obj != null)
+        var result = 0;
+        CnetmLADataMeasurementPlugIn* plugIn = ens(self);
+        if (plugIn != null)
         {
-            num = dfg(obj, pElement, timestamp, bIsTimestampValid, nChannelValue);
+            result = dfg(plugIn, pElement, timestamp, bIsTimestampValid, nChannelValue);
         }
-        return num;
+        return result;
     }
 
     internal static int enq(CcmMeasurementSetup* self, dy* aSelectedElements, dx* aElementValues)
     {
-        var num = 0;
-        CnetmLADataMeasurementPlugIn* obj = ens(self);
-        if (obj != null)
+        var result = 0;
+        CnetmLADataMeasurementPlugIn* plugIn = ens(self);
+        if (plugIn != null)
         {
-            num = dfk(obj, aSelectedElements, aElementValues);
+            result = dfk(plugIn, aSelectedElements, aElementValues);
         }
-        return num;
+        return result;
     }
 
     internal static int enu(CcmMeasurementSetup* self)
     {
         var lAMeasurementAttribute = dkq();
-        var num = 0;
         if (lAMeasurementAttribute is not null)
         {
             // Reports 1 only for element type 0 with at least one group or channel; any other type
@@ -753,7 +745,7 @@ unsafe partial class Module1
             }
             return 0;
         }
-        return num;
+        return 0;
     }
 
     internal static void env(CcmMeasurementSetup* self, int* nGroups, int* nChannels)
@@ -805,9 +797,9 @@ unsafe partial class Module1
             return 0;
         }
         Zalrotor.LogicAnalyzer.TpiNet.ISymbolFile symbolFile = null;
-        // Radix 5 needs a symbol table; without one the call fails with 0 and the radix stays as
-        // it was.
-        if (nRadix == (Radix)5)
+        // The symbol radix needs a symbol table; without one the call fails with 0 and the radix
+        // stays as it was.
+        if (nRadix == Radix.SYMBOL_RADIX)
         {
             if (pSymTab == null)
             {
@@ -913,14 +905,13 @@ unsafe partial class Module1
                 if (graphics is not null)
                 {
                     System.Drawing.Size size = graphics.MeasureString(new string(fax((ATL.bb*)strText)), ((Control)groupValueControlEx).Font).ToSize();
-                    var height = size.Height;
-                    *(int*)result = (int)size.Width;
-                    *(int*)((nint)result + 4) = height;
+                    *(int*)result = size.Width;
+                    *(int*)((nint)result + 4) = size.Height;
                 }
             }
             finally
             {
-                ((IDisposable)(object)graphics)?.Dispose();
+                graphics?.Dispose();
             }
         }
         return result;
@@ -934,17 +925,7 @@ unsafe partial class Module1
         var groupValueControlEx = enx((IUnknown*)(*(int*)((nint)self + 92)));
         if (groupValueControlEx is not null)
         {
-            int num;
-            if (bEnable != 0)
-            {
-                num = 1;
-            }
-            else
-            {
-                num = 0;
-            }
-            var enabled = num != 0;
-            ((Control)groupValueControlEx).Enabled = enabled;
+            ((Control)groupValueControlEx).Enabled = bEnable != 0;
         }
     }
 
@@ -964,16 +945,16 @@ unsafe partial class Module1
 
     internal static CObject* epb()
     {
-        CnetmHWLane* val = (CnetmHWLane*)@new(352u);
-        if (val != null)
+        CnetmHWLane* lane = (CnetmHWLane*)@new(352u);
+        if (lane != null)
         {
             try
             {
-                return (CObject*)epg(val);
+                return (CObject*)epg(lane);
             }
             catch
             {
-                dbf(val);
+                dbf(lane);
                 throw;
             }
         }
@@ -997,22 +978,22 @@ unsafe partial class Module1
 
     internal static CnetmHWLane.LaneStatus epl(CnetmHWLane* self)
     {
-        IHWLane obj = epf(self);
-        if (obj is not null)
+        IHWLane lane = epf(self);
+        if (lane is not null)
         {
-            var ihWChannel = obj.PhysicalChannel;
-            if (ihWChannel is not null)
+            var channel = lane.PhysicalChannel;
+            if (channel is not null)
             {
-                switch (ihWChannel.Status)
+                switch (channel.Status)
                 {
                     // Channel statuses 2 and 4 both map to lane status 2; unknown statuses, a
                     // missing lane or a missing channel all give 3.
-                    case 0:
+                    case ChannelStatus.Good:
                         return (CnetmHWLane.LaneStatus)0;
                     case (ChannelStatus)1:
                         return (CnetmHWLane.LaneStatus)1;
                     case (ChannelStatus)2:
-                    case (ChannelStatus)4:
+                    case ChannelStatus.NotConnected:
                         return (CnetmHWLane.LaneStatus)2;
                     case (ChannelStatus)3:
                         return (CnetmHWLane.LaneStatus)3;
@@ -1024,16 +1005,16 @@ unsafe partial class Module1
 
     internal static CObject* epm()
     {
-        CnetmHWSetup* val = (CnetmHWSetup*)@new(724u);
-        if (val != null)
+        CnetmHWSetup* setup = (CnetmHWSetup*)@new(724u);
+        if (setup != null)
         {
             try
             {
-                return (CObject*)epr(val);
+                return (CObject*)epr(setup);
             }
             catch
             {
-                dbf(val);
+                dbf(setup);
                 throw;
             }
         }

@@ -1,0 +1,60 @@
+using System;
+using System.Runtime.InteropServices;
+using System.Runtime.Remoting.Contexts;
+using Microsoft.VisualC;
+using System.Windows.Forms;
+
+using Zalrotor.LogicAnalyzer;
+using Zalrotor.LogicAnalyzer.Common;
+using Zalrotor.LogicAnalyzer.PlugIn;
+using Zalrotor.LogicAnalyzer.NetSystem;
+using Zalrotor.LogicAnalyzer.TpiNet;
+using Zalrotor.LA.SetupWindow;
+
+internal class NetEventSetupHelper : NetEventHelper
+{
+    protected unsafe CsmInstrument* m_inst;
+
+    public unsafe NetEventSetupHelper(CsmInstrument* inst, Form form)
+        : base(null, form)
+    {
+        m_inst = inst;
+        bool flag = false;
+        try
+        {
+            SetAutoDeleteDocument(autoDeleteDocument: false);
+            flag = true;
+        }
+        finally
+        {
+            // If the constructor body throws, the base is disposed so the form event subscriptions
+            // made by the base constructor do not remain.
+            if (!flag)
+            {
+                base.Dispose(true);
+            }
+        }
+    }
+
+    public override unsafe CView* View
+    {
+        get
+        {
+            // The native view is looked up lazily from the instrument's setup frame and then
+            // cached. It stays null while there is no instrument or frame.
+            if (m_view == null)
+            {
+                CsmInstrument* inst = m_inst;
+                if (inst != null)
+                {
+                    CMDIChildWnd* addr = Module1.fox(inst);
+                    if (addr != null)
+                    {
+                        m_view = Module1.ffk((CFrameWnd*)addr);
+                    }
+                }
+            }
+            return m_view;
+        }
+    }
+}

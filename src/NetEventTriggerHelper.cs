@@ -1,0 +1,58 @@
+using System;
+using System.Runtime.InteropServices;
+using System.Runtime.Remoting.Contexts;
+using Microsoft.VisualC;
+using System.Windows.Forms;
+
+using Zalrotor.LogicAnalyzer;
+using Zalrotor.LogicAnalyzer.Common;
+using Zalrotor.LogicAnalyzer.PlugIn;
+using Zalrotor.LogicAnalyzer.NetSystem;
+using Zalrotor.LogicAnalyzer.TpiNet;
+using Zalrotor.LA.SetupWindow;
+
+internal class NetEventTriggerHelper : NetEventHelper
+{
+    protected unsafe CsmInstrument* m_inst;
+
+    public unsafe NetEventTriggerHelper(CsmInstrument* inst, Form form)
+        : base(null, form)
+    {
+        m_inst = inst;
+        bool flag = false;
+        try
+        {
+            SetAutoDeleteDocument(autoDeleteDocument: false);
+            flag = true;
+        }
+        finally
+        {
+            if (!flag)
+            {
+                base.Dispose(true);
+            }
+        }
+    }
+
+    public override unsafe CView* View
+    {
+        get
+        {
+            // The native view is looked up lazily from the instrument's trigger frame and then
+            // cached.
+            if (m_view == null)
+            {
+                CsmInstrument* inst = m_inst;
+                if (inst != null)
+                {
+                    CMDIChildWnd* addr = Module1.fow(inst);
+                    if (addr != null)
+                    {
+                        m_view = Module1.ffk((CFrameWnd*)addr);
+                    }
+                }
+            }
+            return m_view;
+        }
+    }
+}

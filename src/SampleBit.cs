@@ -1,0 +1,91 @@
+using System;
+using System.Runtime.InteropServices;
+using System.Runtime.Remoting.Contexts;
+using Microsoft.VisualC;
+using System.Windows.Forms;
+
+using Zalrotor.LogicAnalyzer;
+using Zalrotor.LogicAnalyzer.Common;
+using Zalrotor.LogicAnalyzer.PlugIn;
+using Zalrotor.LogicAnalyzer.NetSystem;
+using Zalrotor.LogicAnalyzer.TpiNet;
+using Zalrotor.LA.SetupWindow;
+
+internal class SampleBit : TpiProxyCell, ISampleBit
+{
+    public string m_strUsername;
+    public string m_strHardwarename;
+    public long m_nAlignment;
+
+    public virtual event ObjectEventHandler NameChanged;
+
+    public SampleBit(string strUsername, string strHardwarename, long nAlignment)
+    {
+        bool flag = false;
+        try
+        {
+            m_strUsername = strUsername;
+            m_strHardwarename = strHardwarename;
+            m_nAlignment = nAlignment;
+            flag = true;
+        }
+        finally
+        {
+            if (!flag)
+            {
+                base.Dispose(true);
+            }
+        }
+    }
+
+    public SampleBit([MarshalAs(UnmanagedType.U1)] bool bReadOnlySetup)
+    {
+    }
+
+    public virtual string Name => m_strUsername;
+
+    public virtual string HardwareName => m_strHardwarename;
+
+    public virtual long Alignment
+    {
+        get
+        {
+            return m_nAlignment;
+        }
+        set
+        {
+            m_nAlignment = value;
+        }
+    }
+
+    public override unsafe void Update(CnetmAfcBridgeCell* bridgeCell)
+    {
+    }
+
+    public void CleanUp()
+    {
+    }
+
+    protected virtual void raise_NameChanged(object value0, ObjectEventArgs value1)
+    {
+        NameChanged?.Invoke(value0, value1);
+    }
+
+    protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool e)
+    {
+        if (e)
+        {
+            try
+            {
+            }
+            finally
+            {
+                base.Dispose(true);
+            }
+        }
+        else
+        {
+            base.Dispose(false);
+        }
+    }
+}

@@ -1,0 +1,122 @@
+using System;
+using System.Runtime.InteropServices;
+using System.Runtime.Remoting.Contexts;
+using Microsoft.VisualC;
+using System.Windows.Forms;
+
+using Zalrotor.LogicAnalyzer;
+using Zalrotor.LogicAnalyzer.Common;
+using Zalrotor.LogicAnalyzer.PlugIn;
+using Zalrotor.LogicAnalyzer.NetSystem;
+using Zalrotor.LogicAnalyzer.TpiNet;
+using Zalrotor.LA.SetupWindow;
+
+[Synchronization]
+internal partial class TriggerPlugIn : PlugIn, ITriggerPlugIn
+{
+    public unsafe TriggerPlugIn(object pPlugInInstance)
+        : base(pPlugInInstance)
+    {
+        bool flag = false;
+        try
+        {
+            if (GetITriggerPlugin() != null)
+            {
+                CnetmPlugIn* afcPlugIn = GetAfcPlugIn();
+                if (afcPlugIn != null)
+                {
+                    // Any existing native proxy is unmapped before a trigger-specific one is
+                    // mapped in its place.
+                    UnmapPlugInProxyCell((CnetmPlugInProxyCell*)afcPlugIn);
+                }
+                CnetmTriggerPlugIn* addr = (CnetmTriggerPlugIn*)Module1.@new(292u);
+                CnetmTriggerPlugIn* addr2;
+                bool flag2 = false;
+                try
+                {
+                    if (addr != null)
+                    {
+                        addr2 = Module1.dit(addr);
+                        flag2 = true;
+                    }
+                    else
+                    {
+                        addr2 = null;
+                        flag2 = true;
+                    }
+                }
+                finally
+                {
+                    if (!flag2)
+                    {
+                        // If construction throws, the partly constructed native object is
+                        // destroyed and freed.
+                        Module1.___CxxCallUnwindDelDtor((delegate*<void*, void>)(&Module1.dbf), addr);
+                    }
+                }
+                MapPlugInProxyCell((CnetmPlugInProxyCell*)addr2);
+            }
+            // Without a native trigger plug-in, the object is built but stays invalid, because
+            // SetIsValid is skipped.
+            if (GetAfcTriggerPlugIn() == null)
+            {
+                flag = true;
+                return;
+            }
+            SetIsValid(isValid: true);
+            flag = true;
+        }
+        finally
+        {
+            if (!flag)
+            {
+                base.Dispose(true);
+            }
+        }
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    public virtual bool CreateTriggerProgram(IDragDropTriggerProgram pDragDropTriggerProgram)
+    {
+        bool result = false;
+        ITriggerPlugIn iTriggerPlugin = GetITriggerPlugin();
+        if (iTriggerPlugin != null)
+        {
+            // Returns false when the instance is not an ITriggerPlugIn.
+            result = iTriggerPlugin.CreateTriggerProgram(pDragDropTriggerProgram);
+        }
+        return result;
+    }
+
+    public void CleanUp()
+    {
+    }
+
+    public override string ToString()
+    {
+        return base.ToString();
+    }
+
+    protected ITriggerPlugIn GetITriggerPlugin()
+    {
+        return GetPlugInInstance() as ITriggerPlugIn;
+    }
+
+    protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool e)
+    {
+        if (e)
+        {
+            try
+            {
+            }
+            finally
+            {
+                base.Dispose(true);
+            }
+        }
+        else
+        {
+            base.Dispose(false);
+        }
+    }
+}

@@ -210,7 +210,7 @@ internal partial class AutoDeskewService : TpiProxyCell, IBusDeskewService
         }
 
         if (this.m_orphanDisposer != null) {
-            ((IDisposable)this.m_orphanDisposer).Dispose();
+            this.m_orphanDisposer.Dispose();
             this.m_orphanDisposer = null;
         }
     }

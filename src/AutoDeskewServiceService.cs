@@ -134,7 +134,7 @@ internal partial class AutoDeskewServiceService : TpiProxyCell, IBusDeskewServic
         // dispose of orphans
         if (m_orphanDisposer != null)
         {
-            ((IDisposable)m_orphanDisposer).Dispose();
+            m_orphanDisposer.Dispose();
             m_orphanDisposer = null;
         }
     }

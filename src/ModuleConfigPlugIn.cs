@@ -167,7 +167,7 @@ internal partial class ModuleConfigPlugIn : PlugIn, IModuleConfigPlugIn
         ModuleConfigPlugIn moduleConfigPlugIn2 = pObject2 as ModuleConfigPlugIn;
         // Both objects must be ModuleConfigPlugIn instances and must pass the instance comparison,
         // not just the base one.
-        return moduleConfigPlugIn != null && moduleConfigPlugIn2 != null && moduleConfigPlugIn.Equals((object)moduleConfigPlugIn2);
+        return moduleConfigPlugIn != null && moduleConfigPlugIn2 != null && moduleConfigPlugIn.Equals(moduleConfigPlugIn2);
     }
 
     /// <summary>
@@ -184,7 +184,7 @@ internal partial class ModuleConfigPlugIn : PlugIn, IModuleConfigPlugIn
         ModuleConfigPlugIn moduleConfigPlugIn = pObject as ModuleConfigPlugIn;
         // Equality also needs reference-equal setup and trigger windows and data source, each
         // fetched from the plug-in at call time.
-        return moduleConfigPlugIn != null && (object)SetupWindow == moduleConfigPlugIn.SetupWindow && (object)TriggerWindow == moduleConfigPlugIn.TriggerWindow && (object)DataSource == moduleConfigPlugIn.DataSource;
+        return moduleConfigPlugIn != null && SetupWindow == moduleConfigPlugIn.SetupWindow && TriggerWindow == moduleConfigPlugIn.TriggerWindow && DataSource == moduleConfigPlugIn.DataSource;
     }
 
     private void ReleaseResources()
@@ -201,13 +201,13 @@ internal partial class ModuleConfigPlugIn : PlugIn, IModuleConfigPlugIn
         NetEventHelper eventHelperSetup = m_eventHelperSetup;
         if (eventHelperSetup != null)
         {
-            ((IDisposable)eventHelperSetup).Dispose();
+            eventHelperSetup.Dispose();
             m_eventHelperSetup = null;
         }
         NetEventHelper eventHelperTrigger = m_eventHelperTrigger;
         if (eventHelperTrigger != null)
         {
-            ((IDisposable)eventHelperTrigger).Dispose();
+            eventHelperTrigger.Dispose();
             m_eventHelperTrigger = null;
         }
     }

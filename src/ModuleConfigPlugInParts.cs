@@ -41,7 +41,7 @@ internal partial class ModuleConfigPlugIn
         }
         if (m_eventHelperSetup != null)
         {
-            ((IDisposable)m_eventHelperSetup).Dispose();
+            m_eventHelperSetup.Dispose();
             m_eventHelperSetup = null;
         }
         if (setupWindow != null)
@@ -60,7 +60,7 @@ internal partial class ModuleConfigPlugIn
         }
         if (m_eventHelperTrigger != null)
         {
-            ((IDisposable)m_eventHelperTrigger).Dispose();
+            m_eventHelperTrigger.Dispose();
             m_eventHelperTrigger = null;
         }
         if (triggerWindow != null)

@@ -28,14 +28,14 @@ internal partial class NetTlaExplorer
        theNotifier = sender as IDataSourceChangeNotifier;
        // Subscriptions are removed only when the window has become invalid. A change back to valid
        // leaves them as they are.
-       if ((object)theNotifier != null && (object)theWindow != null && !theWindow.IsValid) {
+       if (theNotifier != null && theWindow != null && !theWindow.IsValid) {
            RemoveSubscriptionsToNotifier(theNotifier);
        }
    }
    public void AddSubscriptionsToNotifier(IDataSourceChangeNotifier notifier) {
-       if ((object)notifier != null) {
+       if (notifier != null) {
            IDataWindowPlugIn theWindow = notifier as IDataWindowPlugIn;
-           if ((object)theWindow != null) {
+           if (theWindow != null) {
                // Both subscriptions are made only when the notifier is also a data window plug-in.
                // This matches the removal condition, so add and remove stay paired.
                notifier.DataSourceSetChanged += new EventHandler(OnDataSetNotify);
@@ -44,9 +44,9 @@ internal partial class NetTlaExplorer
        }
    }
    public void RemoveSubscriptionsToNotifier(IDataSourceChangeNotifier notifier) {
-       if ((object)notifier != null) {
+       if (notifier != null) {
            IDataWindowPlugIn theWindow = notifier as IDataWindowPlugIn;
-           if ((object)theWindow != null) {
+           if (theWindow != null) {
                // New delegates are created for removal. They match the added ones because they
                // share the same target and method.
                notifier.DataSourceSetChanged -= new EventHandler(OnDataSetNotify);

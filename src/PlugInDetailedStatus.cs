@@ -268,9 +268,8 @@ internal partial class PlugInDetailedStatus : PlugInProxy, Zalrotor.LogicAnalyze
 	/// </summary>
 	protected Zalrotor.LogicAnalyzer.Common.IDetailedStatus GetIDetailedStatus()
 	{
-		// The field already has this type, so the cast returns it unchanged: null when the
-		// constructor was given null.
-		return m_pIDetailedStatus as Zalrotor.LogicAnalyzer.Common.IDetailedStatus;
+		// Null when the constructor was given null.
+		return m_pIDetailedStatus;
 	}
 #endregion Methods
 	/// <summary>

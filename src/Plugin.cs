@@ -244,8 +244,7 @@ abstract partial class PlugInProxy : IValidity, IDisposable
                     }
                     catch (Exception e)
                     {
-                        object pException = e;
-                        LogException(pException);
+                        LogException(e);
                     }
                 }
             }
@@ -270,7 +269,6 @@ abstract partial class PlugInProxy : IValidity, IDisposable
     }
     protected void CreateIValidityConnections()
     {
-        const bool _true = true;
         IValidity iValid = GetIValidity();
         if (null != iValid)
         {
@@ -280,7 +278,7 @@ abstract partial class PlugInProxy : IValidity, IDisposable
         EventHandler del = m_pValidityChangedEventDelegate;
         // The handler is attached only when the plug-in is valid at connection time and no handler
         // exists yet, so repeated Initialize calls do not subscribe twice.
-        if (_true == m_IsValid && null != iValid && null == del)
+        if (m_IsValid && null != iValid && null == del)
         {
             // Delegate isn't manually deleted.  Resource will be released
             // when parent (iValidity) disappears.
@@ -317,8 +315,7 @@ abstract partial class PlugInProxy : IValidity, IDisposable
         }
         catch (Exception e)
         {
-            object pException = e;
-            LogException(pException);
+            LogException(e);
         }
 
         return searchResult;
@@ -336,8 +333,7 @@ abstract partial class PlugInProxy : IValidity, IDisposable
         }
         catch (Exception e)
         {
-            object pException = e;
-            LogException(pException);
+            LogException(e);
         }
 
         return pCustomAttr;

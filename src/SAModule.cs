@@ -55,7 +55,7 @@ internal partial class SAModule : Module, ISAModule
 
             // Only the first grouping is handed out; this assumes the build left a non-empty
             // array.
-            return (SAChannelGrouping)m_channelGroupingObjects[0];
+            return m_channelGroupingObjects[0];
         }
     }
 

@@ -66,12 +66,12 @@ internal class TimeLockInfo
                 do
                 {
                     decimal value = (decimal)zero;
-                    this.CursorOffset.Add((object)value);
+                    this.CursorOffset.Add(value);
                     missing = missing - 1u;
                 }
                 while (missing > 0u);
             }
-            this.CursorOffset[cursor] = (object)offset;
+            this.CursorOffset[cursor] = offset;
         }
     }
     
@@ -96,12 +96,12 @@ internal class TimeLockInfo
                 do
                 {
                     decimal value = (decimal)zero;
-                    CenterOffset.Add((object)value);
+                    CenterOffset.Add(value);
                     missing = missing - 1u;
                 }
                 while (missing > 0u);
             }
-            CenterOffset[screen] = (object)offset;
+            CenterOffset[screen] = offset;
         }
     }
 }

@@ -186,6 +186,6 @@ class TpiTestObject : IDisposable, ICloneable
     public void Dispose() {
         // Both dispose paths run Cleanup; the test index is kept.
         this.Dispose(true);
-        GC.SuppressFinalize((object)this);
+        GC.SuppressFinalize(this);
     }
 }

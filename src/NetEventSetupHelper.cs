@@ -47,10 +47,10 @@ internal class NetEventSetupHelper : NetEventHelper
                 CsmInstrument* inst = m_inst;
                 if (inst != null)
                 {
-                    CMDIChildWnd* addr = Module1.fox(inst);
-                    if (addr != null)
+                    CMDIChildWnd* setupFrame = Module1.fox(inst);
+                    if (setupFrame != null)
                     {
-                        m_view = Module1.ffk((CFrameWnd*)addr);
+                        m_view = Module1.ffk((CFrameWnd*)setupFrame);
                     }
                 }
             }

@@ -45,10 +45,10 @@ internal class NetEventTriggerHelper : NetEventHelper
                 CsmInstrument* inst = m_inst;
                 if (inst != null)
                 {
-                    CMDIChildWnd* addr = Module1.fow(inst);
-                    if (addr != null)
+                    CMDIChildWnd* triggerFrame = Module1.fow(inst);
+                    if (triggerFrame != null)
                     {
-                        m_view = Module1.ffk((CFrameWnd*)addr);
+                        m_view = Module1.ffk((CFrameWnd*)triggerFrame);
                     }
                 }
             }

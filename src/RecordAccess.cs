@@ -120,13 +120,13 @@ internal abstract partial class RecordAccess : TpiProxyCell, IRecordAccess
     [return: MarshalAs(UnmanagedType.U1)]
     public virtual bool IsDataSetSupported(DataSetValue which)
     {
-        bool flag = false;
+        bool supported = false;
         // Only acquired data is supported here, and never once the object is garbage.
         if (!IsGarbage && DataSetValue.Acquired == which)
         {
-            flag = true;
+            supported = true;
         }
-        return flag;
+        return supported;
     }
 
     public virtual void FormatRaw()
@@ -194,20 +194,20 @@ internal abstract partial class RecordAccess : TpiProxyCell, IRecordAccess
         {
             return 0;
         }
-        long num = NumberOfRecords(DataSet);
-        if (num > start && 0 <= start)
+        long records = NumberOfRecords(DataSet);
+        if (records > start && 0 <= start)
         {
             if (count <= 0)
             {
                 throw new ArgumentOutOfRangeException("count");
             }
             // Narrowed to int only once capped by count, which is an int.
-            long num2 = num - start;
-            if (count < num2)
+            long available = records - start;
+            if (count < available)
             {
-                num2 = count;
+                available = count;
             }
-            return (int)num2;
+            return (int)available;
         }
         throw new ArgumentOutOfRangeException("start");
     }
@@ -216,27 +216,27 @@ internal abstract partial class RecordAccess : TpiProxyCell, IRecordAccess
     {
         if (!IsGarbage)
         {
-            long num = start;
+            long sample = start;
             // Whole records that fit in the buffer are counted here. Trailing bytes beyond a full
             // record are left alone, and m_clientBytesPerRecord must be nonzero.
-            int num2 = clientBytes.Length / m_clientBytesPerRecord;
-            int num3 = 0;
-            if (0 < num2)
+            int remaining = clientBytes.Length / m_clientBytesPerRecord;
+            int element = 0;
+            if (0 < remaining)
             {
-                int num4;
+                int chunk;
                 do
                 {
                     // Data is read in chunks no larger than SampleRequestLimit allows. The sample
                     // position and the client offset move forward together, so with a limit of
                     // 1000, 2500 records are read as 1000, 1000 and 500.
-                    num4 = SampleRequestLimit(num2);
-                    FillSourceBuffers(num, num4);
-                    CopyToClientBytes1D(num, num3, num4, clientBytes);
-                    num += num4;
-                    num3 = num4 + num3;
-                    num2 -= num4;
+                    chunk = SampleRequestLimit(remaining);
+                    FillSourceBuffers(sample, chunk);
+                    CopyToClientBytes1D(sample, element, chunk, clientBytes);
+                    sample += chunk;
+                    element = chunk + element;
+                    remaining -= chunk;
                 }
-                while (0 < num2);
+                while (0 < remaining);
             }
         }
     }
@@ -245,24 +245,24 @@ internal abstract partial class RecordAccess : TpiProxyCell, IRecordAccess
     {
         if (!IsGarbage)
         {
-            long num = start;
-            int length = clientBytes.GetLength(0);
-            int num2 = 0;
-            if (0 < length)
+            long sample = start;
+            int remaining = clientBytes.GetLength(0);
+            int element = 0;
+            if (0 < remaining)
             {
-                int num3;
+                int chunk;
                 do
                 {
                     // Each row of the 2-D array is one record, and the rows are filled chunk by
                     // chunk in the same way as the 1-D overload.
-                    num3 = SampleRequestLimit(length);
-                    FillSourceBuffers(num, num3);
-                    CopyToClientBytes(num, num2, num3, clientBytes);
-                    num += num3;
-                    num2 = num3 + num2;
-                    length -= num3;
+                    chunk = SampleRequestLimit(remaining);
+                    FillSourceBuffers(sample, chunk);
+                    CopyToClientBytes(sample, element, chunk, clientBytes);
+                    sample += chunk;
+                    element = chunk + element;
+                    remaining -= chunk;
                 }
-                while (0 < length);
+                while (0 < remaining);
             }
         }
     }
@@ -271,23 +271,23 @@ internal abstract partial class RecordAccess : TpiProxyCell, IRecordAccess
     {
         if (!IsGarbage)
         {
-            long num = start;
-            int length = clientStrings.GetLength(0);
-            int num2 = 0;
-            if (0 < length)
+            long sample = start;
+            int remaining = clientStrings.GetLength(0);
+            int element = 0;
+            if (0 < remaining)
             {
-                int num3;
+                int chunk;
                 do
                 {
                     // Each string element is one record, filled in chunks like the byte overloads.
-                    num3 = SampleRequestLimit(length);
-                    FillSourceBuffers(num, num3);
-                    CopyToClientStrings(num, num2, num3, clientStrings);
-                    num += num3;
-                    num2 = num3 + num2;
-                    length -= num3;
+                    chunk = SampleRequestLimit(remaining);
+                    FillSourceBuffers(sample, chunk);
+                    CopyToClientStrings(sample, element, chunk, clientStrings);
+                    sample += chunk;
+                    element = chunk + element;
+                    remaining -= chunk;
                 }
-                while (0 < length);
+                while (0 < remaining);
             }
         }
     }

@@ -33,10 +33,10 @@ internal partial class ScopeRecordAccess : RecordAccess
         ClearMemberData();
         if (groupings != null && 0 < groupings.Length)
         {
-            int num = 0;
+            int index = 0;
             while (true)
             {
-                string name = groupings[num];
+                string name = groupings[index];
                 CcmScopeChannel* channelByName = GetChannelByName(name);
                 if (channelByName == null)
                 {
@@ -50,38 +50,38 @@ internal partial class ScopeRecordAccess : RecordAccess
                 Module1.feh(providers, *(int*)((nint)providers + 8), (CObject*)channelByName);
                 // Room for a 64-byte native sample buffer is allocated here. If construction does
                 // not complete, the finally block frees that memory.
-                CcmSampleBuffer* addr = (CcmSampleBuffer*)Module1.@new(64u);
-                CcmSampleBuffer* result;
-                bool flag2 = false;
+                CcmSampleBuffer* memory = (CcmSampleBuffer*)Module1.@new(64u);
+                CcmSampleBuffer* sampleBuffer;
+                bool constructed = false;
                 try
                 {
-                    if (addr != null)
+                    if (memory != null)
                     {
-                        result = Module1.feg(addr);
-                        flag2 = true;
+                        sampleBuffer = Module1.feg(memory);
+                        constructed = true;
                     }
                     else
                     {
                         // A failed allocation is stored as a null buffer entry, which keeps the
                         // buffer and provider counts equal.
-                        result = null;
-                        flag2 = true;
+                        sampleBuffer = null;
+                        constructed = true;
                     }
                 }
                 finally
                 {
-                    if (!flag2)
+                    if (!constructed)
                     {
-                        Module1.delete(addr);
+                        Module1.delete(memory);
                     }
                 }
                 en* sampleBufs = m_sampleBufs;
                 // This appends one sample buffer per provider at the buffer count, so buffer i
                 // always pairs with provider i.
-                Module1.fef((CPtrArray*)sampleBufs, *(int*)((nint)sampleBufs + 8), result);
+                Module1.fef((CPtrArray*)sampleBufs, *(int*)((nint)sampleBufs + 8), sampleBuffer);
                 m_clientBytesPerRecord += 2;
-                num++;
-                if (num < groupings.Length)
+                index++;
+                if (index < groupings.Length)
                 {
                     continue;
                 }
@@ -106,13 +106,13 @@ internal partial class ScopeRecordAccess : RecordAccess
         ClearMemberData();
         if (objects != null)
         {
-            int num = objects.Length;
-            if (num > 0)
+            int count = objects.Length;
+            if (count > 0)
             {
-                int num2 = 0;
+                int index = 0;
                 while (true)
                 {
-                    object obj = objects[num2];
+                    object obj = objects[index];
                     // Each entry must be an IChannelGroup, and its Name is looked up the same way
                     // as a logical grouping name.
                     if (!(obj is IChannelGroup channelGroup))
@@ -127,36 +127,36 @@ internal partial class ScopeRecordAccess : RecordAccess
                     }
                     CObArray* providers = m_providers;
                     Module1.feh(providers, *(int*)((nint)providers + 8), (CObject*)channelByName);
-                    CcmSampleBuffer* addr = (CcmSampleBuffer*)Module1.@new(64u);
-                    CcmSampleBuffer* result;
-                    bool flag2 = false;
+                    CcmSampleBuffer* memory = (CcmSampleBuffer*)Module1.@new(64u);
+                    CcmSampleBuffer* sampleBuffer;
+                    bool constructed = false;
                     try
                     {
-                        if (addr != null)
+                        if (memory != null)
                         {
-                            result = Module1.feg(addr);
-                            flag2 = true;
+                            sampleBuffer = Module1.feg(memory);
+                            constructed = true;
                         }
                         else
                         {
-                            result = null;
-                            flag2 = true;
+                            sampleBuffer = null;
+                            constructed = true;
                         }
                     }
                     finally
                     {
-                        if (!flag2)
+                        if (!constructed)
                         {
-                            Module1.delete(addr);
+                            Module1.delete(memory);
                         }
                     }
                     en* sampleBufs = m_sampleBufs;
-                    Module1.fef((CPtrArray*)sampleBufs, *(int*)((nint)sampleBufs + 8), result);
+                    Module1.fef((CPtrArray*)sampleBufs, *(int*)((nint)sampleBufs + 8), sampleBuffer);
                     // Each accepted channel group adds 2 bytes per record, the same as in
                     // ValidateFormatLogical.
                     m_clientBytesPerRecord += 2;
-                    num2++;
-                    if (num2 < objects.Length)
+                    index++;
+                    if (index < objects.Length)
                     {
                         continue;
                     }

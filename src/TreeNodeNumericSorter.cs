@@ -32,13 +32,13 @@ internal class TreeNodeNumericSorter : IComparer, IDisposable
 	{
 		TreeNode treeNode = objX as TreeNode;
 		TreeNode treeNode2 = objY as TreeNode;
-		long num = m_numericFn(treeNode);
-		long num2 = m_numericFn(treeNode2);
+		long xValue = m_numericFn(treeNode);
+		long yValue = m_numericFn(treeNode2);
 		if (m_sortOrder == SortOrder.Ascending)
 		{
-			return num.CompareTo(num2);
+			return xValue.CompareTo(yValue);
 		}
-		return num2.CompareTo(num);
+		return yValue.CompareTo(xValue);
 	}
 
 	protected virtual void Dispose(bool explicitDisposing)

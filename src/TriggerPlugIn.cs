@@ -29,32 +29,32 @@ internal partial class TriggerPlugIn : PlugIn, ITriggerPlugIn
                     // mapped in its place.
                     UnmapPlugInProxyCell((CnetmPlugInProxyCell*)afcPlugIn);
                 }
-                CnetmTriggerPlugIn* addr = (CnetmTriggerPlugIn*)Module1.@new(292u);
-                CnetmTriggerPlugIn* addr2;
-                bool flag2 = false;
+                CnetmTriggerPlugIn* memory = (CnetmTriggerPlugIn*)Module1.@new(292u);
+                CnetmTriggerPlugIn* triggerCell;
+                bool cellConstructed = false;
                 try
                 {
-                    if (addr != null)
+                    if (memory != null)
                     {
-                        addr2 = Module1.dit(addr);
-                        flag2 = true;
+                        triggerCell = Module1.dit(memory);
+                        cellConstructed = true;
                     }
                     else
                     {
-                        addr2 = null;
-                        flag2 = true;
+                        triggerCell = null;
+                        cellConstructed = true;
                     }
                 }
                 finally
                 {
-                    if (!flag2)
+                    if (!cellConstructed)
                     {
                         // If construction throws, the partly constructed native object is
                         // destroyed and freed.
-                        Module1.___CxxCallUnwindDelDtor((delegate*<void*, void>)(&Module1.dbf), addr);
+                        Module1.___CxxCallUnwindDelDtor((delegate*<void*, void>)(&Module1.dbf), memory);
                     }
                 }
-                MapPlugInProxyCell((CnetmPlugInProxyCell*)addr2);
+                MapPlugInProxyCell((CnetmPlugInProxyCell*)triggerCell);
             }
             // Without a native trigger plug-in, the object is built but stays invalid, because
             // SetIsValid is skipped.

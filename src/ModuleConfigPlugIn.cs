@@ -212,9 +212,9 @@ internal partial class ModuleConfigPlugIn : PlugIn, IModuleConfigPlugIn
         }
     }
 
-    protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool e)
+    protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
     {
-        if (e)
+        if (disposing)
         {
             try
             {

@@ -95,9 +95,9 @@ internal partial class NetEventHelper : IDisposable
         CleanUp();
     }
 
-    protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool e)
+    protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
     {
-        if (e)
+        if (disposing)
         {
             ReleaseResources();
         }
@@ -105,7 +105,7 @@ internal partial class NetEventHelper : IDisposable
 
     public void Dispose()
     {
-        Dispose(e: true);
+        Dispose(disposing: true);
         GC.SuppressFinalize(this);
     }
 }

@@ -60,9 +60,9 @@ internal class PhysicalInternalModule : PhysicalModule, IPhysicalInternalModule
         }
     }
 
-    protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool e)
+    protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
     {
-        if (e)
+        if (disposing)
         {
             try
             {

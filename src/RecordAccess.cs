@@ -315,9 +315,9 @@ internal abstract partial class RecordAccess : TpiProxyCell, IRecordAccess
         return m_instRef.GetInstrument();
     }
 
-    protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool e)
+    protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
     {
-        if (e)
+        if (disposing)
         {
             try
             {

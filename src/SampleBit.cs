@@ -71,9 +71,9 @@ internal class SampleBit : TpiProxyCell, ISampleBit
         NameChanged?.Invoke(value0, value1);
     }
 
-    protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool e)
+    protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
     {
-        if (e)
+        if (disposing)
         {
             try
             {

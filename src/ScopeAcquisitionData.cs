@@ -17,9 +17,9 @@ internal partial class ScopeAcquisitionData : AcquisitionData, IScopeAcquisition
     {
     }
 
-    protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool e)
+    protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
     {
-        if (e)
+        if (disposing)
         {
             try
             {

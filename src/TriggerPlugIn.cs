@@ -102,9 +102,9 @@ internal partial class TriggerPlugIn : PlugIn, ITriggerPlugIn
         return GetPlugInInstance() as ITriggerPlugIn;
     }
 
-    protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool e)
+    protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
     {
-        if (e)
+        if (disposing)
         {
             try
             {

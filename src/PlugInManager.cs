@@ -643,8 +643,8 @@ internal partial class PlugInManager: IDisposable, IValidity
 	[SpecialName]
 	protected virtual void raise_PlugInListChanged
 	(
-		object value0,
-		SystemCollectionEventArgs value1
+		object sender,
+		SystemCollectionEventArgs e
 	)
 	{
 		// The delegate is copied first so a handler unsubscribing between the check and the call
@@ -652,7 +652,7 @@ internal partial class PlugInManager: IDisposable, IValidity
 		CollectionChangedHandler eventDelegate = PlugInListChanged;
 		if (eventDelegate != null)
 		{
-			eventDelegate(value0, value1);
+			eventDelegate(sender, e);
 		}
 	}
 
@@ -661,14 +661,14 @@ internal partial class PlugInManager: IDisposable, IValidity
 	[SpecialName]
 	protected virtual void raise_DataWindowPlugInsChanged
 	(
-		object value0,
-		SystemCollectionEventArgs value1
+		object sender,
+		SystemCollectionEventArgs e
 	)
 	{
 		CollectionChangedHandler eventDelegate = DataWindowPlugInsChanged;
 		if (eventDelegate != null)
 		{
-			eventDelegate(value0, value1);
+			eventDelegate(sender, e);
 		}
 	}
 
@@ -677,14 +677,14 @@ internal partial class PlugInManager: IDisposable, IValidity
 	[SpecialName]
 	protected virtual void raise_DataSourcePlugInsChanged
 	(
-		object value0,
-		SystemCollectionEventArgs value1
+		object sender,
+		SystemCollectionEventArgs e
 	)
 	{
 		CollectionChangedHandler eventDelegate = DataSourcePlugInsChanged;
 		if (eventDelegate != null)
 		{
-			eventDelegate(value0, value1);
+			eventDelegate(sender, e);
 		}
 	}
 
@@ -701,14 +701,14 @@ internal partial class PlugInManager: IDisposable, IValidity
 	[SpecialName]
 	protected virtual void raise_ValidityChanged
 	(
-		object value0,
-		System.EventArgs value1
+		object sender,
+		System.EventArgs e
 	)
 	{
 		EventHandler eventDelegate = ValidityChanged;
 		if (eventDelegate != null)
 		{
-			eventDelegate(value0, value1);
+			eventDelegate(sender, e);
 		}
 	}
 

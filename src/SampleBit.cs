@@ -66,9 +66,9 @@ internal class SampleBit : TpiProxyCell, ISampleBit
     {
     }
 
-    protected virtual void raise_NameChanged(object value0, ObjectEventArgs value1)
+    protected virtual void raise_NameChanged(object sender, ObjectEventArgs e)
     {
-        NameChanged?.Invoke(value0, value1);
+        NameChanged?.Invoke(sender, e);
     }
 
     protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)

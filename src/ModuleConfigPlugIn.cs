@@ -106,9 +106,9 @@ internal partial class ModuleConfigPlugIn : PlugIn, IModuleConfigPlugIn
             {
                 LogException(e);
             }
-            catch (ArgumentException e2)
+            catch (ArgumentException e)
             {
-                LogException(e2);
+                LogException(e);
             }
         }
         return _result;
@@ -131,9 +131,9 @@ internal partial class ModuleConfigPlugIn : PlugIn, IModuleConfigPlugIn
             {
                 LogException(e);
             }
-            catch (ArgumentException e2)
+            catch (ArgumentException e)
             {
-                LogException(e2);
+                LogException(e);
             }
         }
         return _result;

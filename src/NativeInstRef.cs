@@ -10,14 +10,14 @@ class NativeInstRef : TpiProxyCell
     public unsafe NativeInstRef()
         : base(AFC_STATE_PRIORITY)
     {
-        // Early returns set b to true too; returning early leaves an object with no array bridge,
-        // which CheckValidity later treats as invalid and cleans up.
-        bool b = false;
+        // Early returns set constructed to true too; returning early leaves an object with no array
+        // bridge, which CheckValidity later treats as invalid and cleans up.
+        bool constructed = false;
         try
         {
             if (IsGarbage)
             {
-                b = true;
+                constructed = true;
                 return;
             }
 
@@ -25,24 +25,24 @@ class NativeInstRef : TpiProxyCell
             CsmSystemModel* pSysModel = Module1.AfxGetModuleState()->m_pCurrentSystemModel;
             if (null == pSysModel)
             {
-                b = true;
+                constructed = true;
                 return;
             }
 
             CafcCell* pMainArray = pSysModel->m_pMainArray;
             if (null == pMainArray)
             {
-                b = true;
+                constructed = true;
                 return;
             }
 
             // Hookup to inform us when it is going away
             m_instrumentArrayBridge = AddBridgeCell(pMainArray, AFC_STATE_PRIORITY);
-            b = true;
+            constructed = true;
         }
         finally
         {
-            if (!b)
+            if (!constructed)
                 base.Dispose(true);
         }
     }

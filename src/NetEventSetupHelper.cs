@@ -19,17 +19,17 @@ internal class NetEventSetupHelper : NetEventHelper
         : base(null, form)
     {
         m_inst = inst;
-        bool flag = false;
+        bool constructed = false;
         try
         {
             SetAutoDeleteDocument(autoDeleteDocument: false);
-            flag = true;
+            constructed = true;
         }
         finally
         {
             // If the constructor body throws, the base is disposed so the form event subscriptions
             // made by the base constructor do not remain.
-            if (!flag)
+            if (!constructed)
             {
                 base.Dispose(true);
             }

@@ -19,15 +19,15 @@ internal class NetEventTriggerHelper : NetEventHelper
         : base(null, form)
     {
         m_inst = inst;
-        bool flag = false;
+        bool constructed = false;
         try
         {
             SetAutoDeleteDocument(autoDeleteDocument: false);
-            flag = true;
+            constructed = true;
         }
         finally
         {
-            if (!flag)
+            if (!constructed)
             {
                 base.Dispose(true);
             }

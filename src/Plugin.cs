@@ -376,7 +376,7 @@ partial class PlugIn : PlugInProxy, IPlugIn
     public unsafe PlugIn(object pPlugInInstance)
         : base(pPlugInInstance)
     {
-        bool b = false;
+        bool constructed = false;
         try
         {
             if (null != GetIPlugIn())
@@ -396,7 +396,7 @@ partial class PlugIn : PlugInProxy, IPlugIn
 
             if (null == GetAfcPlugIn())
             {
-                b = true;
+                constructed = true;
                 return;
             }
             else
@@ -405,11 +405,11 @@ partial class PlugIn : PlugInProxy, IPlugIn
                 // available.
                 SetIsValid(true);
             }
-            b = true;
+            constructed = true;
         }
         finally
         {
-            if (!b)
+            if (!constructed)
                 base.Dispose(true);
         }
     }

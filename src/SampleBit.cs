@@ -21,17 +21,17 @@ internal class SampleBit : TpiProxyCell, ISampleBit
 
     public SampleBit(string strUsername, string strHardwarename, long nAlignment)
     {
-        bool flag = false;
+        bool constructed = false;
         try
         {
             m_strUsername = strUsername;
             m_strHardwarename = strHardwarename;
             m_nAlignment = nAlignment;
-            flag = true;
+            constructed = true;
         }
         finally
         {
-            if (!flag)
+            if (!constructed)
             {
                 base.Dispose(true);
             }

@@ -17,7 +17,7 @@ internal partial class TriggerPlugIn : PlugIn, ITriggerPlugIn
     public unsafe TriggerPlugIn(object pPlugInInstance)
         : base(pPlugInInstance)
     {
-        bool flag = false;
+        bool constructed = false;
         try
         {
             if (GetITriggerPlugin() != null)
@@ -60,15 +60,15 @@ internal partial class TriggerPlugIn : PlugIn, ITriggerPlugIn
             // SetIsValid is skipped.
             if (GetAfcTriggerPlugIn() == null)
             {
-                flag = true;
+                constructed = true;
                 return;
             }
             SetIsValid(isValid: true);
-            flag = true;
+            constructed = true;
         }
         finally
         {
-            if (!flag)
+            if (!constructed)
             {
                 base.Dispose(true);
             }

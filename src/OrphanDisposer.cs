@@ -58,7 +58,7 @@ class OrphanDisposer : IDisposable
         }
     }
 
-    public object[] Orhpans
+    public object[] Orphans
     {
         get
         {

@@ -15,32 +15,30 @@ internal class TimeLockInfo
     /// </summary>
     public decimal GetCursorOffset(int cursor)
     {
-        int zero = 0;
         System.Collections.ArrayList offsets = CursorOffset;
         if (offsets == null)
         {
-            return (decimal)zero;
+            return 0m;
         }
         if (cursor >= 0 && cursor < offsets.Count)
         {
             return (decimal)CursorOffset[cursor];
         }
-        return (decimal)zero;
+        return 0m;
     }
     
     public decimal GetCenterOffset(int screen)
     {
-        int zero = 0;
         System.Collections.ArrayList offsets = CenterOffset;
         if (offsets == null)
         {
-            return (decimal)zero;
+            return 0m;
         }
         if (screen >= 0 && screen < offsets.Count)
         {
             return (decimal)CenterOffset[screen];
         }
-        return (decimal)zero;
+        return 0m;
     }
     
     /// <summary>
@@ -49,7 +47,6 @@ internal class TimeLockInfo
     /// </summary>
     public void SetCursorOffset(int cursor, decimal offset)
     {
-        int zero = 0;
         if (cursor >= 0)
         {
             if (this.CursorOffset == null)
@@ -65,7 +62,7 @@ internal class TimeLockInfo
                 missing = (uint)(cursor - count + 1);
                 do
                 {
-                    decimal value = (decimal)zero;
+                    decimal value = 0m;
                     this.CursorOffset.Add(value);
                     missing = missing - 1u;
                 }
@@ -81,7 +78,6 @@ internal class TimeLockInfo
     /// </summary>
     public void SetCenterOffset(int screen, decimal offset)
     {
-        int zero = 0;
         if (screen >= 0)
         {
             if (CenterOffset == null)
@@ -95,7 +91,7 @@ internal class TimeLockInfo
                 missing = (uint)(screen - count + 1);
                 do
                 {
-                    decimal value = (decimal)zero;
+                    decimal value = 0m;
                     CenterOffset.Add(value);
                     missing = missing - 1u;
                 }

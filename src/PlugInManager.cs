@@ -565,7 +565,7 @@ internal partial class PlugInManager: IDisposable, IValidity
 		return m_standardDataSourcePlugIns.ToArray(typeof(IDataSourcePlugIn)) as IDataSourcePlugIn[];
 	}
 
-	public IAcquisitionPlugIn[] GetAcquistionPlugIns()
+	public IAcquisitionPlugIn[] GetAcquisitionPlugIns()
 	{
 		return m_acquisitionPlugIns.ToArray(typeof(IAcquisitionPlugIn)) as IAcquisitionPlugIn[];
 	}

@@ -88,7 +88,7 @@ internal partial class PlugInRunControl : IDisposable
 		PlugInManager plugInManager = NetRoot.PlugInManagerObject;
 		if (plugInManager != null)
 		{
-            IAcquisitionPlugIn[] plugIns = plugInManager.GetAcquistionPlugIns();
+            IAcquisitionPlugIn[] plugIns = plugInManager.GetAcquisitionPlugIns();
 			for (int i = 0; i < plugIns.Length; i++)
 			{
                 IAcquisitionPlugIn plugIn = plugIns[i];
@@ -124,7 +124,7 @@ internal partial class PlugInRunControl : IDisposable
         PlugInManager plugInManager = NetRoot.PlugInManagerObject;
         if (plugInManager != null)
         {
-            IAcquisitionPlugIn[] plugIns = plugInManager.GetAcquistionPlugIns();
+            IAcquisitionPlugIn[] plugIns = plugInManager.GetAcquisitionPlugIns();
             for (int i = 0; i < plugIns.Length; i++)
             {
                 IAcquisitionPlugIn plugIn = plugIns[i];

@@ -10,7 +10,7 @@ class TpiTestObject : IDisposable, ICloneable
     protected int m_Test;
     private bool m_IsClonedStreamRef=false;
 
-  #region Onstructors
+  #region Constructors
 
 	public TpiTestObject(Stream pOut, Type pTarget, int test)
 	{

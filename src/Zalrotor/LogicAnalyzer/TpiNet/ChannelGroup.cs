@@ -114,7 +114,7 @@ namespace Zalrotor.LogicAnalyzer.TpiNet
 			{
 				throw new InvalidOperationException("Instrument Setup is Read-only");
 			}
-			GroupName(name);
+			SetAfcName(name);
 		}
 
 		#region IChannelGroup properties

@@ -68,7 +68,7 @@ namespace Zalrotor.LogicAnalyzer.TpiNet
 		/// Writes the group name to the native group under a transaction; the cache and
 		/// NameChanged follow from the group's change notice.
 		/// </summary>
-		private void GroupName(string name)
+		private void SetAfcName(string name)
 		{
 			CheckWritable();
 			try

@@ -1,9 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 using System.Runtime.Remoting.Contexts;
-using System.Windows.Forms;
 
-using Zalrotor.LogicAnalyzer;
 using Zalrotor.LogicAnalyzer.Common;
 
 #region PlugInDetailedStatus

@@ -1,14 +1,4 @@
 using System;
-using System.ComponentModel;
-using System.Runtime.InteropServices;
-using System.Text;
-using System.Windows.Forms;
-
-using Zalrotor.LogicAnalyzer;
-using Zalrotor.LogicAnalyzer.Common;
-using Zalrotor.LogicAnalyzer.PlugIn;
-using Zalrotor.LogicAnalyzer.NetSystem;
-using Zalrotor.LogicAnalyzer.TpiNet;
 
 internal partial class PlugInRecord
 {

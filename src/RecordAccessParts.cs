@@ -1,14 +1,6 @@
 using System;
-using System.ComponentModel;
-using System.Runtime.InteropServices;
-using System.Text;
-using System.Windows.Forms;
 
-using Zalrotor.LogicAnalyzer;
 using Zalrotor.LogicAnalyzer.Common;
-using Zalrotor.LogicAnalyzer.PlugIn;
-using Zalrotor.LogicAnalyzer.NetSystem;
-using Zalrotor.LogicAnalyzer.TpiNet;
 
 internal abstract partial class RecordAccess
 {

@@ -1,14 +1,8 @@
 using System;
-using System.ComponentModel;
 using System.Runtime.InteropServices;
 using System.Text;
-using System.Windows.Forms;
 
-using Zalrotor.LogicAnalyzer;
 using Zalrotor.LogicAnalyzer.Common;
-using Zalrotor.LogicAnalyzer.PlugIn;
-using Zalrotor.LogicAnalyzer.NetSystem;
-using Zalrotor.LogicAnalyzer.TpiNet;
 
 /// <summary>
 /// Reads scope records: each record holds one 16-bit sample (2 bytes, high byte first) per

@@ -137,10 +137,10 @@ internal partial class CWinSHViolationControl : TpiProxyCell
 		List<IChannelTreeNode> list = new List<IChannelTreeNode>();
 		foreach (IChannelCell selectedChannel in e.SelectedChannels)
 		{
-			IChannelTreeNode iChannelTreeNode = FindModelTreeNode(selectedChannel);
-			if (iChannelTreeNode != null)
+			IChannelTreeNode channelNode = FindModelTreeNode(selectedChannel);
+			if (channelNode != null)
 			{
-				list.Add(iChannelTreeNode);
+				list.Add(channelNode);
 			}
 		}
 		IChannelTreeNode pCurrentNode = FindModelTreeNode(e.FocusedChannel);
@@ -180,15 +180,15 @@ internal partial class CWinSHViolationControl : TpiProxyCell
 
 	private void IChannelTreeNode_SelectedChanged(object sender, EventArgs e)
 	{
-		IChannelTreeNode iChannelTreeNode = sender as IChannelTreeNode;
-		if (iChannelTreeNode != null)
+		IChannelTreeNode channelNode = sender as IChannelTreeNode;
+		if (channelNode != null)
 		{
-			TreeNodeTek treeNodeTek = FindTreeNodeTek(iChannelTreeNode);
+			TreeNodeTek treeNodeTek = FindTreeNodeTek(channelNode);
 			// The equality check stops a model change from being written back when the tree
 			// already shows it, which also avoids needless repaints.
-			if (treeNodeTek != null && treeNodeTek.IsSelected != iChannelTreeNode.IsSelected)
+			if (treeNodeTek != null && treeNodeTek.IsSelected != channelNode.IsSelected)
 			{
-				treeNodeTek.IsSelected = iChannelTreeNode.IsSelected;
+				treeNodeTek.IsSelected = channelNode.IsSelected;
 				GetChannelTree().Invalidate();
 			}
 		}
@@ -196,13 +196,13 @@ internal partial class CWinSHViolationControl : TpiProxyCell
 
 	private void IChannelTreeNode_FocusChanged(object sender, EventArgs e)
 	{
-		IChannelTreeNode iChannelTreeNode = sender as IChannelTreeNode;
-		if (iChannelTreeNode != null)
+		IChannelTreeNode channelNode = sender as IChannelTreeNode;
+		if (channelNode != null)
 		{
-			TreeNodeTek treeNodeTek = FindTreeNodeTek(iChannelTreeNode);
-			if (treeNodeTek != null && treeNodeTek.IsCurrent != iChannelTreeNode.HasFocus)
+			TreeNodeTek treeNodeTek = FindTreeNodeTek(channelNode);
+			if (treeNodeTek != null && treeNodeTek.IsCurrent != channelNode.HasFocus)
 			{
-				treeNodeTek.IsCurrent = iChannelTreeNode.HasFocus;
+				treeNodeTek.IsCurrent = channelNode.HasFocus;
 				GetChannelTree().Invalidate();
 			}
 		}
@@ -210,13 +210,13 @@ internal partial class CWinSHViolationControl : TpiProxyCell
 
 	private void IChannelTreeNode_CheckedChanged(object sender, EventArgs e)
 	{
-		IChannelTreeNode iChannelTreeNode = sender as IChannelTreeNode;
-		if (iChannelTreeNode != null)
+		IChannelTreeNode channelNode = sender as IChannelTreeNode;
+		if (channelNode != null)
 		{
-			TreeNodeTek treeNodeTek = FindTreeNodeTek(iChannelTreeNode);
-			if (treeNodeTek != null && treeNodeTek.Checked != iChannelTreeNode.IsChecked)
+			TreeNodeTek treeNodeTek = FindTreeNodeTek(channelNode);
+			if (treeNodeTek != null && treeNodeTek.Checked != channelNode.IsChecked)
 			{
-				treeNodeTek.Checked = iChannelTreeNode.IsChecked;
+				treeNodeTek.Checked = channelNode.IsChecked;
 				GetChannelTree().Invalidate();
 			}
 		}
@@ -224,13 +224,13 @@ internal partial class CWinSHViolationControl : TpiProxyCell
 
 	private void Model_SamplePointStateChanged(object sender, EventArgs e)
 	{
-		SetupHoldDiagram sHDiagram = GetSHDiagram();
-		if (sHDiagram != null)
+		SetupHoldDiagram diagram = GetSHDiagram();
+		if (diagram != null)
 		{
 			ISamplePoint iSamplePoint = sender as ISamplePoint;
 			if (iSamplePoint != null)
 			{
-				Selector selector = sHDiagram.FindSelector(iSamplePoint.ClockEdge, iSamplePoint.ClockEdgePosition);
+				Selector selector = diagram.FindSelector(iSamplePoint.ClockEdge, iSamplePoint.ClockEdgePosition);
 				if (selector != null && selector.State != iSamplePoint.State)
 				{
 					selector.State = iSamplePoint.State;
@@ -245,8 +245,8 @@ internal partial class CWinSHViolationControl : TpiProxyCell
 	/// </summary>
 	private void Model_SamplePointSetupHoldTicksChanged(object sender, EventArgs e)
 	{
-		SetupHoldDiagram sHDiagram = GetSHDiagram();
-		if (sHDiagram != null)
+		SetupHoldDiagram diagram = GetSHDiagram();
+		if (diagram != null)
 		{
 			ISamplePoint iSamplePoint = sender as ISamplePoint;
 			if (iSamplePoint != null)
@@ -254,7 +254,7 @@ internal partial class CWinSHViolationControl : TpiProxyCell
 				UnsubscribeFromDiagramEvents();
 				InitSetupHoldFromSamplePoint(iSamplePoint);
 				SetFuzzbandData(iSamplePoint);
-				sHDiagram.UpdateControls();
+				diagram.UpdateControls();
 				SubscribeToDiagramEvents();
 			}
 		}
@@ -325,24 +325,24 @@ internal partial class CWinSHViolationControl : TpiProxyCell
 	/// </summary>
 	private void SubscribeToDiagramEvents()
 	{
-		SetupHoldDiagram sHDiagram = GetSHDiagram();
-		if (sHDiagram != null)
+		SetupHoldDiagram diagram = GetSHDiagram();
+		if (diagram != null)
 		{
 			UnsubscribeFromDiagramEvents();
-			sHDiagram.SelectorClicked += Diagram_SelectorClicked;
-			sHDiagram.SamplePointValueChanged += Diagram_SamplePointValueChanged;
-			sHDiagram.FuzzbandSelectionChanged += Diagram_FuzzbandSelectionChanged;
+			diagram.SelectorClicked += Diagram_SelectorClicked;
+			diagram.SamplePointValueChanged += Diagram_SamplePointValueChanged;
+			diagram.FuzzbandSelectionChanged += Diagram_FuzzbandSelectionChanged;
 		}
 	}
 
 	private void UnsubscribeFromDiagramEvents()
 	{
-		SetupHoldDiagram sHDiagram = GetSHDiagram();
-		if (sHDiagram != null)
+		SetupHoldDiagram diagram = GetSHDiagram();
+		if (diagram != null)
 		{
-			sHDiagram.SelectorClicked -= Diagram_SelectorClicked;
-			sHDiagram.SamplePointValueChanged -= Diagram_SamplePointValueChanged;
-			sHDiagram.FuzzbandSelectionChanged -= Diagram_FuzzbandSelectionChanged;
+			diagram.SelectorClicked -= Diagram_SelectorClicked;
+			diagram.SamplePointValueChanged -= Diagram_SamplePointValueChanged;
+			diagram.FuzzbandSelectionChanged -= Diagram_FuzzbandSelectionChanged;
 		}
 	}
 
@@ -436,10 +436,10 @@ internal partial class CWinSHViolationControl : TpiProxyCell
 	/// </summary>
 	private void InitializeAllControls(LAConfig pLAConfig)
 	{
-		LASetup lASetup = pLAConfig.LASetupObject as LASetup;
-		if (lASetup != null)
+		LASetup laSetup = pLAConfig.LASetupObject as LASetup;
+		if (laSetup != null)
 		{
-			m_pSignalSampler = new LASignalSampler(lASetup);
+			m_pSignalSampler = new LASignalSampler(laSetup);
 			m_pSignalSampler.SetContextTrigGroups();
 			InitializeChannelTree();
 			InitializeDiagram();
@@ -607,10 +607,10 @@ internal partial class CWinSHViolationControl : TpiProxyCell
 			{
 				return item;
 			}
-			IChannelTreeNode iChannelTreeNode = FindModelTreeNode(item.SubNodes, pChannelCell);
-			if (iChannelTreeNode != null)
+			IChannelTreeNode channelNode = FindModelTreeNode(item.SubNodes, pChannelCell);
+			if (channelNode != null)
 			{
-				return iChannelTreeNode;
+				return channelNode;
 			}
 		}
 		return null;
@@ -627,11 +627,11 @@ internal partial class CWinSHViolationControl : TpiProxyCell
 		{
 			return;
 		}
-		SamplePoint uISamplePoint = GetUISamplePoint(pModelSamplePt);
-		if (uISamplePoint != null)
+		SamplePoint diagramSamplePoint = GetUISamplePoint(pModelSamplePt);
+		if (diagramSamplePoint != null)
 		{
 			List<IChannelCell> fuzzbandChannels = m_pSignalSampler.GetFuzzbandChannels(pModelSamplePt);
-			uISamplePoint.SetFuzzbandData(fuzzbandChannels);
+			diagramSamplePoint.SetFuzzbandData(fuzzbandChannels);
 		}
 	}
 
@@ -658,12 +658,12 @@ internal partial class CWinSHViolationControl : TpiProxyCell
 		{
 			return null;
 		}
-		SetupHoldDiagram sHDiagram = GetSHDiagram();
-		if (sHDiagram == null)
+		SetupHoldDiagram diagram = GetSHDiagram();
+		if (diagram == null)
 		{
 			return null;
 		}
-		return sHDiagram.FindSamplePoint(pModelSamplePt.ClockEdge, pModelSamplePt.ClockEdgePosition);
+		return diagram.FindSamplePoint(pModelSamplePt.ClockEdge, pModelSamplePt.ClockEdgePosition);
 	}
 
 	/// <summary>

@@ -46,24 +46,24 @@ internal partial class CWinSHViolationControl
 	/// </summary>
 	private void InitializeDiagram()
 	{
-		SetupHoldDiagram sHDiagram = GetSHDiagram();
-		if (sHDiagram == null || m_pSignalSampler == null)
+		SetupHoldDiagram diagram = GetSHDiagram();
+		if (diagram == null || m_pSignalSampler == null)
 		{
 			return;
 		}
-		sHDiagram.Clear();
+		diagram.Clear();
 		foreach (ISamplePoint samplePoint in m_pSignalSampler.SamplePoints)
 		{
 			if (samplePoint == null)
 			{
 				continue;
 			}
-			sHDiagram.AddSamplePoint(new SamplePoint(samplePoint.ClockEdge, samplePoint.ClockEdgePosition),
+			diagram.AddSamplePoint(new SamplePoint(samplePoint.ClockEdge, samplePoint.ClockEdgePosition),
 				new Selector(samplePoint.ClockEdge, samplePoint.ClockEdgePosition, samplePoint.State));
 			InitSetupHoldFromSamplePoint(samplePoint);
 		}
 		SetFuzzbandData();
-		sHDiagram.UpdateControls();
+		diagram.UpdateControls();
 	}
 
 	/// <summary>
@@ -71,11 +71,11 @@ internal partial class CWinSHViolationControl
 	/// </summary>
 	private void InitSetupHoldFromSamplePoint(ISamplePoint pModelSamplePt)
 	{
-		SamplePoint uISamplePoint = GetUISamplePoint(pModelSamplePt);
-		if (uISamplePoint != null)
+		SamplePoint diagramSamplePoint = GetUISamplePoint(pModelSamplePt);
+		if (diagramSamplePoint != null)
 		{
-			uISamplePoint.SetupTime = pModelSamplePt.SetupTime;
-			uISamplePoint.HoldTime = pModelSamplePt.HoldTime;
+			diagramSamplePoint.SetupTime = pModelSamplePt.SetupTime;
+			diagramSamplePoint.HoldTime = pModelSamplePt.HoldTime;
 		}
 	}
 

@@ -16,14 +16,14 @@ internal partial class Module1
         IDataWindowMarkAccess access = dau(dataWindowName);
         if (access != null)
         {
-            decimal num;
+            decimal markPosition;
             string name = new string(markName);
             // The mark position comes back as a decimal and is narrowed below; a value outside the
             // Int64 range also yields a zeroed output and 0.
-            num = access.MarkPosition(name);
+            markPosition = access.MarkPosition(name);
             try
             {
-                *position = decimal.ToInt64(num);
+                *position = decimal.ToInt64(markPosition);
                 return 1;
             }
             catch (OverflowException)
@@ -369,12 +369,12 @@ internal partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static unsafe bool ddr(CnetmAfcBridgeCell* _this)
     {
-        bool flag = true;
+        bool listed = true;
         if (0 == (nint)few((CObList*)((nint)_this + 40), *(int*)((nint)_this + 88), 0))
         {
-            flag = false;
+            listed = false;
         }
-        return flag;
+        return listed;
     }
 
     /// <summary>
@@ -383,9 +383,8 @@ internal partial class Module1
     /// </summary>
     internal static unsafe CafcCell* dds(CnetmAfcBridgeCell* _this)
     {
-        bool flag = true;
         int afcCell = 0;
-        if (flag == ddr(_this))
+        if (ddr(_this))
         {
             afcCell = *(int*)((nint)_this + 88);
         }
@@ -761,8 +760,7 @@ internal partial class Module1
     internal static SmSaveContent djm(Zalrotor.LogicAnalyzer.TpiNet.SaveDataOptions option)
     {
         SmSaveContent result = (SmSaveContent)1;
-        int num = (int)option;
-        switch (num)
+        switch ((int)option)
         {
             case 0:
                 result = (SmSaveContent)1;
@@ -868,24 +866,22 @@ internal partial class Module1
     /// </summary>
     internal static TlaTriggerResourceException dka(TriggerResource resType, JmTrigActionStatus actionStatus)
     {
-        string szMessage2;
+        string szConflictMessage;
         TlaTriggerResourceException result = null;
-        int num;
-        string szMessage = "";
-        num = (int)resType;
-        switch (num)
+        string szFullMessage = "";
+        switch ((int)resType)
         {
             case 0:
-                szMessage2 = "The state cannot be added because at least one of its actions conflicts with the current trigger definition.";
+                szConflictMessage = "The state cannot be added because at least one of its actions conflicts with the current trigger definition.";
                 break;
 
             case 1:
-                szMessage2 = "The clause cannot be added because at least one of its actions conflicts with the current trigger definition.";
+                szConflictMessage = "The clause cannot be added because at least one of its actions conflicts with the current trigger definition.";
                 break;
 
             case 3:
-                szMessage2 = "The specified action conflicts with the current trigger definition.";
-                szMessage = "The action cannot be added because the trigger clause already has the maximum number of actions possible.";
+                szConflictMessage = "The specified action conflicts with the current trigger definition.";
+                szFullMessage = "The action cannot be added because the trigger clause already has the maximum number of actions possible.";
                 break;
 
             default:
@@ -905,7 +901,7 @@ internal partial class Module1
             case (JmTrigActionStatus)14:
             case (JmTrigActionStatus)21:
             case (JmTrigActionStatus)24:
-                result = new TlaTriggerResourceException(szMessage2, resType, (TriggerConflict)3);
+                result = new TlaTriggerResourceException(szConflictMessage, resType, (TriggerConflict)3);
                 break;
 
             case (JmTrigActionStatus)2:
@@ -916,7 +912,7 @@ internal partial class Module1
             case (JmTrigActionStatus)19:
             case (JmTrigActionStatus)20:
             case (JmTrigActionStatus)22:
-                result = new TlaTriggerResourceException(szMessage2, resType, (TriggerConflict)1);
+                result = new TlaTriggerResourceException(szConflictMessage, resType, (TriggerConflict)1);
                 break;
 
             case (JmTrigActionStatus)3:
@@ -926,15 +922,15 @@ internal partial class Module1
                 // is used instead of the generic one.
                 if (TriggerResource.Action == resType)
                 {
-                    result = new TlaTriggerResourceException(szMessage, TriggerResource.Action, (TriggerConflict)0);
+                    result = new TlaTriggerResourceException(szFullMessage, TriggerResource.Action, (TriggerConflict)0);
                     break;
                 }
-                result = new TlaTriggerResourceException(szMessage2, resType, (TriggerConflict)0);
+                result = new TlaTriggerResourceException(szConflictMessage, resType, (TriggerConflict)0);
                 break;
 
             case (JmTrigActionStatus)16:
             case (JmTrigActionStatus)17:
-                result = new TlaTriggerResourceException(szMessage2, resType, (TriggerConflict)2);
+                result = new TlaTriggerResourceException(szConflictMessage, resType, (TriggerConflict)2);
                 break;
 
             // An unlisted status throws instead of being treated as no conflict.
@@ -963,8 +959,7 @@ internal partial class Module1
 
     internal static JtmClauseType dkc(Zalrotor.LogicAnalyzer.TpiNet.LogicOperator logicOperator)
     {
-        int num = (int)logicOperator;
-        switch (num)
+        switch ((int)logicOperator)
         {
             case 0:
                 return 0;
@@ -1124,31 +1119,31 @@ internal partial class Module1
     /// </summary>
     internal static RangeSymbolType dki(Zalrotor.LogicAnalyzer.TpiNet.SymbolType tpiSymbolType)
     {
-        int num = 0;
+        int rangeSymbols = 0;
         if (tpiSymbolType == (Zalrotor.LogicAnalyzer.TpiNet.SymbolType)0)
         {
-            num = 15;
+            rangeSymbols = 15;
         }
         else
         {
             if ((byte)((int)tpiSymbolType & 1) == 1)
             {
-                num = 1;
+                rangeSymbols = 1;
             }
             if ((byte)((int)tpiSymbolType & 2) == 2)
             {
-                num |= 2;
+                rangeSymbols |= 2;
             }
             if ((byte)((int)tpiSymbolType & 3) == 3)
             {
-                num |= 4;
+                rangeSymbols |= 4;
             }
             if ((byte)((int)tpiSymbolType & 4) == 4)
             {
-                num |= 8;
+                rangeSymbols |= 8;
             }
         }
-        return (RangeSymbolType)num;
+        return (RangeSymbolType)rangeSymbols;
     }
 
     /// <summary>

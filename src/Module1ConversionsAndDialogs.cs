@@ -9,46 +9,46 @@ internal partial class Module1 {
 
   internal static Zalrotor.LogicAnalyzer.TpiNet.SymbolNameMatchType AfxGetMatchType (CcmSymbolTable.MatchType matchType) {
     // Any match type not listed here maps to noMatch.
-    Zalrotor.LogicAnalyzer.TpiNet.SymbolNameMatchType tpiNet = Zalrotor.LogicAnalyzer.TpiNet.SymbolNameMatchType.noMatch;
+    Zalrotor.LogicAnalyzer.TpiNet.SymbolNameMatchType tpiMatchType = Zalrotor.LogicAnalyzer.TpiNet.SymbolNameMatchType.noMatch;
     switch (matchType) {
       case CcmSymbolTable.MatchType.exact:
-        tpiNet = Zalrotor.LogicAnalyzer.TpiNet.SymbolNameMatchType.exact;
+        tpiMatchType = Zalrotor.LogicAnalyzer.TpiNet.SymbolNameMatchType.exact;
         break;
       case CcmSymbolTable.MatchType.startWith:
-        tpiNet = Zalrotor.LogicAnalyzer.TpiNet.SymbolNameMatchType.startWith;
+        tpiMatchType = Zalrotor.LogicAnalyzer.TpiNet.SymbolNameMatchType.startWith;
         break;
       case CcmSymbolTable.MatchType.contains:
-        tpiNet = Zalrotor.LogicAnalyzer.TpiNet.SymbolNameMatchType.contains;
+        tpiMatchType = Zalrotor.LogicAnalyzer.TpiNet.SymbolNameMatchType.contains;
         break;
     }
-    return tpiNet;
+    return tpiMatchType;
   }
 
   internal static Zalrotor.LogicAnalyzer.TpiNet.RepetitiveSaveOptions AfxGetRepSaveOptions (CsmRepetitiveSave.SaveType afcSaveType) {
-    Zalrotor.LogicAnalyzer.TpiNet.RepetitiveSaveOptions tpiNet;
+    Zalrotor.LogicAnalyzer.TpiNet.RepetitiveSaveOptions tpiSaveOptions;
     switch (afcSaveType) {
       case CsmRepetitiveSave.SaveType.currentRecord:
-        tpiNet = Zalrotor.LogicAnalyzer.TpiNet.RepetitiveSaveOptions.currentRecord;
+        tpiSaveOptions = Zalrotor.LogicAnalyzer.TpiNet.RepetitiveSaveOptions.currentRecord;
         break;
       case CsmRepetitiveSave.SaveType.allRecords:
-        tpiNet = Zalrotor.LogicAnalyzer.TpiNet.RepetitiveSaveOptions.allRecords;
+        tpiSaveOptions = Zalrotor.LogicAnalyzer.TpiNet.RepetitiveSaveOptions.allRecords;
         break;
       case CsmRepetitiveSave.SaveType.firstRecord:
-        tpiNet = Zalrotor.LogicAnalyzer.TpiNet.RepetitiveSaveOptions.firstRecord;
+        tpiSaveOptions = Zalrotor.LogicAnalyzer.TpiNet.RepetitiveSaveOptions.firstRecord;
         break;
       case CsmRepetitiveSave.SaveType.recordSelection:
-        tpiNet = Zalrotor.LogicAnalyzer.TpiNet.RepetitiveSaveOptions.recordSelection;
+        tpiSaveOptions = Zalrotor.LogicAnalyzer.TpiNet.RepetitiveSaveOptions.recordSelection;
         break;
       case CsmRepetitiveSave.SaveType.recordSelectAll:
-        tpiNet = Zalrotor.LogicAnalyzer.TpiNet.RepetitiveSaveOptions.recordSelectAll;
+        tpiSaveOptions = Zalrotor.LogicAnalyzer.TpiNet.RepetitiveSaveOptions.recordSelectAll;
         break;
       default:
         // Unlisted save types map to unknown. The reverse conversion below maps unknown back to
         // currentRecord, so a round trip does not restore it.
-        tpiNet = Zalrotor.LogicAnalyzer.TpiNet.RepetitiveSaveOptions.unknown;
+        tpiSaveOptions = Zalrotor.LogicAnalyzer.TpiNet.RepetitiveSaveOptions.unknown;
         break;
     }
-    return tpiNet;
+    return tpiSaveOptions;
   }
 
   internal static CsmRepetitiveSave.SaveType AfxGetMatchType (Zalrotor.LogicAnalyzer.TpiNet.RepetitiveSaveOptions repSaveOptions) {
@@ -165,8 +165,8 @@ internal partial class Module1 {
   internal static unsafe void CControlCreationInfoExFreeHandle (Microsoft.VisualC.MFC.CControlCreationInfoEx* creationInfo) {
     // The int at offset 4 holds a GCHandle stored as an IntPtr. It is freed, and the slot is then
     // zeroed so that a later free cannot act on the stale value.
-    GCHandle gCHandle = (GCHandle)new IntPtr(*(int*)((byte*)creationInfo + 4));
-    gCHandle.Free();
+    GCHandle handle = (GCHandle)new IntPtr(*(int*)((byte*)creationInfo + 4));
+    handle.Free();
     *(int*)((byte*)creationInfo + 4) = 0;
   }
 
@@ -280,16 +280,16 @@ internal partial class Module1 {
     // The holder's first int is a GCHandle. Freeing it releases the managed config object. The
     // slot is zeroed afterwards so that freeing twice fails on a zero handle rather than on a
     // reused one.
-    GCHandle gCHandle = (GCHandle)new IntPtr(*(int*)@this);
-    gCHandle.Free();
+    GCHandle handle = (GCHandle)new IntPtr(*(int*)@this);
+    handle.Free();
     *(int*)@this = 0;
   }
 
   [System.Diagnostics.DebuggerStepThrough()]
   internal static unsafe void CcymHWSetupDelete (HWSetupHandleHolder* @this) {
     // The same pattern as the config holder: free the handle in the first int, then clear it.
-    GCHandle gCHandle = (GCHandle)new IntPtr(*(int*)@this);
-    gCHandle.Free();
+    GCHandle handle = (GCHandle)new IntPtr(*(int*)@this);
+    handle.Free();
     *(int*)@this = 0;
   }
 

@@ -22,10 +22,10 @@ internal partial class Module1
             {
                 for (int i = 0; i < timebaseProxies.Length; i++)
                 {
-                    HWTimebase hWTimebase = timebaseProxies[i];
-                    if (hWTimebase != null)
+                    HWTimebase timebaseProxy = timebaseProxies[i];
+                    if (timebaseProxy != null)
                     {
-                        CnetmHWTimebase* cnetmHWTimebase = hWTimebase.GetCnetmHWTimebase();
+                        CnetmHWTimebase* cnetmHWTimebase = timebaseProxy.GetCnetmHWTimebase();
                         if (cnetmHWTimebase != null)
                         {
                             // Appends at the current count, stored 8 bytes into the array, so
@@ -366,8 +366,8 @@ internal partial class Module1
             // The int 96 bytes in holds a GCHandle to the managed list control. Only the low 32
             // bits are kept, so this layout assumes a 32-bit process.
             IntPtr intPtr = new IntPtr(*(int*)((nint)pSender + 96));
-            GCHandle gCHandle = (GCHandle)intPtr;
-            ((HWListControlMask)gCHandle.Target).UpdateManaged();
+            GCHandle handle = (GCHandle)intPtr;
+            ((HWListControlMask)handle.Target).UpdateManaged();
         }
         else
         {
@@ -386,8 +386,8 @@ internal partial class Module1
         // The first field holds the GCHandle. It is zeroed after Free so the same handle is not
         // freed twice later.
         IntPtr intPtr = new IntPtr(*(int*)pThis);
-        GCHandle gCHandle = (GCHandle)intPtr;
-        gCHandle.Free();
+        GCHandle handle = (GCHandle)intPtr;
+        handle.Free();
         *(int*)pThis = 0;
     }
 
@@ -396,8 +396,8 @@ internal partial class Module1
         if (*(int*)((nint)pSender + 88) == 0)
         {
             IntPtr intPtr = new IntPtr(*(int*)((nint)pSender + 96));
-            GCHandle gCHandle = (GCHandle)intPtr;
-            ((HWListControl)gCHandle.Target).UpdateManaged();
+            GCHandle handle = (GCHandle)intPtr;
+            ((HWListControl)handle.Target).UpdateManaged();
         }
         else
         {
@@ -414,8 +414,8 @@ internal partial class Module1
     internal unsafe static void HWListView_FreeHandle(kg* pThis)
     {
         IntPtr intPtr = new IntPtr(*(int*)pThis);
-        GCHandle gCHandle = (GCHandle)intPtr;
-        gCHandle.Free();
+        GCHandle handle = (GCHandle)intPtr;
+        handle.Free();
         *(int*)pThis = 0;
     }
 
@@ -434,8 +434,8 @@ internal partial class Module1
         if (*(int*)((nint)pSender + 88) == 0)
         {
             IntPtr intPtr = new IntPtr(*(int*)((nint)pSender + 96));
-            GCHandle gCHandle = (GCHandle)intPtr;
-            ((HWListControlMask2)gCHandle.Target).UpdateManaged();
+            GCHandle handle = (GCHandle)intPtr;
+            ((HWListControlMask2)handle.Target).UpdateManaged();
         }
         else
         {
@@ -452,8 +452,8 @@ internal partial class Module1
     internal unsafe static void HWListViewMask2_FreeHandle(kf* pThis)
     {
         IntPtr intPtr = new IntPtr(*(int*)pThis);
-        GCHandle gCHandle = (GCHandle)intPtr;
-        gCHandle.Free();
+        GCHandle handle = (GCHandle)intPtr;
+        handle.Free();
         *(int*)pThis = 0;
     }
 
@@ -462,8 +462,8 @@ internal partial class Module1
         if (*(int*)((nint)pSender + 88) == 0)
         {
             IntPtr intPtr = new IntPtr(*(int*)((nint)pSender + 96));
-            GCHandle gCHandle = (GCHandle)intPtr;
-            ((HWListControlMaskPair)gCHandle.Target).UpdateManaged();
+            GCHandle handle = (GCHandle)intPtr;
+            ((HWListControlMaskPair)handle.Target).UpdateManaged();
         }
         else
         {
@@ -480,8 +480,8 @@ internal partial class Module1
     internal unsafe static void HWListViewMaskPair_FreeHandle(lq* pThis)
     {
         IntPtr intPtr = new IntPtr(*(int*)pThis);
-        GCHandle gCHandle = (GCHandle)intPtr;
-        gCHandle.Free();
+        GCHandle handle = (GCHandle)intPtr;
+        handle.Free();
         *(int*)pThis = 0;
     }
 
@@ -490,8 +490,8 @@ internal partial class Module1
         if (*(int*)((nint)pSender + 88) == 0)
         {
             IntPtr intPtr = new IntPtr(*(int*)((nint)pSender + 96));
-            GCHandle gCHandle = (GCHandle)intPtr;
-            ((HWListControlMaskSingle)gCHandle.Target).UpdateManaged();
+            GCHandle handle = (GCHandle)intPtr;
+            ((HWListControlMaskSingle)handle.Target).UpdateManaged();
         }
         else
         {
@@ -508,8 +508,8 @@ internal partial class Module1
     internal unsafe static void HWListViewMaskSingle_FreeHandle(ld* pThis)
     {
         IntPtr intPtr = new IntPtr(*(int*)pThis);
-        GCHandle gCHandle = (GCHandle)intPtr;
-        gCHandle.Free();
+        GCHandle handle = (GCHandle)intPtr;
+        handle.Free();
         *(int*)pThis = 0;
     }
 
@@ -585,8 +585,8 @@ internal partial class Module1
         if (*(int*)((nint)pSender + 88) == 0)
         {
             IntPtr intPtr = new IntPtr(*(int*)((nint)pSender + 96));
-            GCHandle gCHandle = (GCHandle)intPtr;
-            ((HWListSortable)gCHandle.Target).UpdateManaged();
+            GCHandle handle = (GCHandle)intPtr;
+            ((HWListSortable)handle.Target).UpdateManaged();
         }
         else
         {
@@ -603,8 +603,8 @@ internal partial class Module1
     internal unsafe static void HWListViewSortable_FreeHandle(kv* pThis)
     {
         IntPtr intPtr = new IntPtr(*(int*)pThis);
-        GCHandle gCHandle = (GCHandle)intPtr;
-        gCHandle.Free();
+        GCHandle handle = (GCHandle)intPtr;
+        handle.Free();
         *(int*)pThis = 0;
     }
 
@@ -638,8 +638,8 @@ internal partial class Module1
         if (*(int*)((nint)pSender + 88) == 0)
         {
             IntPtr intPtr = new IntPtr(*(int*)((nint)pSender + 96));
-            GCHandle gCHandle = (GCHandle)intPtr;
-            ((HWListControlMaskMinSize)gCHandle.Target).UpdateManaged();
+            GCHandle handle = (GCHandle)intPtr;
+            ((HWListControlMaskMinSize)handle.Target).UpdateManaged();
         }
         else
         {
@@ -656,8 +656,8 @@ internal partial class Module1
     internal unsafe static void HWListViewMaskMinSize_FreeHandle(mh* pThis)
     {
         IntPtr intPtr = new IntPtr(*(int*)pThis);
-        GCHandle gCHandle = (GCHandle)intPtr;
-        gCHandle.Free();
+        GCHandle handle = (GCHandle)intPtr;
+        handle.Free();
         *(int*)pThis = 0;
     }
 
@@ -666,8 +666,8 @@ internal partial class Module1
         if (*(int*)((nint)pSender + 88) == 0)
         {
             IntPtr intPtr = new IntPtr(*(int*)((nint)pSender + 96));
-            GCHandle gCHandle = (GCHandle)intPtr;
-            ((OidListControl)gCHandle.Target).UpdateManaged();
+            GCHandle handle = (GCHandle)intPtr;
+            ((OidListControl)handle.Target).UpdateManaged();
         }
         else
         {
@@ -684,8 +684,8 @@ internal partial class Module1
     internal unsafe static void OidListView_FreeHandle(le* pThis)
     {
         IntPtr intPtr = new IntPtr(*(int*)pThis);
-        GCHandle gCHandle = (GCHandle)intPtr;
-        gCHandle.Free();
+        GCHandle handle = (GCHandle)intPtr;
+        handle.Free();
         *(int*)pThis = 0;
     }
 
@@ -694,8 +694,8 @@ internal partial class Module1
         if (*(int*)((nint)pSender + 88) == 0)
         {
             IntPtr intPtr = new IntPtr(*(int*)((nint)pSender + 96));
-            GCHandle gCHandle = (GCHandle)intPtr;
-            ((OidListControlOnlyOne)gCHandle.Target).UpdateManaged();
+            GCHandle handle = (GCHandle)intPtr;
+            ((OidListControlOnlyOne)handle.Target).UpdateManaged();
         }
         else
         {
@@ -712,8 +712,8 @@ internal partial class Module1
     internal unsafe static void OidListViewOnlyOne_FreeHandle(lw* pThis)
     {
         IntPtr intPtr = new IntPtr(*(int*)pThis);
-        GCHandle gCHandle = (GCHandle)intPtr;
-        gCHandle.Free();
+        GCHandle handle = (GCHandle)intPtr;
+        handle.Free();
         *(int*)pThis = 0;
     }
 

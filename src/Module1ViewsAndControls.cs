@@ -734,12 +734,12 @@ unsafe partial class Module1
 
     internal static int enu(CcmMeasurementSetup* self)
     {
-        var lAMeasurementAttribute = dkq();
-        if (lAMeasurementAttribute is not null)
+        var measurementAttribute = dkq();
+        if (measurementAttribute is not null)
         {
             // Reports 1 only for element type 0 with at least one group or channel; any other type
             // reports 0 even when elements exist.
-            if (lAMeasurementAttribute.MeasuredElementsType == 0 && lAMeasurementAttribute.NoOfChannelGroups + lAMeasurementAttribute.NoOfChannels > 0)
+            if (measurementAttribute.MeasuredElementsType == 0 && measurementAttribute.NoOfChannelGroups + measurementAttribute.NoOfChannels > 0)
             {
                 return 1;
             }
@@ -752,11 +752,11 @@ unsafe partial class Module1
     {
         *nGroups = 0;
         *nChannels = 0;
-        var lAMeasurementAttribute = dkq();
-        if (lAMeasurementAttribute is not null)
+        var measurementAttribute = dkq();
+        if (measurementAttribute is not null)
         {
-            *nChannels = lAMeasurementAttribute.NoOfChannels;
-            *nGroups = lAMeasurementAttribute.NoOfChannelGroups;
+            *nChannels = measurementAttribute.NoOfChannels;
+            *nGroups = measurementAttribute.NoOfChannelGroups;
         }
     }
 

@@ -9,7 +9,7 @@ using System.Runtime.InteropServices;
 /// argument and +56 the second (femtoseconds for times, a count for samples); +64 the number of
 /// numeric arguments given; +68 the channel group (CjmChannelGroup*) of a group event, +72 the
 /// channel (CjmChannel*) of a channel event; +172 the search-condition cell, +216 the offset-type
-/// cell and +220 the radix cell (CafcCell* each, as Module1.4.cs reads them).
+/// cell and +220 the radix cell (CafcCell* each, as Module1ViewsAndControls.cs reads them).
 /// </summary>
 [StructLayout(LayoutKind.Explicit, Size = 224)]
 public unsafe struct CcmFSEventProperties

@@ -401,7 +401,7 @@ internal partial class Module1 {
       return 0;
     }
     BeltaraVRAPI.CRemoteAPI cRemoteAPI = new BeltaraVRAPI.CRemoteAPI();
-    if ((object)cRemoteAPI == null) {
+    if (cRemoteAPI == null) {
       return 0;
     }
     cRemoteAPI.BeltaraVStartRmUpdate("vxi");

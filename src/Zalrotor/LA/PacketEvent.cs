@@ -42,14 +42,14 @@ namespace Zalrotor.LA
         }
 
         public event EventHandler ContentChanged;
-	    protected virtual void raise_ContentChanged(object value0, EventArgs value1)
+	    protected virtual void raise_ContentChanged(object sender, EventArgs e)
 	    {
-            if (ContentChanged != null) ContentChanged(value0, value1);
+            if (ContentChanged != null) ContentChanged(sender, e);
 	    }
         public event EventHandler SymbolGroupsChanged;
-	    protected virtual void raise_SymbolGroupsChanged(object value0, EventArgs value1)
+	    protected virtual void raise_SymbolGroupsChanged(object sender, EventArgs e)
 	    {
-            if (SymbolGroupsChanged != null) SymbolGroupsChanged(value0, value1);
+            if (SymbolGroupsChanged != null) SymbolGroupsChanged(sender, e);
 	    }
 
         /// <summary>
@@ -137,14 +137,14 @@ namespace Zalrotor.LA
         }
 
         public event EventHandler PacketChanged;
-        protected virtual void raise_PacketChanged(object value0, EventArgs value1)
+        protected virtual void raise_PacketChanged(object sender, EventArgs e)
         {
-            if (PacketChanged != null) PacketChanged(value0, value1);
+            if (PacketChanged != null) PacketChanged(sender, e);
         }
         public event EventHandler SidebandDefsChanged;
-        protected virtual void raise_SidebandDefsChanged(object value0, EventArgs value1)
+        protected virtual void raise_SidebandDefsChanged(object sender, EventArgs e)
         {
-            if (SidebandDefsChanged != null) SidebandDefsChanged(value0, value1);
+            if (SidebandDefsChanged != null) SidebandDefsChanged(sender, e);
         }
 
         #endregion

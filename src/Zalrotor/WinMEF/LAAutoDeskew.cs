@@ -310,46 +310,46 @@ namespace Zalrotor.WinMEF
 
         #region notifiers for undo
         public virtual event EventHandler RangeSetupTicksUndoNotify;
-        protected virtual void raise_RangeSetupTicksUndoNotify(object value0, System.EventArgs value1)
+        protected virtual void raise_RangeSetupTicksUndoNotify(object sender, System.EventArgs e)
         {
             EventHandler eh = RangeSetupTicksUndoNotify;
-            if (eh != null) eh(value0, value1);
+            if (eh != null) eh(sender, e);
         }
         /// <summary>
         /// This event will sign to represent that the DVWA Range Hold Ticks Notify occurred.
         /// </summary>
         public virtual event EventHandler RangeHoldTicksUndoNotify;
-        protected virtual void raise_RangeHoldTicksUndoNotify(object value0, System.EventArgs value1)
+        protected virtual void raise_RangeHoldTicksUndoNotify(object sender, System.EventArgs e)
         {
             EventHandler eh = RangeHoldTicksUndoNotify;
-            if (eh != null) eh(value0, value1);
+            if (eh != null) eh(sender, e);
         }
         /// <summary>
         /// This event is signed when the DVWA Quality Undo Notification occurred. 
         /// </summary>
         public virtual event EventHandler DVWAQualityUndoNotify;
-        protected virtual void raise_DVWAQualityUndoNotify(object value0, System.EventArgs value1)
+        protected virtual void raise_DVWAQualityUndoNotify(object sender, System.EventArgs e)
         {
             EventHandler eh = DVWAQualityUndoNotify;
-            if (eh != null) eh(value0, value1);
+            if (eh != null) eh(sender, e);
         }
         /// <summary>
         /// This event is signed when the Custom Config Name Undo Notification occurred. 
         /// </summary>
         public virtual event EventHandler CustomConfigNameUndoNotify;
-        protected virtual void raise_CustomConfigNameUndoNotify(object value0, System.EventArgs value1)
+        protected virtual void raise_CustomConfigNameUndoNotify(object sender, System.EventArgs e)
         {
             EventHandler eh = CustomConfigNameUndoNotify;
-            if (eh != null) eh(value0, value1);
+            if (eh != null) eh(sender, e);
         }
         /// <summary>
         /// This event is signed when the Custom Setup Name Undo Notification occurred. 
         /// </summary>
         public virtual event EventHandler CustomSetupNameUndoNotify;
-        protected virtual void raise_CustomSetupNameUndoNotify(object value0, System.EventArgs value1)
+        protected virtual void raise_CustomSetupNameUndoNotify(object sender, System.EventArgs e)
         {
             EventHandler eh = CustomSetupNameUndoNotify;
-            if (eh != null) eh(value0, value1);
+            if (eh != null) eh(sender, e);
         }
  
         #endregion notifiers for undo

@@ -61,21 +61,21 @@ namespace Zalrotor.WinMEF
         #region Events
         // Undo Items Changed.
         public virtual event EventHandler UndoItemsChanged;
-        protected virtual void raise_UndoItemsChanged(object value0, System.EventArgs value1)
+        protected virtual void raise_UndoItemsChanged(object sender, System.EventArgs e)
         {
             EventHandler eh = UndoItemsChanged;
 
             if (eh != null)
-                eh(value0, value1);
+                eh(sender, e);
         }
         // Redo Items Changed.
         public virtual event EventHandler RedoItemsChanged;
-        protected virtual void raise_RedoItemsChanged(object value0, System.EventArgs value1)
+        protected virtual void raise_RedoItemsChanged(object sender, System.EventArgs e)
         {
             EventHandler eh = RedoItemsChanged;
 
             if (eh != null)
-                eh(value0, value1);
+                eh(sender, e);
         }
         #endregion
 

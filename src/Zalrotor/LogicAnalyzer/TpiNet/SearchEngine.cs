@@ -378,7 +378,7 @@ unsafe internal partial class SearchEngine : TpiProxyCell, ISearchEngine
 
         pLAModule = p_pModule as ILAModule ;
 
-        if( null != (object) pLAModule )
+        if( null != pLAModule )
         {
             // LA modules accept Live and PseudoLive; every other data set value is rejected.
             switch( p_eDataSet )
